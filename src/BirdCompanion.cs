@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class BirdCompanion : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using MoreMountains.InventoryEngine;
+using UnityEngine;
+
+
+/// <summary>
+/// Checks a recipe's ingredients against an inventory.
+/// </summary>
+[System.Serializable]
+public class BlacksmithReceiptHandler
+{
+    /// <summary>
+    /// Returns true only when the crafted item is not yet in the inventory and an ingredient,
+    /// checked in list order, is present in at least its required quantity.
+    /// </summary>
+    public bool ItemToCraft(Inventory inventory, BlacksmithReceipts receipt)
+    {
+        bool canCraft = false;
+
+        foreach (var recipeItem in receipt.receiptItems)
+        {
+            InventoryItem inventoryItemCrafted = GetInventoryItem(inventory, receipt.itemCrafted.inventoryItem);
+            InventoryItem inventoryItem = GetInventoryItem(inventory, recipeItem.inventoryItem);
+
+            // Stops with false as soon as a missing ingredient is found while the crafted item is
+            // already held.
+            if (inventoryItem == null && inventoryItemCrafted != null)
+            {
+                break;
+            }
+
+            if (inventoryItem != null && inventoryItemCrafted == null && inventory.GetQuantity(recipeItem.inventoryItem.ItemID) >= recipeItem.itemQuantity)
+            {
+                canCraft = true;
+                break;
+            }
+        }
+
+        return canCraft;
+    }
+
+    private InventoryItem GetInventoryItem(Inventory inventory, InventoryItem item)
+    {
+        InventoryItem inventoryItem = null;
+        // Only the first matching slot is returned; quantities are counted separately with
+        // GetQuantity.
+        List<int> indexes = inventory.InventoryContains(item.ItemID);
+        if (indexes.Count > 0)
+        {
+            inventoryItem = inventory.Content[indexes[0]];
+        }
+        return inventoryItem;
+    }
+}

@@ -1,0 +1,8 @@
+using TMPro;
+
+/// <summary>
+/// Steps through TMP_Dropdown form elements.
+/// </summary>
+public class DropdownActivatorHandler : FormElementActivatorHandler<TMP_Dropdown>
+{
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using GallaTix.FuryCash.Entities;
+using GallaTix.FuryCash.UI;
+using UnityEngine;
+
+namespace GallaTix.FuryCash.Handlers
+{
+    public class QuestsManager : MonoBehaviour
+    {
+        [SerializeField]
+        private List<QuestData> quests;
+        [SerializeField]
+        private UI_Quests uiQuests;
+
+        private QuestData currentQuest;
+
+
+        public event Action<QuestData> OnQuestCompleted;
+
+        public void OnDialogeDialogueFinished(string questId)
+        {
+           TryFindQuest(questId);
+        }
+
+        private void TryFindQuest(string questId)
+        {
+            QuestData quest = quests.Find(q => q.questId == questId);
+            // Unknown, running or finished quests are ignored, so a repeated dialogue never
+            // restarts a quest.
+            if (quest == null || quest.InProgress || quest.Completed)
+            {
+                return;
+            }
+
+            currentQuest = quest;
+            ShowMessage(currentQuest.description, 3);
+            currentQuest.InProgress = true;
+
+            foreach (var questItem in currentQuest.questItems)
+            {
+                // Handlers are never removed here, so restarting the same quest items would count
+                // steps twice.
+                questItem.OnCompletedStep += CompleteStepOfCurrentQuest;
+                questItem.Setup();
+            }
+        }
+
+        private void CompleteStepOfCurrentQuest(QuestItem item)
+        {
+            item.Clear();
+            // Steps are counted on the current quest only; starting another quest redirects later
+            // steps from the first one's items.
+            currentQuest.StepsCounter++;
+
+            if (currentQuest.Completed)
+            {               
+                uiQuests.ShowQuestMessage("¡Mision Completada!", 3);
+                OnQuestCompleted?.Invoke(currentQuest);
+                return;
+            }
+
+            uiQuests.ShowQuestMessage($"Completado {currentQuest.StepsCounter}/{currentQuest.questItems.Count}", 3);
+        }
+
+        public void ShowMessage(string message, float duration)
+        {
+            uiQuests.ShowQuestMessage(message,duration);
+        }
+    }
+}

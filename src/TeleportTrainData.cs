@@ -1,0 +1,7 @@
+[System.Serializable]
+public class TeleportTrainData
+{
+    public int teleportID;
+    public string teleportName;
+    public bool isActived;
+}

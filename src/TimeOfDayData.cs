@@ -1,0 +1,6 @@
+[System.Serializable]
+public class TimeOfDayData {
+    public float currentTimeSaved;
+    public bool timeSaved;
+    public TimeOfDay currentTime;
+}

@@ -1,0 +1,104 @@
+// Stand-in for UnityEngine.Application (Unity engine): where data is kept, the platform, the version, URL opening and quitting.
+// persistentDataPath comes from the GAME_PERSISTENT_DATA_PATH environment variable, else a folder under the temp folder.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        private static string s_persistentDataPath;
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (s_persistentDataPath == null)
+                {
+                    s_persistentDataPath = Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH");
+                    if (string.IsNullOrEmpty(s_persistentDataPath))
+                    {
+                        s_persistentDataPath = Path.Combine(Path.GetTempPath(), "game-persistent-data");
+                    }
+                }
+                Directory.CreateDirectory(s_persistentDataPath);
+                return s_persistentDataPath;
+            }
+        }
+
+        /// <summary>Points persistentDataPath at another folder (host and tests); PlayerPrefs are read again from there.</summary>
+        public static void SetPersistentDataPath(string path)
+        {
+            s_persistentDataPath = path;
+            PlayerPrefs.Reload();
+        }
+
+        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+
+        public static string dataPath => AppContext.BaseDirectory;
+
+        public static bool isPlaying => true;
+
+        public static bool isEditor => false;
+
+        public static bool isFocused => true;
+
+        public static string version { get; set; } = "1.0.0";
+
+        public static string productName => "Game";
+
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static bool runInBackground { get; set; }
+
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        /// <summary>The last URL the scripts asked to open (nothing is opened here).</summary>
+        public static string LastOpenedUrl { get; private set; }
+
+        /// <summary>True once the scripts asked the application to quit.</summary>
+        public static bool QuitRequested { get; private set; }
+
+        public static event Action quitting;
+
+        public static void OpenURL(string url)
+        {
+            LastOpenedUrl = url;
+            Debug.Log("Application.OpenURL: " + url);
+        }
+
+        public static void Quit()
+        {
+            QuitRequested = true;
+            foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>(true))
+            {
+                Engine.SendMessageTo(behaviour, "OnApplicationQuit", null);
+            }
+            quitting?.Invoke();
+        }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WebGLPlayer = 17
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork
+    }
+}

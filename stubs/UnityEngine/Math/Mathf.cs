@@ -201,8 +201,8 @@ namespace UnityEngine
             float x2 = LerpUnclamped(Gradient(ab, xf, yf - 1f), Gradient(bb, xf - 1f, yf - 1f), u);
             float n = LerpUnclamped(x1, x2, v);
 
-            // n lies within about -0.71..0.71 for these gradients.
-            return Clamp01(0.5f + n * 0.70710677f);
+            // n lies within -1..1 for these gradients.
+            return Clamp01(0.5f + n * 0.5f);
         }
 
         private static readonly int[] Perm = BuildPermutation();

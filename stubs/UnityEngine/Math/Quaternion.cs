@@ -178,7 +178,8 @@ namespace UnityEngine
             {
                 wrapped += 360f;
             }
-            return wrapped >= 360f ? 0f : wrapped;
+            // + 0f turns -0 into 0.
+            return wrapped >= 360f ? 0f : wrapped + 0f;
         }
 
         /// <summary>Quaternion of the rotation matrix whose columns are the given axes.</summary>

@@ -251,36 +251,10 @@ namespace UnityEngine
             }
         }
 
-        private static Func<float> _deltaTime;
-
-        /// <summary>
-        /// Time.deltaTime, for the SmoothDamp overloads that read it. Looked up by name so that
-        /// the maths types do not depend on the Time stand-in at compile time.
-        /// </summary>
+        /// <summary>Time.deltaTime, for the SmoothDamp overloads that read it.</summary>
         internal static float DeltaTime()
         {
-            if (_deltaTime == null)
-            {
-                PropertyInfo property = typeof(Mathf).Assembly.GetType("UnityEngine.Time")
-                    ?.GetProperty("deltaTime", BindingFlags.Public | BindingFlags.Static);
-                FieldInfo field = property == null
-                    ? typeof(Mathf).Assembly.GetType("UnityEngine.Time")
-                        ?.GetField("deltaTime", BindingFlags.Public | BindingFlags.Static)
-                    : null;
-                if (property != null)
-                {
-                    _deltaTime = (Func<float>)Delegate.CreateDelegate(typeof(Func<float>), property.GetGetMethod());
-                }
-                else if (field != null)
-                {
-                    _deltaTime = () => (float)field.GetValue(null);
-                }
-                else
-                {
-                    throw new InvalidOperationException("UnityEngine.Time.deltaTime is not available.");
-                }
-            }
-            return _deltaTime();
+            return Time.deltaTime;
         }
     }
 }

@@ -43,8 +43,8 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
     public static void ClearReportedWalletBalanceCacheForQA()
     {
         LastReportedBalanceByCurrency.Clear();
-        DeleteLastBalancePrefsKey(CurrencyType.Common.ToString());
-        DeleteLastBalancePrefsKey(CurrencyType.Orc.ToString());
+        DeleteLastBalancePrefsKey(MoneyType.Common.ToString());
+        DeleteLastBalancePrefsKey(MoneyType.Orc.ToString());
         PlayerPrefs.Save();
     }
 
@@ -116,14 +116,14 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
         {
             MMInventoryEvent pending = _pendingCurrencyTransactions[i];
             int signedDelta = GetSignedDelta(pending);
-            if (GetCurrencyType(pending.EventItem) == CurrencyType.Orc.ToString())
+            if (GetCurrencyType(pending.EventItem) == MoneyType.Orc.ToString())
                 orcSignedDeltaThisFrame += signedDelta;
             else
                 commonSignedDeltaThisFrame += signedDelta;
         }
 
-        int commonRunningBalance = GetBalanceForCurrency(CurrencyType.Common.ToString(), _pendingCurrencyTransactions) - commonSignedDeltaThisFrame;
-        int orcRunningBalance = GetBalanceForCurrency(CurrencyType.Orc.ToString(), _pendingCurrencyTransactions) - orcSignedDeltaThisFrame;
+        int commonRunningBalance = GetBalanceForCurrency(MoneyType.Common.ToString(), _pendingCurrencyTransactions) - commonSignedDeltaThisFrame;
+        int orcRunningBalance = GetBalanceForCurrency(MoneyType.Orc.ToString(), _pendingCurrencyTransactions) - orcSignedDeltaThisFrame;
 
         for (int i = 0; i < _pendingCurrencyTransactions.Count; i++)
         {
@@ -132,7 +132,7 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
             int signedDelta = GetSignedDelta(pending);
 
             int balanceAfterThisMovement;
-            if (currencyType == CurrencyType.Orc.ToString())
+            if (currencyType == MoneyType.Orc.ToString())
             {
                 orcRunningBalance += signedDelta;
                 balanceAfterThisMovement = orcRunningBalance;
@@ -317,9 +317,9 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
         // Exact match, unlike IsCurrency: only "Orc_Coin" is Orc; every other coin, including a
         // null item, is Common.
         if (item == null || item.ItemID != OrcCoinItemId)
-            return CurrencyType.Common.ToString();
+            return MoneyType.Common.ToString();
 
-        return CurrencyType.Orc.ToString();
+        return MoneyType.Orc.ToString();
     }
 
     private int GetBalanceForCurrency(string currencyType, List<MMInventoryEvent> pendingTransactions)
@@ -332,7 +332,7 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
         if (MoneyHandler.instance == null)
             return 0;
 
-        return currencyType == CurrencyType.Orc.ToString()
+        return currencyType == MoneyType.Orc.ToString()
             ? MoneyHandler.instance.OrcCoinsQuantity
             : MoneyHandler.instance.CoinsQuantity;
     }
@@ -351,7 +351,7 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
             if (inventory == null)
                 continue;
 
-            balance = currencyType == CurrencyType.Orc.ToString()
+            balance = currencyType == MoneyType.Orc.ToString()
                 ? inventory.GetQuantity(OrcCoinItemId)
                 : inventory.GetQuantity(CoinItemId) + inventory.GetQuantity(CoinPlayerItemId);
             return true;

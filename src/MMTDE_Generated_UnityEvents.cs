@@ -25,7 +25,7 @@ public enum CreatingKindType { Random, SinglePoint }
 /// <summary>
 /// Two-value currency set.
 /// </summary>
-public enum CurrencyType { Common, Orc }
+public enum MoneyType { Common, Orc }
 public enum CurrentBaseState { None, SetPrevious, Initialize, Action, Conclude }
 public enum DropValueTypes {DropStarted, DroppingUpdated, DropEnded, Percentage}
 public enum EnvironmentType

@@ -1,0 +1,9 @@
+/// <summary>
+/// Kinds of questionnaire popup.
+/// </summary>
+public enum PopupType
+{
+    Instructional,
+    Question,
+    MultipleChoiceQuestion
+}

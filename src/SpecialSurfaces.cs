@@ -1,0 +1,9 @@
+/// <summary>
+/// Where a character stands relative to a special surface (stairs, ice).
+/// </summary>
+public enum SpecialSurfaces
+{
+    OutOfSurface,
+    MovingOnSurface,
+    StopMovingOnSurface
+}

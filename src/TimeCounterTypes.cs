@@ -1,0 +1,9 @@
+/// <summary>
+/// Stages of a countdown raised through TimeCounterEvent.
+/// </summary>
+public enum TimeCounterTypes
+{
+    TimerStarted,
+    TimerUpdated,
+    TimerEnded
+}

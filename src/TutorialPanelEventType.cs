@@ -1,0 +1,8 @@
+/// <summary>
+/// Requests carried by TutorialPanelEvent.
+/// </summary>
+public enum TutorialPanelEventType
+{
+    Show,
+    Hide
+}

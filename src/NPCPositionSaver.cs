@@ -16,7 +16,7 @@ public class NPCPositionSaver : MMPersistentBase
     {
         // Only world position is saved, as three floats; rotation and scale are neither stored nor
         // restored.
-        return JsonUtility.ToJson(new PositionData
+        return JsonUtility.ToJson(new SerializableVector3
         {
             x = transform.position.x,
             y = transform.position.y,
@@ -30,7 +30,7 @@ public class NPCPositionSaver : MMPersistentBase
     {
         // With no saved data the NPC keeps its current scene position.
         if (data == null) return;
-         PositionData loadedData = JsonUtility.FromJson<PositionData>(data);
+         SerializableVector3 loadedData = JsonUtility.FromJson<SerializableVector3>(data);
         Vector3 position = new Vector3(loadedData.x, loadedData.y, loadedData.z);
 
         SetPosition(position);

@@ -1,0 +1,9 @@
+/// <summary>
+/// Saved state of the pieces puzzle (JSON).
+/// </summary>
+[System.Serializable]
+public class PiecesPuzzleData
+{
+    public bool isSuccess;
+    public bool isDefeated;
+}

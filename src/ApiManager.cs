@@ -328,7 +328,7 @@ public class ApiManager : MonoBehaviour
     public void PostRequest(
         string endpoint,
         string jsonData,
-        Action<string> callback,
+        Action<string> callback = null,
         bool isEpCandidate = true)
     {
         var newRequest = new RequestData("POST", endpoint, jsonData, callback, isEpCandidate);
@@ -338,7 +338,7 @@ public class ApiManager : MonoBehaviour
 
     public void DeleteRequest(
         string endpoint,
-        Action<string> callback,
+        Action<string> callback = null,
         bool isEpCandidate = true)
     {
         var newRequest = new RequestData("DELETE", endpoint, null, callback, isEpCandidate);

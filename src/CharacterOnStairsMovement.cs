@@ -2,6 +2,7 @@ using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
 using UnityEngine;
+using _16BitRemnants.Scripts.SlidingSurface;
 
 /// <summary>
 /// Slows the character while its position overlaps a stairs collider and adds a vertical shift

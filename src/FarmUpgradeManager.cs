@@ -645,7 +645,7 @@ public class FarmUpgradeManager : MMPersistentBase, MMEventListener<TimeOfDayEve
             return false;
         }
 
-        properties.MarkTaskFinancingNetWorthGateReached(save: true);
+        properties.MarkTaskFinancingNetWorthGateReached(saveImmediately: true);
         InvestmentMessageEvent.Trigger(
             $"Financiacion desbloqueada: alcanzaste ${taskFinancingNetWorthGate} de patrimonio.",
             taskFinancingIcon);

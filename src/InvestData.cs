@@ -337,7 +337,7 @@ public class InvestData
         InitializeMarketRuntime();
         // The calculator works on snapshots; only the new market state and seed are copied back,
         // so the next night continues the random sequence.
-        var result = InvestmentEconomyCalculator.ResolveNightlyReturn(InvestmentEconomyCalculator.CreateSpec(this), InvestmentEconomyCalculator.CreateState(this), stepMarketState: true);
+        var result = InvestmentEconomyCalculator.ResolveNightlyReturn(InvestmentEconomyCalculator.CreateSpec(this), InvestmentEconomyCalculator.CreateState(this), mutateRuntimeState: true);
         _marketState = result.marketState;
         _randomSeed = result.randomSeed;
         return new InvestmentNightlyResult
@@ -358,7 +358,7 @@ public class InvestData
         InitializeMarketRuntime();
         // Passing stepMarketState false leaves the state unchanged, and the seed is not written
         // back, so repeated estimates return the same value.
-        return InvestmentEconomyCalculator.ResolveNightlyReturn(InvestmentEconomyCalculator.CreateSpec(this), InvestmentEconomyCalculator.CreateState(this), stepMarketState: false).expectedGrossReturn;
+        return InvestmentEconomyCalculator.ResolveNightlyReturn(InvestmentEconomyCalculator.CreateSpec(this), InvestmentEconomyCalculator.CreateState(this), mutateRuntimeState: false).expectedGrossReturn;
     }
 
     public int GetCurrentMarketMultiplierPercent()

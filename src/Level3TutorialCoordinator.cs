@@ -81,7 +81,7 @@ public class Level3TutorialCoordinator : MonoBehaviour,
 
     public void OnMMEvent(TimeOfDayEvent eventType)
     {
-        if (!IsLevel3Scene() || eventType.EventType != TimeOfDayEventType.DayStart)
+        if (!IsLevel3Scene() || eventType.EventType != TimeOfDay.Night)
             return;
 
         // This fills the entry day only when it is unset, and then only from a day-start event.

@@ -21,7 +21,7 @@ public enum BridgeViewType { TopDown, Diagonal, SideView }
 public enum CanvasGroupType { HUD, Health, Fuel, TimeCounter, MoneyCounter, OrcMoneyCounter }
 public enum ChestActionType { Closed, Open, OpenSave, InventoryFilled }
 public enum ColorType { Pink, Black, White, Yellow, Green, Blue }
-public enum CreatingKindType { Random, SinglePoint }
+public enum CreatingKindType { RandomInArea, SinglePoint }
 /// <summary>
 /// Two-value currency set.
 /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using GallaTix.FuryCash.Controllers;
 using GallaTix.FuryCash.Handlers;
 using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;

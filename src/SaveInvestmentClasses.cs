@@ -1,16 +1,4 @@
 using System;
-/// <summary>
-/// Order matters if states are compared or saved as numbers; append new values at the end.
-/// </summary>
-public enum InvestStates
-{
-    Nothing,
-    Mentioned,
-    Secret,
-    FirstStep,
-    InDebt,
-    Completed,
-}
 
 /// <summary>
 /// Serialized investment state; fields ending in Percent hold whole-number percentages.

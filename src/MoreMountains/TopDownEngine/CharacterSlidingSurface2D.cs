@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using UnityEngine;
+using _16BitRemnants.Scripts.SlidingSurface;
 
 namespace MoreMountains.TopDownEngine
 {	

@@ -81,7 +81,7 @@ namespace GallaTix.FuryCash.Gameplay
 
         private void UpdateChestCounter()
         {
-            ChestActionType actionType = isUsed ? ChestActionType.Open : ChestActionType.Close;
+            ChestActionType actionType = isUsed ? ChestActionType.Open : ChestActionType.Closed;
             ChestEvent.Trigger(this, actionType);
         }
 

@@ -100,8 +100,8 @@ namespace GallaTix.FuryCash.Gameplay
             MoneyType currency,
             bool applyInflation,
             float dailyMultiplier,
-            int orcItemPrizeMultiplier,
-            int itemScalizationMultiplier,
+            int orcItemPrizeMultiplier = 1,
+            int itemScalizationMultiplier = 1,
             InflationRoundingMode priceRoundingMode = InflationRoundingMode.Floor,
             InflationRoundingMode orcConversionRoundingMode = InflationRoundingMode.Ceil)
         {

@@ -148,7 +148,7 @@ namespace GallaTix.FuryCash.Gameplay
 
         public void OnMMEvent(TimeOfDayEvent eventType)
         {
-            if (eventType.EventType != TimeOfDayEventType.DayChanged)
+            if (eventType.EventType != TimeOfDay.Night)
             {
                 return;
             }

@@ -741,7 +741,7 @@ namespace GallaTix.FuryCash.Gameplay
             {
                 TakeOfferMoney(priceToResolve);
             }
-            storageToResolve.SetInvestmentState(npcToResolve, InvestStates.Bought);
+            storageToResolve.SetInvestmentState(npcToResolve, InvestStates.Bought, 0);
             Debug.Log("[NPCOffer] Bought investment npc=" + npcToResolve.npcName + " price=" + priceToResolve + " freeStarter=" + isFreeStarterInvestment + " currentInvestments=" + storageToResolve.DisplayCurrentInvestments().Count + " storage=" + storageToResolve.name + " instance=" + storageToResolve.GetInstanceID() + " offer=" + name, this);
             return true;
         }
@@ -1604,7 +1604,7 @@ namespace GallaTix.FuryCash.Gameplay
         /// </summary>
         public void OnMMEvent(TimeOfDayEvent eventType)
         {
-            if (eventType.EventType == TimeOfDayEventType.NewDay)
+            if (eventType.EventType == TimeOfDay.Night)
             {
                 _currentDay = eventType.CurrentDay;
             }

@@ -343,7 +343,7 @@ namespace GallaTix.FuryCash.Handlers
 
         public void OnMMEvent(TimeOfDayEvent eventType)
         {
-            if (eventType.EventType == TimeOfDayEventType.DayChanged)
+            if (eventType.EventType == TimeOfDay.Night)
             {
                 _currentDay = eventType.CurrentDay;
             }

@@ -438,7 +438,7 @@ namespace GallaTix.FuryCash.Handlers
             if (Level3InflationController.TryGetPrice(
                 itemData.item.PrizeInStore,
                 _storeCurrency,
-                isBuyPrice: true,
+                applyInflation: true,
                 _currentStorageData != null ? _currentStorageData.inflationProfile : null,
                 _currentDay,
                 out int inflatedPrice))
@@ -475,10 +475,10 @@ namespace GallaTix.FuryCash.Handlers
                 basePrice,
                 _currentDay,
                 MoneyType.Common,
-                isBuyPrice: true,
+                applyInflation: true,
                 _currentStorageData != null ? _currentStorageData.moneyScalizerMultiplier : 0f,
-                originalBuyMultiplier: 1,
-                originalSellMultiplier: 1,
+                orcItemPrizeMultiplier: 1,
+                itemScalizationMultiplier: 1,
                 InflationRoundingMode.Floor,
                 InflationRoundingMode.Ceil);
 
@@ -735,7 +735,7 @@ namespace GallaTix.FuryCash.Handlers
         /// </summary>
         public void OnMMEvent(TimeOfDayEvent eventType)
         {
-            if (eventType.EventType == TimeOfDayEvent.TimeOfDayEventType.DayChange)
+            if (eventType.EventType == TimeOfDay.Night)
             {
                 _currentDay = eventType.CurrentDay;
             }

@@ -11,7 +11,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using PixelCrushers.DialogueSystem;
 using MoreMountains.TopDownEngine;
-using GallaTix.FuryCash.Levels.Level2;
 using GallaTix.FuryCash.Gameplay;
 
 
@@ -1291,7 +1290,7 @@ namespace GallaTix.FuryCash.Handlers
 
         public void OnMMEvent(TimeOfDayEvent eventType)
         {
-            if (eventType.EventType == TimeOfDayEventType.EndDay)
+            if (eventType.EventType == TimeOfDay.Night)
             {
                 // The day changes only on EndDay events. Prices shown afterwards use the new day,
                 // while cards already built keep their old price until they are rebuilt.

@@ -1,5 +1,3 @@
-using GallaTix.FuryCash.Data;
-using GallaTix.FuryCash.InventorySystem;
 using MoreMountains.InventoryEngine;
 using MoreMountains.TopDownEngine;
 using MoreMountains.Tools;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _16BitRemnants.Scripts.Managers.Player;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System;
-using _16BitRemnants.Scripts.Managers.Player;
-using _16BitRemnants.Scripts.Managers.Player.Events;
 using UnityEngine;
 
 namespace _16BitRemnants.Scripts.Timeline

@@ -93,7 +93,7 @@ namespace GallaTix.FuryCash.UI.Views
 
         public void OnMMEvent(TimeOfDayEvent eventType)
         {
-            if (eventType.EventType != TimeOfDayEvent.TimeEvents.NewDayBegins)
+            if (eventType.EventType != TimeOfDay.Night)
             {
                 return;
             }

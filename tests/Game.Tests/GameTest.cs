@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>Each test starts on a fresh engine with its own empty persistent data folder.</summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string DataPath;
+
+        protected GameTest()
+        {
+            DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataPath);
+            Engine.EchoLogs = false;
+            Application.SetPersistentDataPath(DataPath);
+            Engine.Reset();
+        }
+
+        /// <summary>Quits and starts the game again on the same data folder (what was saved to disk stays).</summary>
+        protected void Restart()
+        {
+            Engine.Reset();
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            try
+            {
+                Directory.Delete(DataPath, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}

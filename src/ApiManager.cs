@@ -819,7 +819,7 @@ public class ApiManager : MonoBehaviour
             yield break;
         }
         // Exchanges the refresh token through the Firebase secure token REST endpoint.
-        string url = "https://securetoken.googleapis.com/v1/token?key=" + enviroment.CurrentFirebaseApiKey;
+        string url = enviroment.CurrentTokenBaseUrl + "/v1/token?key=" + enviroment.CurrentFirebaseApiKey;
 
         WWWForm form = new WWWForm();
         form.AddField("grant_type", "refresh_token");

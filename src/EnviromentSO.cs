@@ -22,8 +22,15 @@ public class EnviromentSO : ScriptableObject
     public string ProdFirebaseApiKey  = "<FIREBASE_API_KEY_PROD>";
     public string LocalFirebaseApiKey = "<FIREBASE_API_KEY_QA>"; //QA Key
 
+    // Sign-in service hosts of the remote environments; Local points both at this machine.
+    private const string FirebaseAuthBaseUrl = "https://identitytoolkit.googleapis.com";
+    private const string FirebaseTokenBaseUrl = "https://securetoken.googleapis.com";
+    private const string LocalBaseUrl = "http://localhost:3000";
+
     public string CurrentServerUrl;
     public string CurrentFirebaseApiKey;
+    public string CurrentAuthBaseUrl;
+    public string CurrentTokenBaseUrl;
 
     /// <summary>
     /// Must be called after CurrentEnviroment changes. An environment not listed leaves the Current
@@ -36,21 +43,30 @@ public class EnviromentSO : ScriptableObject
             case EnvironmentType.Dev:
                 CurrentServerUrl = DevServerUrl;
                 CurrentFirebaseApiKey = DevFirebaseApiKey;
+                CurrentAuthBaseUrl = FirebaseAuthBaseUrl;
+                CurrentTokenBaseUrl = FirebaseTokenBaseUrl;
                 break;
 
             case EnvironmentType.Qa:
                 CurrentServerUrl = QAServerUrl;
                 CurrentFirebaseApiKey = QAFirebaseApiKey;
+                CurrentAuthBaseUrl = FirebaseAuthBaseUrl;
+                CurrentTokenBaseUrl = FirebaseTokenBaseUrl;
                 break;
 
             case EnvironmentType.Prod:
                 CurrentServerUrl = ProdServerUrl;
                 CurrentFirebaseApiKey = ProdFirebaseApiKey;
+                CurrentAuthBaseUrl = FirebaseAuthBaseUrl;
+                CurrentTokenBaseUrl = FirebaseTokenBaseUrl;
                 break;
-            // Local uses a fixed localhost address rather than a serialized field.
+            // Local uses a fixed localhost address rather than a serialized field, for the backend and the
+            // sign-in service alike.
             case EnvironmentType.Local:
-                CurrentServerUrl = "http://localhost:3000";
+                CurrentServerUrl = LocalBaseUrl;
                 CurrentFirebaseApiKey = LocalFirebaseApiKey;
+                CurrentAuthBaseUrl = LocalBaseUrl;
+                CurrentTokenBaseUrl = LocalBaseUrl;
                 break;
         }
     }

@@ -317,7 +317,7 @@ public class ManagerLogin : MonoBehaviour
 
         // The API key comes from environment, which Awake fills through SetUrls before any button
         // can start a request.
-        string url = $"https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key={environment.CurrentFirebaseApiKey}";
+        string url = $"{environment.CurrentAuthBaseUrl}/v1/accounts:sendOobCode?key={environment.CurrentFirebaseApiKey}";
 
         var postData = new ResetPasswordData
         {
@@ -408,7 +408,7 @@ public class ManagerLogin : MonoBehaviour
 
         // Deletion first signs in again with the entered credentials, so it acts only on the
         // account whose password was just proven, not on any session already stored.
-        string url = $"https://identitytoolkit.googleapis.com/v1/accounts:signInWithPassword?key={environment.CurrentFirebaseApiKey}";
+        string url = $"{environment.CurrentAuthBaseUrl}/v1/accounts:signInWithPassword?key={environment.CurrentFirebaseApiKey}";
         string deletePasswordUrl = "user/delete";
         string method = "POST";
         
@@ -520,7 +520,7 @@ public class ManagerLogin : MonoBehaviour
     IEnumerator Login(string email, string password)
     {
         string url =
-            $"https://identitytoolkit.googleapis.com/v1/accounts:signInWithPassword?key={environment.CurrentFirebaseApiKey}";
+            $"{environment.CurrentAuthBaseUrl}/v1/accounts:signInWithPassword?key={environment.CurrentFirebaseApiKey}";
         // The email is stored in PlayerPrefs and in UserEmail before the request is sent, so a
         // failed sign-in still leaves it as the remembered email for the next Awake.
         PlayerPrefs.SetString("UserEmail", email);

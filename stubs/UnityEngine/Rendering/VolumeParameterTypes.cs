@@ -1,0 +1,78 @@
+// Stand-ins for the UnityEngine.Rendering volume parameter kinds (Unity engine) that Bloom uses: clamped floats and
+// a colour. Clamped ones keep their value within their bounds.
+using System;
+
+namespace UnityEngine.Rendering
+{
+    [Serializable]
+    public class FloatParameter : VolumeParameter<float>
+    {
+        private FloatParameter()
+        {
+        }
+
+        public FloatParameter(float value, bool overrideState = false)
+            : base(value, overrideState)
+        {
+        }
+    }
+
+    [Serializable]
+    public class MinFloatParameter : VolumeParameter<float>
+    {
+        public float min;
+
+        private MinFloatParameter()
+        {
+        }
+
+        public MinFloatParameter(float value, float min, bool overrideState = false)
+            : base(Math.Max(value, min), overrideState)
+        {
+            this.min = min;
+        }
+
+        public override float value
+        {
+            get { return m_Value; }
+            set { m_Value = Math.Max(value, min); }
+        }
+    }
+
+    [Serializable]
+    public class ClampedFloatParameter : VolumeParameter<float>
+    {
+        public float min;
+        public float max;
+
+        private ClampedFloatParameter()
+        {
+        }
+
+        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false)
+            : base(Math.Clamp(value, min, max), overrideState)
+        {
+            this.min = min;
+            this.max = max;
+        }
+
+        public override float value
+        {
+            get { return m_Value; }
+            set { m_Value = Math.Clamp(value, min, max); }
+        }
+    }
+
+    [Serializable]
+    public class ColorParameter : VolumeParameter<Color>
+    {
+        private ColorParameter()
+        {
+        }
+
+        public ColorParameter(Color value, bool overrideState = false)
+            : base(value, overrideState)
+        {
+        }
+    }
+}

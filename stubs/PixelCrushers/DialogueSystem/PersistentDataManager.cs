@@ -1,0 +1,20 @@
+// Stand-in for PixelCrushers.DialogueSystem.PersistentDataManager (Dialogue System): resets and records the
+// dialogue data kept in Lua (variables, quest states).
+namespace PixelCrushers.DialogueSystem
+{
+    public static class PersistentDataManager
+    {
+        /// <summary>Puts the Lua tables back to the database's initial values (variables emptied).</summary>
+        public static void Reset()
+        {
+            DialogueLua.ResetTables(DialogueManager.masterDatabase);
+            QuestLog.NotifyQuestsChanged(null);
+        }
+
+        /// <summary>The dialogue data of a saved game (JSON of the Variable and Item tables).</summary>
+        internal static string GetSaveData()
+        {
+            return DialogueLua.ExportTables();
+        }
+    }
+}

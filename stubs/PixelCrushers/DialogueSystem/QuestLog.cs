@@ -1,0 +1,224 @@
+// Stand-in for PixelCrushers.DialogueSystem.QuestLog (Dialogue System): quests and their entries, kept in
+// the Lua table Item (alias Quest): Quest["name"].State holds the state as a lower-case word ("active",
+// "success", "returnToNPC"...), Entry_n / Entry_n_State the entries, Track whether the tracker shows it.
+// Titles and descriptions come from the database rows loaded into that table.
+using System;
+using System.Collections.Generic;
+using MoonSharp.Interpreter;
+
+namespace PixelCrushers.DialogueSystem
+{
+    /// <summary>Called by a quest state observer with the quest's name and new state.</summary>
+    public delegate void QuestChangedDelegate(string title, QuestState newState);
+
+    public static class QuestLog
+    {
+        /// <summary>Raised with the quest name when a quest or entry state or its tracking changes (null: all).</summary>
+        internal static event Action<string> QuestsChanged;
+
+        public static QuestState GetQuestState(string questName)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            return row == null ? QuestState.Unassigned : StringToState(ReadString(row, "State"));
+        }
+
+        public static void SetQuestState(string questName, QuestState state)
+        {
+            Table row = DialogueLua.GetItemRow(questName, true);
+            if (row == null)
+            {
+                return;
+            }
+            row["State"] = StateToString(state);
+            QuestsChanged?.Invoke(questName);
+        }
+
+        /// <summary>The names of the quests whose state is one of the given flags, sorted by name.</summary>
+        public static string[] GetAllQuests(QuestState flags)
+        {
+            var quests = new List<string>();
+            foreach (TablePair pair in DialogueLua.GetTable(DialogueLua.ItemTableName).Pairs)
+            {
+                if (pair.Key.Type != DataType.String || pair.Value.Type != DataType.Table)
+                {
+                    continue;
+                }
+                Table row = pair.Value.Table;
+                if (row.Get("Is_Item").CastToBool())
+                {
+                    continue;
+                }
+                QuestState state = StringToState(ReadString(row, "State"));
+                if ((state & flags) != 0)
+                {
+                    quests.Add(pair.Key.String);
+                }
+            }
+            quests.Sort(StringComparer.Ordinal);
+            return quests.ToArray();
+        }
+
+        /// <summary>The quest's title, or its name when it has none; empty for an unknown quest.</summary>
+        public static string GetQuestTitle(string questName)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            if (row == null)
+            {
+                return string.Empty;
+            }
+            string title = ReadString(row, "Title");
+            return string.IsNullOrEmpty(title) ? questName : title;
+        }
+
+        /// <summary>The description for the quest's current state.</summary>
+        public static string GetQuestDescription(string questName)
+        {
+            return GetQuestDescription(questName, GetQuestState(questName));
+        }
+
+        /// <summary>The success or failure description for those states when the quest has one, else its description.</summary>
+        public static string GetQuestDescription(string questName, QuestState state)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            if (row == null)
+            {
+                return string.Empty;
+            }
+            string special = state switch
+            {
+                QuestState.Success => ReadString(row, "Success_Description"),
+                QuestState.Failure => ReadString(row, "Failure_Description"),
+                _ => null
+            };
+            return string.IsNullOrEmpty(special) ? ReadString(row, "Description") ?? string.Empty : special;
+        }
+
+        public static bool IsQuestTrackingEnabled(string questName)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            return row != null && new Lua.Result(row.Get("Track")).AsBool;
+        }
+
+        public static int GetQuestEntryCount(string questName)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            return row == null ? 0 : new Lua.Result(row.Get("Entry_Count")).AsInt;
+        }
+
+        /// <summary>The text of entry entryNumber (counted from 1).</summary>
+        public static string GetQuestEntry(string questName, int entryNumber)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            return row == null ? string.Empty : ReadString(row, "Entry_" + entryNumber) ?? string.Empty;
+        }
+
+        public static QuestState GetQuestEntryState(string questName, int entryNumber)
+        {
+            Table row = DialogueLua.GetItemRow(questName, false);
+            return row == null ? QuestState.Unassigned : StringToState(ReadString(row, "Entry_" + entryNumber + "_State"));
+        }
+
+        public static void SetQuestEntryState(string questName, int entryNumber, QuestState state)
+        {
+            Table row = DialogueLua.GetItemRow(questName, true);
+            if (row == null || entryNumber < 1)
+            {
+                return;
+            }
+            row["Entry_" + entryNumber + "_State"] = StateToString(state);
+            if (new Lua.Result(row.Get("Entry_Count")).AsInt < entryNumber)
+            {
+                row["Entry_Count"] = entryNumber;
+            }
+            QuestsChanged?.Invoke(questName);
+        }
+
+        /// <summary>The word a state is kept as in Lua.</summary>
+        public static string StateToString(QuestState state)
+        {
+            return state switch
+            {
+                QuestState.Active => "active",
+                QuestState.Success => "success",
+                QuestState.Failure => "failure",
+                QuestState.Abandoned => "abandoned",
+                QuestState.Grantable => "grantable",
+                QuestState.ReturnToNPC => "returnToNPC",
+                _ => "unassigned"
+            };
+        }
+
+        /// <summary>The state a Lua word stands for (any case); unknown words and nil are Unassigned.</summary>
+        public static QuestState StringToState(string s)
+        {
+            switch (s?.Trim().ToLowerInvariant())
+            {
+                case "active":
+                    return QuestState.Active;
+                case "success":
+                case "done":
+                    return QuestState.Success;
+                case "failure":
+                    return QuestState.Failure;
+                case "abandoned":
+                    return QuestState.Abandoned;
+                case "grantable":
+                    return QuestState.Grantable;
+                case "returntonpc":
+                    return QuestState.ReturnToNPC;
+                default:
+                    return QuestState.Unassigned;
+            }
+        }
+
+        /// <summary>Calls questChangedHandler whenever Quest[questName].State changes, checked at the given frequency.</summary>
+        public static void AddQuestStateObserver(string questName, LuaWatchFrequency frequency, QuestChangedDelegate questChangedHandler)
+        {
+            if (string.IsNullOrEmpty(questName) || questChangedHandler == null)
+            {
+                return;
+            }
+            DialogueManager.AddLuaObserver(QuestStateExpression(questName), frequency,
+                (watchItem, newValue) => questChangedHandler(questName, StringToState(newValue.AsString)));
+        }
+
+        /// <summary>The Lua expression of a quest's state.</summary>
+        internal static string QuestStateExpression(string questName)
+        {
+            return DialogueLua.QuestTableName + "[\"" + questName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"].State";
+        }
+
+        /// <summary>Tells listeners (quest trackers) that quests changed some other way, e.g. a reset.</summary>
+        internal static void NotifyQuestsChanged(string questName)
+        {
+            QuestsChanged?.Invoke(questName);
+        }
+
+        /// <summary>The quest functions that dialogue scripts call.</summary>
+        internal static void RegisterLuaFunctions()
+        {
+            Lua.RegisterCallback("SetQuestState", args =>
+            {
+                SetQuestState(args.AsType(0, "SetQuestState", DataType.String).String, StringToState(new Lua.Result(args[1]).AsString));
+                return DynValue.Nil;
+            });
+            Lua.RegisterCallback("GetQuestState", args =>
+                DynValue.NewString(StateToString(GetQuestState(args.AsType(0, "GetQuestState", DataType.String).String))));
+            Lua.RegisterCallback("SetQuestEntryState", args =>
+            {
+                SetQuestEntryState(args.AsType(0, "SetQuestEntryState", DataType.String).String,
+                    new Lua.Result(args[1]).AsInt, StringToState(new Lua.Result(args[2]).AsString));
+                return DynValue.Nil;
+            });
+            Lua.RegisterCallback("GetQuestEntryState", args =>
+                DynValue.NewString(StateToString(GetQuestEntryState(args.AsType(0, "GetQuestEntryState", DataType.String).String,
+                    new Lua.Result(args[1]).AsInt))));
+        }
+
+        private static string ReadString(Table row, string field)
+        {
+            DynValue value = row.Get(field);
+            return value.IsNil() ? null : new Lua.Result(value).AsString;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for PixelCrushers.DialogueSystem.StandardUIDialogueControls (Dialogue System): the panels of a
+// conversation in the dialogue UI. Nothing is drawn; it holds whether they are shown.
+using System;
+
+namespace PixelCrushers.DialogueSystem
+{
+    [Serializable]
+    public class StandardUIDialogueControls
+    {
+        public bool isVisible { get; private set; }
+
+        public void Show()
+        {
+            isVisible = true;
+        }
+
+        /// <summary>Hides the panels at once, without a closing animation.</summary>
+        public void HideImmediate()
+        {
+            isVisible = false;
+        }
+    }
+}

@@ -4,7 +4,9 @@
 // and the C# methods registered by the game.
 using System;
 using System.Globalization;
+using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using MoonSharp.Interpreter;
 using UnityEngine;
 
@@ -129,12 +131,33 @@ namespace PixelCrushers.DialogueSystem
             {
                 if (s_environment == null)
                 {
+                    PrepareInterpreter();
                     s_environment = new Script(CoreModules.Preset_SoftSandbox);
                     DialogueLua.ResetTables(null);
                     QuestLog.RegisterLuaFunctions();
                 }
                 return s_environment;
             }
+        }
+
+        /// <summary>
+        /// Sets the interpreter up once. Seeing UnityEngine types, it takes itself for the Unity player and,
+        /// while it starts, prints that it cannot reach Unity's assets: that start is kept off the console.
+        /// Lua's print goes to the Unity log.
+        /// </summary>
+        private static void PrepareInterpreter()
+        {
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(TextWriter.Null);
+                RuntimeHelpers.RunClassConstructor(typeof(Script).TypeHandle);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Script.DefaultOptions.DebugPrint = text => Debug.Log(text);
         }
 
         /// <summary>

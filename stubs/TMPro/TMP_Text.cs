@@ -1,0 +1,237 @@
+// Stand-in for TMPro.TMP_Text (TextMesh Pro): base of the TextMesh Pro texts. Holds the string and the style settings;
+// setting the text parses its rich-text tags into textInfo (visible characters and <link> ranges). Nothing is drawn.
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = string.Empty;
+        [SerializeField] protected TMP_FontAsset m_fontAsset;
+        [SerializeField] protected Material m_sharedMaterial;
+        [SerializeField] protected float m_fontSize = 36f;
+        [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
+        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
+        [SerializeField] protected bool m_enableAutoSizing;
+        [SerializeField] protected bool m_enableWordWrapping = true;
+        [SerializeField] protected Vector4 m_margin;
+        [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
+        [SerializeField] protected TMP_SpriteAsset m_spriteAsset;
+        [SerializeField] protected bool m_isRichText = true;
+
+        private TMP_TextInfo _textInfo;
+        private Material _instanceMaterial;
+
+        public virtual string text
+        {
+            get { return m_text; }
+            set
+            {
+                string newText = value ?? string.Empty;
+                if (m_text == newText)
+                {
+                    return;
+                }
+                m_text = newText;
+                _textInfo = null;
+                if (m_fontAsset != null)
+                {
+                    m_fontAsset.AddGlyphs(newText);
+                }
+                SetVerticesDirty();
+                SetLayoutDirty();
+            }
+        }
+
+        public TMP_FontAsset font
+        {
+            get { return m_fontAsset; }
+            set
+            {
+                m_fontAsset = value;
+                SetAllDirty();
+            }
+        }
+
+        /// <summary>The material shared with the font asset.</summary>
+        public virtual Material fontSharedMaterial
+        {
+            get { return m_sharedMaterial != null ? m_sharedMaterial : m_fontAsset != null ? m_fontAsset.material : null; }
+            set
+            {
+                m_sharedMaterial = value;
+                _instanceMaterial = null;
+                SetMaterialDirty();
+            }
+        }
+
+        /// <summary>This text's own material (a copy of the shared one, made on first use).</summary>
+        public virtual Material fontMaterial
+        {
+            get
+            {
+                if (_instanceMaterial == null && fontSharedMaterial != null)
+                {
+                    _instanceMaterial = Object.Instantiate(fontSharedMaterial);
+                }
+                return _instanceMaterial;
+            }
+            set
+            {
+                _instanceMaterial = value;
+                SetMaterialDirty();
+            }
+        }
+
+        public float fontSize
+        {
+            get { return m_fontSize; }
+            set
+            {
+                m_fontSize = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public FontStyles fontStyle
+        {
+            get { return m_fontStyle; }
+            set
+            {
+                m_fontStyle = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public TextAlignmentOptions alignment
+        {
+            get { return m_textAlignment; }
+            set
+            {
+                m_textAlignment = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public bool enableAutoSizing
+        {
+            get { return m_enableAutoSizing; }
+            set { m_enableAutoSizing = value; }
+        }
+
+        public bool enableWordWrapping
+        {
+            get { return m_enableWordWrapping; }
+            set { m_enableWordWrapping = value; }
+        }
+
+        public Vector4 margin
+        {
+            get { return m_margin; }
+            set { m_margin = value; }
+        }
+
+        public TextOverflowModes overflowMode
+        {
+            get { return m_overflowMode; }
+            set { m_overflowMode = value; }
+        }
+
+        public TMP_SpriteAsset spriteAsset
+        {
+            get { return m_spriteAsset; }
+            set { m_spriteAsset = value; }
+        }
+
+        public bool richText
+        {
+            get { return m_isRichText; }
+            set
+            {
+                m_isRichText = value;
+                _textInfo = null;
+            }
+        }
+
+        /// <summary>The parsed text: visible characters and links, rebuilt after the text changes.</summary>
+        public TMP_TextInfo textInfo
+        {
+            get
+            {
+                if (_textInfo == null)
+                {
+                    _textInfo = Parse();
+                }
+                return _textInfo;
+            }
+        }
+
+        /// <summary>The text without its rich-text tags.</summary>
+        public string GetParsedText()
+        {
+            return textInfo.parsedText;
+        }
+
+        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
+        {
+            _textInfo = null;
+        }
+
+        private TMP_TextInfo Parse()
+        {
+            var info = new TMP_TextInfo(this);
+            var visible = new StringBuilder();
+            var links = new List<TMP_LinkInfo>();
+            TMP_LinkInfo? open = null;
+            string source = m_text ?? string.Empty;
+            int i = 0;
+            while (i < source.Length)
+            {
+                char c = source[i];
+                int close = c == '<' && m_isRichText ? source.IndexOf('>', i + 1) : -1;
+                if (close < 0)
+                {
+                    visible.Append(c);
+                    i++;
+                    continue;
+                }
+                string tag = source.Substring(i + 1, close - i - 1);
+                if (tag.StartsWith("link=") || tag.StartsWith("link ="))
+                {
+                    string id = tag.Substring(tag.IndexOf('=') + 1).Trim().Trim('"', '\'');
+                    open = new TMP_LinkInfo
+                    {
+                        textComponent = this,
+                        hashCode = id.GetHashCode(),
+                        linkId = id,
+                        linkIdFirstCharacterIndex = i + tag.IndexOf('=') + 2,
+                        linkIdLength = id.Length,
+                        linkTextfirstCharacterIndex = visible.Length
+                    };
+                }
+                else if (tag == "/link" && open.HasValue)
+                {
+                    var link = open.Value;
+                    link.linkTextLength = visible.Length - link.linkTextfirstCharacterIndex;
+                    link.linkText = visible.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
+                    links.Add(link);
+                    open = null;
+                }
+                else if (tag.StartsWith("sprite"))
+                {
+                    // An inline sprite shows as one character.
+                    visible.Append('\u25A1');
+                }
+                i = close + 1;
+            }
+            info.parsedText = visible.ToString();
+            info.characterCount = visible.Length;
+            info.linkInfo = links.ToArray();
+            info.linkCount = links.Count;
+            return info;
+        }
+    }
+}

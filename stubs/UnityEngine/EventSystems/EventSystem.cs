@@ -1,0 +1,134 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current event system (the last one enabled) and the
+// selected object; changing the selection sends OnDeselect/OnSelect to the handlers of the objects involved.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> s_systems = new List<EventSystem>();
+
+        [SerializeField] private GameObject m_FirstSelected;
+        [SerializeField] private bool m_sendNavigationEvents = true;
+        [SerializeField] private int m_DragThreshold = 10;
+
+        private GameObject _currentSelected;
+        private bool _selecting;
+
+        /// <summary>The event system in use: the one enabled last that is still enabled.</summary>
+        public static EventSystem current
+        {
+            get
+            {
+                s_systems.RemoveAll(s => s == null);
+                return s_systems.Count > 0 ? s_systems[s_systems.Count - 1] : null;
+            }
+            set
+            {
+                s_systems.RemoveAll(s => s == null);
+                if (value == null)
+                {
+                    return;
+                }
+                s_systems.Remove(value);
+                s_systems.Add(value);
+            }
+        }
+
+        public GameObject firstSelectedGameObject
+        {
+            get { return m_FirstSelected; }
+            set { m_FirstSelected = value; }
+        }
+
+        public bool sendNavigationEvents
+        {
+            get { return m_sendNavigationEvents; }
+            set { m_sendNavigationEvents = value; }
+        }
+
+        public int pixelDragThreshold
+        {
+            get { return m_DragThreshold; }
+            set { m_DragThreshold = value; }
+        }
+
+        public GameObject currentSelectedGameObject => _currentSelected;
+
+        public bool alreadySelecting => _selecting;
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            SetSelectedGameObject(selected, new BaseEventData(this));
+        }
+
+        /// <summary>Moves the selection: the old object gets OnDeselect, the new one OnSelect.</summary>
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (_selecting)
+            {
+                Debug.LogError("Attempting to select " + (selected != null ? selected.name : "null") + " while already selecting an object.");
+                return;
+            }
+            _selecting = true;
+            try
+            {
+                if (selected == _currentSelected)
+                {
+                    return;
+                }
+                var previous = _currentSelected;
+                if (previous != null)
+                {
+                    ExecuteEvents.Execute<IDeselectHandler>(previous, pointer ?? new BaseEventData(this), (h, d) => h.OnDeselect(d));
+                }
+                _currentSelected = selected;
+                if (selected != null)
+                {
+                    ExecuteEvents.Execute<ISelectHandler>(selected, pointer ?? new BaseEventData(this), (h, d) => h.OnSelect(d));
+                }
+            }
+            finally
+            {
+                _selecting = false;
+            }
+        }
+
+        /// <summary>Whether the pointer is over a UI object; no pointer hovers here.</summary>
+        public bool IsPointerOverGameObject()
+        {
+            return false;
+        }
+
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            return false;
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            current = this;
+        }
+
+        protected override void OnDisable()
+        {
+            s_systems.Remove(this);
+            base.OnDisable();
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            if (m_FirstSelected != null && _currentSelected == null)
+            {
+                SetSelectedGameObject(m_FirstSelected);
+            }
+        }
+
+        public override string ToString()
+        {
+            return "EventSystem selected: " + (_currentSelected != null ? _currentSelected.name : "none");
+        }
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for UnityEngine.GUI (Unity engine immediate-mode GUI): nothing is drawn and no input reaches it.
+namespace UnityEngine
+{
+    public class GUI
+    {
+        public delegate void WindowFunction(int id);
+
+        private static GUISkin s_skin;
+
+        public static GUISkin skin
+        {
+            get
+            {
+                if (s_skin == null)
+                {
+                    s_skin = ScriptableObject.CreateInstance<GUISkin>();
+                }
+                return s_skin;
+            }
+            set { s_skin = value; }
+        }
+
+        public static Color color { get; set; } = Color.white;
+
+        public static bool enabled { get; set; } = true;
+
+        public static void DragWindow(Rect position)
+        {
+        }
+
+        public static void DragWindow()
+        {
+        }
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine.RectOffset (Unity engine): left, right, top and bottom insets (layout padding).
+namespace UnityEngine
+{
+    [System.Serializable]
+    public class RectOffset
+    {
+        [SerializeField] private int m_Left;
+        [SerializeField] private int m_Right;
+        [SerializeField] private int m_Top;
+        [SerializeField] private int m_Bottom;
+
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            m_Left = left;
+            m_Right = right;
+            m_Top = top;
+            m_Bottom = bottom;
+        }
+
+        public int left
+        {
+            get { return m_Left; }
+            set { m_Left = value; }
+        }
+
+        public int right
+        {
+            get { return m_Right; }
+            set { m_Right = value; }
+        }
+
+        public int top
+        {
+            get { return m_Top; }
+            set { m_Top = value; }
+        }
+
+        public int bottom
+        {
+            get { return m_Bottom; }
+            set { m_Bottom = value; }
+        }
+
+        public int horizontal => m_Left + m_Right;
+
+        public int vertical => m_Top + m_Bottom;
+
+        public override string ToString()
+        {
+            return "RectOffset (l:" + m_Left + " r:" + m_Right + " t:" + m_Top + " b:" + m_Bottom + ")";
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.Networking.UploadHandlerRaw (Unity networking): sends the given bytes as the body.
+namespace UnityEngine.Networking
+{
+    public class UploadHandlerRaw : UploadHandler
+    {
+        public UploadHandlerRaw(byte[] data)
+        {
+            _data = data == null ? new byte[0] : (byte[])data.Clone();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for MoreMountains.Tools.MMEventListenerBase (MoreMountains Tools): marker interface of event listeners.
+namespace MoreMountains.Tools
+{
+    public interface MMEventListenerBase
+    {
+    }
+}

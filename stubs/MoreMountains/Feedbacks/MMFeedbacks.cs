@@ -1,0 +1,84 @@
+// Stand-in for MoreMountains.Feedbacks.MMFeedbacks (MoreMountains Feedbacks): a player of feedbacks (sounds, shakes,
+// flashes). Nothing is rendered: PlayFeedbacks records the call, raises Events.OnPlay, plays the feedbacks it holds
+// and raises Events.OnComplete once their longest duration has passed (at the earliest on the next frame).
+using System.Collections;
+using UnityEngine;
+
+namespace MoreMountains.Feedbacks
+{
+    public class MMFeedbacks : MonoBehaviour
+    {
+        [Tooltip("the events raised when the feedbacks start and complete")]
+        public MMFeedbacksEvents Events = new MMFeedbacksEvents();
+
+        /// <summary>Whether the feedbacks are playing (from PlayFeedbacks until completion).</summary>
+        public bool IsPlaying { get; protected set; }
+        /// <summary>How many times PlayFeedbacks ran.</summary>
+        public int PlayCount { get; protected set; }
+        /// <summary>The position and intensity of the last play.</summary>
+        public Vector3 LastPlayPosition { get; protected set; }
+        public float LastPlayIntensity { get; protected set; }
+        /// <summary>The object given to Initialization.</summary>
+        public GameObject Owner { get; protected set; }
+
+        protected Coroutine _completionCoroutine;
+
+        public virtual void Initialization(GameObject owner)
+        {
+            Owner = owner;
+        }
+
+        public virtual void PlayFeedbacks()
+        {
+            PlayFeedbacks(transform.position, 1f, false);
+        }
+
+        public virtual void PlayFeedbacks(Vector3 position, float feedbacksIntensity = 1.0f, bool forceRevert = false)
+        {
+            if (!isActiveAndEnabled)
+            {
+                return;
+            }
+            PlayCount++;
+            LastPlayPosition = position;
+            LastPlayIntensity = feedbacksIntensity;
+            IsPlaying = true;
+            Events?.OnPlay?.Invoke();
+            PlayAllFeedbacks(position, feedbacksIntensity);
+            if (_completionCoroutine != null)
+            {
+                StopCoroutine(_completionCoroutine);
+            }
+            _completionCoroutine = StartCoroutine(CompleteAfter(TotalDuration));
+        }
+
+        public virtual void StopFeedbacks()
+        {
+            if (_completionCoroutine != null)
+            {
+                StopCoroutine(_completionCoroutine);
+                _completionCoroutine = null;
+            }
+            IsPlaying = false;
+        }
+
+        /// <summary>How long a play lasts, in seconds.</summary>
+        public virtual float TotalDuration => 0f;
+
+        protected virtual void PlayAllFeedbacks(Vector3 position, float feedbacksIntensity)
+        {
+        }
+
+        protected virtual IEnumerator CompleteAfter(float duration)
+        {
+            yield return null;
+            for (float timer = Time.deltaTime; timer < duration; timer += Time.deltaTime)
+            {
+                yield return null;
+            }
+            IsPlaying = false;
+            _completionCoroutine = null;
+            Events?.OnComplete?.Invoke();
+        }
+    }
+}

@@ -328,7 +328,7 @@ public class ApiManager : MonoBehaviour
     public void PostRequest(
         string endpoint,
         string jsonData,
-        Action<string> callback,
+        Action<string> callback = null,
         bool isEpCandidate = true)
     {
         var newRequest = new RequestData("POST", endpoint, jsonData, callback, isEpCandidate);
@@ -338,7 +338,7 @@ public class ApiManager : MonoBehaviour
 
     public void DeleteRequest(
         string endpoint,
-        Action<string> callback,
+        Action<string> callback = null,
         bool isEpCandidate = true)
     {
         var newRequest = new RequestData("DELETE", endpoint, null, callback, isEpCandidate);
@@ -819,7 +819,7 @@ public class ApiManager : MonoBehaviour
             yield break;
         }
         // Exchanges the refresh token through the Firebase secure token REST endpoint.
-        string url = "https://securetoken.googleapis.com/v1/token?key=" + enviroment.CurrentFirebaseApiKey;
+        string url = enviroment.CurrentTokenBaseUrl + "/v1/token?key=" + enviroment.CurrentFirebaseApiKey;
 
         WWWForm form = new WWWForm();
         form.AddField("grant_type", "refresh_token");

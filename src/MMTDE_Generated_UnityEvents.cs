@@ -21,11 +21,11 @@ public enum BridgeViewType { TopDown, Diagonal, SideView }
 public enum CanvasGroupType { HUD, Health, Fuel, TimeCounter, MoneyCounter, OrcMoneyCounter }
 public enum ChestActionType { Closed, Open, OpenSave, InventoryFilled }
 public enum ColorType { Pink, Black, White, Yellow, Green, Blue }
-public enum CreatingKindType { Random, SinglePoint }
+public enum CreatingKindType { RandomInArea, SinglePoint }
 /// <summary>
 /// Two-value currency set.
 /// </summary>
-public enum CurrencyType { Common, Orc }
+public enum MoneyType { Common, Orc }
 public enum CurrentBaseState { None, SetPrevious, Initialize, Action, Conclude }
 public enum DropValueTypes {DropStarted, DroppingUpdated, DropEnded, Percentage}
 public enum EnvironmentType

@@ -126,28 +126,6 @@ namespace TMPro
             }
         }
 
-        public void AddOptions(List<string> options)
-        {
-            foreach (var option in options)
-            {
-                m_Options.Add(new OptionData(option));
-            }
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
         /// <summary>Opens the option list (only while active and interactable).</summary>
         public void Show()
         {

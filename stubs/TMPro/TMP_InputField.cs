@@ -45,8 +45,6 @@ namespace TMPro
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected ContentType m_ContentType = ContentType.Standard;
         [SerializeField] protected int m_CharacterLimit;
-        [SerializeField] protected bool m_ReadOnly;
-        [SerializeField] protected char m_AsteriskChar = '*';
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
@@ -92,37 +90,10 @@ namespace TMPro
             }
         }
 
-        /// <summary>Most characters the field takes (0 = no limit).</summary>
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set
-            {
-                m_CharacterLimit = Math.Max(0, value);
-                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit)
-                {
-                    text = m_Text.Substring(0, m_CharacterLimit);
-                }
-            }
-        }
-
-        public bool readOnly
-        {
-            get { return m_ReadOnly; }
-            set { m_ReadOnly = value; }
-        }
-
-        public char asteriskChar
-        {
-            get { return m_AsteriskChar; }
-            set
-            {
-                m_AsteriskChar = value;
-                UpdateLabel();
-            }
-        }
-
         public bool isFocused => _focused;
+
+        /// <summary>Most characters typing may put in (0 = no limit).</summary>
+        internal int CharacterLimit => m_CharacterLimit;
 
         public SubmitEvent onEndEdit
         {
@@ -152,11 +123,6 @@ namespace TMPro
         {
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         private void SetText(string value, bool sendCallback)
@@ -273,7 +239,7 @@ namespace TMPro
             if (m_TextComponent != null)
             {
                 bool masked = m_ContentType == ContentType.Password || m_ContentType == ContentType.Pin;
-                m_TextComponent.text = masked ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
+                m_TextComponent.text = masked ? new string('*', m_Text.Length) : m_Text;
             }
             if (m_Placeholder != null)
             {

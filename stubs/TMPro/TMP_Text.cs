@@ -146,16 +146,6 @@ namespace TMPro
             set { m_spriteAsset = value; }
         }
 
-        public bool richText
-        {
-            get { return m_isRichText; }
-            set
-            {
-                m_isRichText = value;
-                _textInfo = null;
-            }
-        }
-
         /// <summary>The parsed text: visible characters and links, rebuilt after the text changes.</summary>
         public TMP_TextInfo textInfo
         {
@@ -167,17 +157,6 @@ namespace TMPro
                 }
                 return _textInfo;
             }
-        }
-
-        /// <summary>The text without its rich-text tags.</summary>
-        public string GetParsedText()
-        {
-            return textInfo.parsedText;
-        }
-
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-        {
-            _textInfo = null;
         }
 
         private TMP_TextInfo Parse()

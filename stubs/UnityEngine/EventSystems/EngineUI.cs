@@ -137,7 +137,7 @@ namespace UnityEngine
         /// </summary>
         public static bool TypeText(TMP_InputField field, string text)
         {
-            if (field == null || !field.IsActive() || !field.IsInteractable() || field.readOnly || !CanvasGroup.AllowsRaycasts(field.gameObject))
+            if (field == null || !field.IsActive() || !field.IsInteractable() || !CanvasGroup.AllowsRaycasts(field.gameObject))
             {
                 return false;
             }
@@ -152,7 +152,7 @@ namespace UnityEngine
             field.text = string.Empty;
             foreach (char c in text ?? string.Empty)
             {
-                if (field.characterLimit > 0 && field.text.Length >= field.characterLimit)
+                if (field.CharacterLimit > 0 && field.text.Length >= field.CharacterLimit)
                 {
                     break;
                 }
@@ -197,9 +197,7 @@ namespace UnityEngine
             var eventSystem = EventSystem.current;
             var data = NewPointerData(position);
             data.pressPosition = position;
-            data.eligibleForClick = true;
             data.clickCount = 1;
-            data.clickTime = Time.unscaledTime;
 
             // A press on something that cannot be selected clears the selection.
             var selectHandler = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
@@ -214,7 +212,6 @@ namespace UnityEngine
                 pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             }
             data.pointerPress = pressed;
-            data.rawPointerPress = target;
             if (pressed == null)
             {
                 return false;
@@ -226,7 +223,6 @@ namespace UnityEngine
             {
                 return false;
             }
-            data.pointerClick = clickHandler;
             return ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, data, (h, d) => h.OnPointerClick((PointerEventData)d));
         }
 

@@ -8,10 +8,6 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> s_systems = new List<EventSystem>();
 
-        [SerializeField] private GameObject m_FirstSelected;
-        [SerializeField] private bool m_sendNavigationEvents = true;
-        [SerializeField] private int m_DragThreshold = 10;
-
         private GameObject _currentSelected;
         private bool _selecting;
 
@@ -33,24 +29,6 @@ namespace UnityEngine.EventSystems
                 s_systems.Remove(value);
                 s_systems.Add(value);
             }
-        }
-
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
-        public bool sendNavigationEvents
-        {
-            get { return m_sendNavigationEvents; }
-            set { m_sendNavigationEvents = value; }
-        }
-
-        public int pixelDragThreshold
-        {
-            get { return m_DragThreshold; }
-            set { m_DragThreshold = value; }
         }
 
         public GameObject currentSelectedGameObject => _currentSelected;
@@ -94,17 +72,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>Whether the pointer is over a UI object; no pointer hovers here.</summary>
-        public bool IsPointerOverGameObject()
-        {
-            return false;
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -115,15 +82,6 @@ namespace UnityEngine.EventSystems
         {
             s_systems.Remove(this);
             base.OnDisable();
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            if (m_FirstSelected != null && _currentSelected == null)
-            {
-                SetSelectedGameObject(m_FirstSelected);
-            }
         }
 
         public override string ToString()

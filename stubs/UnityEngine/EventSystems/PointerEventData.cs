@@ -18,27 +18,15 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
 
-        public Vector2 delta { get; set; }
-
         public Vector2 pressPosition { get; set; }
 
         public InputButton button { get; set; } = InputButton.Left;
 
         public int clickCount { get; set; }
 
-        public float clickTime { get; set; }
-
         public GameObject pointerEnter { get; set; }
 
         public GameObject pointerPress { get; set; }
-
-        public GameObject rawPointerPress { get; set; }
-
-        public GameObject pointerClick { get; set; }
-
-        public bool eligibleForClick { get; set; }
-
-        public bool dragging { get; set; }
 
         public override string ToString()
         {

@@ -21,22 +21,14 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
-        [SerializeField] protected float m_ScaleFactor = 1f;
         [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
         [SerializeField] protected ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         [SerializeField] protected float m_MatchWidthOrHeight;
-        [SerializeField] protected float m_ReferencePixelsPerUnit = 100f;
 
         public ScaleMode uiScaleMode
         {
             get { return m_UiScaleMode; }
             set { m_UiScaleMode = value; }
-        }
-
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set { m_ScaleFactor = Mathf.Max(0.01f, value); }
         }
 
         public Vector2 referenceResolution
@@ -57,10 +49,5 @@ namespace UnityEngine.UI
             set { m_MatchWidthOrHeight = Mathf.Clamp01(value); }
         }
 
-        public float referencePixelsPerUnit
-        {
-            get { return m_ReferencePixelsPerUnit; }
-            set { m_ReferencePixelsPerUnit = value; }
-        }
     }
 }

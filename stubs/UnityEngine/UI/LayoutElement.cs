@@ -10,7 +10,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
         [SerializeField] private float m_PreferredHeight = -1f;
-        [SerializeField] private float m_FlexibleWidth = -1f;
         [SerializeField] private float m_FlexibleHeight = -1f;
 
         public virtual bool ignoreLayout
@@ -41,12 +40,6 @@ namespace UnityEngine.UI
         {
             get { return m_PreferredHeight; }
             set { m_PreferredHeight = value; }
-        }
-
-        public virtual float flexibleWidth
-        {
-            get { return m_FlexibleWidth; }
-            set { m_FlexibleWidth = value; }
         }
 
         public virtual float flexibleHeight

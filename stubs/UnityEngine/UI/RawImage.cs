@@ -1,10 +1,9 @@
-// Stand-in for UnityEngine.UI.RawImage (Unity UI): a graphic showing a texture; holds the texture and its UV rectangle.
+// Stand-in for UnityEngine.UI.RawImage (Unity UI): a graphic showing a texture; holds the texture.
 namespace UnityEngine.UI
 {
     public class RawImage : MaskableGraphic
     {
         [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture
         {
@@ -20,14 +19,5 @@ namespace UnityEngine.UI
             }
         }
 
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set
-            {
-                m_UVRect = value;
-                SetVerticesDirty();
-            }
-        }
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.UI.ScrollRect (Unity UI): a content rectangle scrolled inside a viewport. The normalized
 // positions are computed from where the content sits relative to the viewport (0 = bottom/left end, 1 = top/right end),
 // and setting them moves the content. No drag or inertia runs.
-using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -16,21 +14,13 @@ namespace UnityEngine.UI
             Clamped
         }
 
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
-        }
-
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
         [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private float m_ScrollSensitivity = 1f;
-        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         public RectTransform content
         {
@@ -62,22 +52,10 @@ namespace UnityEngine.UI
             set { m_MovementType = value; }
         }
 
-        public float elasticity
-        {
-            get { return m_Elasticity; }
-            set { m_Elasticity = value; }
-        }
-
         public bool inertia
         {
             get { return m_Inertia; }
             set { m_Inertia = value; }
-        }
-
-        public float decelerationRate
-        {
-            get { return m_DecelerationRate; }
-            set { m_DecelerationRate = value; }
         }
 
         public float scrollSensitivity
@@ -86,39 +64,10 @@ namespace UnityEngine.UI
             set { m_ScrollSensitivity = value; }
         }
 
-        public Vector2 velocity { get; set; }
-
-        public ScrollRectEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return GetNormalizedPosition(0); }
-            set { SetNormalizedPosition(value, 0); }
-        }
-
         public float verticalNormalizedPosition
         {
             get { return GetNormalizedPosition(1); }
             set { SetNormalizedPosition(value, 1); }
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set
-            {
-                SetNormalizedPosition(value.x, 0);
-                SetNormalizedPosition(value.y, 1);
-            }
-        }
-
-        public void StopMovement()
-        {
-            velocity = Vector2.zero;
         }
 
         private RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
@@ -185,7 +134,6 @@ namespace UnityEngine.UI
             Transform parent = m_Content.parent;
             Vector3 localStep = parent != null ? parent.InverseTransformPoint(parent.position + worldStep) : worldStep;
             m_Content.localPosition += localStep;
-            m_OnValueChanged.Invoke(normalizedPosition);
         }
     }
 }

@@ -37,12 +37,6 @@ namespace UnityEngine.UI
             set { m_TargetGraphic = value; }
         }
 
-        public Image image
-        {
-            get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
-        }
-
         /// <summary>True while a pointer is over the control.</summary>
         protected bool isPointerInside => _pointerInside;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Slider (Unity UI): a value kept between minValue and maxValue (whole numbers if asked);
+// Stand-in for UnityEngine.UI.Slider (Unity UI): a value kept between minValue and maxValue;
 // a change made through value (or min/max) raises onValueChanged.
 using System;
 using UnityEngine.Events;
@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
@@ -44,27 +43,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set
-            {
-                m_WholeNumbers = value;
-                Set(m_Value, true);
-            }
-        }
-
         public virtual float value
         {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set { Set(value, true); }
-        }
-
-        /// <summary>The value mapped to 0..1 between minValue and maxValue.</summary>
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
         }
 
         public virtual void SetValueWithoutNotify(float input)
@@ -90,8 +72,7 @@ namespace UnityEngine.UI
         {
             float low = Mathf.Min(m_MinValue, m_MaxValue);
             float high = Mathf.Max(m_MinValue, m_MaxValue);
-            float clamped = Mathf.Clamp(input, low, high);
-            return m_WholeNumbers ? Mathf.Round(clamped) : clamped;
+            return Mathf.Clamp(input, low, high);
         }
     }
 }

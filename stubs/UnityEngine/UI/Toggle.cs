@@ -14,20 +14,12 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private bool m_IsOn;
-        [SerializeField] private Graphic m_Graphic;
         [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
 
         public ToggleEvent onValueChanged
         {
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
-        }
-
-        /// <summary>The checkmark graphic.</summary>
-        public Graphic graphic
-        {
-            get { return m_Graphic; }
-            set { m_Graphic = value; }
         }
 
         public bool isOn
@@ -48,10 +40,6 @@ namespace UnityEngine.UI
                 return;
             }
             m_IsOn = value;
-            if (m_Graphic != null)
-            {
-                m_Graphic.enabled = value;
-            }
             if (sendCallback)
             {
                 m_OnValueChanged.Invoke(m_IsOn);

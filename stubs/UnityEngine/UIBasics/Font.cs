@@ -3,17 +3,5 @@ namespace UnityEngine
 {
     public sealed class Font : Object
     {
-        public Font()
-        {
-        }
-
-        public Font(string name)
-        {
-            this.name = name;
-        }
-
-        public int fontSize { get; set; }
-
-        public bool dynamic { get; set; } = true;
     }
 }

@@ -20,15 +20,7 @@ namespace UnityEngine
             set { s_skin = value; }
         }
 
-        public static Color color { get; set; } = Color.white;
-
-        public static bool enabled { get; set; } = true;
-
         public static void DragWindow(Rect position)
-        {
-        }
-
-        public static void DragWindow()
         {
         }
     }

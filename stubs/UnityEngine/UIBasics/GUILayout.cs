@@ -8,20 +8,7 @@ namespace UnityEngine
         {
         }
 
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-        }
-
-        public static void Label(GUIContent content, params GUILayoutOption[] options)
-        {
-        }
-
         public static bool Button(string text, params GUILayoutOption[] options)
-        {
-            return false;
-        }
-
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
             return false;
         }
@@ -36,24 +23,11 @@ namespace UnityEngine
             return text;
         }
 
-        public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
-        {
-            return text;
-        }
-
         public static void Space(float pixels)
         {
         }
 
-        public static void FlexibleSpace()
-        {
-        }
-
         public static void BeginHorizontal(params GUILayoutOption[] options)
-        {
-        }
-
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
         {
         }
 
@@ -93,24 +67,9 @@ namespace UnityEngine
             return new GUILayoutOption("Width", width);
         }
 
-        public static GUILayoutOption Height(float height)
-        {
-            return new GUILayoutOption("Height", height);
-        }
-
         public static GUILayoutOption MinWidth(float minWidth)
         {
             return new GUILayoutOption("MinWidth", minWidth);
-        }
-
-        public static GUILayoutOption MaxWidth(float maxWidth)
-        {
-            return new GUILayoutOption("MaxWidth", maxWidth);
-        }
-
-        public static GUILayoutOption ExpandWidth(bool expand)
-        {
-            return new GUILayoutOption("ExpandWidth", expand ? 1f : 0f);
         }
     }
 }

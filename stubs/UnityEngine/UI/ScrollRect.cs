@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.UI.ScrollRect (Unity UI): a content rectangle scrolled inside a viewport. The normalized
-// positions are computed from where the content sits relative to the viewport (0 = bottom/left end, 1 = top/right end),
-// and setting them moves the content. No drag or inertia runs.
+// Stand-in for UnityEngine.UI.ScrollRect (Unity UI): a content rectangle scrolled inside a viewport. The vertical
+// normalized position is computed from where the content sits relative to the viewport (0 = bottom end, 1 = top end),
+// and setting it moves the content. No drag or inertia runs.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI

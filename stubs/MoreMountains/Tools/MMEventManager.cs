@@ -61,7 +61,7 @@ namespace MoreMountains.Tools
                 }
                 if (listenerBase is UnityEngine.Object unityObject && unityObject == null)
                 {
-                    // A destroyed component that never stopped listening: Unity would throw here.
+                    // A destroyed component that never stopped listening is skipped (its object is gone).
                     continue;
                 }
                 if (listenerBase is MMEventListener<T> listener)
@@ -69,18 +69,6 @@ namespace MoreMountains.Tools
                     listener.OnMMEvent(newEvent);
                 }
             }
-        }
-
-        /// <summary>Whether a listener is registered for events of type T.</summary>
-        public static bool SubscriptionExists<T>(MMEventListener<T> listener) where T : struct
-        {
-            return _subscribersList.TryGetValue(typeof(T), out List<MMEventListenerBase> listeners) && listeners.Contains(listener);
-        }
-
-        /// <summary>Drops every registration (used between runs).</summary>
-        public static void Clear()
-        {
-            _subscribersList.Clear();
         }
     }
 }

@@ -71,12 +71,5 @@ namespace MoreMountains.Tools
             string path = DetermineSavePath(folderName);
             MMSaveLoadManagerMethodJson.DeleteFolder(path);
         }
-
-        /// <summary>Deletes every save folder.</summary>
-        public static void DeleteAllSaveFiles()
-        {
-            string path = (Application.persistentDataPath + _baseFolderName).Replace('/', Path.DirectorySeparatorChar);
-            MMSaveLoadManagerMethodJson.DeleteFolder(path);
-        }
     }
 }

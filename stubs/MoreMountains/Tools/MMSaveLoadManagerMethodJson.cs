@@ -27,9 +27,6 @@ namespace MoreMountains.Tools
             return JsonUtility.FromJson(json, objectType);
         }
 
-        /// <summary>Whether writes are being held back until the batch ends.</summary>
-        public static bool IsBatching => _batchDepth > 0;
-
         /// <summary>Starts a batch: writes stay in the cache until the outermost EndBatch.</summary>
         public static void BeginBatch()
         {

@@ -33,16 +33,6 @@ namespace MoreMountains.Tools
             }
         }
 
-        /// <summary>Returns the instance if one exists (found in the scene), else null; never creates one.</summary>
-        public static T TryGetInstance()
-        {
-            if (_instance == null)
-            {
-                _instance = FindObjectOfType<T>();
-            }
-            return _instance;
-        }
-
         protected virtual void Awake()
         {
             InitializeSingleton();

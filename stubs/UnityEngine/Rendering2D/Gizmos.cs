@@ -26,5 +26,11 @@ namespace UnityEngine
         public static void DrawWireCube(Vector3 center, Vector3 size)
         {
         }
+
+        internal static void ResetToDefaults()
+        {
+            color = Color.white;
+            matrix = Matrix4x4.identity;
+        }
     }
 }

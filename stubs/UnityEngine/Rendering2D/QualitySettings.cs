@@ -49,5 +49,13 @@ namespace UnityEngine
         {
             return s_pipelines.TryGetValue(index, out var asset) ? asset : null;
         }
+
+        internal static void ResetToDefaults()
+        {
+            s_names = new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+            s_level = 5;
+            s_pipelines.Clear();
+            vSyncCount = 1;
+        }
     }
 }

@@ -91,5 +91,13 @@ namespace UnityEngine
         {
             return s_globalColors.TryGetValue(nameID, out Color v) ? v : new Color(0f, 0f, 0f, 0f);
         }
+
+        /// <summary>Forgets global values (shaders and property ids stay, as they are stable per name).</summary>
+        internal static void ResetGlobals()
+        {
+            s_globalVectors.Clear();
+            s_globalFloats.Clear();
+            s_globalColors.Clear();
+        }
     }
 }

@@ -199,5 +199,11 @@ namespace UnityEngine.Video
             }
             return clip != null ? clip.length : 0.0;
         }
+
+        internal static void ResetUrlLengths()
+        {
+            s_urlLengths.Clear();
+            DefaultUrlLength = 5.0;
+        }
     }
 }

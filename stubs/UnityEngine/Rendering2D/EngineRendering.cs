@@ -1,0 +1,22 @@
+// Part of the engine stand-in's host entry points: puts the static state of the rendering, audio, quality and video
+// stand-ins back to their defaults. Engine.Reset() should call ResetRenderingState().
+using UnityEngine.Rendering;
+using UnityEngine.Video;
+
+namespace UnityEngine
+{
+    public static partial class Engine
+    {
+        internal static void ResetRenderingState()
+        {
+            Screen.ResetToDefaults();
+            QualitySettings.ResetToDefaults();
+            GraphicsSettings.defaultRenderPipeline = null;
+            Shader.ResetGlobals();
+            Gizmos.ResetToDefaults();
+            AudioListener.pause = false;
+            AudioListener.volume = 1f;
+            VideoPlayer.ResetUrlLengths();
+        }
+    }
+}

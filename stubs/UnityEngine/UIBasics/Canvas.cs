@@ -12,7 +12,6 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;

@@ -32,7 +32,8 @@ public class PiecesPuzzleStateMachine : BaseStateMachine<PiecesPuzzleEntity>
         }
 
         _entity.RestartBoard();
-        _entity.SetBackgroundImage();
+        if (settings.boardPieceSettings != null)
+            _entity.SetBackgroundImage();
 
         for (int i = 0; i < settings.boardConfiguration.Length; i++)
         {

@@ -113,7 +113,7 @@ namespace UnityEngine
                     {
                         if (needed != null && GetComponent(needed) == null)
                         {
-                            AddComponentInternal(needed, true);
+                            AddComponent(needed);
                         }
                     }
                 }

@@ -1,0 +1,45 @@
+// Stand-in for MoreMountains.TopDownEngine.DungeonDoor (MoreMountains TopDownEngine demo): a door that ToggleDoor opens
+// or closes, showing the matching object.
+using UnityEngine;
+
+namespace MoreMountains.TopDownEngine
+{
+    public class DungeonDoor : TopDownMonoBehaviour
+    {
+        public enum DoorStates
+        {
+            Open,
+            Closed
+        }
+
+        [Header("Door")]
+        public DoorStates InitialState = DoorStates.Closed;
+        public GameObject OpenDoor;
+        public GameObject ClosedDoor;
+
+        public DoorStates CurrentState { get; protected set; }
+
+        protected virtual void Awake()
+        {
+            SetState(InitialState);
+        }
+
+        public virtual void ToggleDoor()
+        {
+            SetState(CurrentState == DoorStates.Open ? DoorStates.Closed : DoorStates.Open);
+        }
+
+        protected virtual void SetState(DoorStates state)
+        {
+            CurrentState = state;
+            if (OpenDoor != null)
+            {
+                OpenDoor.SetActive(state == DoorStates.Open);
+            }
+            if (ClosedDoor != null)
+            {
+                ClosedDoor.SetActive(state == DoorStates.Closed);
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for MoreMountains.TopDownEngine.GUIManager (MoreMountains TopDownEngine): the HUD singleton. Holds the HUD
+// objects and health bars; shows the pause screen and puts the health into the bar of the matching player.
+using MoreMountains.Tools;
+using UnityEngine;
+
+namespace MoreMountains.TopDownEngine
+{
+    public class GUIManager : MMSingleton<GUIManager>
+    {
+        [Header("Bindings")]
+        public GameObject HUD;
+        public MMProgressBar[] HealthBars;
+        public GameObject PauseScreen;
+        public GameObject Buttons;
+
+        /// <summary>Shows or hides the pause screen.</summary>
+        public virtual void SetPauseScreen(bool state)
+        {
+            if (PauseScreen != null)
+            {
+                PauseScreen.SetActive(state);
+            }
+        }
+
+        /// <summary>Shows or hides the HUD.</summary>
+        public virtual void SetHUDActive(bool state)
+        {
+            if (HUD != null)
+            {
+                HUD.SetActive(state);
+            }
+        }
+
+        /// <summary>Puts the values into the health bars of the player.</summary>
+        public virtual void UpdateHealthBar(float currentHealth, float minHealth, float maxHealth, string playerID)
+        {
+            if (HealthBars == null)
+            {
+                return;
+            }
+            foreach (MMProgressBar bar in HealthBars)
+            {
+                if (bar != null && bar.PlayerID == playerID)
+                {
+                    bar.UpdateBar(currentHealth, minHealth, maxHealth);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,104 @@
+// Stand-in for MoreMountains.TopDownEngine.GameManager (MoreMountains TopDownEngine): the persistent game singleton.
+// Pauses (time scale 0, pause screen) and unpauses on the Pause/UnPause/PauseNoMenu/TogglePause events, and keeps a
+// persistent character across scenes.
+using MoreMountains.Tools;
+using UnityEngine;
+
+namespace MoreMountains.TopDownEngine
+{
+    public class GameManager : MMPersistentSingleton<GameManager>, MMEventListener<TopDownEngineEvent>
+    {
+        public bool Paused { get; protected set; }
+
+        /// <summary>The character kept from scene to scene, if any.</summary>
+        public Character PersistentCharacter { get; protected set; }
+
+        protected float _timeScaleBeforePause = 1f;
+
+        public virtual void Pause(bool showMenu = true)
+        {
+            if (Paused)
+            {
+                return;
+            }
+            _timeScaleBeforePause = Time.timeScale;
+            Time.timeScale = 0f;
+            Paused = true;
+            if (showMenu && GUIManager.HasInstance)
+            {
+                GUIManager.Instance.SetPauseScreen(true);
+            }
+        }
+
+        public virtual void UnPause()
+        {
+            if (!Paused)
+            {
+                return;
+            }
+            Time.timeScale = _timeScaleBeforePause;
+            Paused = false;
+            if (GUIManager.HasInstance)
+            {
+                GUIManager.Instance.SetPauseScreen(false);
+            }
+        }
+
+        /// <summary>Keeps the character alive across scene loads.</summary>
+        public virtual void SetPersistentCharacter(Character newCharacter)
+        {
+            if (newCharacter == null)
+            {
+                return;
+            }
+            DontDestroyOnLoad(newCharacter.gameObject);
+            PersistentCharacter = newCharacter;
+        }
+
+        /// <summary>Destroys the persistent character.</summary>
+        public virtual void DestroyPersistentCharacter()
+        {
+            if (PersistentCharacter != null)
+            {
+                Destroy(PersistentCharacter.gameObject);
+            }
+            PersistentCharacter = null;
+        }
+
+        public virtual void OnMMEvent(TopDownEngineEvent engineEvent)
+        {
+            switch (engineEvent.EventType)
+            {
+                case TopDownEngineEventTypes.Pause:
+                    Pause(true);
+                    break;
+                case TopDownEngineEventTypes.PauseNoMenu:
+                    Pause(false);
+                    break;
+                case TopDownEngineEventTypes.UnPause:
+                    UnPause();
+                    break;
+                case TopDownEngineEventTypes.TogglePause:
+                    if (Paused)
+                    {
+                        UnPause();
+                    }
+                    else
+                    {
+                        Pause(true);
+                    }
+                    break;
+            }
+        }
+
+        protected virtual void OnEnable()
+        {
+            this.MMEventStartListening<TopDownEngineEvent>();
+        }
+
+        protected virtual void OnDisable()
+        {
+            this.MMEventStopListening<TopDownEngineEvent>();
+        }
+    }
+}

@@ -1,0 +1,286 @@
+// Stand-in for MoreMountains.TopDownEngine.Health (MoreMountains TopDownEngine, as edited by the game): hit points of a
+// character or object. Takes damage (unless invulnerable, immune or in its invincibility time), heals, dies (OnDeath,
+// OnDead, character condition Dead, model hidden / object disabled as set), revives, and raises HealthChangeEvent.
+using System.Collections;
+using System.Collections.Generic;
+using MoreMountains.Feedbacks;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace MoreMountains.TopDownEngine
+{
+    public class Health : TopDownMonoBehaviour
+    {
+        public delegate void OnHitDelegate();
+        public delegate void OnReviveDelegate();
+        public delegate void OnDeathDelegate();
+
+        [Header("Bindings")]
+        public GameObject Model;
+
+        [Header("Status")]
+        public float CurrentHealth;
+        public bool Invulnerable = false;
+
+        [Header("Health")]
+        public float InitialHealth = 10f;
+        public float MaximumHealth = 10f;
+        public bool ResetHealthOnEnable = true;
+
+        [Header("Damage")]
+        public bool ImmuneToDamage = false;
+        public MMFeedbacks DamageMMFeedbacks;
+
+        [Header("Death")]
+        public bool DestroyOnDeath = true;
+        public float DelayBeforeDestruction = 0f;
+        public bool DisableModelOnDeath = true;
+        public bool DisableCollisionsOnDeath = true;
+        public MMFeedbacks DeathMMFeedbacks;
+
+        [Header("Shared Health")]
+        public Health MasterHealth;
+
+        /// <summary>Raised when the health reaches zero (next to the OnDeath delegate).</summary>
+        public UnityEvent OnDead = new UnityEvent();
+
+        public OnHitDelegate OnHit;
+        public OnReviveDelegate OnRevive;
+        public OnDeathDelegate OnDeath;
+
+        public float LastDamage { get; protected set; }
+        public Vector3 LastDamageDirection { get; protected set; }
+        public GameObject LastInstigator { get; protected set; }
+
+        /// <summary>False during the invincibility time after a hit.</summary>
+        public bool CanTakeDamageThisFrame => _damageEnabled;
+
+        protected Character _character;
+        protected bool _damageEnabled = true;
+        protected bool _initialized = false;
+        protected Coroutine _invincibilityCoroutine;
+
+        protected virtual void Awake()
+        {
+            Initialization();
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+            if (_initialized && ResetHealthOnEnable && CurrentHealth <= 0f)
+            {
+                InitializeCurrentHealth();
+            }
+            _damageEnabled = true;
+        }
+
+        public virtual void Initialization()
+        {
+            _character = GetComponentInParent<Character>();
+            if (Model == null && _character != null)
+            {
+                Model = _character.CharacterModel;
+            }
+            InitializeCurrentHealth();
+            _initialized = true;
+        }
+
+        /// <summary>Sets the current health to the initial health (or the master's).</summary>
+        public virtual void InitializeCurrentHealth()
+        {
+            SetHealth(MasterHealth != null && MasterHealth != this ? MasterHealth.CurrentHealth : InitialHealth);
+        }
+
+        /// <summary>Sets the current health and raises HealthChangeEvent.</summary>
+        public virtual void SetHealth(float newValue)
+        {
+            CurrentHealth = newValue;
+            UpdateHealthBar(false);
+            HealthChangeEvent.Trigger(this, newValue);
+        }
+
+        /// <summary>
+        /// Takes the damage (plus the typed damages) unless invulnerable, immune, already dead or in invincibility
+        /// time; then starts the invincibility time and dies at zero.
+        /// </summary>
+        public virtual void Damage(float damage, GameObject instigator, float flickerDuration, float invincibilityDuration, Vector3 damageDirection, List<TypedDamage> typedDamages = null)
+        {
+            if (MasterHealth != null && MasterHealth != this)
+            {
+                MasterHealth.Damage(damage, instigator, flickerDuration, invincibilityDuration, damageDirection, typedDamages);
+                SetHealth(MasterHealth.CurrentHealth);
+                return;
+            }
+            if (Invulnerable || ImmuneToDamage || !_damageEnabled || !enabled)
+            {
+                return;
+            }
+            if (CurrentHealth <= 0f && InitialHealth != 0f)
+            {
+                return;
+            }
+
+            float total = damage;
+            if (typedDamages != null)
+            {
+                foreach (TypedDamage typedDamage in typedDamages)
+                {
+                    if (typedDamage != null)
+                    {
+                        total += Random.Range(typedDamage.MinDamageCaused, typedDamage.MaxDamageCaused);
+                    }
+                }
+            }
+
+            LastDamage = total;
+            LastDamageDirection = damageDirection;
+            LastInstigator = instigator;
+            SetHealth(Mathf.Max(0f, CurrentHealth - total));
+
+            OnHit?.Invoke();
+            if (DamageMMFeedbacks != null)
+            {
+                DamageMMFeedbacks.PlayFeedbacks(transform.position);
+            }
+
+            if (invincibilityDuration > 0f && CurrentHealth > 0f)
+            {
+                DamageDisabled();
+                _invincibilityCoroutine = StartCoroutine(DamageEnabled(invincibilityDuration));
+            }
+
+            if (CurrentHealth <= 0f)
+            {
+                Kill();
+            }
+        }
+
+        /// <summary>Adds health, up to the maximum.</summary>
+        public virtual void ReceiveHealth(float health, GameObject instigator)
+        {
+            if (MasterHealth != null && MasterHealth != this)
+            {
+                MasterHealth.ReceiveHealth(health, instigator);
+                SetHealth(MasterHealth.CurrentHealth);
+                return;
+            }
+            SetHealth(Mathf.Min(CurrentHealth + health, MaximumHealth));
+        }
+
+        /// <summary>Sets the health back to the maximum.</summary>
+        public virtual void ResetHealthToMaxHealth()
+        {
+            SetHealth(MaximumHealth);
+        }
+
+        /// <summary>Brings the health to zero and runs the death.</summary>
+        public virtual void Kill()
+        {
+            if (ImmuneToDamage)
+            {
+                return;
+            }
+            SetHealth(0f);
+            DamageDisabled();
+
+            if (DeathMMFeedbacks != null)
+            {
+                DeathMMFeedbacks.PlayFeedbacks(transform.position);
+            }
+
+            OnDeath?.Invoke();
+            OnDead?.Invoke();
+
+            if (_character != null)
+            {
+                _character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Dead);
+                _character.MovementState.ChangeState(CharacterStates.MovementStates.Idle);
+            }
+
+            if (DisableCollisionsOnDeath)
+            {
+                foreach (Collider2D collider in GetComponents<Collider2D>())
+                {
+                    collider.enabled = false;
+                }
+            }
+
+            if (DisableModelOnDeath && Model != null)
+            {
+                Model.SetActive(false);
+            }
+
+            if (DestroyOnDeath)
+            {
+                if (DelayBeforeDestruction > 0f)
+                {
+                    Invoke(nameof(DestroyObject), DelayBeforeDestruction);
+                }
+                else
+                {
+                    DestroyObject();
+                }
+            }
+        }
+
+        /// <summary>Back to life: health reset, damage enabled, model shown, condition Normal.</summary>
+        public virtual void Revive()
+        {
+            if (!_initialized)
+            {
+                return;
+            }
+            foreach (Collider2D collider in GetComponents<Collider2D>())
+            {
+                collider.enabled = true;
+            }
+            if (Model != null)
+            {
+                Model.SetActive(true);
+            }
+            InitializeCurrentHealth();
+            DamageEnabled();
+            if (_character != null)
+            {
+                _character.ResetCharacter();
+            }
+            OnRevive?.Invoke();
+        }
+
+        /// <summary>Disables the object (a character or object killed with DestroyOnDeath).</summary>
+        protected virtual void DestroyObject()
+        {
+            gameObject.SetActive(false);
+        }
+
+        public virtual void DamageDisabled()
+        {
+            _damageEnabled = false;
+        }
+
+        public virtual void DamageEnabled()
+        {
+            _damageEnabled = true;
+        }
+
+        /// <summary>Enables damage again after the delay.</summary>
+        public virtual IEnumerator DamageEnabled(float delay)
+        {
+            yield return new WaitForSeconds(delay);
+            _damageEnabled = true;
+        }
+
+        /// <summary>Shows the health on the player's bar in the GUI, for a player character.</summary>
+        public virtual void UpdateHealthBar(bool show)
+        {
+            if (_character != null && _character.CharacterType == Character.CharacterTypes.Player && GUIManager.HasInstance)
+            {
+                GUIManager.Instance.UpdateHealthBar(CurrentHealth, 0f, MaximumHealth, _character.PlayerID);
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for MoreMountains.TopDownEngine.MMCameraEventTypes (MoreMountains TopDownEngine): camera requests.
+namespace MoreMountains.TopDownEngine
+{
+    public enum MMCameraEventTypes
+    {
+        SetTargetCharacter,
+        SetConfiner,
+        StartFollowing,
+        StopFollowing,
+        RefreshPosition,
+        ResetPriorities,
+        RefreshAutoFocus
+    }
+}

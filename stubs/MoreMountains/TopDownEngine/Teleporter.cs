@@ -1,0 +1,145 @@
+// Stand-in for MoreMountains.TopDownEngine.Teleporter (MoreMountains TopDownEngine, as edited by the game): a zone that
+// moves the character inside it to its Destination teleporter (at once, no fade), switching rooms, then ends the
+// sequence. isActive is true while a character stands in it.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace MoreMountains.TopDownEngine
+{
+    public class Teleporter : ButtonActivated
+    {
+        [Header("Teleporter")]
+        public bool OnlyAffectsPlayer = true;
+        public Vector3 ExitOffset;
+        public Teleporter Destination;
+        public bool FreezeCharacter = true;
+
+        [Header("Rooms")]
+        public Room CurrentRoom;
+        public Room TargetRoom;
+
+        [Header("Fade")]
+        public int FaderID = 0;
+
+        /// <summary>True while a character stands in the teleporter.</summary>
+        public bool isActive;
+
+        protected Character _player;
+        protected readonly List<Transform> _ignoreList = new List<Transform>();
+
+        public override void OnTriggerEnter2D(Collider2D collider)
+        {
+            if (collider == null || _ignoreList.Contains(collider.transform))
+            {
+                return;
+            }
+            if (OnlyAffectsPlayer)
+            {
+                Character character = collider.GetComponentInParent<Character>();
+                if (character == null || character.CharacterType != Character.CharacterTypes.Player)
+                {
+                    return;
+                }
+            }
+            isActive = true;
+            base.OnTriggerEnter2D(collider);
+        }
+
+        public override void OnTriggerExit2D(Collider2D collider)
+        {
+            if (collider == null)
+            {
+                return;
+            }
+            if (_ignoreList.Contains(collider.transform))
+            {
+                _ignoreList.Remove(collider.transform);
+                return;
+            }
+            if (collider.gameObject == _collidingObject)
+            {
+                isActive = false;
+            }
+            base.OnTriggerExit2D(collider);
+        }
+
+        public override void TriggerButtonAction()
+        {
+            if (!CheckNumberOfUses())
+            {
+                PromptError();
+                return;
+            }
+            GameObject target = _collidingObject;
+            if (target == null && LevelManager.HasInstance && LevelManager.Instance.Players.Count > 0)
+            {
+                target = LevelManager.Instance.Players[0].gameObject;
+            }
+            if (target == null)
+            {
+                return;
+            }
+            ActivateZone();
+            Teleport(target);
+        }
+
+        /// <summary>Moves the object to the destination and runs the sequence around it.</summary>
+        protected virtual void Teleport(GameObject collider)
+        {
+            if (Destination == null || collider == null)
+            {
+                return;
+            }
+            _player = collider.GetComponentInParent<Character>();
+            SequenceStart(collider);
+            Transform moved = _player != null ? _player.transform : collider.transform;
+            Destination.AddToIgnoreList(collider.transform);
+            moved.position = Destination.transform.position + Destination.ExitOffset;
+            ChangeRooms();
+            if (collider == _collidingObject)
+            {
+                _collidingObject = null;
+                isActive = false;
+                HidePrompt();
+            }
+            SequenceEnd(collider);
+        }
+
+        /// <summary>Makes the arriving object ignored until it leaves this teleporter.</summary>
+        public virtual void AddToIgnoreList(Transform objectToIgnore)
+        {
+            if (!_ignoreList.Contains(objectToIgnore))
+            {
+                _ignoreList.Add(objectToIgnore);
+            }
+        }
+
+        protected virtual void ChangeRooms()
+        {
+            if (CurrentRoom != null && CurrentRoom != TargetRoom)
+            {
+                CurrentRoom.PlayerExitsRoom();
+            }
+            if (TargetRoom != null)
+            {
+                TargetRoom.PlayerEntersRoom();
+            }
+        }
+
+        protected virtual void SequenceStart(GameObject collider)
+        {
+            if (FreezeCharacter && _player != null)
+            {
+                _player.Freeze();
+            }
+        }
+
+        protected virtual void SequenceEnd(GameObject collider)
+        {
+            if (FreezeCharacter && _player != null)
+            {
+                _player.UnFreeze();
+            }
+        }
+    }
+}

@@ -66,7 +66,7 @@ namespace MoreMountains.TopDownEngine
             {
                 return;
             }
-            foreach (Character character in FindObjectsOfType<Character>())
+            foreach (Character character in FindObjectsOfType<Character>(true))
             {
                 if (character.CharacterType == Character.CharacterTypes.Player)
                 {

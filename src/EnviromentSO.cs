@@ -14,6 +14,7 @@ public class EnviromentSO : ScriptableObject
     public string DevServerUrl = "http://192.168.1.103:3000/local";
     public string QAServerUrl = "https://qa-api.example/qa";
     public string ProdServerUrl = "https://prod-api.example/prod";
+    public string LocalServerUrl = "http://localhost:3000";
     
     [Space]
     [Header("FirebaseApiKeys")]
@@ -25,7 +26,6 @@ public class EnviromentSO : ScriptableObject
     // Sign-in service hosts of the remote environments; Local points both at this machine.
     private const string FirebaseAuthBaseUrl = "https://identitytoolkit.googleapis.com";
     private const string FirebaseTokenBaseUrl = "https://securetoken.googleapis.com";
-    private const string LocalBaseUrl = "http://localhost:3000";
 
     public string CurrentServerUrl;
     public string CurrentFirebaseApiKey;
@@ -60,13 +60,12 @@ public class EnviromentSO : ScriptableObject
                 CurrentAuthBaseUrl = FirebaseAuthBaseUrl;
                 CurrentTokenBaseUrl = FirebaseTokenBaseUrl;
                 break;
-            // Local uses a fixed localhost address rather than a serialized field, for the backend and the
-            // sign-in service alike.
+            // Local points the backend and the sign-in service alike at this machine.
             case EnvironmentType.Local:
-                CurrentServerUrl = LocalBaseUrl;
+                CurrentServerUrl = LocalServerUrl;
                 CurrentFirebaseApiKey = LocalFirebaseApiKey;
-                CurrentAuthBaseUrl = LocalBaseUrl;
-                CurrentTokenBaseUrl = LocalBaseUrl;
+                CurrentAuthBaseUrl = LocalServerUrl;
+                CurrentTokenBaseUrl = LocalServerUrl;
                 break;
         }
     }

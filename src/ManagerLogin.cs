@@ -559,6 +559,7 @@ public class ManagerLogin : MonoBehaviour
                     loginDataSO.userEmail = email;
                     genderController.Initialize();
                     OnLoginSuccess?.Invoke();
+                    yield break;
                 }
                 else
                 {

@@ -8,6 +8,11 @@ public static class LeanTween
 {
     private static readonly List<LTDescr> s_tweens = new List<LTDescr>();
 
+    static LeanTween()
+    {
+        Engine.Restarted += () => s_tweens.Clear();
+    }
+
     /// <summary>Capacity hint; tweens are not limited here.</summary>
     public static int maxSimultaneousTweens { get; private set; } = 400;
 

@@ -24,7 +24,7 @@ namespace Game.Tests
             Engine.Reset();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Engine.Reset();
             try

@@ -10,6 +10,11 @@ namespace MoreMountains.Tools
     {
         private static readonly Dictionary<Type, List<MMEventListenerBase>> _subscribersList = new Dictionary<Type, List<MMEventListenerBase>>();
 
+        static MMEventManager()
+        {
+            Engine.Restarted += () => _subscribersList.Clear();
+        }
+
         /// <summary>Registers a listener for events of type T (a listener is registered once per type).</summary>
         public static void AddListener<T>(MMEventListener<T> listener) where T : struct
         {

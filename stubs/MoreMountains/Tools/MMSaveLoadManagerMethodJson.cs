@@ -15,6 +15,16 @@ namespace MoreMountains.Tools
         private static readonly HashSet<string> _pendingWrites = new HashSet<string>();
         private static int _batchDepth;
 
+        static MMSaveLoadManagerMethodJson()
+        {
+            Engine.Restarted += () =>
+            {
+                _cache.Clear();
+                _pendingWrites.Clear();
+                _batchDepth = 0;
+            };
+        }
+
         /// <summary>Turns an object into JSON.</summary>
         public virtual string Serialize(object saveObject)
         {

@@ -124,6 +124,11 @@ namespace PixelCrushers.DialogueSystem
 
         private static Script s_environment;
 
+        static Lua()
+        {
+            Engine.Restarted += () => s_environment = null;
+        }
+
         /// <summary>The one Lua environment, made with its tables and built-in functions on first use.</summary>
         internal static Script Environment
         {

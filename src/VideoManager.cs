@@ -316,9 +316,8 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
     }
     public void PlayNextVideo ()
     {
-        // Wraps using the number of gender configurations, not the number of videos in the current
-        // gender's list, so indices past that list are ignored by PlayVideoByIndex.
-        currentVideoIndex = (currentVideoIndex + 1) % videoConfig.Count;
+        // Wraps within the selected gender's list, the list PlayVideoByIndex indexes.
+        currentVideoIndex = (currentVideoIndex + 1) % SelectedGenderVideoCount();
         PlayVideoByIndex(currentVideoIndex);
     }
     public void PlayPreviousVideo ()
@@ -326,9 +325,15 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
         currentVideoIndex--;
         if (currentVideoIndex < 0)
         {
-            currentVideoIndex = videoConfig.Count - 1;
+            currentVideoIndex = SelectedGenderVideoCount() - 1;
         }
         PlayVideoByIndex(currentVideoIndex);
+    }
+    private int SelectedGenderVideoCount()
+    {
+        GenderVideo selectedGender = (GenderVideo)characterGenderSelected.genderSelection;
+        currentVideoConfi = videoConfig.FirstOrDefault(video => video.genderVideo == selectedGender);
+        return currentVideoConfi != null && currentVideoConfi.videoURLs.Count > 0 ? currentVideoConfi.videoURLs.Count : videoConfig.Count;
     }
     public void StopVideo ()
     {

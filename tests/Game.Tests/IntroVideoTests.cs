@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using _16BitRemnants.Scripts.Timeline;
 using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Video;
@@ -108,6 +110,60 @@ namespace Game.Tests
             manager.PlayPreviousVideo();   // before the first one: the last
             Assert.True(Engine.RunUntil(() => player.isPlaying && player.url.Contains("CINE_3_FEM"), 120));
             Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void CutsceneOfTheChosenGenderPlaysOnceAndIsSkippedOnceWatched()
+        {
+            TimelineManager manager = null;
+            PlayableDirector male = null, female = null;
+            Engine.Build(() =>
+            {
+                male = Cutscene(0, _maleIntro);
+                female = Cutscene(1, _femaleIntro);
+                manager = new GameObject("Timelines").AddComponent<TimelineManager>();
+                Engine.SetField(manager, "mGenderSelectedSO", _gender);
+                Engine.SetField(manager, "timelineControllers", new[] { male.GetComponent<TimelineController>(), female.GetComponent<TimelineController>() });
+            });
+            int finished = 0;
+            manager.OnFinished += () => finished++;
+            _gender.genderSelection = 1;
+
+            manager.PlayTimelineAccordingGenre();
+            Assert.Equal(PlayState.Playing, female.state);
+            Assert.NotEqual(PlayState.Playing, male.state);
+            Engine.RunSeconds(2f);
+            Assert.Equal(0, finished);
+            Assert.False(_watched.GetVideoWatched(_femaleIntro));
+            Engine.RunSeconds(1.5f);
+            Assert.Equal(1, finished);
+            Assert.True(_watched.GetVideoWatched(_femaleIntro));
+            Assert.False(_watched.GetVideoWatched(_maleIntro));
+
+            manager.PlayTimelineAccordingGenre();   // played once already: reported finished at once
+            Assert.Equal(2, finished);
+            Assert.NotEqual(PlayState.Playing, female.state);
+
+            manager.ResetPlaybackGate();
+            manager.PlayTimelineAccordingGenre();   // watched: stopped as soon as it starts
+            Assert.Equal(3, finished);
+            Assert.NotEqual(PlayState.Playing, female.state);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        private PlayableDirector Cutscene(int gender, VideoReferenceSO video)
+        {
+            var go = new GameObject("Cutscene" + gender);
+            var director = go.AddComponent<PlayableDirector>();
+            var asset = Engine.CreateAsset<PlayableAsset>();
+            asset.SetDuration(3.0);
+            director.playableAsset = asset;
+            var controller = go.AddComponent<TimelineController>();
+            Engine.SetField(controller, "introVideosData", _watched);
+            Engine.SetField(controller, "videoReferenceSO", video);
+            Engine.SetField(controller, "director", director);
+            Engine.SetField(controller, "gender", gender);
+            return director;
         }
 
         private void NewRunAssets()

@@ -517,7 +517,8 @@ public class InvestController : MMPersistentBase, MMEventListener<BankEvent>, MM
             ReportInvestmentDecisionTime(decisionTime);
             // Progress is saved only after a completed purchase. A blocked attempt falls through
             // to the intro check and UI update without saving.
-            OnSave();
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended;
+            if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
         else
         {

@@ -162,6 +162,7 @@ public class InvestmentUIController : InventoryInvestmentUIController
 		}
 
 		_isMenuSectionVisible = visibleNow;
+		ApplyInformationVisibility(visibleNow);
 		if (visibleNow)
 		{
 			RefreshSelection();

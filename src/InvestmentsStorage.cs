@@ -333,6 +333,7 @@ public class InvestmentsStorage : MonoBehaviour,  MMEventListener<MMGameEvent>
         {
             return;
         }
+        _totalInvestment = serializedData.TotalInvestment;
         // Reads from the field rather than the parameter; both are the same object when called
         // from LoadInvestments.
         List<InvestDataSave> getChildrenData = new List<InvestDataSave>();

@@ -22,7 +22,6 @@ namespace Game.Tests
         /// <summary>A level with a player, a coin wallet, the saver, an investor NPC and the investment controller.</summary>
         private void BuildLevel(int investMoney = 500, int dailyEarned = 40, int mortgageExpense = 0, bool panel = false)
         {
-            var coin = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Coin"; i.TargetInventoryName = "CoinInventory"; i.MaximumStack = 100000; });
             var npc = Engine.CreateAsset<NPCInvestSO>(n => n.npcName = "Ana");
             var item = Engine.CreateAsset<InvestmentItem>(i =>
             {
@@ -44,25 +43,9 @@ namespace Game.Tests
                 s.investmentInventoryName = "InvestmentInventory";
                 s.investData = new List<InvestmentItem> { item };
             });
-            var login = Engine.CreateAsset<LoginDataSO>(l => l.userEmail = "ana@example.com");
-            var env = Engine.CreateAsset<EnviromentSO>(e => e.CurrentServerUrl = "http://127.0.0.1:9");
-
             Engine.Build(() =>
             {
-                var player = new GameObject("Player").AddComponent<Character>();
-                player.CharacterType = Character.CharacterTypes.Player;
-                player.PlayerID = "Player1";
-                new GameObject("LevelManager").AddComponent<LevelManager>();
-                var wallet = new GameObject("CoinInventory").AddComponent<Inventory>();
-                wallet.PlayerID = "Player1";
-                wallet.Content = new InventoryItem[4];
-                wallet.Persistent = false;
-                _money = new GameObject("Money").AddComponent<MoneyHandler>();
-                Engine.SetField(_money, "coinReference", coin);
-                var api = new GameObject("Api").AddComponent<ApiManager>();
-                api.isTesting = true;
-                api.enviroment = env;
-                new GameObject("Persistence").AddComponent<MMPersistanceManagerExtended>().loginDataSO = login;
+                _money = WalletLevel.Build().Money;
 
                 var ana = new GameObject("Ana");
                 ana.AddComponent<DialogueActor>().actor = "Ana";

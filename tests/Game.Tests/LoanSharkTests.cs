@@ -1,7 +1,6 @@
 using GallaTix.FuryCash.Gameplay;
 using MoreMountains.Tools;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -20,20 +19,7 @@ namespace Game.Tests
             {
                 _level = WalletLevel.Build();
 
-                var panelGo = new GameObject("DecisionPanel-NPC");
-                _panel = panelGo.AddComponent<NPCOfferDecisionPanel>();
-                var root = new GameObject("DecisionPanel");
-                root.transform.SetParent(panelGo.transform);
-                Engine.SetField(_panel, "panelRoot", root);
-                foreach (var (field, name) in new[] { ("confirmButton", "YESButton"), ("cancelButton", "NOButton") })
-                {
-                    var button = new GameObject(name).AddComponent<BaseElementInteractable>();
-                    button.transform.SetParent(root.transform);
-                    Engine.SetField(_panel, field, button);
-                }
-                var plus = new GameObject("PlusButton").AddComponent<Button>();
-                plus.transform.SetParent(root.transform);
-                Engine.SetField(_panel, "quantityPlusButton", plus);
+                _panel = WalletLevel.BuildDecisionPanel();
 
                 _shark = new GameObject("ElFixer");
                 _shark.AddComponent<BoxCollider2D>();

@@ -1,7 +1,9 @@
+using GallaTix.FuryCash.Gameplay;
 using GallaTix.FuryCash.Handlers;
 using MoreMountains.InventoryEngine;
 using MoreMountains.TopDownEngine;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Game.Tests
 {
@@ -47,6 +49,26 @@ namespace Game.Tests
             api.enviroment = env;
             new GameObject("Persistence").AddComponent<MMPersistanceManagerExtended>().loginDataSO = login;
             return level;
+        }
+
+        /// <summary>The shared NPC decision panel ("DecisionPanel-NPC") with YES and NO buttons and a "PlusButton".</summary>
+        public static NPCOfferDecisionPanel BuildDecisionPanel()
+        {
+            var panelGo = new GameObject("DecisionPanel-NPC");
+            var panel = panelGo.AddComponent<NPCOfferDecisionPanel>();
+            var root = new GameObject("DecisionPanel");
+            root.transform.SetParent(panelGo.transform);
+            Engine.SetField(panel, "panelRoot", root);
+            foreach (var (field, name) in new[] { ("confirmButton", "YESButton"), ("cancelButton", "NOButton") })
+            {
+                var button = new GameObject(name).AddComponent<BaseElementInteractable>();
+                button.transform.SetParent(root.transform);
+                Engine.SetField(panel, field, button);
+            }
+            var plus = new GameObject("PlusButton").AddComponent<Button>();
+            plus.transform.SetParent(root.transform);
+            Engine.SetField(panel, "quantityPlusButton", plus);
+            return panel;
         }
     }
 }

@@ -36,7 +36,7 @@ public class QuestPromptManager : MonoBehaviour
     {
         // Lua state strings such as "active" or "success" are compared with enum names whose first
         // letter is lowered, for example Success becomes "success".
-        string newQuestState = newValue.AsString.ToLower();
+        string newQuestState = newValue.AsString;
 
         string questStateToActiveString = FirstLetterToLower(questStateToActive.ToString());
         string questStateToDeactivateString = FirstLetterToLower(questStateToDeactivate.ToString());

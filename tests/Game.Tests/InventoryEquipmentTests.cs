@@ -96,5 +96,66 @@ namespace Game.Tests
             Assert.Equal(0, _main.GetQuantity("Vest"));
             Assert.Empty(Engine.Exceptions);
         }
+    
+        private static ShoeInventory Shoes(string id, int level, float speed)
+        {
+            var shoes = Engine.CreateAsset<ShoeInventory>(so =>
+            {
+                so.ItemID = id;
+                so.TargetInventoryName = "KoalaKeyInventory";
+                so.shoeLevel = level;
+                so.runSpeed = speed;
+            });
+            Engine.RegisterResource("Items/Shoes/" + id, shoes);
+            return shoes;
+        }
+
+        private CharacterRun BuildRunner()
+        {
+            CharacterRun run = null;
+            Engine.Build(() =>
+            {
+                var keys = new GameObject("KoalaKeyInventory").AddComponent<InventoryExtended>();
+                keys.Content = new InventoryItem[3];
+                var go = new GameObject("Player");
+                var character = go.AddComponent<Character>();
+                character.CharacterType = Character.CharacterTypes.Player;
+                character.PlayerID = "Player1";
+                run = go.AddComponent<CharacterRun>();
+                go.AddComponent<PlayerShoeProgressionApplier>();
+            });
+            Engine.RunFrames(2);
+            return run;
+        }
+
+        [Fact]
+        public void TheBestOwnedShoesSetTheRunAndTheCloudSaveBringsThemBack()
+        {
+            PlayerPrefs.SetString("UserEmail", "ana@example.com");
+            GameDataSaveLoaderController.currentLoadedData = new LoadGameData();
+            var fast = Shoes("FastShoes", 2, 15f);
+            var plain = Shoes("PlainShoes", 1, 12f);
+            CharacterRun run = BuildRunner();
+            Assert.False(run.AbilityPermitted);
+
+            MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, "KoalaKeyInventory", fast, 1, 0, "Player1");
+            MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, "KoalaKeyInventory", plain, 1, 0, "Player1");
+            Assert.True(run.AbilityPermitted);
+            Assert.Equal(15f, run.RunSpeed);
+
+            var save = new GameDataSaver();
+            ShoeSaveSync.SyncBestShoesToGameSave(save);
+            Assert.Equal(("FastShoes", 2), (save.bestShoeItemId, save.bestShoeLevel));
+
+            Restart();
+            GameDataSaveLoaderController.currentLoadedData = new LoadGameData { game_save = save };
+            Shoes("FastShoes", 2, 15f);
+            run = BuildRunner();
+            Assert.True(run.AbilityPermitted);
+            Assert.Equal(15f, run.RunSpeed);
+            Assert.Equal(1, Inventory.FindInventory("KoalaKeyInventory", "Player1").GetQuantity("FastShoes"));
+            GameDataSaveLoaderController.currentLoadedData = new LoadGameData();
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }

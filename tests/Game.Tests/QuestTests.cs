@@ -1,8 +1,14 @@
 using System.Collections.Generic;
+using GallaTix.FuryCash.Entities;
+using NPC = GallaTix.FuryCash.Gameplay.NPC;
 using GallaTix.FuryCash.Gameplay.SideQuests;
+using GallaTix.FuryCash.Handlers;
+using GallaTix.FuryCash.UI;
+using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
 using PixelCrushers.DialogueSystem;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -145,6 +151,96 @@ namespace Game.Tests
             BuildScene();
             MMGameEvent.Trigger("Load");
             Assert.Equal(SideQuestState.NotStarted, manager.GetState("lostDog"));
+            Assert.Empty(Engine.Exceptions);
+        }
+    
+        private static NPCData Npc(string id, Transform parent, string title, List<string> next)
+        {
+            var go = new GameObject(id);
+            go.transform.SetParent(parent);
+            var zone = go.AddComponent<DialogueZone>();
+            var npc = go.AddComponent<NPC>();
+            Engine.SetField(npc, "dialogueZone", zone);
+            go.SetActive(false);
+            return new NPCData
+            {
+                id = id, npc = npc, missionTitle = title, idNextNPCs = next,
+                mainDialogues = new List<string> { "Hola" }, permanentDialog = new List<string> { "Adios" },
+                endDialog = new List<string> { "Gracias" }, givenItems = new List<InventoryItem>(),
+                itemsToComplete = new List<ItemToComplete>(), givenItemsAfterCompleteMission = new List<InventoryItem>(),
+                objectsToEnable = new List<GameObject>(), objectsToDisable = new List<GameObject>()
+            };
+        }
+
+        private static void Talk(NPCData data)
+        {
+            var zone = data.npc.GetComponent<DialogueZone>();
+            zone.TriggerButtonAction();
+            zone.TriggerButtonAction();
+            Engine.RunSeconds(1.2f);
+        }
+
+        [Fact]
+        public void TalkingToTheNpcsInOrderCompletesAMissionAndStartsTheNext()
+        {
+            var map = Engine.CreateAsset<InventoryItem>(so => { so.ItemID = "Map"; so.ItemName = "Mapa"; so.MaximumStack = 5; });
+            MissionsManager missions = null;
+            Inventory inventory = null;
+            TMP_Text log = null;
+            Text message = null;
+            NPCData ana = null, luis = null, eva = null;
+            int completed = 0;
+            Engine.Build(() =>
+            {
+                inventory = new GameObject("MainInventory").AddComponent<Inventory>();
+                inventory.Persistent = false;
+                inventory.Content = new InventoryItem[4];
+                var npcs = new GameObject("NPCs").transform;
+                ana = Npc("Ana", npcs, "Busca a Luis", new List<string> { "Luis" });
+                ana.givenItems.Add(map);
+                luis = Npc("Luis", npcs, null, new List<string>());
+                luis.itemsToComplete.Add(new ItemToComplete { item = map, quantity = 1 });
+                eva = Npc("Eva", npcs, "Ve al banco", new List<string>());
+                var first = new Mission { missionId = "m1", npcs = new List<NPCData> { ana, luis }, onMissionCompleted = new UnityEngine.Events.UnityEvent() };
+                first.onMissionCompleted.AddListener(() => completed++);
+                var second = new Mission { missionId = "m2", npcs = new List<NPCData> { eva }, onMissionCompleted = new UnityEngine.Events.UnityEvent() };
+
+                var ui = new GameObject("QuestUI").AddComponent<UI_Quests>();
+                Engine.SetField(ui, "questText", message = new GameObject("Text").AddComponent<Text>());
+                Engine.SetField(ui, "questsPanel", new GameObject("Panel").AddComponent<RectTransform>());
+                var quests = new GameObject("Quests").AddComponent<QuestsManager>();
+                Engine.SetField(quests, "uiQuests", ui);
+                var missionLog = new GameObject("MissionLog").AddComponent<MissionLog>();
+                Engine.SetField(missionLog, "missionsLog", log = new GameObject("Log").AddComponent<TextMeshProUGUI>());
+                missions = new GameObject("Missions").AddComponent<MissionsManager>();
+                Engine.SetField(missions, "mainMissions", new List<Mission> { first, second });
+                Engine.SetField(missions, "quests", quests);
+                Engine.SetField(missions, "itemPicker", new GameObject("Picker").AddComponent<ItemPicker>());
+                Engine.SetField(missions, "gameInventory", inventory);
+                Engine.SetField(missions, "missionLog", missionLog);
+                Engine.SetField(missions, "controlStatusMission", new GameObject("Bar").AddComponent<Image>());
+                missions.LoadMission(null, npcs);
+            });
+            Engine.RunFrames(2);
+            Assert.True(ana.npc.gameObject.activeSelf);
+            Assert.False(luis.npc.gameObject.activeSelf);
+
+            Talk(ana);
+            Assert.Equal(1, inventory.GetQuantity("Map"));
+            Assert.Equal("Busca a Luis", message.text);
+            Assert.True(luis.npc.gameObject.activeSelf);
+            Talk(luis);
+            Assert.Equal(0, completed);
+            Talk(luis);
+
+            Assert.Equal(1, completed);
+            Assert.Equal(0, inventory.GetQuantity("Map"));
+            Assert.True(eva.npc.gameObject.activeSelf);
+            var saved = missions.GetMissionsData().missions;
+            Assert.Equal(new[] { (int)MissionStatus.Completed, (int)MissionStatus.InProgress }, saved.ConvertAll(m => m.missionStatus));
+            Assert.Equal("Busca a Luis\n", log.text);
+            Talk(eva);
+            Assert.Equal("<s>Busca a Luis</s>\nVe al banco\n", log.text);
             Assert.Empty(Engine.Exceptions);
         }
     }

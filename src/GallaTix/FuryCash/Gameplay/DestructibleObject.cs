@@ -185,7 +185,7 @@ namespace GallaTix.FuryCash.Gameplay
             }
 
             SpawnLoot();
-            OnSave();
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
 
         private bool IsAttackCollider(Collider2D other)

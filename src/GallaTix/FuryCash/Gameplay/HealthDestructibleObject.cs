@@ -241,7 +241,7 @@ namespace GallaTix.FuryCash.Gameplay
             {
                 // Saves the reduced health after every hit that does not destroy the object. A
                 // destroying hit saves later, from Shatter.
-                OnSave();
+                var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
             }
         }
 
@@ -391,7 +391,7 @@ namespace GallaTix.FuryCash.Gameplay
             }
 
             SpawnLoot();
-            OnSave();
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
 
         private float GetAttackDamage(Collider2D attackCollider)

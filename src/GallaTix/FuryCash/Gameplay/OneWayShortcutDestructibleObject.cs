@@ -226,7 +226,7 @@ namespace GallaTix.FuryCash.Gameplay
 
             SpawnLoot();
             // Saves last, so the persisted state already has isOpened true and currentHealth 0.
-            OnSave();
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
 
         [ContextMenu("Reset Shortcut")]
@@ -305,7 +305,7 @@ namespace GallaTix.FuryCash.Gameplay
             {
                 // Every hit that does not open the barrier saves the reduced health, so partial
                 // progress survives a reload.
-                OnSave();
+                var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
             }
         }
 

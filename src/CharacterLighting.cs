@@ -65,7 +65,7 @@ public class CharacterLighting : CharacterAbility, MMEventListener<TimeCounterEv
         this.MMEventStartListening<DropValuEvent>();
         this.MMEventStartListening<PlayerOnRoomEvent>();
         // Inventories are looked up by name and player ID, so they resolve only once
-        // Initialization has filled those strings; a null result is retried on the next enable.
+        // Initialization has filled those strings; Initialization looks them up again.
         GetInventories();
     }
 
@@ -93,6 +93,7 @@ public class CharacterLighting : CharacterAbility, MMEventListener<TimeCounterEv
         _countingTime = false;
         _isEquiped = false;
         UpdateLightState(OilLightStates.None);
+        GetInventories();
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using GallaTix.FuryCash.Handlers;
+using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
+using MoreMountains.TopDownEngine;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
@@ -84,6 +86,61 @@ namespace Game.Tests
             {
                 recorder.MMEventStopListening<TimeOfDayEvent>();
             }
+        }
+
+        [Fact]
+        public void EquippedOilLampBurnsItsFuelRefillsFromOilAndGoesDarkWithoutIt()
+        {
+            var oil = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Oil"; i.TargetInventoryName = "MainInventory"; i.MaximumStack = 10; });
+            var lampItem = Engine.CreateAsset<LightingItem>(i => { i.ItemID = "Lamp"; i.TargetInventoryName = "MainInventory"; i.TargetEquipmentInventoryName = "LightInventory"; });
+            var settings = Engine.CreateAsset<CharacterLightSettingsSO>(s =>
+            {
+                s.maxLightValue = 6f; s.maxInnerRadius = 2f; s.limitToRechargeFuel = 1f;
+                s.timeEquipingLight = 0.5f; s.dropValueMultiplier = 3f; s.addValueMultiplier = 12f;
+                s.oilFuelItem = oil; s.lightItem = lampItem;
+            });
+            Inventory main = null;
+            Light2D lamp = null;
+            CharacterLighting lighting = null;
+            Engine.Build(() =>
+            {
+                new GameObject("LevelManager").AddComponent<LevelManager>();
+                main = new GameObject("MainInventory").AddComponent<Inventory>();
+                main.Content = new InventoryItem[4];
+                var equipment = new GameObject("LightInventory").AddComponent<Inventory>();
+                equipment.Content = new InventoryItem[1];
+                equipment.InventoryType = Inventory.InventoryTypes.Equipment;
+                var player = new GameObject("Player");
+                var character = player.AddComponent<Character>();
+                character.CharacterType = Character.CharacterTypes.Player;
+                character.PlayerID = "Player1";
+                player.AddComponent<CharacterInventory>();
+                lamp = new GameObject("Lamp").AddComponent<Light2D>();
+                lamp.transform.SetParent(player.transform);
+                lighting = player.AddComponent<CharacterLighting>();
+                Engine.SetField(lighting, "lampLight", lamp);
+                Engine.SetField(lighting, "settings", settings);
+            });
+            Engine.Step();
+            main.AddItem(lampItem, 1);
+            main.AddItem(oil, 2);
+
+            Assert.True(main.EquipItem(lampItem, 0));
+            Engine.RunSeconds(0.7f);
+            Assert.Equal(1, main.GetQuantity("Oil"));
+            Assert.Equal(OilLightStates.Using, lighting.LightState);
+            Assert.InRange(lighting.CurrentFuel, 4.5f, 5.9f);
+            Assert.Equal(lighting.CurrentFuel, lamp.intensity, 3);
+            Assert.Equal(lighting.CurrentFuel / 3f, lamp.pointLightInnerRadius, 3);
+
+            // Empty: the second oil refills the lamp, which then burns down again and goes dark.
+            Engine.RunSeconds(2.5f);
+            Assert.Equal(0, main.GetQuantity("Oil"));
+            Assert.True(lighting.IsLampGlowing);
+            Engine.RunSeconds(3f);
+            Assert.Equal(OilLightStates.NoOil, lighting.LightState);
+            Assert.False(lighting.IsLampGlowing);
+            Assert.Empty(Engine.Exceptions);
         }
     }
 }

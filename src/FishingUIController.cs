@@ -36,9 +36,9 @@ public class FishingUIController : MonoBehaviour
 
     public void UpdateTimeGauge(float time)
     {
-        // Remaining share of the wave time: after 3 s of a 10 s wave the gauge fill is 1 - 0.3 =
+        // Remaining share of the wave time: time is the time left, so 7 s left of a 10 s wave fills
         // 0.7.
-        float amountToUpdate = 1 - time / _maxTimeAmount;
+        float amountToUpdate = time / _maxTimeAmount;
         fishingUIView.ShowTimeGauge(true);
         fishingUIView.UpdateTimeGauge(amountToUpdate);
     }

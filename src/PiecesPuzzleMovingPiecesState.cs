@@ -113,7 +113,7 @@ public class PiecesPuzzleMovingPiecesState : BaseStateBehaviour<PiecesPuzzleEnti
                 break;
             case TimeCounterTypes.TimerUpdated:
                 // For example, 30 s left of 60 s gives 0.5. The bar value falls as time runs out.
-                var progress = 1f - (eventType.CurrentTime / _puzzleTime); // 1 to 0
+                var progress = eventType.CurrentTime / _puzzleTime; // 1 to 0
                 var progressText = eventType.CurrentTime;
                 Debug.Log($"MovingStateTime: {progress}");
                 _machineEntity.SetProgressBar(progress);

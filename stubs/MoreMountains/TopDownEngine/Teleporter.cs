@@ -1,7 +1,9 @@
 // Stand-in for MoreMountains.TopDownEngine.Teleporter (MoreMountains TopDownEngine, as edited by the game): a zone that
-// moves the character inside it to its Destination teleporter (at once, no fade), switching rooms, then ends the
-// sequence. isActive is true while a character stands in it.
+// moves the character inside it to its Destination teleporter (at once), switching rooms, then ends the sequence. The
+// sequence asks the faders with FaderID to fade to black at its start and back at its end (zero-length fades), so
+// listeners of those fade events hear the jump. isActive is true while a character stands in it.
 using System.Collections.Generic;
+using MoreMountains.Tools;
 using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
@@ -132,6 +134,7 @@ namespace MoreMountains.TopDownEngine
             {
                 _player.Freeze();
             }
+            MMFadeInEvent.Trigger(0f, new MMTweenType(MMTween.MMTweenCurve.LinearTween), FaderID, true, transform.position);
         }
 
         protected virtual void SequenceEnd(GameObject collider)
@@ -140,6 +143,7 @@ namespace MoreMountains.TopDownEngine
             {
                 _player.UnFreeze();
             }
+            MMFadeOutEvent.Trigger(0f, new MMTweenType(MMTween.MMTweenCurve.LinearTween), FaderID, true, Destination != null ? Destination.transform.position : transform.position);
         }
     }
 }

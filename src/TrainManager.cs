@@ -97,19 +97,13 @@ public class TrainManager : MonoBehaviour, MMEventListener<MMGameEvent>
         // An empty save leaves the settings untouched instead of wiping every station.
         if (teleportDataList.Count > 0)
         {
-            // Replaces the asset's entries with new objects rebuilt from the save, which changes
-            // the settings asset at runtime.
-            settings.teleportData.Clear();
-
+            // Copies each saved flag onto the asset's entry with the same ID, so the entries keep
+            // their name assets.
             foreach (var teleportData in teleportDataList)
             {
-
-                TeleportData td = new TeleportData();
-                td.isActived = teleportData.isActived;
-                td.teleportName = JsonUtility.FromJson<TeleportNameSO>(teleportData.teleportName);
-                td.teleportID = teleportData.teleportID;
-
-                settings.teleportData.Add(td);
+                TeleportData td = settings.teleportData.Find(t => t.teleportID == teleportData.teleportID);
+                if (td != null)
+                    td.isActived = teleportData.isActived;
             }
         }
     }

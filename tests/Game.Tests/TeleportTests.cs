@@ -120,5 +120,38 @@ namespace Game.Tests
             _manager.OnLoad(saved);
             Assert.True(_settings.teleportData[0].isActived && _settings.teleportData[1].isActived);
         }
-    }
+    
+        [Fact]
+        public void TrainStationUnlockIsSavedAndLoadedOntoTheSameStations()
+        {
+            TrainManager Build(TeleportSettingsSO settings)
+            {
+                TrainManager train = null;
+                Engine.Build(() =>
+                {
+                    train = new GameObject("TrainManager").AddComponent<TrainManager>();
+                    Engine.SetField(train, "settings", settings);
+                    Engine.SetField(train, "persistent", true);
+                });
+                return train;
+            }
+
+            var first = Settings(Name("Village"), Name("Mine"), false);
+            Build(first).SetCurrentTeleport(2);
+            MMGameEvent.Trigger("Save");
+
+            Restart();
+            TeleportNameSO village = Name("Village"), mine = Name("Mine");
+            var settings = Settings(village, mine, false);
+            Build(settings);
+            MMGameEvent.Trigger("Load");
+
+            Assert.Equal(2, settings.teleportData.Count);
+            Assert.Same(village, settings.teleportData[0].teleportName);
+            Assert.Same(mine, settings.teleportData[1].teleportName);
+            Assert.False(settings.teleportData[0].isActived);
+            Assert.True(settings.teleportData[1].isActived);
+            Assert.Empty(Engine.Exceptions);
+        }
+}
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using GallaTix.FuryCash.Gameplay;
+using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
 using TMPro;
@@ -151,6 +153,65 @@ namespace Game.Tests
             Assert.Same(mine, settings.teleportData[1].teleportName);
             Assert.False(settings.teleportData[0].isActived);
             Assert.True(settings.teleportData[1].isActived);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void KeyOpensTheZoneOnceAndTheExitNeedsTheItemToLoadTheNextLevel()
+        {
+            var key = Engine.CreateAsset<BaseItem>(i => { i.ItemID = "GateKey"; i.TargetInventoryName = "KeyInventory"; i.Usable = true; i.MaximumStack = 1; });
+            var pass = Engine.CreateAsset<BaseItem>(i => { i.ItemID = "Pass"; i.TargetInventoryName = "KeyInventory"; i.MaximumStack = 1; });
+            Inventory keys = null;
+            GameObject gate = null, zone = null;
+            LevelFinisher exit = null;
+            Engine.Build(() =>
+            {
+                new GameObject("InputManager").AddComponent<InputManager>();
+                var playerGo = new GameObject("Player");
+                playerGo.AddComponent<BoxCollider2D>();
+                _player = playerGo.AddComponent<Character>();
+                _player.CharacterType = Character.CharacterTypes.Player;
+                _player.PlayerID = "Player1";
+                new GameObject("LevelManager").AddComponent<LevelManager>();
+                keys = new GameObject("KeyInventory").AddComponent<Inventory>();
+                keys.Persistent = false;
+                keys.Content = new InventoryItem[2];
+                gate = new GameObject("Gate");
+                zone = new GameObject("GateZone");
+                var lockZone = zone.AddComponent<KeyOperatedZoneExtended>();
+                lockZone.KeyID = "GateKey";
+                lockZone.inventoryToLook = "KeyInventory";
+                lockZone.KeyAction.AddListener(() => gate.SetActive(false));
+                var exitGo = new GameObject("Exit");
+                exitGo.AddComponent<BoxCollider2D>();
+                exitGo.AddComponent<GoToLevelEntryPoint>().LevelName = "Level2";
+                exit = exitGo.AddComponent<LevelFinisher>();
+                Engine.SetField(exit, "itemToValidate", pass);
+            });
+            Engine.Step();
+
+            void Interact()
+            {
+                InputManager.Instance.InteractButton.TriggerButtonDown();
+                Engine.Step();
+            }
+
+            Engine.Send(zone, "OnTriggerEnter2D", _player.GetComponent<BoxCollider2D>());
+            Interact();
+            Assert.True(gate.activeSelf);
+            keys.AddItem(key, 1);
+            Engine.RunFrames(2);
+            Interact();
+            Assert.False(gate.activeSelf);
+            Assert.Equal(0, keys.GetQuantity("GateKey"));
+
+            exit.Interact();
+            Engine.RunFrames(3);
+            Assert.DoesNotContain("Level2", Engine.SceneLoadRequests);
+            keys.AddItem(pass, 1);
+            exit.Interact();
+            Engine.RunFrames(3);
+            Assert.Contains("Level2", Engine.SceneLoadRequests);
             Assert.Empty(Engine.Exceptions);
         }
 }

@@ -229,17 +229,14 @@ namespace GallaTix.FuryCash.Handlers
         }
         private void SellItemClicked(StoreItemData itemData, StoreItemTemplate template)
         {
-            // The sale pays the item's stored PrizeInStore in the store's currency.
+            // The sale pays the listed (day) price in the store's currency.
             AddMoneyToWallet(itemData);
 
             // Add event to remove Item from the inventory
             string playerID = LevelManager.Instance.Players[0].PlayerID;
-            // Broadcasts an inventory event for listeners before the item is removed.
-            // RemoveItemByID then takes away one unit only.
+            // The inventory applies the Pick with -1 and removes one unit.
             MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, playerInventory.name, itemData.item,
             -1, 0, playerID);
-
-            playerInventory.RemoveItemByID(itemData.item.ItemID, 1);
 
             ShowQuestMessage(saleMessagePrefix + ": " + itemData.item.ItemName, 2f);
             PopupateItemsList();
@@ -250,10 +247,10 @@ namespace GallaTix.FuryCash.Handlers
             switch (_storeCurrency)
             {
                 case MoneyType.Common:
-                    moneyHandler.AddMoney(itemData.item.PrizeInStore, ItemSourceType.Store);
+                    moneyHandler.AddMoney(GetStorePrice(itemData), ItemSourceType.Store);
                     break;
                 case MoneyType.Orc:
-                    moneyHandler.AddOrcMoney(itemData.item.PrizeInStore, ItemSourceType.Store);
+                    moneyHandler.AddOrcMoney(GetStorePrice(itemData), ItemSourceType.Store);
                     break;
             }
         }

@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using System.Linq;
+using GallaTix.FuryCash.Handlers;
+using GallaTix.FuryCash.UI;
+using MoreMountains.InventoryEngine;
+using MoreMountains.TopDownEngine;
+using PixelCrushers.DialogueSystem;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StoreTests : GameTest
+    {
+        private MoneyHandler _wallet;
+        private Inventory _bag;
+        private InventoryItem _sword;
+        private InventoryItem _potion;
+        private StorageSettingsSO _stock;
+        private Text _questText;
+
+        public StoreTests()
+        {
+            EarningCurrencyState.DeactivateLevelContext();
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go.AddComponent<T>();
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+
+        /// <summary>Player with a coin inventory and a main bag, the wallet, the shared picker and the quest message box.</summary>
+        private void BuildLevel(float dailyInflation)
+        {
+            var coin = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Coin"; i.TargetInventoryName = "CoinInventory"; i.MaximumStack = 100000; });
+            _sword = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Sword"; i.ItemName = "Espada"; i.PrizeInStore = 100; i.MaximumStack = 10; });
+            _potion = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Potion"; i.ItemName = "Poción"; i.PrizeInStore = 500; });
+            _stock = Engine.CreateAsset<StorageSettingsSO>(s =>
+            {
+                s.items = new List<StoreItemData> { new StoreItemData { item = _sword }, new StoreItemData { item = _potion } };
+                s.moneyScalizerMultiplier = dailyInflation;
+            });
+            new GameObject("LevelManager").AddComponent<LevelManager>();
+            var player = new GameObject("Player").AddComponent<Character>();
+            player.CharacterType = Character.CharacterTypes.Player;
+            player.PlayerID = "Player1";
+            foreach (var name in new[] { "CoinInventory", "MainInventory" })
+            {
+                var inventory = new GameObject(name).AddComponent<Inventory>();
+                inventory.Persistent = false;
+                inventory.Content = new InventoryItem[6];
+                _bag = inventory;
+            }
+            new GameObject("Picker").AddComponent<ItemPicker>();
+            _wallet = new GameObject("MoneyHandler").AddComponent<MoneyHandler>();
+            Engine.SetField(_wallet, "coinReference", coin);
+            var quests = new GameObject("QuestAlert").AddComponent<UI_Quests>();
+            _questText = Child<Text>(quests.gameObject, "QuestText");
+            Engine.SetField(quests, "questText", _questText);
+            Engine.SetField(quests, "questsPanel", Child(quests.gameObject, "Panel").AddComponent<RectTransform>());
+        }
+
+        private IEnumerable<GameObject> Rows(GameObject container)
+        {
+            return Enumerable.Range(0, container.transform.childCount).Select(i => container.transform.GetChild(i).gameObject);
+        }
+
+        [Fact]
+        public void StoreOpenedFromDialogueBuysRefusesAndSellsAtTheListedPrice()
+        {
+            StoreItemTemplate prototype = null;
+            GameObject container = null;
+            Engine.Build(() =>
+            {
+                BuildLevel(0.3f);
+                var canvas = new GameObject("StoreCanvas");
+                var choose = Child(canvas, "Store Choose Panel");
+                Child<Button>(choose, "Buy Button");
+                Child<Button>(choose, "Sell Button");
+                var panel = Child(canvas, "Store Panel");
+                container = Child(panel, "Items");
+                container.AddComponent<RectTransform>();
+                prototype = Child<StoreItemTemplate>(canvas, "Row");
+                Engine.SetField(prototype, "itemButton", prototype.gameObject.AddComponent<Button>());
+                foreach (var field in new[] { "itemName", "itemPrice", "actionBtn" })
+                {
+                    Engine.SetField(prototype, field, Child<Text>(prototype.gameObject, field));
+                }
+                Engine.SetField(prototype, "itemImage", Child<Image>(prototype.gameObject, "Icon"));
+                prototype.notEnoughMoneyPanel = Child(prototype.gameObject, "NotEnough");
+                prototype.notEnoughTypeMoneyCommon = Child(prototype.gameObject, "Common");
+                prototype.notEnoughTypeMoneyORC = Child(prototype.gameObject, "Orc");
+                prototype.leftMoneyText = Child<Text>(prototype.gameObject, "Left");
+                prototype.gameObject.SetActive(false);
+
+                var store = new GameObject("Store").AddComponent<StoreManager>();
+                Engine.SetField(store, "storageSettings", _stock);
+                Engine.SetField(store, "itemsContainer", container.GetComponent<RectTransform>());
+                Engine.SetField(store, "itemPrototype", prototype);
+                Engine.SetField(store, "moneyHandler", _wallet);
+                Engine.SetField(store, "itemPicker", Object.FindObjectOfType<ItemPicker>());
+                Engine.SetField(store, "playerInventory", _bag);
+                Engine.SetField(store, "restrictedInventoryItems", new List<string>());
+            });
+            Engine.RunFrames(2);
+            _wallet.AddMoney(250);
+
+            GameObject RowOf(string itemName) => Rows(container).First(r =>
+                r.GetComponent<StoreItemTemplate>() != null && Engine.GetField<Text>(r.GetComponent<StoreItemTemplate>(), "itemName").text == itemName);
+            void OpenIn(string mode)
+            {
+                Lua.Run("ShowStore()");
+                Engine.Click(GameObject.Find(mode));
+                Engine.Step();
+            }
+
+            OpenIn("Buy Button");
+            Engine.Click(RowOf("Espada"));
+            Engine.Step();
+            Engine.Click(RowOf("Espada"));
+            Engine.Step();
+            Assert.Equal(50, _wallet.CoinsQuantity);
+            Assert.Equal(2, _bag.GetQuantity("Sword"));
+            Assert.Equal("Item Comprado: Espada", _questText.text);
+
+            var potionRow = RowOf("Poción").GetComponent<StoreItemTemplate>();
+            Engine.Click(potionRow.gameObject);
+            Assert.True(potionRow.notEnoughMoneyPanel.activeSelf);
+            Assert.Equal("+450", potionRow.leftMoneyText.text);
+            Assert.Equal(0, _bag.GetQuantity("Potion"));
+            Engine.RunSeconds(5.1f);
+            Assert.False(potionRow.notEnoughMoneyPanel.activeSelf);
+
+            // A night passes: the sell rows show the day's price (100 * 1.3) and the sale pays it, taking one sword.
+            TimeOfDayEvent.Trigger(TimeOfDay.Night, 1);
+            OpenIn("Sell Button");
+            var swordRow = RowOf("Espada");
+            Assert.Equal("130", Engine.GetField<Text>(swordRow.GetComponent<StoreItemTemplate>(), "itemPrice").text);
+            Engine.Click(swordRow);
+            Assert.Equal(180, _wallet.CoinsQuantity);
+            Assert.Equal(1, _bag.GetQuantity("Sword"));
+            Assert.Equal("Item vendido: Espada", _questText.text);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}

@@ -153,5 +153,85 @@ namespace Game.Tests
             Assert.Equal("Item vendido: Espada", _questText.text);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void CardStoreBuysAQuantityAndASaleNeverPaysForMoreThanLeavesTheBag()
+        {
+            StoreManagerV2 store = null;
+            GameObject grid = null;
+            TMP_Text alert = null;
+            Button confirm = null;
+            Engine.Build(() =>
+            {
+                BuildLevel(0f);
+                _potion.PrizeInStore = 5000;
+                var root = new GameObject("Store Panel_V2");
+                var decision = Child(root, "StoreDecisionFrame");
+                Child<Button>(decision, "OpenBuyStore_Button");
+                Child<Button>(decision, "OpenSellStore_Button");
+                Child<Button>(decision, "CloseButton");
+                var items = Child(root, "Buy/Sell_ItemsPanel");
+                Child<Button>(items, "CloseButton");
+                confirm = Child<Button>(items, "Buy/Sell_Button");
+                Child<Button>(items, "PlusButton");
+                Child<Button>(items, "MinusButton");
+                grid = Child(items, "StoreItemInventory_Grid");
+                Child<Button>(grid, "ItemCardTemplate").gameObject.AddComponent<StoreItemCardV2>();
+                var alertPanel = Child(root, "StoreAlertPanel");
+                alert = Child<TextMeshProUGUI>(alertPanel, "AlertMessage");
+                Child<TextMeshProUGUI>(alertPanel, "ItemName");
+                Child<TextMeshProUGUI>(alertPanel, "ItemQuantity_Value");
+                store = new GameObject("StoreV2").AddComponent<StoreManagerV2>();
+                Engine.SetField(store, "storageSettings", _stock);
+                Engine.SetField(store, "itemPicker", Object.FindObjectOfType<ItemPicker>());
+                Engine.SetField(store, "playerInventory", _bag);
+            });
+            Engine.RunFrames(2);
+            _wallet.AddMoney(1000);
+
+            void Click(string name)
+            {
+                Engine.Click(name == "Confirm" ? confirm.gameObject : GameObject.Find(name));
+                Engine.Step();
+            }
+            GameObject Card() => Rows(grid).First(c => c.activeSelf && c.GetComponent<StoreItemCardV2>().ItemData.item.ItemID == "Sword");
+
+            Lua.Run("ShowStore()");
+            Click("OpenBuyStore_Button");
+            Engine.Click(Card());
+            Click("PlusButton");
+            Click("PlusButton");
+            Click("Confirm");
+            Assert.Equal(700, _wallet.CoinsQuantity);
+            Assert.Equal(3, _bag.GetQuantity("Sword"));
+            Assert.Equal("Compraste", alert.text);
+
+            // One sword sold: one leaves the bag.
+            Click("CloseButton");
+            Click("OpenSellStore_Button");
+            Engine.Click(Card());
+            Click("Confirm");
+            Assert.Equal(800, _wallet.CoinsQuantity);
+            Assert.Equal(2, _bag.GetQuantity("Sword"));
+
+            // Two selected, but one is gone before the sale is confirmed: one leaves and one is paid.
+            Engine.Click(Card());
+            Click("PlusButton");
+            _bag.RemoveItemByID("Sword", 1);
+            Click("Confirm");
+            Assert.Equal(900, _wallet.CoinsQuantity);
+            Assert.Equal(0, _bag.GetQuantity("Sword"));
+            Assert.Equal("Vendiste", alert.text);
+
+            // Too dear: the alert says so and nothing changes.
+            Click("CloseButton");
+            Click("OpenBuyStore_Button");
+            Engine.Click(Rows(grid).First(c => c.activeSelf && c.GetComponent<StoreItemCardV2>().ItemData.item.ItemID == "Potion"));
+            Click("Confirm");
+            Assert.Equal("No tienes suficiente dinero", alert.text);
+            Assert.Equal(900, _wallet.CoinsQuantity);
+            Assert.Equal(0, _bag.GetQuantity("Potion"));
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }

@@ -491,14 +491,11 @@ namespace GallaTix.FuryCash.Handlers
                 return;
             }
 
-            // The payout uses the full selected quantity times the unit price, while only
-            // quantityToRemove items leave the inventory. The two only match when the stock still
-            // covers the selection.
-            AddMoney(GetTotalSelectedPrice());
-            // The event is raised with a negative quantity before the removal, and it uses the
-            // Pick type to report the delta with the store as its source.
+            // The payout is the unit price times the quantityToRemove items that leave the inventory.
+            AddMoney(Mathf.Max(0, _selectedUnitPrice) * quantityToRemove);
+            // The inventory applies this Pick with a negative quantity and removes the items, with
+            // the store as the source.
             TriggerInventoryDelta(item, -quantityToRemove);
-            playerInventory.RemoveItemByID(item.ItemID, quantityToRemove);
 
             ShowQuestMessage($"{saleMessagePrefix}: {item.ItemName}", 2f);
             ShowAlert(saleMessagePrefix, _selectedItemData, quantityToRemove);

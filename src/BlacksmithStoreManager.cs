@@ -284,7 +284,7 @@ public class BlacksmithStoreManager : MonoBehaviour, MMEventListener<MMInventory
             var armors = _receiptHandler.ItemToCraft(_armorInventory, itemReceipts);
             var mainItems = _receiptHandler.ItemToCraft(_mainInventory, itemReceipts);
             var weapons = _receiptHandler.ItemToCraft(_weaponInventory, itemReceipts);
-            var keys = _receiptHandler.ItemToCraft(_keyInventory, itemReceipts);
+            var keys = _keyInventory != null && _receiptHandler.ItemToCraft(_keyInventory, itemReceipts);
 
             // The receipt qualifies when any one of the four inventories satisfies it, and its
             // crafted item's level must not exceed blackSmithLevel.
@@ -407,15 +407,15 @@ public class BlacksmithStoreManager : MonoBehaviour, MMEventListener<MMInventory
         {
             case ItemClasses.Weapon:
             {
-                _armorInventory.AddItem(item.inventoryItem, 1);
-                _armorInventory.EquipItem(item.inventoryItem, 0);
+                _weaponInventory.AddItem(item.inventoryItem, 1);
+                _weaponInventory.EquipItem(item.inventoryItem, 0);
             }
                 break;
 
             case ItemClasses.Armor:
             {
-                _mainInventory.EquipItem(item.inventoryItem, 0);
-                _weaponInventory.EquipItem(item.inventoryItem, 0);
+                _armorInventory.AddItem(item.inventoryItem, 1);
+                _armorInventory.EquipItem(item.inventoryItem, 0);
             }
                 break;
 

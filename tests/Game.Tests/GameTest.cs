@@ -16,6 +16,17 @@ namespace Game.Tests
             Engine.EchoLogs = false;
             Application.SetPersistentDataPath(DataPath);
             Engine.Reset();
+            ResetGameStatics();
+        }
+
+        /// <summary>The game's static state as a new process has it (the engine's is reset by Engine.Reset).</summary>
+        private static void ResetGameStatics()
+        {
+            typeof(ManagerLogin).GetProperty(nameof(ManagerLogin.UserEmail)).SetValue(null, null);
+            ManagerLogin.OnLoginSuccess = null;
+            SelectionGenderUIController.ResetPendingGenderSelection();
+            GameDataSaveLoaderController.ResetRuntimeLoadState();
+            Engine.RunRuntimeInitializeMethods(typeof(ManagerLogin).Assembly);
         }
 
         /// <summary>Quits and starts the game again on the same data folder (what was saved to disk stays).</summary>

@@ -1,10 +1,13 @@
-using System.Collections.Generic;
+using System;
 using System.IO;
+using System.Reflection;
+using System.Text.Json.Nodes;
 using GallaTix.FuryCash.Handlers;
 using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
 using PixelCrushers;
+using Server;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -142,6 +145,111 @@ namespace Game.Tests
             Assert.False(_gem.activeSelf);
             Assert.Equal(600f + 12 * 60f, _clock.ElapsedTime);
             Assert.Empty(Engine.Exceptions);
+        }
+        private sealed class SaveCounter : MMEventListener<MMGameEvent>
+        {
+            public int Saves;
+
+            public void OnMMEvent(MMGameEvent e) => Saves += e.EventName == "Save" ? 1 : 0;
+        }
+
+        [Fact]
+        public void AutosaveRequestsCoalesceAndOneArrivingDuringAnUploadRunsAfterIt()
+        {
+            BuildLevel();
+            var counter = new SaveCounter();
+            counter.MMEventStartListening<MMGameEvent>();
+            try
+            {
+                BedController.SetAutoSave();
+                Engine.RunSeconds(0.5f);
+                BedController.SetAutoSave();
+                BedController.SetAutoSave();
+                Engine.RunSeconds(0.8f);
+                Assert.Equal(0, counter.Saves);
+                Engine.RunSeconds(0.5f);
+                Assert.Equal(1, counter.Saves);
+                Assert.True(GameDataSaveLoaderController.IsSaving);
+
+                BedController.SetAutoSave();
+                Engine.RunSeconds(2f);
+                Assert.Equal(1, counter.Saves);
+                GameDataSaveLoaderController.OnGameSavedInCloud?.Invoke(false);
+                Engine.RunSeconds(1.5f);
+                Assert.Equal(2, counter.Saves);
+            }
+            finally
+            {
+                counter.MMEventStopListening<MMGameEvent>();
+            }
+        }
+
+        [Fact]
+        public void WipingSaveDataRemovesPrefsAndTheUsersSaveFolder()
+        {
+            BuildLevel();
+            _merchant.position = new Vector3(4f, 4f, 0f);
+            _saves.SaveGame();
+            Assert.True(File.Exists(SaveFile));
+            PlayerPrefs.SetString("GameData" + Email, "{}");
+
+            var tools = new GameObject("TestButtons").AddComponent<TestButtons>();
+            typeof(TestButtons).GetMethod("PressForDeleteUsersPrefs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tools, null);
+            Assert.False(File.Exists(SaveFile));
+            Assert.False(PlayerPrefs.HasKey("GameData" + Email));
+
+            Restart();
+            BuildLevel();
+            _saves.LoadGame();
+            Engine.Step();
+            Assert.Equal(Vector3.zero, _merchant.position);
+
+            PlayerPrefs.SetString("UserEmail", Email);
+            Engine.Build(() => new GameObject("Wipe").AddComponent<DeleteSaveData>());
+            Assert.False(PlayerPrefs.HasKey("UserEmail"));
+            Assert.Null(GameObject.Find("Wipe").GetComponent<DeleteSaveData>());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AtSignInTheNewerOfTheCloudAndTheLocalSaveWins()
+        {
+            using RunningServer server = ServerApp.Start(0, Email + ":secret123");
+            var account = server.State.FindAccount(Email);
+            server.State.StoreSave(account, new JsonObject
+            {
+                ["save_id"] = "cloud-save",
+                ["game_save"] = new JsonObject { ["dateTime"] = DateTime.Now.ToString("o"), ["genderId"] = 0 }
+            });
+
+            Assert.Equal("cloud-save", SignInWithLocalSave(server, "local-save", DateTime.Now.AddHours(-1)));
+            Assert.Contains("cloud-save", PlayerPrefs.GetString("GameData" + Email));
+
+            Restart();
+            Assert.Equal("local-save", SignInWithLocalSave(server, "local-save", DateTime.Now.AddHours(1)));
+            Assert.Contains("local-save", PlayerPrefs.GetString("GameData" + Email));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>Stores a local save of the given date, signs in on the Login scene and returns the save id the game took.</summary>
+        private static string SignInWithLocalSave(RunningServer server, string saveId, DateTime date)
+        {
+            var local = new LoadGameData { save_id = saveId, updated_at = date.ToString("o"), game_save = new GameDataSaver() };
+            local.game_save.dateTime = local.updated_at;
+            local.game_save.genderId = 0;
+            PlayerPrefs.SetString("GameData" + Email, JsonUtility.ToJson(local));
+            ManagerLogin.OnLoginSuccess = null;
+            GameDataSaveLoaderController.ResetRuntimeLoadState();
+
+            var scene = LoginScene.Register();
+            scene.Environment.LocalServerUrl = server.BaseUrl;
+            Engine.LoadSceneNow(LoginScene.SceneName);
+            Engine.Step();
+            Engine.TypeText(scene.Login.emailInputField, Email);
+            Engine.TypeText(scene.Login.passwordInputField, "secret123");
+            Engine.Click(scene.Login.loginButton.gameObject);
+            Assert.True(Engine.RunUntil(() => GameDataSaveLoaderController.IsGameLoaded, 600));
+            return GameDataSaveLoaderController.SaveId;
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using GallaTix.FuryCash.Gameplay;
 using GallaTix.FuryCash.Handlers;
+using GallaTix.FuryCash.UI;
 using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
@@ -23,6 +26,7 @@ namespace Game.Tests
         private Transform _merchant;
         private GameObject _barrier;
         private GameObject _gem;
+        private DungeonDoor _door;
         private PickableItem _apple1;
         private PickableItem _apple2;
         private TimeOfDayHandler _clock;
@@ -62,6 +66,12 @@ namespace Game.Tests
                 _merchant = Saver<NPCPositionSaver>("Merchant", "npc-merchant").transform;
                 _barrier = new GameObject("Barrier");
                 Engine.SetField(Saver<ElementActiveStateSaver>("Barriers", "barriers"), "elementsToSaveState", new[] { _barrier.transform });
+                _door = new GameObject("Door").AddComponent<DungeonDoor>();
+                _door.OpenDoor = new GameObject("DoorOpen");
+                _door.ClosedDoor = new GameObject("DoorClosed");
+                var doorSaver = Saver<DoorElementActiveStateSaver>("DoorState", "door");
+                Engine.SetField(doorSaver, "elementsToSaveState", new[] { _door.ClosedDoor.transform });
+                Engine.SetField(doorSaver, "dungeonDoor", _door);
                 var apples = Saver<PickableItemsStateSaver>("Apples", "apples");
                 _apple1 = Child<PickableItem>(apples.gameObject, "Apple1");
                 _apple2 = Child<PickableItem>(apples.gameObject, "Apple2");
@@ -113,6 +123,7 @@ namespace Game.Tests
             _player.transform.position = new Vector3(12f, -3f, 0f);
             _merchant.position = new Vector3(4f, 4f, 0f);
             _barrier.SetActive(false);
+            _door.ToggleDoor();
             Engine.Send(_apple1.gameObject, "OnTriggerEnter2D", playerCollider);
             Engine.Send(_gem, "OnTriggerEnter2D", playerCollider);
             Assert.Contains("level-gem", File.ReadAllText(SaveFile));
@@ -125,7 +136,7 @@ namespace Game.Tests
             Assert.True(_slots.GameSaved);
             Assert.True(PlayerPrefs.HasKey("Save2"));
             string saved = File.ReadAllText(SaveFile);
-            foreach (var guid in new[] { "PlayerPosition", "npc-merchant", "barriers", "apples", "level-gem" })
+            foreach (var guid in new[] { "PlayerPosition", "npc-merchant", "barriers", "door", "apples", "level-gem" })
             {
                 Assert.Contains(guid, saved);
             }
@@ -139,6 +150,7 @@ namespace Game.Tests
             Assert.Equal(new Vector3(12f, -3f, 0f), _player.transform.position);
             Assert.Equal(new Vector3(4f, 4f, 0f), _merchant.position);
             Assert.False(_barrier.activeSelf);
+            Assert.Equal(DungeonDoor.DoorStates.Open, _door.CurrentState);
             Assert.True(_apple1.IsPicked);
             Assert.False(_apple1.gameObject.activeSelf);
             Assert.True(_apple2.gameObject.activeSelf);
@@ -208,6 +220,63 @@ namespace Game.Tests
             Engine.Build(() => new GameObject("Wipe").AddComponent<DeleteSaveData>());
             Assert.False(PlayerPrefs.HasKey("UserEmail"));
             Assert.Null(GameObject.Find("Wipe").GetComponent<DeleteSaveData>());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheLocalStorageHandlerKeepsItemsPickupsAndAttackInPrefs()
+        {
+            Inventory bag = null;
+            CharacterBattle battle = null;
+            PickableItem apple = null;
+            Text message = null;
+            LocalStorageHandler BuildLegacyLevel()
+            {
+                LocalStorageHandler storage = null;
+                Engine.Build(() =>
+                {
+                    var level = WalletLevel.Build();
+                    level.Player.gameObject.AddComponent<Health>();
+                    battle = level.Player.gameObject.AddComponent<CharacterBattle>();
+                    Engine.SetField(battle, "damageCollider", new GameObject("Hit").AddComponent<PhysicsEventSensor2D>());
+                    Engine.SetField(battle, "objectInteractableCollider", new GameObject("Reach").AddComponent<PhysicsEventSensor2D>());
+                    bag = new GameObject("KoalaMainInventory").AddComponent<Inventory>();
+                    bag.PlayerID = "Player1";
+                    bag.Content = new InventoryItem[4];
+                    bag.Persistent = false;
+                    var sword = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Sword"; i.TargetInventoryName = "KoalaMainInventory"; });
+                    var pickups = new GameObject("Pickups");
+                    apple = Child<PickableItem>(pickups, "Apple1");
+                    var quests = new GameObject("QuestsUI").AddComponent<UI_Quests>();
+                    message = new GameObject("QuestText").AddComponent<Text>();
+                    Engine.SetField(quests, "questText", message);
+                    Engine.SetField(quests, "questsPanel", new GameObject("QuestPanel", typeof(RectTransform)).GetComponent<RectTransform>());
+                    storage = new GameObject("LocalStorage").AddComponent<LocalStorageHandler>();
+                    Engine.SetField(storage, "availableItems", new List<InventoryItem> { sword });
+                    Engine.SetField(storage, "timeOfDayHandler", new GameObject("TimeOfDayHandler").AddComponent<TimeOfDayHandler>());
+                    Engine.SetField(storage, "moneyHandler", level.Money);
+                    Engine.SetField(storage, "inventory", bag);
+                    Engine.SetField(storage, "uiQuests", quests);
+                    Engine.SetField(storage, "pickableItemsParent", pickups.transform);
+                });
+                Engine.RunFrames(2);
+                return storage;
+            }
+
+            var first = BuildLegacyLevel();
+            Assert.Equal(2f, battle.DamageLevel);
+            bag.AddItem(Engine.GetField<List<InventoryItem>>(first, "availableItems")[0], 1);
+            battle.ChangeDamageDoneByWeapon(5f);
+            apple.SetPicked();
+            first.SaveAllGame();
+            Assert.Equal("Juego Guardado", message.text);
+
+            PlayerPrefs.Save(); // what the player does with the prefs on quit; Engine.Reset drops unsaved ones
+            Restart();
+            BuildLegacyLevel();
+            Assert.Equal(1, bag.GetQuantity("Sword"));
+            Assert.Equal(5f, battle.DamageLevel);
+            Assert.True(apple.IsPicked);
             Assert.Empty(Engine.Exceptions);
         }
 

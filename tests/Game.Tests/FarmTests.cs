@@ -1,0 +1,201 @@
+using System.Collections.Generic;
+using GallaTix.FuryCash.Gameplay;
+using GallaTix.FuryCash.Gameplay.InventoryInteractions;
+using MoreMountains.Tools;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class FarmTests : GameTest
+    {
+        private WalletLevel _level;
+        private FarmUpgradeManager _farm;
+        private FarmSettingsSO _settings;
+        private FarmTaskSO _fence;
+        private FarmTaskSO _barn;
+        private GameObject _seller;
+        private GameObject _farmSpot;
+
+        /// <summary>
+        /// A level with the wallet, the property store, a farm for sale (fence: $100, one night, +10 a night; barn: $200,
+        /// two nights), the NPC that sells it with its purchase panel, the farm's interact spot and the farm menu.
+        /// </summary>
+        private void BuildLevel()
+        {
+            _fence = Engine.CreateAsset<FarmTaskSO>(t =>
+            {
+                t.taskId = "cerca"; t.taskName = "Cerca"; t.coinsCost = 100; t.daysToComplete = 1;
+                t.taskType = FarmTaskType.Productive; t.dailyEarnedIncrease = 10;
+            });
+            _barn = Engine.CreateAsset<FarmTaskSO>(t =>
+            {
+                t.taskId = "granero"; t.taskName = "Granero"; t.coinsCost = 200; t.daysToComplete = 2;
+                t.taskType = FarmTaskType.Productive; t.dailyEarnedIncrease = 25;
+            });
+            _settings = Engine.CreateAsset<FarmSettingsSO>(s =>
+            {
+                s.propertyId = "granja-sol"; s.farmName = "Granja Sol"; s.acquisitionCost = 300; s.baseDailyEarned = 20;
+                s.allTasks = new List<FarmTaskSO> { _fence, _barn };
+            });
+            var catalog = Engine.CreateAsset<PropertyCatalogSO>(c => Engine.SetField(c, "properties",
+                new List<PropertyCatalogEntry> { new PropertyCatalogEntry { settings = _settings } }));
+            Engine.Build(() =>
+            {
+                _level = WalletLevel.Build();
+                Engine.SetField(new GameObject("PropertiesStorage").AddComponent<PropertiesStorage>(), "catalog", catalog);
+
+                _farm = new GameObject("GranjaSol").AddComponent<FarmUpgradeManager>();
+                Engine.SetField(_farm, "farmSettings", _settings);
+                _farm.SetGuid("granja-sol");
+
+                var panel = new GameObject("PropertyDecisionPanel");
+                panel.AddComponent<PropertyPurchaseDecisionPanel>();
+                var panelRoot = Child("DecisionPanel", panel);
+                Button("YESButton", panelRoot, UIEventTypes.ConfirmFarmTask);
+                Button("NOButton", panelRoot, UIEventTypes.DeclineFarmTask);
+
+                _seller = new GameObject("Seller");
+                _seller.AddComponent<BoxCollider2D>();
+                var offer = _seller.AddComponent<NPCOfferInteractable>();
+                Engine.SetField(offer, "offerType", NPCOfferType.BuyProperty);
+                Engine.SetField(offer, "propertyManager", _farm);
+
+                _farmSpot = new GameObject("FarmSpot");
+                _farmSpot.AddComponent<BoxCollider2D>();
+                var spot = _farmSpot.AddComponent<FarmInvestInteractable>();
+                Engine.SetField(spot, "farmUpgradeManager", _farm);
+                spot.SetGuid("farm-spot");
+
+                BuildFarmMenu();
+            });
+            Engine.RunFrames(2);
+        }
+
+        /// <summary>The farm menu: status texts, task list (row prefab), reward panel, decision panel and alert.</summary>
+        private void BuildFarmMenu()
+        {
+            var canvas = new GameObject("FarmCanvas", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            var view = canvas.AddComponent<FarmInvestCanvasView>();
+            canvas.AddComponent<FarmInvestCanvasController>();
+            var root = Child("FarmRoot", canvas);
+            root.AddComponent<CanvasGroup>();
+            Engine.SetField(view, "canvasRoot", root);
+            Engine.SetField(view, "currentYieldText", Text("YieldText", root));
+            Engine.SetField(view, "taskListContainer", Child("TaskList", root).transform);
+            Engine.SetField(view, "closeButton", Button("CloseButton", root, UIEventTypes.CloseFarm));
+
+            var reward = Child("TaskReward", root).AddComponent<TaskRewardPanelView>();
+            Engine.SetField(reward, "taskNameText", Text("RewardName", reward.gameObject));
+            Engine.SetField(reward, "dailyIncreaseText", Text("RewardIncrease", reward.gameObject));
+            Engine.SetField(view, "taskRewardPanel", reward);
+
+            var decision = Child("FarmDecision", root);
+            Engine.SetField(view, "decisionPanel", decision);
+            Engine.SetField(view, "decisionTitleText", Text("DecisionTitle", decision));
+            Engine.SetField(view, "confirmButton", Button("ConfirmButton", decision, UIEventTypes.ConfirmFarmTask));
+            Engine.SetField(view, "decisionCancelButton", Button("DeclineButton", decision, UIEventTypes.DeclineFarmTask));
+            var alert = Child("FarmAlert", root);
+            Engine.SetField(view, "alertPanel", alert);
+            Engine.SetField(view, "alertTitleText", Text("AlertTitle", alert));
+            Engine.SetField(view, "alertMessageText", Text("AlertMessage", alert));
+
+            var row = Engine.CreatePrefab("TaskRow");
+            row.AddComponent<RectTransform>();
+            var template = row.AddComponent<FarmTaskDisplayTemplate>();
+            Engine.SetField(template, "taskNameText", Text("TaskName", row));
+            Engine.SetField(template, "selectButton", Button("RowButton", row, UIEventTypes.SelectFarmTask));
+            var buttons = Child("Buttons", row);
+            Engine.SetField(template, "buttonsPanel", buttons);
+            Engine.SetField(template, "activarButton", Button("ActivateButton", buttons, UIEventTypes.ActivateFarmTask));
+            Engine.SetField(template, "financiarButton", Button("FinanceButton", buttons, UIEventTypes.ActivateFarmTask));
+            Engine.SetField(template, "cancelarButton", Button("CancelButton", buttons, UIEventTypes.CancelFarmTask));
+            Engine.SetField(view, "taskItemPrefab", template);
+        }
+
+        private static GameObject Child(string name, GameObject parent)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        private static TextMeshProUGUI Text(string name, GameObject parent) => Child(name, parent).AddComponent<TextMeshProUGUI>();
+
+        private static BaseElementInteractable Button(string name, GameObject parent, UIEventTypes action)
+        {
+            var button = Child(name, parent).AddComponent<BaseElementInteractable>();
+            button.SetButtonAction(Engine.CreateAsset<ButtonInteractableActionSO>(a => a.buttonAction = action));
+            return button;
+        }
+
+        private static GameObject Row(string taskName)
+        {
+            foreach (var row in Object.FindObjectsOfType<FarmTaskDisplayTemplate>())
+            {
+                if (row.Task != null && row.Task.taskName == taskName)
+                {
+                    return row.gameObject;
+                }
+            }
+            return null;
+        }
+
+        private static void Click(GameObject parent, string child)
+        {
+            Assert.True(Engine.Click(parent.transform.Find(child).gameObject), child);
+            Engine.Step();
+        }
+
+        private Collider2D PlayerCollider => _level.Player.GetComponent<BoxCollider2D>();
+
+        [Fact]
+        public void BoughtFarmStartsATaskThatANightFinishesAndTheFarmSurvivesARestart()
+        {
+            BuildLevel();
+            _level.Money.AddMoney(500);
+
+            Engine.Send(_seller, "OnTriggerEnter2D", PlayerCollider);
+            Engine.TapKey(KeyCode.X);
+            Assert.True(PropertyPurchaseDecisionPanel.Instance.IsOpen);
+            Engine.Step();
+            Engine.TapKey(KeyCode.X);
+            Assert.True(_farm.IsOwned);
+            Assert.Equal(200, _level.Money.CoinsQuantity);
+            Engine.RunSeconds(4f);
+            Engine.Send(_seller, "OnTriggerExit2D", PlayerCollider);
+
+            Engine.Send(_farmSpot, "OnTriggerEnter2D", PlayerCollider);
+            Engine.TapKey(KeyCode.X);
+            Assert.True(FarmInvestCanvasController.IsAnyCanvasOpen);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal("$ 20", GameObject.Find("YieldText").GetComponent<TextMeshProUGUI>().text);
+
+            Click(Row("Cerca"), "RowButton");
+            Assert.Equal("Cerca", GameObject.Find("RewardName").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("+10", GameObject.Find("RewardIncrease").GetComponent<TextMeshProUGUI>().text);
+            Click(Row("Cerca"), "Buttons/ActivateButton");
+            Click(GameObject.Find("FarmDecision"), "ConfirmButton");
+            Assert.Equal(100, _level.Money.CoinsQuantity);
+            Assert.Equal(FarmTaskState.InProgress, _farm.GetTaskState(_fence));
+            Assert.Equal("¡Tarea iniciada!", GameObject.Find("AlertTitle").GetComponent<TextMeshProUGUI>().text);
+
+            // The night pays the base yield, then the fence finishes and raises the yield for later nights.
+            TimeOfDayEvent.Trigger(TimeOfDay.Night, 1);
+            Assert.Equal(120, _level.Money.CoinsQuantity);
+            Assert.Equal(FarmTaskState.Completed, _farm.GetTaskState(_fence));
+            Assert.Equal(30, _farm.CurrentYield);
+
+            Restart();
+            BuildLevel();
+            MMGameEvent.Trigger("Load");
+            Engine.RunFrames(2);
+            Assert.True(_farm.IsOwned);
+            Assert.Equal(FarmTaskState.Completed, _farm.GetTaskState(_fence));
+            Assert.Equal(30, _farm.CurrentYield);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}

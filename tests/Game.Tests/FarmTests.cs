@@ -86,6 +86,7 @@ namespace Game.Tests
             Engine.SetField(view, "currentYieldText", Text("YieldText", root));
             Engine.SetField(view, "taskListContainer", Child("TaskList", root).transform);
             Engine.SetField(view, "closeButton", Button("CloseButton", root, UIEventTypes.CloseFarm));
+            Button("CancelTaskButton", root, UIEventTypes.CancelFarmTask).SetActive(true);
 
             var reward = Child("TaskReward", root).AddComponent<TaskRewardPanelView>();
             Engine.SetField(reward, "taskNameText", Text("RewardName", reward.gameObject));
@@ -195,6 +196,55 @@ namespace Game.Tests
             Assert.True(_farm.IsOwned);
             Assert.Equal(FarmTaskState.Completed, _farm.GetTaskState(_fence));
             Assert.Equal(30, _farm.CurrentYield);
+            Assert.Empty(Engine.Exceptions);
+        }
+        [Fact]
+        public void CancelRefundsAndFinancingOpensAtTheNetWorthGateAndCollectsAtDawn()
+        {
+            BuildLevel();
+            _level.Money.AddMoney(300);
+            Assert.True(_farm.PurchaseProperty());
+            Assert.False(_farm.CanFinanceTask(_fence));
+            Assert.Equal("Necesitas haber alcanzado un patrimonio neto de $400", _farm.GetTaskFinancingBlockedReason(_fence));
+
+            // A paid task cancelled from the menu gives its coins back.
+            _level.Money.AddMoney(200);
+            FarmEvent.Trigger(_farm);
+            Engine.Step();
+            Click(Row("Granero"), "RowButton");
+            Click(Row("Granero"), "Buttons/ActivateButton");
+            Click(GameObject.Find("FarmDecision"), "ConfirmButton");
+            Assert.Equal(0, _level.Money.CoinsQuantity);
+            Click(Row("Granero"), "RowButton");
+            Click(GameObject.Find("FarmRoot"), "CancelTaskButton");
+            Click(GameObject.Find("FarmDecision"), "ConfirmButton");
+            Assert.Equal(200, _level.Money.CoinsQuantity);
+            Assert.Equal(FarmTaskState.Available, _farm.GetTaskState(_barn));
+
+            // Net worth reached 500 above, so financing stays open with an empty wallet: 100 at 35 % in 4 dawns.
+            _level.Money.LessMoney(200);
+            Click(Row("Cerca"), "RowButton");
+            Click(Row("Cerca"), "Buttons/FinanceButton");
+            Assert.Contains("Deuda total: $135", GameObject.Find("DecisionTitle").GetComponent<TextMeshProUGUI>().text);
+            Click(GameObject.Find("FarmDecision"), "ConfirmButton");
+            Assert.Equal(FarmTaskState.InProgress, _farm.GetTaskState(_fence));
+            Assert.Equal(0, _level.Money.CoinsQuantity);
+
+            // An empty wallet misses the instalment; the next dawn takes 34.
+            TimeOfDayEvent.Trigger(TimeOfDay.Dawn, 11);
+            var debt = Assert.Single(_farm.ActiveTaskDebts);
+            Assert.Equal(135, debt.remainingBalance);
+            Assert.Equal(1, debt.missedPayments);
+            _level.Money.AddMoney(50);
+            TimeOfDayEvent.Trigger(TimeOfDay.Dawn, 12);
+            Assert.Equal(101, debt.remainingBalance);
+            Assert.Equal(16, _level.Money.CoinsQuantity);
+
+            Restart();
+            BuildLevel();
+            Engine.RunFrames(2);
+            Assert.Equal(101, Assert.Single(_farm.ActiveTaskDebts).remainingBalance);
+            Assert.Equal(FarmTaskState.InProgress, _farm.GetTaskState(_fence));
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -100,6 +100,7 @@ public class RealEstateSectionController : MonoBehaviour
     public void SetMenuSectionVisible(bool visible)
     {
         _isMenuSectionVisible = visible;
+        ApplyInformationVisibility(visible);
         if (visible) Refresh();
     }
 

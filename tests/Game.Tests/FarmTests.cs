@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GallaTix.FuryCash.Gameplay;
 using GallaTix.FuryCash.Gameplay.InventoryInteractions;
 using MoreMountains.Tools;
+using PixelCrushers.DialogueSystem;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -245,6 +246,86 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.Equal(101, Assert.Single(_farm.ActiveTaskDebts).remainingBalance);
             Assert.Equal(FarmTaskState.InProgress, _farm.GetTaskState(_fence));
+            Assert.Empty(Engine.Exceptions);
+        }
+        /// <summary>
+        /// A town with no farm in it: the store knows the lake house (owned from the start, $250, $15 a night, a $5 pier task),
+        /// whose pier a mirror shows here; the net-worth tracker; and the inventory's real-estate section.
+        /// </summary>
+        private (GameObject pier, GameObject info, CanvasGroup section) BuildTown()
+        {
+            var pierTask = Engine.CreateAsset<FarmTaskSO>(t =>
+            {
+                t.taskId = "muelle"; t.taskName = "Muelle"; t.taskType = FarmTaskType.Productive; t.dailyEarnedIncrease = 5;
+            });
+            var house = Engine.CreateAsset<FarmSettingsSO>(s =>
+            {
+                s.propertyId = "casa-lago"; s.farmName = "Casa del Lago"; s.ownedByDefault = true; s.acquisitionCost = 250;
+                s.baseDailyEarned = 15; s.allTasks = new List<FarmTaskSO> { pierTask };
+            });
+            var catalog = Engine.CreateAsset<PropertyCatalogSO>(c => Engine.SetField(c, "properties",
+                new List<PropertyCatalogEntry> { new PropertyCatalogEntry { settings = house } }));
+            (GameObject, GameObject, CanvasGroup) town = default;
+            Engine.Build(() =>
+            {
+                _level = WalletLevel.Build();
+                Engine.SetField(new GameObject("PropertiesStorage").AddComponent<PropertiesStorage>(), "catalog", catalog);
+                new GameObject("GateTracker").AddComponent<TaskFinancingGateTracker>();
+
+                var pier = new GameObject("Pier");
+                pier.SetActive(false);
+                var mirror = new GameObject("LakeHouseMirror").AddComponent<FarmVisualMirror>();
+                Engine.SetField(mirror, "farmSettings", house);
+                Engine.SetField(mirror, "taskWorldEffects", new List<FarmTaskWorldEffect>
+                {
+                    new FarmTaskWorldEffect { task = pierTask, objectsToEnable = new List<GameObject> { pier } },
+                });
+
+                var info = new GameObject("Information");
+                var sectionGo = new GameObject("RealEstateSection", typeof(RectTransform));
+                var group = sectionGo.AddComponent<CanvasGroup>();
+                group.alpha = 0f;
+                var section = sectionGo.AddComponent<RealEstateSectionController>();
+                Engine.SetField(section, "informationObjectToHide", info);
+                Engine.SetField(section, "farmNameText", Text("FarmNameText", sectionGo));
+                Engine.SetField(section, "farmLevelText", Text("FarmLevelText", sectionGo));
+                Engine.SetField(section, "yieldValueText", Text("YieldValueText", sectionGo));
+                town = (pier, info, group);
+            });
+            Engine.RunFrames(2);
+            return town;
+        }
+
+        private static string TextOf(string name) => GameObject.Find(name).GetComponent<TextMeshProUGUI>().text;
+
+        [Fact]
+        public void DialogueFinishesAStoredPropertyTaskThatTheTownAndTheRealEstateSectionShow()
+        {
+            var (pier, info, section) = BuildTown();
+
+            Lua.Run("CompletePropertyTask(\"casa-lago\", \"muelle\")");
+            MMGameEvent.Trigger("Load");
+            Assert.True(pier.activeSelf);
+
+            // Coins 150 and the house's 250 reach the 400 gate.
+            _level.Money.AddMoney(150);
+            Engine.RunSeconds(1.2f);
+            Assert.True(PropertiesStorage.Instance.TaskFinancingNetWorthGateReached);
+
+            section.alpha = 1f;
+            Engine.Step();
+            Assert.False(info.activeSelf);
+            Assert.Equal("Casa del Lago", TextOf("FarmNameText"));
+            Assert.Equal("lvl 2", TextOf("FarmLevelText"));
+            Assert.Equal("$ 20", TextOf("YieldValueText"));
+            section.alpha = 0f;
+            Engine.Step();
+            Assert.True(info.activeSelf);
+
+            Restart();
+            (pier, _, _) = BuildTown();
+            Assert.True(pier.activeSelf);
+            Assert.True(PropertiesStorage.Instance.TaskFinancingNetWorthGateReached);
             Assert.Empty(Engine.Exceptions);
         }
     }

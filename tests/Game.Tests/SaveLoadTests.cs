@@ -271,7 +271,6 @@ namespace Game.Tests
             first.SaveAllGame();
             Assert.Equal("Juego Guardado", message.text);
 
-            PlayerPrefs.Save(); // what the player does with the prefs on quit; Engine.Reset drops unsaved ones
             Restart();
             BuildLegacyLevel();
             Assert.Equal(1, bag.GetQuantity("Sword"));

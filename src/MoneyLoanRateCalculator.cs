@@ -33,9 +33,9 @@ public class MoneyLoanRateCalculator
     }
 
     /// <summary>
-    /// Absolute value of (-maxQuest / (minRate - maxRate)) * progress - maxRate. E.g. min 2, max
-    /// 10, 8 quests: slope 1, so progress 0 gives 10 and progress 8 gives 2. When minRate equals
-    /// maxRate the slope divides by zero.
+    /// Absolute value of ((minRate - maxRate) / -maxQuest) * progress - maxRate: the rate falls from
+    /// maxRate at progress 0 to minRate at the last quest. E.g. min 2, max 10, 16 quests: progress 0
+    /// gives 10, progress 16 gives 2. With no quests the rate stays at maxRate.
     /// </summary>
     int LinearEquation(int progress)
     {
@@ -43,6 +43,8 @@ public class MoneyLoanRateCalculator
         float y1 = maxRate, y2 = 1f;
         float x2 = minQuest - maxQuest;
         y2 = minRate - maxRate;
-        return (int)Mathf.Abs(((x2 / y2) * x) - y1);
+        if (x2 == 0)
+            return maxRate;
+        return (int)Mathf.Abs(((y2 / x2) * x) - y1);
     }
 }

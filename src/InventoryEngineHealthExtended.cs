@@ -32,10 +32,9 @@ public class InventoryEngineHealthExtended : InventoryEngineHealth
         Health characterHealth = TargetInventory(playerID).Owner.GetComponent<Health>();
         CharacterWeaponAttackBoost characterAttackBoost = TargetInventory(playerID).Owner.GetComponent<CharacterWeaponAttackBoost>();
 
-        // Both components are required; with either missing neither healing nor boost is applied.
+        // Both components are required for the boost; base.Use has already applied the healing.
         if(characterHealth != null && characterAttackBoost != null )
         {
-            characterHealth.ReceiveHealth(HealthBonus, TargetInventory(playerID).gameObject);
             characterAttackBoost.BoostAttack(attackBonus, timeBoosting);
             return true;
         }

@@ -43,6 +43,8 @@ namespace UnityEngine
             realtimeSinceStartup += step;
             deltaTime = step * s_timeScale;
             time += deltaTime;
+            // FixedUpdate runs once a frame here, so one fixed step lasts the frame's scaled time.
+            fixedDeltaTime = deltaTime;
         }
 
         internal static void ResetClock()

@@ -180,23 +180,21 @@ public class BrokenMaskLight2D : MonoBehaviour
         // First determine the target state for the current moment in time.
         UpdateTargetIntensity(currentTime);
 
-        // External gameplay systems can dim the mask briefly, such as on a light hit.
-        float targetWithExternalMultiplier = _targetIntensity * _externalIntensityMultiplier;
-
         if (flickerMode == FlickerMode.Strobe)
         {
             // Strobe mode uses hard on/off edges, so smoothing would soften the intended flash.
-            _currentIntensity = targetWithExternalMultiplier;
+            _currentIntensity = _targetIntensity;
         }
         else
         {
             // Smoothly approach the target so even random flicker steps avoid harsh full-frame pops.
-            _currentIntensity = Mathf.MoveTowards(_currentIntensity, targetWithExternalMultiplier, smoothing * deltaTime);
+            _currentIntensity = Mathf.MoveTowards(_currentIntensity, _targetIntensity, smoothing * deltaTime);
         }
 
         // Applying the visual occurs after flicker logic so the current frame reflects
-        // the newest target state.
-        ApplyVisual(_currentIntensity);
+        // the newest target state. External gameplay systems can dim the mask, such as on a light
+        // hit; _currentIntensity stays unscaled, as SetExternalIntensityMultiplier expects.
+        ApplyVisual(_currentIntensity * _externalIntensityMultiplier);
     }
 
     private void UpdateTargetIntensity(float currentTime)

@@ -57,17 +57,18 @@ namespace Game.Tests
 
                 Engine.RunSeconds(1.6f);
                 Assert.StartsWith("19:", _clock.text);
-                Assert.Equal((TimeOfDay.Night, 1), Assert.Single(recorder.Events));
+                // The first frame announces the phase the clock starts in, then night starts day 1.
+                Assert.Equal(new[] { (TimeOfDay.Dusk, 0), (TimeOfDay.Night, 1) }, recorder.Events);
                 Assert.Equal(2f, _streetLamp.intensity, 3);
                 Assert.Equal(new Color(0.1f, 0.1f, 0.3f), _ambient.color);
 
                 Engine.RunSeconds(10f);
                 Assert.StartsWith("05:", _clock.text);
-                Assert.Equal((TimeOfDay.Dawn, 1), recorder.Events[1]);
+                Assert.Equal((TimeOfDay.Dawn, 1), recorder.Events[2]);
                 Assert.InRange(_streetLamp.intensity, 0.01f, 1.99f);
 
                 Engine.RunSeconds(1f);
-                Assert.Equal((TimeOfDay.Day, 1), recorder.Events[2]);
+                Assert.Equal((TimeOfDay.Day, 1), recorder.Events[3]);
                 Assert.Equal(0f, _streetLamp.intensity);
                 Assert.Equal(Color.white, _ambient.color);
                 MMGameEvent.Trigger("Save");
@@ -79,7 +80,7 @@ namespace Game.Tests
                 Engine.Step();
                 Assert.StartsWith("06:", _clock.text);
                 Assert.Equal(0f, _streetLamp.intensity);
-                Assert.Equal(3, recorder.Events.Count);
+                Assert.Equal(4, recorder.Events.Count);
                 Assert.Empty(Engine.Exceptions);
             }
             finally

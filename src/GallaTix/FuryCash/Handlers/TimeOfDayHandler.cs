@@ -126,6 +126,7 @@ namespace GallaTix.FuryCash.Handlers
                 SetTime(initialTime);
             }
             SyncLightingToCurrentTime();
+            currentTimeOfDay = TimeOfDay.Day;
         }
 
         private void TimeOfDayHandler_OnTimeOfDayChanged(TimeOfDay newTime)

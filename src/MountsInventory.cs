@@ -16,9 +16,10 @@ public class MountsInventory : InventoryItem
     
     private Character _character;
     /// <summary>
-    /// -1 marks that the pre-mount walk speed has not been captured yet.
+    /// -1 marks that the pre-mount walk speed has not been captured yet. Serialized so the copy the
+    /// equipment inventory holds (and unequips) keeps it.
     /// </summary>
-    private float _initialSpeed = -1;
+    [SerializeField, HideInInspector] private float _initialSpeed = -1;
     public override bool Equip(String playerID)
     {
         EquipMount(movingSpeed, playerID);

@@ -491,12 +491,13 @@ public class PlayerOutfitController : MonoBehaviour, MMEventListener<MMInventory
             return;
         }
 
+        // Added before the main copy is removed: the removal's ContentChanged runs this method again,
+        // which must find the outfit already worn.
+        outfitInventory.AddItem(equippedOutfitItem, 1);
         if (mainInventory.InventoryContains(equippedItemId).Count > 0)
         {
             mainInventory.RemoveItemByID(equippedItemId, 1);
         }
-
-        outfitInventory.AddItem(equippedOutfitItem, 1);
     }
 
     /// <summary>

@@ -15,15 +15,16 @@ namespace Game.Tests
     public class OutfitTests : GameTest
     {
         private static readonly OutfitSpriteGroupId[] Groups = { OutfitSpriteGroupId.Idle, OutfitSpriteGroupId.Run, OutfitSpriteGroupId.DamageDead };
-        private readonly Dictionary<OutfitSpriteGroupId, Sprite> _base = Groups.ToDictionary(g => g, g => NewSprite());
-        private readonly Dictionary<OutfitSpriteGroupId, Sprite> _red = Groups.ToDictionary(g => g, g => NewSprite());
+        private Dictionary<OutfitSpriteGroupId, Sprite> _base = Sprites();
+        private Dictionary<OutfitSpriteGroupId, Sprite> _red = Sprites();
 
         public OutfitTests()
         {
             PlayerPrefs.SetString("UserEmail", "ana@example.com");
         }
 
-        private static Sprite NewSprite() => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+        private static Dictionary<OutfitSpriteGroupId, Sprite> Sprites() =>
+            Groups.ToDictionary(g => g, g => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero));
 
         private static T Child<T>(GameObject parent, string name) where T : Component
         {
@@ -166,6 +167,69 @@ namespace Game.Tests
             Lua.Run("ShowOutfitStore()");
             Engine.Step();
             Assert.Equal(("Adquirido", "Comprar"), (Action("Traje red"), Action("Traje blue")));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The player (model with a SpriteRenderer showing the base idle sprite), its outfit controller and bags.</summary>
+        private (PlayerOutfitController, SpriteRenderer, Inventory, Inventory) BuildPlayer()
+        {
+            _base = Sprites();
+            _red = Sprites();
+            var red = Outfit("red", 100, _red);
+            var catalog = Engine.CreateAsset<OutfitCatalogSO>(c => c.outfits.Add(red.OutfitDefinition));
+            var state = Engine.CreateAsset<CharacterOutfitStateSO>(_ => { });
+            PlayerOutfitController outfits = null;
+            SpriteRenderer body = null;
+            Inventory main = null, worn = null;
+            Engine.Build(() =>
+            {
+                new GameObject("LevelManager").AddComponent<LevelManager>();
+                main = Bag("KoalaMainInventory", Inventory.InventoryTypes.Main);
+                worn = Bag("KoalaOutfitInventory", Inventory.InventoryTypes.Equipment);
+                var go = new GameObject("Player");
+                var character = go.AddComponent<Character>();
+                character.CharacterType = Character.CharacterTypes.Player;
+                character.PlayerID = "Player1";
+                body = Child<SpriteRenderer>(go, "Model");
+                body.sprite = _base[OutfitSpriteGroupId.Idle];
+                character.CharacterModel = body.gameObject;
+                go.AddComponent<CharacterInventory>().MainInventoryName = "KoalaMainInventory";
+                outfits = go.AddComponent<PlayerOutfitController>();
+                Engine.SetField(outfits, "outfitSettings", state);
+                Engine.SetField(outfits, "outfitCatalog", catalog);
+            });
+            Engine.RunFrames(2);
+            return (outfits, body, main, worn);
+        }
+
+        [Fact]
+        public void AnOwnedOutfitComesToTheBagAndWearingItSwapsTheAnimatedSpritesUntilTakenOff()
+        {
+            var earlier = Engine.CreateAsset<CharacterOutfitStateSO>(_ => { });
+            earlier.InitializeSaver("ana@example.com");
+            earlier.Unlock("red");
+            var (_, body, main, worn) = BuildPlayer();
+            Assert.Equal(1, main.GetQuantity("redSuit"));
+            Assert.Same(_base[OutfitSpriteGroupId.Idle], body.sprite);
+
+            MMInventoryEvent.Trigger(MMInventoryEventType.EquipRequest, null, "KoalaMainInventory", main.Content[0], 1, 0, "Player1");
+            Engine.Step();
+            Assert.Equal((0, 1), (main.GetQuantity("redSuit"), worn.GetQuantity("redSuit")));
+            Assert.Same(_red[OutfitSpriteGroupId.Idle], body.sprite);
+            body.sprite = _base[OutfitSpriteGroupId.Run];
+            Engine.Step();
+            Assert.Same(_red[OutfitSpriteGroupId.Run], body.sprite);
+
+            // Worn in the next session of the same user: back in the outfit bag and on the body.
+            Restart();
+            (_, body, main, worn) = BuildPlayer();
+            Assert.Equal((0, 1), (main.GetQuantity("redSuit"), worn.GetQuantity("redSuit")));
+            Assert.Same(_red[OutfitSpriteGroupId.Idle], body.sprite);
+
+            MMInventoryEvent.Trigger(MMInventoryEventType.UnEquipRequest, null, "KoalaOutfitInventory", worn.Content[0], 1, 0, "Player1");
+            Engine.Step();
+            Assert.Equal((1, 0), (main.GetQuantity("redSuit"), worn.GetQuantity("redSuit")));
+            Assert.Same(_base[OutfitSpriteGroupId.Idle], body.sprite);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.CircleCollider2D (Unity 2D physics): a circle of the given radius around the offset,
+// Stand-in for UnityEngine.CircleCollider2D (Unity 2D physics): a circle of the given radius around the object,
 // the radius scaled by the larger of the transform's x/y scales.
 using System.Collections.Generic;
 
@@ -8,14 +8,15 @@ namespace UnityEngine
     {
         public float radius { get; set; } = 0.5f;
 
-        internal Vector2 WorldCentre => WorldPoint(Vector2.zero);
+        private Vector2 WorldCentre => transform.position;
 
-        internal float WorldRadius => Mathf.Abs(radius) * WorldRadiusScale;
+        private float WorldRadius => Mathf.Abs(radius) * WorldRadiusScale;
 
-        internal override float CollectWorldOutline(List<Vector2> points)
+        internal override void CollectWorldOutline(List<Vector2> points)
         {
-            points.Add(WorldCentre);
-            return WorldRadius;
+            Vector2 r = new Vector2(WorldRadius, WorldRadius);
+            points.Add(WorldCentre - r);
+            points.Add(WorldCentre + r);
         }
 
         internal override bool ContainsPoint(Vector2 point)

@@ -9,8 +9,6 @@ namespace UnityEngine
     {
         public bool isTrigger { get; set; }
 
-        public Vector2 offset { get; set; }
-
         /// <summary>The Rigidbody2D on this object or the nearest parent that has one.</summary>
         public Rigidbody2D attachedRigidbody
         {
@@ -34,12 +32,7 @@ namespace UnityEngine
             get
             {
                 var points = new List<Vector2>();
-                float margin = CollectWorldOutline(points);
-                if (points.Count == 0)
-                {
-                    Vector3 centre = WorldPoint(Vector2.zero);
-                    return new Bounds(new Vector3(centre.x, centre.y, transform.position.z), Vector3.zero);
-                }
+                CollectWorldOutline(points);
                 Vector2 min = points[0];
                 Vector2 max = points[0];
                 foreach (var p in points)
@@ -47,8 +40,6 @@ namespace UnityEngine
                     min = new Vector2(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y));
                     max = new Vector2(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y));
                 }
-                min -= new Vector2(margin, margin);
-                max += new Vector2(margin, margin);
                 var result = new Bounds();
                 result.SetMinMax(new Vector3(min.x, min.y, transform.position.z), new Vector3(max.x, max.y, transform.position.z));
                 return result;
@@ -64,7 +55,8 @@ namespace UnityEngine
         /// <summary>Whether both colliders are enabled on active objects and their bounds intersect.</summary>
         public bool IsTouching(Collider2D collider)
         {
-            if (collider == null || collider == this || !Physics2D.IsLive(this) || !Physics2D.IsLive(collider))
+            if (collider == null || collider == this || !isActiveAndEnabled || !collider.isActiveAndEnabled
+                || Engine.IsAsset(gameObject) || Engine.IsAsset(collider.gameObject))
             {
                 return false;
             }
@@ -95,7 +87,7 @@ namespace UnityEngine
         /// <summary>Sweeps this collider's bounds along direction for up to distance and fills results with
         /// the colliders hit, nearest first. Colliders that already overlap at the start, this collider and
         /// colliders on the same Rigidbody2D are left out.</summary>
-        public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity)
+        public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance)
         {
             if (direction.sqrMagnitude < 1e-12f)
             {
@@ -125,11 +117,9 @@ namespace UnityEngine
                 // Sweeping a box against a box is a ray from the centre against the target grown by the half size.
                 Vector2 min = new Vector2(target.min.x - half.x, target.min.y - half.y);
                 Vector2 max = new Vector2(target.max.x + half.x, target.max.y + half.y);
-                if (Physics2D.RayBox(origin, dir, min, max, out float t, out Vector2 normal) && t <= distance)
+                if (Physics2D.RayBox(origin, dir, min, max, out float t) && t <= distance)
                 {
-                    Vector2 centreAtHit = origin + dir * t;
-                    Vector2 point = centreAtHit - Vector2.Scale(normal, half);
-                    hits.Add(new RaycastHit2D(other, point, normal, t, distance > 0f && !float.IsInfinity(distance) ? t / distance : 0f, centreAtHit));
+                    hits.Add(new RaycastHit2D(other, t));
                 }
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
@@ -141,12 +131,11 @@ namespace UnityEngine
             return count;
         }
 
-        /// <summary>Adds the world points of the shape's outline; returns a margin (rounding radius) to add
-        /// around them. A bare collider has no outline: its bounds sit at its offset point.</summary>
-        internal virtual float CollectWorldOutline(List<Vector2> points)
+        /// <summary>Adds world points whose bounding box is the shape's. A bare collider is a point at its
+        /// object.</summary>
+        internal virtual void CollectWorldOutline(List<Vector2> points)
         {
-            points.Add(WorldPoint(Vector2.zero));
-            return 0f;
+            points.Add(transform.position);
         }
 
         /// <summary>Exact point test of the shape; the base tests the bounds.</summary>
@@ -165,19 +154,6 @@ namespace UnityEngine
             float dx = centre.x - x;
             float dy = centre.y - y;
             return dx * dx + dy * dy <= radius * radius;
-        }
-
-        /// <summary>A point of the collider's local space (before offset) in world space.</summary>
-        internal Vector2 WorldPoint(Vector2 local)
-        {
-            return transform.TransformPoint(new Vector3(local.x + offset.x, local.y + offset.y, 0f));
-        }
-
-        /// <summary>A world point in the collider's local space, offset removed.</summary>
-        internal Vector2 LocalPoint(Vector2 world)
-        {
-            Vector3 local = transform.InverseTransformPoint(new Vector3(world.x, world.y, transform.position.z));
-            return new Vector2(local.x - offset.x, local.y - offset.y);
         }
 
         /// <summary>The larger of the absolute x/y world scales, used for radii.</summary>

@@ -8,23 +8,10 @@ namespace UnityEngine
         public bool useLayerMask;
         public LayerMask layerMask;
 
-        public ContactFilter2D NoFilter()
-        {
-            useTriggers = true;
-            useLayerMask = false;
-            layerMask = -1;
-            return this;
-        }
-
         public void SetLayerMask(LayerMask layerMask)
         {
             this.layerMask = layerMask;
             useLayerMask = true;
-        }
-
-        public void ClearLayerMask()
-        {
-            useLayerMask = false;
         }
 
         /// <summary>Whether a collider passes the filter: trigger switch, then the layer bit of its object.</summary>

@@ -6,48 +6,41 @@ namespace UnityEngine
 {
     public class EdgeCollider2D : Collider2D
     {
-        private Vector2[] _points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-
         public float edgeRadius { get; set; }
 
-        public Vector2[] points
-        {
-            get { return (Vector2[])_points.Clone(); }
-            set { _points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
-        }
+        public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
-        public int pointCount => _points.Length;
+        private float WorldEdgeRadius => edgeRadius * WorldRadiusScale;
 
-        internal override float CollectWorldOutline(List<Vector2> points)
+        internal override void CollectWorldOutline(List<Vector2> outline)
         {
-            foreach (var p in _points)
+            Vector2 r = new Vector2(WorldEdgeRadius, WorldEdgeRadius);
+            foreach (var p in points)
             {
-                points.Add(WorldPoint(p));
+                Vector2 world = transform.TransformPoint(p);
+                outline.Add(world - r);
+                outline.Add(world + r);
             }
-            return edgeRadius * WorldRadiusScale;
         }
 
         internal override bool ContainsPoint(Vector2 point)
         {
-            return DistanceTo(point) <= edgeRadius * WorldRadiusScale + 1e-5f;
+            return DistanceTo(point) <= WorldEdgeRadius + 1e-5f;
         }
 
         internal override bool OverlapsCircle(Vector2 centre, float radius)
         {
-            return DistanceTo(centre) <= edgeRadius * WorldRadiusScale + radius;
+            return DistanceTo(centre) <= WorldEdgeRadius + radius;
         }
 
+        /// <summary>Distance from a world point to the nearest segment of the line.</summary>
         private float DistanceTo(Vector2 point)
         {
-            if (_points.Length == 0)
+            float best = ((Vector2)transform.TransformPoint(points[0]) - point).magnitude;
+            for (int i = 1; i < points.Length; i++)
             {
-                return float.PositiveInfinity;
-            }
-            float best = (WorldPoint(_points[0]) - point).magnitude;
-            for (int i = 1; i < _points.Length; i++)
-            {
-                Vector2 a = WorldPoint(_points[i - 1]);
-                Vector2 b = WorldPoint(_points[i]);
+                Vector2 a = transform.TransformPoint(points[i - 1]);
+                Vector2 b = transform.TransformPoint(points[i]);
                 Vector2 ab = b - a;
                 float len = ab.sqrMagnitude;
                 float t = len > 0f ? Mathf.Clamp01(Vector2.Dot(point - a, ab) / len) : 0f;

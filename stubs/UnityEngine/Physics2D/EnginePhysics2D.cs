@@ -6,9 +6,9 @@ namespace UnityEngine
     {
         /// <summary>Makes the Collision2D that the object owning ownCollider receives when it runs into
         /// otherCollider; send it with Send(go, "OnCollisionEnter2D", collision).</summary>
-        public static Collision2D CreateCollision2D(Collider2D otherCollider, Collider2D ownCollider, Vector2 relativeVelocity = default)
+        public static Collision2D CreateCollision2D(Collider2D otherCollider, Collider2D ownCollider)
         {
-            return new Collision2D(otherCollider, ownCollider, relativeVelocity);
+            return new Collision2D(otherCollider, ownCollider);
         }
     }
 }

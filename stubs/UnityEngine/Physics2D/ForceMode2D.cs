@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine.ForceMode2D (Unity 2D physics): how AddForce applies a force.
+// Stand-in for UnityEngine.ForceMode2D (Unity 2D physics): how AddForce applies a force; the game gives impulses.
 namespace UnityEngine
 {
     public enum ForceMode2D
     {
-        Force = 0,
         Impulse = 1
     }
 }

@@ -1,60 +1,26 @@
 // Stand-in for UnityEngine.Physics2D (Unity 2D physics): scene queries without a simulation. The colliders
 // searched are the enabled Collider2D components on active objects of the loaded scenes; each is tested by its
-// shape (points, circles) or its world bounds (boxes, rays), filtered by layer mask (bit 1 << layer) and by
-// whether triggers are wanted.
+// shape (points, circles) or its world bounds (boxes, rays), filtered by layer mask (bit 1 << layer) or by a
+// ContactFilter2D.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public static class Physics2D
     {
-        public const int IgnoreRaycastLayer = 1 << 2;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
-
-        /// <summary>Whether queries without a ContactFilter2D report trigger colliders.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
-
-        /// <summary>Whether a ray that starts inside a collider reports it (at distance 0).</summary>
-        public static bool queriesStartInColliders { get; set; } = true;
+        /// <summary>Every layer but Ignore Raycast (layer 2).</summary>
+        public const int DefaultRaycastLayers = ~(1 << 2);
 
         /// <summary>Colliders read their transforms directly here, so there is nothing to sync.</summary>
         public static void SyncTransforms()
         {
         }
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask)
         {
             foreach (var collider in Query(layerMask))
             {
                 if (collider.ContainsPoint(point))
-                {
-                    return collider;
-                }
-            }
-            return null;
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var results = new List<Collider2D>();
-            foreach (var collider in Query(layerMask))
-            {
-                if (collider.ContainsPoint(point))
-                {
-                    results.Add(collider);
-                }
-            }
-            return results.ToArray();
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            foreach (var collider in Query(layerMask))
-            {
-                if (collider.OverlapsCircle(point, radius))
                 {
                     return collider;
                 }
@@ -73,19 +39,6 @@ namespace UnityEngine
                 }
             }
             return results.ToArray();
-        }
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        {
-            Bounds box = BoxBounds(point, size, angle);
-            foreach (var collider in Query(layerMask))
-            {
-                if (Intersects2D(box, collider.bounds))
-                {
-                    return collider;
-                }
-            }
-            return null;
         }
 
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
@@ -122,63 +75,44 @@ namespace UnityEngine
         }
 
         /// <summary>The nearest collider along the ray within distance. A zero direction tests the origin point
-        /// only. A ray starting inside a collider hits it at distance 0 (queriesStartInColliders).</summary>
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        /// only. A ray starting inside a collider hits it at distance 0.</summary>
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
-            var hits = RaycastSorted(origin, direction, distance, layerMask);
-            return hits.Count > 0 ? hits[0] : default;
-        }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastSorted(origin, direction, distance, layerMask).ToArray();
-        }
-
-        private static List<RaycastHit2D> RaycastSorted(Vector2 origin, Vector2 direction, float distance, int layerMask)
-        {
-            var hits = new List<RaycastHit2D>();
             bool hasDirection = direction.sqrMagnitude > 1e-12f;
             Vector2 dir = hasDirection ? direction.normalized : Vector2.zero;
+            RaycastHit2D nearest = default;
             foreach (var collider in Query(layerMask))
             {
+                float t;
                 if (collider.ContainsPoint(origin))
                 {
-                    if (queriesStartInColliders || !hasDirection)
+                    t = 0f;
+                }
+                else
+                {
+                    Bounds b = collider.bounds;
+                    if (!hasDirection || !RayBox(origin, dir, new Vector2(b.min.x, b.min.y), new Vector2(b.max.x, b.max.y), out t) || t > distance)
                     {
-                        hits.Add(new RaycastHit2D(collider, origin, hasDirection ? -dir : Vector2.zero, 0f, 0f, origin));
+                        continue;
                     }
-                    continue;
                 }
-                if (!hasDirection)
+                if (nearest.collider == null || t < nearest.distance)
                 {
-                    continue;
-                }
-                Bounds b = collider.bounds;
-                if (RayBox(origin, dir, new Vector2(b.min.x, b.min.y), new Vector2(b.max.x, b.max.y), out float t, out Vector2 normal) && t <= distance)
-                {
-                    Vector2 point = origin + dir * t;
-                    float fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance;
-                    hits.Add(new RaycastHit2D(collider, point, normal, t, fraction, point));
+                    nearest = new RaycastHit2D(collider, t);
                 }
             }
-            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
-            return hits;
+            return nearest;
         }
 
-        /// <summary>Live colliders that pass a layer mask and the queriesHitTriggers switch.</summary>
+        /// <summary>Live colliders on the layers of the mask.</summary>
         private static IEnumerable<Collider2D> Query(int layerMask)
         {
             foreach (var collider in LiveColliders())
             {
-                if (collider.isTrigger && !queriesHitTriggers)
+                if ((layerMask & (1 << collider.gameObject.layer)) != 0)
                 {
-                    continue;
+                    yield return collider;
                 }
-                if ((layerMask & (1 << collider.gameObject.layer)) == 0)
-                {
-                    continue;
-                }
-                yield return collider;
             }
         }
 
@@ -195,11 +129,6 @@ namespace UnityEngine
                 }
             }
             return results;
-        }
-
-        internal static bool IsLive(Collider2D collider)
-        {
-            return collider != null && collider.isActiveAndEnabled && !Engine.IsAsset(collider.gameObject);
         }
 
         /// <summary>Whether two boxes overlap in x and y (z is ignored).</summary>
@@ -219,15 +148,13 @@ namespace UnityEngine
             return new Bounds(new Vector3(centre.x, centre.y, 0f), new Vector3(w, h, 0f));
         }
 
-        /// <summary>Slab test of a ray (unit direction) against a box; gives the entry distance and the face
-        /// normal. A ray starting inside the box does not count.</summary>
-        internal static bool RayBox(Vector2 origin, Vector2 dir, Vector2 min, Vector2 max, out float distance, out Vector2 normal)
+        /// <summary>Slab test of a ray (unit direction) against a box; gives the entry distance. A ray starting
+        /// inside the box does not count.</summary>
+        internal static bool RayBox(Vector2 origin, Vector2 dir, Vector2 min, Vector2 max, out float distance)
         {
             distance = 0f;
-            normal = Vector2.zero;
             float tMin = float.NegativeInfinity;
             float tMax = float.PositiveInfinity;
-            Vector2 entryNormal = Vector2.zero;
             for (int axis = 0; axis < 2; axis++)
             {
                 float o = axis == 0 ? origin.x : origin.y;
@@ -244,17 +171,11 @@ namespace UnityEngine
                 }
                 float t1 = (lo - o) / d;
                 float t2 = (hi - o) / d;
-                float sign = -1f;
                 if (t1 > t2)
                 {
                     (t1, t2) = (t2, t1);
-                    sign = 1f;
                 }
-                if (t1 > tMin)
-                {
-                    tMin = t1;
-                    entryNormal = axis == 0 ? new Vector2(sign, 0f) : new Vector2(0f, sign);
-                }
+                tMin = Mathf.Max(tMin, t1);
                 tMax = Mathf.Min(tMax, t2);
                 if (tMin > tMax)
                 {
@@ -266,7 +187,6 @@ namespace UnityEngine
                 return false;
             }
             distance = tMin;
-            normal = entryNormal;
             return true;
         }
     }

@@ -6,14 +6,6 @@ namespace Proyecto26
 {
     public class RequestException : Exception
     {
-        public RequestException()
-        {
-        }
-
-        public RequestException(string message) : base(message)
-        {
-        }
-
         public RequestException(string message, bool isHttpError, bool isNetworkError, long statusCode, string response)
             : base(message)
         {

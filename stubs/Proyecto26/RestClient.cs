@@ -1,8 +1,6 @@
 // Stand-in for Proyecto26.RestClient (REST client): sends a RequestHelper through UnityWebRequest and settles a
-// promise in the frame loop (a hidden runner's coroutine): resolved with the response on success, rejected with
-// a RequestException on a network or HTTP error.
-using System;
-using System.Collections;
+// promise on the frame loop when the request completes: resolved with the response on success, rejected with a
+// RequestException on a network or HTTP error.
 using System.Text;
 using RSG;
 using UnityEngine;
@@ -14,69 +12,34 @@ namespace Proyecto26
     {
         public static IPromise<ResponseHelper> Request(RequestHelper options)
         {
-            var promise = new Promise<ResponseHelper>();
-            UnityWebRequest request;
-            try
-            {
-                request = Build(options);
-            }
-            catch (Exception e)
-            {
-                promise.Reject(e);
-                return promise;
-            }
-            RestClientRunner.Run(Send(request, promise));
-            return promise;
-        }
-
-        private static UnityWebRequest Build(RequestHelper options)
-        {
-            var request = new UnityWebRequest(options.Uri, string.IsNullOrEmpty(options.Method) ? UnityWebRequest.kHttpVerbGET : options.Method)
+            var request = new UnityWebRequest(options.Uri, options.Method)
             {
                 downloadHandler = new DownloadHandlerBuffer()
             };
-            byte[] body = options.BodyRaw;
-            if (body == null && options.BodyString != null)
+            if (options.Body != null)
             {
-                body = Encoding.UTF8.GetBytes(options.BodyString);
+                request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(JsonUtility.ToJson(options.Body)));
             }
-            if (body == null && options.Body != null)
+            foreach (var header in options.Headers)
             {
-                body = Encoding.UTF8.GetBytes(JsonUtility.ToJson(options.Body));
+                request.SetRequestHeader(header.Key, header.Value);
             }
-            if (body != null)
+            var promise = new Promise<ResponseHelper>();
+            request.SendWebRequest().completed += _ =>
             {
-                request.uploadHandler = new UploadHandlerRaw(body) { contentType = options.ContentType };
-            }
-            if (options.Headers != null)
-            {
-                foreach (var header in options.Headers)
+                string text = request.downloadHandler.text;
+                if (request.result == UnityWebRequest.Result.Success)
                 {
-                    request.SetRequestHeader(header.Key, header.Value);
+                    promise.Resolve(new ResponseHelper(text));
                 }
-            }
-            if (options.Timeout.HasValue)
-            {
-                request.timeout = options.Timeout.Value;
-            }
-            options.Request = request;
-            return request;
-        }
-
-        private static IEnumerator Send(UnityWebRequest request, Promise<ResponseHelper> promise)
-        {
-            yield return request.SendWebRequest();
-            var response = new ResponseHelper(request);
-            if (request.result == UnityWebRequest.Result.Success)
-            {
-                promise.Resolve(response);
-            }
-            else
-            {
-                bool isHttpError = request.result == UnityWebRequest.Result.ProtocolError;
-                bool isNetworkError = request.result == UnityWebRequest.Result.ConnectionError;
-                promise.Reject(new RequestException(request.error, isHttpError, isNetworkError, request.responseCode, response.Text));
-            }
+                else
+                {
+                    bool isHttpError = request.result == UnityWebRequest.Result.ProtocolError;
+                    bool isNetworkError = request.result == UnityWebRequest.Result.ConnectionError;
+                    promise.Reject(new RequestException(request.error, isHttpError, isNetworkError, request.responseCode, text));
+                }
+            };
+            return promise;
         }
     }
 }

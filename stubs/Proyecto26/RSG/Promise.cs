@@ -9,44 +9,33 @@ namespace RSG
     {
         private readonly List<Action> _resolveHandlers = new List<Action>();
         private readonly List<Action<Exception>> _rejectHandlers = new List<Action<Exception>>();
+        private bool _settled;
         private Exception _rejection;
-
-        public PromiseState CurState { get; private set; } = PromiseState.Pending;
 
         public void Resolve()
         {
-            if (CurState != PromiseState.Pending)
-            {
-                throw new InvalidOperationException("A promise can only be settled once; it is already " + CurState);
-            }
-            CurState = PromiseState.Resolved;
-            foreach (var handler in _resolveHandlers.ToArray())
+            _settled = true;
+            foreach (var handler in _resolveHandlers)
             {
                 handler();
             }
-            Clear();
         }
 
         public void Reject(Exception ex)
         {
-            if (CurState != PromiseState.Pending)
-            {
-                throw new InvalidOperationException("A promise can only be settled once; it is already " + CurState);
-            }
-            CurState = PromiseState.Rejected;
+            _settled = true;
             _rejection = ex;
-            foreach (var handler in _rejectHandlers.ToArray())
+            foreach (var handler in _rejectHandlers)
             {
                 handler(ex);
             }
-            Clear();
         }
 
         public IPromise Catch(Action<Exception> onRejected)
         {
             var next = new Promise();
             Subscribe(
-                () => next.Resolve(),
+                next.Resolve,
                 ex =>
                 {
                     try
@@ -62,27 +51,22 @@ namespace RSG
             return next;
         }
 
-        private void Subscribe(Action onResolved, Action<Exception> onRejected)
+        /// <summary>Runs onResolved or onRejected when this promise settles, or at once if it has.</summary>
+        internal void Subscribe(Action onResolved, Action<Exception> onRejected)
         {
-            switch (CurState)
+            if (!_settled)
             {
-                case PromiseState.Resolved:
-                    onResolved();
-                    break;
-                case PromiseState.Rejected:
-                    onRejected(_rejection);
-                    break;
-                default:
-                    _resolveHandlers.Add(onResolved);
-                    _rejectHandlers.Add(onRejected);
-                    break;
+                _resolveHandlers.Add(onResolved);
+                _rejectHandlers.Add(onRejected);
             }
-        }
-
-        private void Clear()
-        {
-            _resolveHandlers.Clear();
-            _rejectHandlers.Clear();
+            else if (_rejection == null)
+            {
+                onResolved();
+            }
+            else
+            {
+                onRejected(_rejection);
+            }
         }
     }
 }

@@ -3,13 +3,5 @@ namespace UnityEngine.Networking
 {
     public class DownloadHandlerBuffer : DownloadHandler
     {
-        public DownloadHandlerBuffer()
-        {
-        }
-
-        public static string GetContent(UnityWebRequest www)
-        {
-            return www.downloadHandler != null ? www.downloadHandler.text : string.Empty;
-        }
     }
 }

@@ -5,27 +5,20 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
+        private readonly UnityWebRequest _request;
+
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
-            webRequest = request;
+            _request = request;
         }
-
-        public UnityWebRequest webRequest { get; }
 
         public override bool isDone
         {
             get
             {
-                webRequest.Poll();
+                _request.Poll();
                 return base.isDone;
             }
-        }
-
-        public override float progress => isDone ? 1f : 0.5f;
-
-        internal void Finish()
-        {
-            Complete();
         }
     }
 }

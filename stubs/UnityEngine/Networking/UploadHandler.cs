@@ -1,21 +1,8 @@
-// Stand-in for UnityEngine.Networking.UploadHandler (Unity networking): the body a web request sends and its
-// content type (used when no Content-Type header was set on the request).
-using System;
-
+// Stand-in for UnityEngine.Networking.UploadHandler (Unity networking): the body a web request sends.
 namespace UnityEngine.Networking
 {
-    public class UploadHandler : IDisposable
+    public class UploadHandler
     {
-        internal byte[] _data;
-
-        public byte[] data => _data;
-
-        public string contentType { get; set; } = "application/octet-stream";
-
-        public float progress { get; internal set; }
-
-        public virtual void Dispose()
-        {
-        }
+        public byte[] data { get; protected set; }
     }
 }

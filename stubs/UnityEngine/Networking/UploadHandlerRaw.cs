@@ -5,7 +5,7 @@ namespace UnityEngine.Networking
     {
         public UploadHandlerRaw(byte[] data)
         {
-            _data = data == null ? new byte[0] : (byte[])data.Clone();
+            this.data = data;
         }
     }
 }

@@ -14,11 +14,6 @@ namespace UnityEngine
             _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty));
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
         /// <summary>The fields as "name=value&amp;..." with names and values percent-encoded, in UTF-8.</summary>
         public byte[] data
         {
@@ -36,10 +31,5 @@ namespace UnityEngine
                 return Encoding.UTF8.GetBytes(body.ToString());
             }
         }
-
-        public Dictionary<string, string> headers => new Dictionary<string, string>
-        {
-            { "Content-Type", "application/x-www-form-urlencoded" }
-        };
     }
 }

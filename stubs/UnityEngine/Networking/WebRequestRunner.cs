@@ -1,6 +1,6 @@
 // Part of the networking stand-in: the hidden object that, each frame, lets real time pass for the web requests
-// in flight (up to Engine.NetworkWaitPerFrame, returning as soon as one answers) and publishes the finished ones
-// so that their `completed` events are raised even when nobody polls them.
+// in flight (up to a frame's worth, returning as soon as one answers) and publishes the finished ones so that
+// their `completed` events are raised even when nobody polls them.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,6 +9,10 @@ namespace UnityEngine.Networking
 {
     internal sealed class WebRequestRunner : MonoBehaviour
     {
+        /// <summary>Real milliseconds a frame waits, at most, while requests are in flight and none has answered
+        /// (a real frame takes real time too).</summary>
+        private const int WaitPerFrameMs = 50;
+
         private static readonly List<UnityWebRequest> s_pending = new List<UnityWebRequest>();
         private static WebRequestRunner s_instance;
 
@@ -23,10 +27,7 @@ namespace UnityEngine.Networking
                 DontDestroyOnLoad(go);
                 s_instance = go.AddComponent<WebRequestRunner>();
             }
-            if (!s_pending.Contains(request))
-            {
-                s_pending.Add(request);
-            }
+            s_pending.Add(request);
         }
 
         internal static void Remove(UnityWebRequest request)
@@ -40,11 +41,11 @@ namespace UnityEngine.Networking
             {
                 return;
             }
-            Task[] running = s_pending.Select(r => r.PendingTask).Where(t => t != null && !t.IsCompleted).ToArray();
-            if (running.Length > 0 && running.Length == s_pending.Count && Engine.NetworkWaitPerFrame > 0f)
+            Task[] running = s_pending.Select(r => r.PendingTask).Where(t => !t.IsCompleted).ToArray();
+            if (running.Length == s_pending.Count)
             {
                 // Nothing finished yet: let up to one frame of real time pass, as a real frame would.
-                Task.WaitAny(running, (int)(Engine.NetworkWaitPerFrame * 1000f));
+                Task.WaitAny(running, WaitPerFrameMs);
             }
             foreach (var request in s_pending.ToArray())
             {

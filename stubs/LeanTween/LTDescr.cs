@@ -40,9 +40,8 @@ public class LTDescr
     private Vector3 _to;
     private bool _hasFrom;
     private bool _started;
-    private float _delay;
     private float _passed;
-    private LeanTweenType _ease = LeanTweenType.linear;
+    private LeanTweenType _ease;
     private Loop _loop = Loop.Once;
     private int _repeat;
     private int _cyclesDone;
@@ -129,14 +128,10 @@ public class LTDescr
         return this;
     }
 
-    /// <summary>Number of cycles (legs for ping-pong); negative: forever. Without a loop type the tween restarts.</summary>
+    /// <summary>Number of cycles (legs for ping-pong) of a looping tween; negative: forever.</summary>
     public LTDescr setRepeat(int repeat)
     {
         _repeat = repeat;
-        if (_loop == Loop.Once && repeat != 1)
-        {
-            _loop = Loop.Clamp;
-        }
         return this;
     }
 
@@ -149,12 +144,6 @@ public class LTDescr
     {
         _from = from;
         _hasFrom = true;
-        return this;
-    }
-
-    public LTDescr setDelay(float delay)
-    {
-        _delay = delay;
         return this;
     }
 
@@ -185,16 +174,6 @@ public class LTDescr
             return;
         }
         float dt = _ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-        if (_delay > 0f)
-        {
-            _delay -= dt;
-            if (_delay > 0f)
-            {
-                return;
-            }
-            dt = -_delay;
-            _delay = 0f;
-        }
         if (!_started)
         {
             _started = true;

@@ -13,12 +13,9 @@ public static class LeanTween
         Engine.Restarted += () => s_tweens.Clear();
     }
 
-    /// <summary>Capacity hint; tweens are not limited here.</summary>
-    public static int maxSimultaneousTweens { get; private set; } = 400;
-
+    /// <summary>Tweens are not limited in number here, so there is nothing to set up.</summary>
     public static void init(int maxSimultaneousTweens)
     {
-        LeanTween.maxSimultaneousTweens = maxSimultaneousTweens;
     }
 
     public static LTDescr delayedCall(float delayTime, Action callback)
@@ -94,11 +91,6 @@ public static class LeanTween
     /// <summary>Stops every tween and delayed call of the object, without completing them.</summary>
     public static void cancel(GameObject gameObject)
     {
-        cancel(gameObject, false);
-    }
-
-    public static void cancel(GameObject gameObject, bool callOnComplete)
-    {
         if (ReferenceEquals(gameObject, null))
         {
             return;
@@ -108,7 +100,7 @@ public static class LeanTween
             if (ReferenceEquals(tween.Target, gameObject))
             {
                 s_tweens.Remove(tween);
-                tween.Cancel(callOnComplete);
+                tween.Cancel(false);
             }
         }
     }
@@ -116,22 +108,12 @@ public static class LeanTween
     /// <summary>Stops the tween with this id, without completing it; unknown ids are ignored.</summary>
     public static void cancel(int uniqueId)
     {
-        cancel(uniqueId, false);
-    }
-
-    public static void cancel(int uniqueId, bool callOnComplete)
-    {
         var tween = s_tweens.Find(t => t.id == uniqueId);
         if (tween != null)
         {
             s_tweens.Remove(tween);
-            tween.Cancel(callOnComplete);
+            tween.Cancel(false);
         }
-    }
-
-    public static void cancelAll()
-    {
-        cancelAll(false);
     }
 
     public static void cancelAll(bool callComplete)
@@ -149,18 +131,9 @@ public static class LeanTween
         return s_tweens.Exists(t => t.id == uniqueId && !t.Finished);
     }
 
-    public static bool isTweening(GameObject gameObject)
-    {
-        return !ReferenceEquals(gameObject, null) && s_tweens.Exists(t => ReferenceEquals(t.Target, gameObject) && !t.Finished);
-    }
-
     private static LTDescr Add(LTDescr tween)
     {
-        if (LeanTweenRunner.Ensure())
-        {
-            // A new runner (first use or after Engine.Reset): tweens of the previous run are dropped.
-            s_tweens.Clear();
-        }
+        LeanTweenRunner.Ensure();
         s_tweens.Add(tween);
         return tween;
     }
@@ -170,10 +143,6 @@ public static class LeanTween
     {
         foreach (var tween in s_tweens.ToArray())
         {
-            if (!s_tweens.Contains(tween))
-            {
-                continue;
-            }
             try
             {
                 tween.Advance();

@@ -5,18 +5,16 @@ internal sealed class LeanTweenRunner : MonoBehaviour
 {
     private static LeanTweenRunner s_instance;
 
-    /// <summary>Makes sure a runner exists; true when a new one had to be made.</summary>
-    internal static bool Ensure()
+    internal static void Ensure()
     {
         if (s_instance != null)
         {
-            return false;
+            return;
         }
         var go = new GameObject("[LeanTweenRunner]");
         go.hideFlags = HideFlags.HideAndDontSave;
         DontDestroyOnLoad(go);
         s_instance = go.AddComponent<LeanTweenRunner>();
-        return true;
     }
 
     private void Update()

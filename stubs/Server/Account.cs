@@ -1,6 +1,5 @@
-// Stand-in for the game's backend and its sign-in service: one account (email, password, the user id derived from
-// the email).
+// Stand-in for the game's backend and its sign-in service: one account that can sign in.
 namespace Server
 {
-    public sealed record Account(string Email, string Password, string UserId);
+    public sealed record Account(string Email, string Password);
 }

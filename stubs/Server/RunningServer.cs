@@ -7,7 +7,7 @@ namespace Server
 {
     public sealed class RunningServer : IDisposable
     {
-        private WebApplication _app;
+        private readonly WebApplication _app;
 
         internal RunningServer(WebApplication app, string baseUrl, ServerState state)
         {
@@ -22,17 +22,10 @@ namespace Server
         /// <summary>Accounts, tokens, saves and received telemetry, for a test to look at or change.</summary>
         public ServerState State { get; }
 
-        public WebApplication App => _app;
-
         public void Dispose()
         {
-            WebApplication app = _app;
-            _app = null;
-            if (app != null)
-            {
-                app.StopAsync().GetAwaiter().GetResult();
-                app.DisposeAsync().AsTask().GetAwaiter().GetResult();
-            }
+            _app.StopAsync().GetAwaiter().GetResult();
+            _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
     }
 }

@@ -1,56 +1,42 @@
 // Stand-in for the game's backend and its sign-in service: what the service knows (accounts, issued tokens, saves
-// per user, telemetry received), in memory for the life of the process.
+// per user, requests received), in memory for the life of the process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace Server
 {
-    /// <summary>
-    /// Thread-safe: every member takes one lock. Accounts are keyed by the lower-case email; a user's id (localId)
-    /// is derived from the email, so it stays the same across runs.
-    /// </summary>
+    /// <summary>Thread-safe: every member takes one lock. Accounts, tokens and saves are keyed by the lower-case email.</summary>
     public sealed class ServerState
     {
-        private readonly object _lock = new object();
-        private readonly Dictionary<string, Account> _accountsByEmail = new Dictionary<string, Account>();
-        private readonly Dictionary<string, Session> _sessionsByIdToken = new Dictionary<string, Session>();
-        private readonly Dictionary<string, string> _userIdByRefreshToken = new Dictionary<string, string>();
-        private readonly Dictionary<string, JsonObject> _saveByUserId = new Dictionary<string, JsonObject>();
-        private readonly Dictionary<string, List<JsonObject>> _receivedByKind = new Dictionary<string, List<JsonObject>>();
-        private int _nextReceivedId = 1;
+        /// <summary>Seconds an idToken stays valid.</summary>
+        private const int TokenLifetimeSeconds = 3600;
 
-        public ServerState(int tokenLifetimeSeconds, IEnumerable<KeyValuePair<string, string>> accounts)
+        private readonly object _lock = new object();
+        private readonly Dictionary<string, Account> _accountsByKey = new Dictionary<string, Account>();
+        private readonly Dictionary<string, Session> _sessionsByIdToken = new Dictionary<string, Session>();
+        private readonly Dictionary<string, string> _keyByRefreshToken = new Dictionary<string, string>();
+        private readonly Dictionary<string, JsonObject> _saveByKey = new Dictionary<string, JsonObject>();
+        private readonly Dictionary<string, List<JsonObject>> _receivedByKind = new Dictionary<string, List<JsonObject>>();
+
+        public ServerState(IEnumerable<Account> accounts)
         {
-            TokenLifetimeSeconds = tokenLifetimeSeconds;
-            foreach (KeyValuePair<string, string> account in accounts)
+            foreach (Account account in accounts)
             {
-                AddAccount(account.Key, account.Value);
+                _accountsByKey[Key(account.Email)] = account;
             }
         }
-
-        public int TokenLifetimeSeconds { get; }
 
         /// <summary>Clock of token expiry; a test may replace it.</summary>
         public Func<DateTime> UtcNow { get; set; } = () => DateTime.UtcNow;
-
-        public void AddAccount(string email, string password)
-        {
-            lock (_lock)
-            {
-                string key = NormalizeEmail(email);
-                _accountsByEmail[key] = new Account(email.Trim(), password, UserIdFor(key));
-            }
-        }
 
         public bool HasAccount(string email)
         {
             lock (_lock)
             {
-                return _accountsByEmail.ContainsKey(NormalizeEmail(email));
+                return _accountsByKey.ContainsKey(Key(email));
             }
         }
 
@@ -59,7 +45,7 @@ namespace Server
         {
             lock (_lock)
             {
-                return _accountsByEmail.TryGetValue(NormalizeEmail(email), out Account account) ? account : null;
+                return _accountsByKey.TryGetValue(Key(email), out Account account) ? account : null;
             }
         }
 
@@ -69,7 +55,7 @@ namespace Server
             lock (_lock)
             {
                 string refreshToken = NewToken("rt");
-                _userIdByRefreshToken[refreshToken] = account.UserId;
+                _keyByRefreshToken[refreshToken] = Key(account.Email);
                 return IssueIdToken(account, refreshToken);
             }
         }
@@ -79,15 +65,13 @@ namespace Server
         {
             lock (_lock)
             {
-                if (string.IsNullOrEmpty(refreshToken) || !_userIdByRefreshToken.TryGetValue(refreshToken, out string userId))
+                if (!_keyByRefreshToken.TryGetValue(refreshToken, out string key))
                 {
                     error = "INVALID_REFRESH_TOKEN";
                     return null;
                 }
-                Account account = _accountsByEmail.Values.FirstOrDefault(a => a.UserId == userId);
-                if (account == null)
+                if (!_accountsByKey.TryGetValue(key, out Account account))
                 {
-                    _userIdByRefreshToken.Remove(refreshToken);
                     error = "USER_NOT_FOUND";
                     return null;
                 }
@@ -101,18 +85,17 @@ namespace Server
         {
             lock (_lock)
             {
-                if (string.IsNullOrEmpty(idToken) || !_sessionsByIdToken.TryGetValue(idToken, out Session session))
+                if (!_sessionsByIdToken.TryGetValue(idToken, out Session session))
                 {
                     error = "unknown token";
                     return null;
                 }
                 if (UtcNow() >= session.ExpiresAt)
                 {
-                    _sessionsByIdToken.Remove(idToken);
                     error = "token expired";
                     return null;
                 }
-                Account account = _accountsByEmail.Values.FirstOrDefault(a => a.UserId == session.UserId);
+                _accountsByKey.TryGetValue(session.Key, out Account account);
                 error = account == null ? "account deleted" : null;
                 return account;
             }
@@ -123,16 +106,17 @@ namespace Server
         {
             lock (_lock)
             {
-                _accountsByEmail.Remove(NormalizeEmail(account.Email));
-                foreach (string token in _sessionsByIdToken.Where(p => p.Value.UserId == account.UserId).Select(p => p.Key).ToList())
+                string key = Key(account.Email);
+                _accountsByKey.Remove(key);
+                foreach (string token in _sessionsByIdToken.Where(p => p.Value.Key == key).Select(p => p.Key).ToList())
                 {
                     _sessionsByIdToken.Remove(token);
                 }
-                foreach (string token in _userIdByRefreshToken.Where(p => p.Value == account.UserId).Select(p => p.Key).ToList())
+                foreach (string token in _keyByRefreshToken.Where(p => p.Value == key).Select(p => p.Key).ToList())
                 {
-                    _userIdByRefreshToken.Remove(token);
+                    _keyByRefreshToken.Remove(token);
                 }
-                _saveByUserId.Remove(account.UserId);
+                _saveByKey.Remove(key);
             }
         }
 
@@ -144,27 +128,25 @@ namespace Server
         {
             lock (_lock)
             {
-                string nowText = UtcNow().ToString("o");
-                JsonObject gameSave = upload["game_save"] as JsonObject;
-                string updatedAt = gameSave?["dateTime"] is JsonValue dateValue && dateValue.TryGetValue(out string dateText) && !string.IsNullOrWhiteSpace(dateText)
-                    ? dateText
-                    : nowText;
-                string saveId = TextOf(upload["save_id"]);
-
-                _saveByUserId.TryGetValue(account.UserId, out JsonObject previous);
-                bool sameSave = previous != null && TextOf(previous["save_id"]) == saveId;
+                string key = Key(account.Email);
+                string updatedAt = (string)upload["game_save"]["dateTime"];
+                if (string.IsNullOrWhiteSpace(updatedAt))
+                {
+                    updatedAt = UtcNow().ToString("o");
+                }
+                string saveId = (string)upload["save_id"];
+                _saveByKey.TryGetValue(key, out JsonObject previous);
+                bool sameSave = previous != null && (string)previous["save_id"] == saveId;
                 var stored = new JsonObject
                 {
-                    ["id"] = sameSave ? TextOf(previous["id"]) : NewToken("save"),
-                    ["created_at"] = sameSave ? TextOf(previous["created_at"]) : updatedAt,
+                    ["created_at"] = sameSave ? (string)previous["created_at"] : updatedAt,
                     ["updated_at"] = updatedAt,
-                    ["send_zoho"] = false,
                     ["scene"] = upload["scene"]?.DeepClone(),
                     ["save_id"] = saveId,
                     ["device"] = upload["device"]?.DeepClone(),
-                    ["game_save"] = gameSave?.DeepClone()
+                    ["game_save"] = upload["game_save"].DeepClone()
                 };
-                _saveByUserId[account.UserId] = stored;
+                _saveByKey[key] = stored;
                 return (JsonObject)stored.DeepClone();
             }
         }
@@ -174,30 +156,21 @@ namespace Server
         {
             lock (_lock)
             {
-                return _saveByUserId.TryGetValue(account.UserId, out JsonObject save) ? (JsonObject)save.DeepClone() : null;
+                return _saveByKey.TryGetValue(Key(account.Email), out JsonObject save) ? (JsonObject)save.DeepClone() : null;
             }
         }
 
         /// <summary>Appends one received request to the list of its kind and returns the entry kept.</summary>
-        public JsonObject Record(string kind, string method, Account account, IEnumerable<KeyValuePair<string, string>> query, JsonNode body)
+        public JsonObject Record(string kind, string method, Account account, JsonObject query, JsonNode body)
         {
             lock (_lock)
             {
-                var queryObject = new JsonObject();
-                foreach (KeyValuePair<string, string> pair in query)
-                {
-                    queryObject[pair.Key] = pair.Value;
-                }
                 var entry = new JsonObject
                 {
-                    ["id"] = _nextReceivedId++,
-                    ["kind"] = kind,
                     ["method"] = method,
-                    ["email"] = account?.Email,
-                    ["userId"] = account?.UserId,
-                    ["query"] = queryObject,
-                    ["body"] = body?.DeepClone(),
-                    ["receivedAt"] = UtcNow().ToString("o")
+                    ["email"] = account.Email,
+                    ["query"] = query,
+                    ["body"] = body?.DeepClone()
                 };
                 if (!_receivedByKind.TryGetValue(kind, out List<JsonObject> list))
                 {
@@ -226,35 +199,16 @@ namespace Server
             }
         }
 
-        /// <summary>Every kind received so far with its count.</summary>
-        public JsonObject ReceivedCounts()
+        private static string Key(string email)
         {
-            lock (_lock)
-            {
-                var counts = new JsonObject();
-                foreach (KeyValuePair<string, List<JsonObject>> pair in _receivedByKind.OrderBy(p => p.Key, StringComparer.Ordinal))
-                {
-                    counts[pair.Key] = pair.Value.Count;
-                }
-                return counts;
-            }
-        }
-
-        public static string NormalizeEmail(string email)
-        {
-            return (email ?? string.Empty).Trim().ToLowerInvariant();
+            return email.Trim().ToLowerInvariant();
         }
 
         private IssuedTokens IssueIdToken(Account account, string refreshToken)
         {
             string idToken = NewToken("id");
-            _sessionsByIdToken[idToken] = new Session(account.UserId, UtcNow().AddSeconds(TokenLifetimeSeconds));
-            return new IssuedTokens(account, idToken, refreshToken, TokenLifetimeSeconds);
-        }
-
-        private static string TextOf(JsonNode node)
-        {
-            return node is JsonValue value && value.TryGetValue(out string text) ? text : node?.ToJsonString();
+            _sessionsByIdToken[idToken] = new Session(Key(account.Email), UtcNow().AddSeconds(TokenLifetimeSeconds));
+            return new IssuedTokens(idToken, refreshToken);
         }
 
         private static string NewToken(string prefix)
@@ -262,12 +216,6 @@ namespace Server
             return prefix + "." + Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
         }
 
-        private static string UserIdFor(string normalizedEmail)
-        {
-            byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(normalizedEmail));
-            return Convert.ToHexString(hash, 0, 14).ToLowerInvariant();
-        }
-
-        private sealed record Session(string UserId, DateTime ExpiresAt);
+        private sealed record Session(string Key, DateTime ExpiresAt);
     }
 }

@@ -11,9 +11,6 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest
     {
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbDELETE = "DELETE";
-
         private static readonly HttpClient s_client = new HttpClient(new SocketsHttpHandler { UseCookies = false })
         {
             Timeout = Timeout.InfiniteTimeSpan
@@ -39,9 +36,9 @@ namespace UnityEngine.Networking
             this.method = method;
         }
 
-        public string url { get; set; }
+        public string url { get; }
 
-        public string method { get; set; }
+        public string method { get; }
 
         public UploadHandler uploadHandler { get; set; }
 
@@ -55,12 +52,12 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Delete(string uri)
         {
-            return new UnityWebRequest(uri, kHttpVerbDELETE);
+            return new UnityWebRequest(uri, "DELETE");
         }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
-            var request = new UnityWebRequest(uri, kHttpVerbPOST)
+            var request = new UnityWebRequest(uri, "POST")
             {
                 uploadHandler = new UploadHandlerRaw(formData.data),
                 downloadHandler = new DownloadHandlerBuffer()

@@ -37,7 +37,7 @@ public class LTDescr
     private readonly Component _subject;
     private readonly float _duration;
     private Vector3 _from;
-    private Vector3 _to;
+    private readonly Vector3 _to;
     private bool _hasFrom;
     private bool _started;
     private float _passed;

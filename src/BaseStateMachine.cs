@@ -14,8 +14,6 @@ public class BaseStateMachine<T> : MonoBehaviour
     [Tooltip("State a run begins with. Empty uses the first state found.")]
     [SerializeField]
     protected BaseStateSO entryState;
-    [SerializeField]
-    protected bool startOnStart;
 
     [Header("Debug")]
     [MoreMountains.Tools.MMReadOnly]
@@ -33,9 +31,6 @@ public class BaseStateMachine<T> : MonoBehaviour
     protected virtual void Start()
     {
         InitializeMachine();
-
-        if (startOnStart)
-            StartMachine();
     }
 
     protected virtual void OnDestroy()
@@ -51,7 +46,7 @@ public class BaseStateMachine<T> : MonoBehaviour
     /// Finds the entity (this object first, then its parents and children) and the states, and
     /// initialises each state once. Runs from Start, or earlier when the machine is started first.
     /// </summary>
-    public void InitializeMachine()
+    private void InitializeMachine()
     {
         if (_initialized)
             return;
@@ -109,13 +104,6 @@ public class BaseStateMachine<T> : MonoBehaviour
     {
     }
 
-    /// <summary>
-    /// Called when a run has ended.
-    /// </summary>
-    protected virtual void OnRunEnded()
-    {
-    }
-
     private void OnStateConcluded(BaseStateSO next)
     {
         if (!isRunning)
@@ -129,7 +117,6 @@ public class BaseStateMachine<T> : MonoBehaviour
         {
             _currentState = null;
             isRunning = false;
-            OnRunEnded();
             return;
         }
 

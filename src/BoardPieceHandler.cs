@@ -33,9 +33,7 @@ public class BoardPieceHandler : MonoBehaviour, IPointerClickHandler
     private BoardPieceConnectorRotation _connectors;
     private int _startQuarterTurns;
 
-    public PiecesPuzzleKind Kind => kind;
     public int QuarterTurns => quarterTurns;
-    public bool IsActive => isActive;
 
     private void Awake()
     {
@@ -68,20 +66,15 @@ public class BoardPieceHandler : MonoBehaviour, IPointerClickHandler
         isActive = active;
     }
 
+    /// <summary>
+    /// A quarter turn clockwise: each connector moves to the next side (Up to Right, Right to
+    /// Down...) and the sprite turns the same way.
+    /// </summary>
     public void OnPointerClick(PointerEventData eventData)
     {
         if (!isActive)
             return;
 
-        Rotate();
-    }
-
-    /// <summary>
-    /// A quarter turn clockwise: each connector moves to the next side (Up to Right, Right to
-    /// Down...) and the sprite turns the same way.
-    /// </summary>
-    public void Rotate()
-    {
         _connectors.RotateConnectors();
         quarterTurns = (quarterTurns + 1) % SideCount;
         ApplyRotationToTransform();
@@ -93,15 +86,9 @@ public class BoardPieceHandler : MonoBehaviour, IPointerClickHandler
     /// </summary>
     public bool HasConnector(int side)
     {
-        return (GetConnectorMask() & (1 << side)) != 0;
-    }
-
-    /// <summary>
-    /// Connectors as a bit mask: bit 0 Up, bit 1 Right, bit 2 Down, bit 3 Left.
-    /// </summary>
-    private int GetConnectorMask()
-    {
-        return _connectors != null ? new BoolToIntConverter(2).ConvertBool(_connectors.PieceConnectors) : 0;
+        // Connectors as a bit mask: bit 0 Up, bit 1 Right, bit 2 Down, bit 3 Left.
+        int mask = _connectors != null ? new BoolToIntConverter(2).ConvertBool(_connectors.PieceConnectors) : 0;
+        return (mask & (1 << side)) != 0;
     }
 
     /// <summary>

@@ -50,7 +50,7 @@ public class ErrorController : MonoBehaviour
         panel.SetActive(true);
     }
 
-    public void CloseError()
+    private void CloseError()
     {
         GameObject panel = errorPanel != null ? errorPanel : gameObject;
         panel.SetActive(false);

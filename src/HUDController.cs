@@ -10,8 +10,6 @@ public class HUDController : ControllerBase
     [SerializeField]
     private HUDView hudView;
 
-    public HUDView View => hudView;
-
     public override void OnEnable()
     {
         ResolveView();

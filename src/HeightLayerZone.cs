@@ -63,8 +63,31 @@ public class HeightLayerZone : MonoBehaviour
 
         if (!_players.TryGetValue(player, out PlayerState state))
         {
-            ForgetDestroyedPlayers();
-            state = CaptureState(player);
+            // Players destroyed while in a zone are forgotten.
+            var destroyed = new List<GameObject>();
+            foreach (var known in _players.Keys)
+            {
+                if (known == null)
+                    destroyed.Add(known);
+            }
+
+            foreach (var known in destroyed)
+                _players.Remove(known);
+
+            state = new PlayerState
+            {
+                Layer = player.layer,
+                Renderers = player.GetComponentsInChildren<Renderer>(true)
+            };
+
+            state.SortingLayers = new string[state.Renderers.Length];
+            state.SortingOrders = new int[state.Renderers.Length];
+            for (int i = 0; i < state.Renderers.Length; i++)
+            {
+                state.SortingLayers[i] = state.Renderers[i].sortingLayerName;
+                state.SortingOrders[i] = state.Renderers[i].sortingOrder;
+            }
+
             _players[player] = state;
         }
 
@@ -128,9 +151,15 @@ public class HeightLayerZone : MonoBehaviour
         if (player == null || winner == null)
             return;
 
-        int groundLayer = LowestLayer(winner.groundMask.value);
-        if (groundLayer >= 0)
-            player.layer = groundLayer;
+        // The player takes the lowest layer of the ground mask.
+        for (int layer = 0; layer < 32; layer++)
+        {
+            if ((winner.groundMask.value & (1 << layer)) != 0)
+            {
+                player.layer = layer;
+                break;
+            }
+        }
 
         if (winner.overridePlayerSorting)
         {
@@ -142,25 +171,6 @@ public class HeightLayerZone : MonoBehaviour
                 state.Renderers[i].sortingOrder = state.SortingOrders[i] + winner.sortingOrderOffset;
             }
         }
-    }
-
-    private static PlayerState CaptureState(GameObject player)
-    {
-        var state = new PlayerState
-        {
-            Layer = player.layer,
-            Renderers = player.GetComponentsInChildren<Renderer>(true)
-        };
-
-        state.SortingLayers = new string[state.Renderers.Length];
-        state.SortingOrders = new int[state.Renderers.Length];
-        for (int i = 0; i < state.Renderers.Length; i++)
-        {
-            state.SortingLayers[i] = state.Renderers[i].sortingLayerName;
-            state.SortingOrders[i] = state.Renderers[i].sortingOrder;
-        }
-
-        return state;
     }
 
     private static void RestoreState(GameObject player, PlayerState state)
@@ -181,30 +191,6 @@ public class HeightLayerZone : MonoBehaviour
         }
 
         state.Applied = null;
-    }
-
-    private static void ForgetDestroyedPlayers()
-    {
-        var destroyed = new List<GameObject>();
-        foreach (var player in _players.Keys)
-        {
-            if (player == null)
-                destroyed.Add(player);
-        }
-
-        foreach (var player in destroyed)
-            _players.Remove(player);
-    }
-
-    private static int LowestLayer(int mask)
-    {
-        for (int layer = 0; layer < 32; layer++)
-        {
-            if ((mask & (1 << layer)) != 0)
-                return layer;
-        }
-
-        return -1;
     }
 
     /// <summary>

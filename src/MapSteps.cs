@@ -6,10 +6,9 @@ using MoreMountains.Tools;
 /// 5 and 23, the map button (pomiButton) clicked; 6 and 24, the missions panel opened
 /// (UIEventTypes.OpenMissionsPanel); 7, a mission opened in that panel
 /// (MinimapMissionUIView.OnMissionOpen). Hints shown inside the open map (6, 7, 24) dim the level
-/// map and move the indication down, out of the map's way, until they hide. Ordered steps, so
-/// Execute runs every frame and shows the indication only once.
+/// map and move the indication down, out of the map's way, until they hide. Ordered steps.
 /// </summary>
-public class MapSteps : ITutorialStep, MMEventListener<UIEvent>
+public class MapSteps : IndicationStep, MMEventListener<UIEvent>
 {
     private const int MapButtonStep = 5;
     private const int MissionsPanelStep = 6;
@@ -17,12 +16,8 @@ public class MapSteps : ITutorialStep, MMEventListener<UIEvent>
     private const int MapButtonAgainStep = 23;
     private const int MissionsPanelAgainStep = 24;
 
-    private OnBoardingView onBoardingView;
     private BaseElementInteractable pomiButton;
-    private int id;
     private MinimapMissionUIView minimapMissionUIView;
-    private Action onComplete;
-    private bool isShowing;
 
     /// <summary>
     /// The controller is taken for the same signature as the other ordered steps; this step needs
@@ -30,60 +25,31 @@ public class MapSteps : ITutorialStep, MMEventListener<UIEvent>
     /// </summary>
     public MapSteps(OnBoardingView onBoardingView, BaseElementInteractable pomiButton, int id,
                     MinimapMissionUIView minimapMissionUIView, OnBoardingController controller, Action onComplete)
+        : base(onBoardingView, id, onComplete)
     {
-        this.onBoardingView = onBoardingView;
         this.pomiButton = pomiButton;
-        this.id = id;
         this.minimapMissionUIView = minimapMissionUIView;
-        this.onComplete = onComplete;
     }
-
-    public bool IsComplete { get; set; }
-    public bool IsClosed { get; set; }
 
     private bool WaitsForMapButton => id == MapButtonStep || id == MapButtonAgainStep;
-    private bool WaitsForMissionsPanel => id == MissionsPanelStep || id == MissionsPanelAgainStep;
-    private bool WaitsForMissionOpen => id == MissionOpenStep;
-    private bool IsInsideMap => !WaitsForMapButton;
 
-    public void Execute()
-    {
-        if (IsComplete == false && IsClosed == false)
-        {
-            if (isShowing)
-            {
-                return;
-            }
-
-            isShowing = true;
-            EnableIndication(true);
-            StartListening();
-        }
-        else
-        {
-            Stop();
-            // A close is a one-off request, so the step can be shown again if it is restarted.
-            IsClosed = false;
-        }
-    }
-
-    private void StartListening()
+    protected override void StartWatching()
     {
         if (WaitsForMapButton && pomiButton != null)
         {
             pomiButton.OnButtonClicked += OnMapButtonClicked;
         }
-        else if (WaitsForMissionsPanel)
+        else if (id == MissionsPanelStep || id == MissionsPanelAgainStep)
         {
             EventRegister.MMEventStartListening<UIEvent>(this);
         }
-        else if (WaitsForMissionOpen && minimapMissionUIView != null)
+        else if (id == MissionOpenStep && minimapMissionUIView != null)
         {
-            minimapMissionUIView.OnMissionOpen += OnMissionOpen;
+            minimapMissionUIView.OnMissionOpen += Complete;
         }
     }
 
-    private void StopListening()
+    protected override void StopWatching()
     {
         if (pomiButton != null)
         {
@@ -94,16 +60,11 @@ public class MapSteps : ITutorialStep, MMEventListener<UIEvent>
 
         if (minimapMissionUIView != null)
         {
-            minimapMissionUIView.OnMissionOpen -= OnMissionOpen;
+            minimapMissionUIView.OnMissionOpen -= Complete;
         }
     }
 
     private void OnMapButtonClicked(BaseElementInteractable sender)
-    {
-        Complete();
-    }
-
-    private void OnMissionOpen()
     {
         Complete();
     }
@@ -116,56 +77,18 @@ public class MapSteps : ITutorialStep, MMEventListener<UIEvent>
         }
     }
 
-    private void Complete()
-    {
-        if (!isShowing)
-        {
-            return;
-        }
-
-        Stop();
-        IsComplete = true;
-        onComplete?.Invoke();
-    }
-
-    private void Stop()
-    {
-        StopListening();
-
-        if (isShowing)
-        {
-            isShowing = false;
-            EnableIndication(false);
-        }
-    }
-
     /// <summary>
     /// The background is moved before the indication tweens start, since DownBackground cancels
     /// the view's current tween.
     /// </summary>
-    private void EnableIndication(bool value)
+    protected override void EnableIndication(bool value)
     {
-        if (onBoardingView == null)
-        {
-            return;
-        }
-
-        onBoardingView.CancelLeanTweens();
-
-        if (IsInsideMap)
+        if (onBoardingView != null && !WaitsForMapButton)
         {
             onBoardingView.DownBackground(value);
             onBoardingView.ChangeMapColor(value);
         }
 
-        if (value)
-        {
-            onBoardingView.SetIndication(id);
-            onBoardingView.Initialize();
-        }
-        else
-        {
-            onBoardingView.EnableIndication(false);
-        }
+        base.EnableIndication(value);
     }
 }

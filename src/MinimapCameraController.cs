@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Drives the camera that renders the minimap. While the map is open it zooms in steps with the
 /// settings' zoom keys, between minCameraZoom and maxCameraZoom (orthographic size), and pans with
-/// the arrow or WASD keys, or by dragging with the mouse or one finger, within limitX/limitY of the
-/// map centre (where the camera stood when Initialize ran).
+/// the arrow or WASD keys within limitX/limitY of the map centre (where the camera stood when
+/// Initialize ran).
 /// </summary>
 public class MinimapCameraController : MonoBehaviour
 {
@@ -14,8 +14,6 @@ public class MinimapCameraController : MonoBehaviour
 
     private MinimapSettingsSO _settings;
     private Vector3 _mapCentre;
-    private Vector3 _lastPointerPosition;
-    private bool _isDragging;
     private bool _isActive;
 
     /// <summary>
@@ -66,7 +64,6 @@ public class MinimapCameraController : MonoBehaviour
     {
         ResolveCamera();
         _isActive = isActive;
-        _isDragging = false;
 
         if (minimapCamera != null)
         {
@@ -92,10 +89,17 @@ public class MinimapCameraController : MonoBehaviour
             Zoom(_settings.cameraStepZoom);
         }
 
-        Vector3 direction = GetKeyDirection();
-        Vector3 displacement = direction * _settings.movementSpeed * Time.unscaledDeltaTime;
-        displacement += GetDragDisplacement();
+        Vector3 direction = Vector3.zero;
+        if (Input.GetKey(KeyCode.UpArrow) || Input.GetKey(KeyCode.W))
+            direction.y += 1f;
+        if (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S))
+            direction.y -= 1f;
+        if (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D))
+            direction.x += 1f;
+        if (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A))
+            direction.x -= 1f;
 
+        Vector3 displacement = direction.normalized * _settings.movementSpeed * Time.unscaledDeltaTime;
         if (displacement != Vector3.zero)
         {
             minimapCamera.transform.position = ClampPosition(minimapCamera.transform.position + displacement);
@@ -108,66 +112,6 @@ public class MinimapCameraController : MonoBehaviour
     private void Zoom(float amount)
     {
         minimapCamera.orthographicSize = ClampZoom(minimapCamera.orthographicSize + amount);
-    }
-
-    private Vector3 GetKeyDirection()
-    {
-        Vector3 direction = Vector3.zero;
-
-        if (Input.GetKey(KeyCode.UpArrow) || Input.GetKey(KeyCode.W))
-            direction.y += 1f;
-        if (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S))
-            direction.y -= 1f;
-        if (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D))
-            direction.x += 1f;
-        if (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A))
-            direction.x -= 1f;
-
-        return direction.normalized;
-    }
-
-    /// <summary>
-    /// Dragging moves the map with the pointer: the camera goes the opposite way by the world
-    /// distance the pointer covered since the last frame.
-    /// </summary>
-    private Vector3 GetDragDisplacement()
-    {
-        bool pointerHeld;
-        Vector3 pointerPosition;
-
-        if (Input.touchCount > 0)
-        {
-            pointerHeld = true;
-            pointerPosition = Input.GetTouch(0).position;
-        }
-        else
-        {
-            pointerHeld = Input.GetMouseButton(0);
-            pointerPosition = Input.mousePosition;
-        }
-
-        if (!pointerHeld)
-        {
-            _isDragging = false;
-            return Vector3.zero;
-        }
-
-        if (!_isDragging)
-        {
-            _isDragging = true;
-            _lastPointerPosition = pointerPosition;
-            return Vector3.zero;
-        }
-
-        Vector3 screenDelta = pointerPosition - _lastPointerPosition;
-        _lastPointerPosition = pointerPosition;
-
-        if (minimapCamera.pixelHeight <= 0)
-            return Vector3.zero;
-
-        // The camera's view is 2 * orthographicSize world units high over pixelHeight pixels.
-        float worldPerPixel = 2f * minimapCamera.orthographicSize / minimapCamera.pixelHeight;
-        return new Vector3(-screenDelta.x * worldPerPixel, -screenDelta.y * worldPerPixel, 0f);
     }
 
     private float ClampZoom(float size)

@@ -33,13 +33,15 @@ public class MinimapInterestHandler : MonoBehaviour
     /// </summary>
     public void Initialize(MinimapInterestSettingsSO settings)
     {
-        if (_raycastController != null)
+        // An unassigned camera is taken from the minimap camera controller of the scene.
+        if (minimapCamera == null)
         {
-            _raycastController.ElementInteractableFound -= OnElementInteractableFound;
-            _raycastController = null;
+            MinimapCameraController cameraController = FindObjectOfType<MinimapCameraController>(true);
+            if (cameraController != null)
+            {
+                minimapCamera = cameraController.GetComponentInChildren<Camera>(true);
+            }
         }
-
-        ResolveCamera();
 
         if (settings == null || minimapCamera == null)
         {
@@ -104,7 +106,8 @@ public class MinimapInterestHandler : MonoBehaviour
         _locationFoundThisFrame = false;
         _raycastController.RaycastCreator();
 
-        if (_locationFoundThisFrame && _currentLocation != null && PointerPressed())
+        bool pressed = Input.touchCount > 0 ? Input.GetTouch(0).phase == TouchPhase.Began : Input.GetMouseButtonDown(0);
+        if (_locationFoundThisFrame && _currentLocation != null && pressed)
         {
             // A location without an action has nothing to raise on click.
             if (_currentLocation.ButtonAction != null)
@@ -136,16 +139,6 @@ public class MinimapInterestHandler : MonoBehaviour
         SetLocationInfo(_currentLocation.name);
     }
 
-    private bool PointerPressed()
-    {
-        if (Input.touchCount > 0)
-        {
-            return Input.GetTouch(0).phase == TouchPhase.Began;
-        }
-
-        return Input.GetMouseButtonDown(0);
-    }
-
     /// <summary>
     /// A null name hides the label and its panel.
     /// </summary>
@@ -161,21 +154,6 @@ public class MinimapInterestHandler : MonoBehaviour
         if (locationName != null)
         {
             locationName.text = show ? locationTitle : string.Empty;
-        }
-    }
-
-    /// <summary>
-    /// An unassigned camera is taken from the minimap camera controller of the scene.
-    /// </summary>
-    private void ResolveCamera()
-    {
-        if (minimapCamera != null)
-            return;
-
-        MinimapCameraController cameraController = FindObjectOfType<MinimapCameraController>(true);
-        if (cameraController != null)
-        {
-            minimapCamera = cameraController.GetComponentInChildren<Camera>(true);
         }
     }
 

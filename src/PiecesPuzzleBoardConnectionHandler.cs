@@ -18,8 +18,6 @@ public class PiecesPuzzleBoardConnectionHandler
     private int _side;
     private bool _completed;
 
-    public bool IsCompleted => _completed;
-
     public PiecesPuzzleBoardConnectionHandler(int initialPosition, int finalPosition)
     {
         _initialPosition = initialPosition;
@@ -68,7 +66,7 @@ public class PiecesPuzzleBoardConnectionHandler
     /// Whether a chain of facing connectors leads from the entry on the left edge to the exit on
     /// the right edge.
     /// </summary>
-    public bool IsPathConnected()
+    private bool IsPathConnected()
     {
         if (_side <= 0 || _initialPosition < 0 || _finalPosition < 0 || _initialPosition >= _side || _finalPosition >= _side)
             return false;

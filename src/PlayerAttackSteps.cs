@@ -10,51 +10,21 @@ using UnityEngine;
 /// shoot axis) or the player's movement state turning Attacking. The check runs each frame in a
 /// coroutine on the player's CharacterMovement.
 /// </summary>
-public class PlayerAttackSteps : ITutorialStep
+public class PlayerAttackSteps : IndicationStep
 {
     private CharacterMovement characterMovement;
-    private OnBoardingView onBoardingView;
-    private int id;
-    private Action onClose;
     private Coroutine watchCoroutine;
-    private bool isShowing;
 
     public PlayerAttackSteps(CharacterMovement characterMovement, OnBoardingView onBoardingView, int id, Action onClose)
+        : base(onBoardingView, id, onClose)
     {
         this.characterMovement = characterMovement;
-        this.onBoardingView = onBoardingView;
-        this.id = id;
-        this.onClose = onClose;
-    }
-
-    public bool IsComplete { get; set; }
-    public bool IsClosed { get; set; }
-
-    public void Execute()
-    {
-        if (IsComplete == false && IsClosed == false)
-        {
-            if (isShowing)
-            {
-                return;
-            }
-
-            isShowing = true;
-            EnableIndication(true);
-            StartWatching();
-        }
-        else
-        {
-            Stop();
-            // A close is a one-off request, so the step can be shown again if it is restarted.
-            IsClosed = false;
-        }
     }
 
     /// <summary>
     /// Without an active player there is nothing to watch; the indication stays until closed.
     /// </summary>
-    private void StartWatching()
+    protected override void StartWatching()
     {
         if (characterMovement == null || !characterMovement.gameObject.activeInHierarchy)
         {
@@ -63,6 +33,15 @@ public class PlayerAttackSteps : ITutorialStep
         }
 
         watchCoroutine = characterMovement.StartCoroutine(WatchAttack());
+    }
+
+    protected override void StopWatching()
+    {
+        if (watchCoroutine != null && characterMovement != null)
+        {
+            characterMovement.StopCoroutine(watchCoroutine);
+        }
+        watchCoroutine = null;
     }
 
     private IEnumerator WatchAttack()
@@ -79,11 +58,9 @@ public class PlayerAttackSteps : ITutorialStep
 
             if (HasAttacked())
             {
-                // Cleared first so Stop does not stop the coroutine that is running it.
+                // Cleared first so StopWatching does not stop the coroutine that is running it.
                 watchCoroutine = null;
-                Stop();
-                IsComplete = true;
-                onClose?.Invoke();
+                Complete();
                 yield break;
             }
         }
@@ -111,39 +88,5 @@ public class PlayerAttackSteps : ITutorialStep
     private static bool IsButtonDown(MMInput.IMButton button)
     {
         return button != null && button.State.CurrentState == MMInput.ButtonStates.ButtonDown;
-    }
-
-    private void Stop()
-    {
-        if (watchCoroutine != null && characterMovement != null)
-        {
-            characterMovement.StopCoroutine(watchCoroutine);
-        }
-        watchCoroutine = null;
-
-        if (isShowing)
-        {
-            isShowing = false;
-            EnableIndication(false);
-        }
-    }
-
-    private void EnableIndication(bool value)
-    {
-        if (onBoardingView == null)
-        {
-            return;
-        }
-
-        onBoardingView.CancelLeanTweens();
-        if (value)
-        {
-            onBoardingView.SetIndication(id);
-            onBoardingView.Initialize();
-        }
-        else
-        {
-            onBoardingView.EnableIndication(false);
-        }
     }
 }

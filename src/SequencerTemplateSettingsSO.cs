@@ -37,12 +37,12 @@ public class SequencerTemplateSettingsSO : ScriptableObject
         Debug.LogWarning($"{nameof(SequencerTemplateSettingsSO)} {name} has no sprites for button {(reference != null ? reference.buttonName : "null")}.", this);
         return null;
     }
-}
 
-[System.Serializable]
-public class SequencerSpriteData
-{
-    public ButtonReferenceSO buttonReference;
-    public Sprite buttonSprite;
-    public Sprite buttonSelectedSprite;
+    [System.Serializable]
+    public class SequencerSpriteData
+    {
+        public ButtonReferenceSO buttonReference;
+        public Sprite buttonSprite;
+        public Sprite buttonSelectedSprite;
+    }
 }

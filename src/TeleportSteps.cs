@@ -6,96 +6,33 @@ using UnityEngine.UI;
 /// Teleport tutorial: shows its indication while the teleporter's destination menu is up and
 /// completes when that menu's close button is clicked, then calls onClose. An independent step.
 /// </summary>
-public class TeleportSteps : ITutorialStep
+public class TeleportSteps : IndicationStep
 {
-    private OnBoardingView onBoardingView;
-    private int id;
     private Button closeButton;
-    private Action onClose;
-    private bool isShowing;
 
     /// <summary>
     /// The teleporter is the one whose menu the close button belongs to; the step only needs the
     /// button.
     /// </summary>
     public TeleportSteps(OnBoardingView onBoardingView, Teleporter teleporter, int id, Button closeButton, Action onClose)
+        : base(onBoardingView, id, onClose)
     {
-        this.onBoardingView = onBoardingView;
-        this.id = id;
         this.closeButton = closeButton;
-        this.onClose = onClose;
     }
 
-    public bool IsComplete { get; set; }
-    public bool IsClosed { get; set; }
-
-    public void Execute()
-    {
-        if (IsComplete == false && IsClosed == false)
-        {
-            if (isShowing)
-            {
-                return;
-            }
-
-            isShowing = true;
-            EnableIndication(true);
-
-            if (closeButton != null)
-            {
-                closeButton.onClick.AddListener(OnCloseClicked);
-            }
-        }
-        else
-        {
-            Stop();
-            // A close is a one-off request, so the step can be shown again if it is restarted.
-            IsClosed = false;
-        }
-    }
-
-    private void OnCloseClicked()
-    {
-        if (!isShowing)
-        {
-            return;
-        }
-
-        Stop();
-        IsComplete = true;
-        onClose?.Invoke();
-    }
-
-    private void Stop()
+    protected override void StartWatching()
     {
         if (closeButton != null)
         {
-            closeButton.onClick.RemoveListener(OnCloseClicked);
-        }
-
-        if (isShowing)
-        {
-            isShowing = false;
-            EnableIndication(false);
+            closeButton.onClick.AddListener(Complete);
         }
     }
 
-    private void EnableIndication(bool value)
+    protected override void StopWatching()
     {
-        if (onBoardingView == null)
+        if (closeButton != null)
         {
-            return;
-        }
-
-        onBoardingView.CancelLeanTweens();
-        if (value)
-        {
-            onBoardingView.SetIndication(id);
-            onBoardingView.Initialize();
-        }
-        else
-        {
-            onBoardingView.EnableIndication(false);
+            closeButton.onClick.RemoveListener(Complete);
         }
     }
 }

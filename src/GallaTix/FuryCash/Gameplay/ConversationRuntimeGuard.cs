@@ -13,9 +13,6 @@ namespace GallaTix.FuryCash.Gameplay
         private static ConversationRuntimeGuard _instance;
 
         private MonoBehaviour _owner;
-        private string _ownerTag;
-        private string _speakerName;
-        private Sprite _portrait;
         private string _text;
         private DialogueSystemController _observedController;
 
@@ -78,8 +75,7 @@ namespace GallaTix.FuryCash.Gameplay
         }
 
         /// <summary>
-        /// Shows the text with the speaker's name and portrait in the dialogue panel and records
-        /// the owner. Returns false, and shows nothing, while a conversation runs, when there is no
+        /// Opens the dialogue panel for the owner's text and records the owner. Returns false, and shows nothing, while a conversation runs, when there is no
         /// owner or text, or when the scene has no dialogue UI. A new owner takes the subtitle
         /// over from the previous one.
         /// </summary>
@@ -96,9 +92,6 @@ namespace GallaTix.FuryCash.Gameplay
             }
 
             _owner = owner;
-            _ownerTag = ownerTag;
-            _speakerName = speakerName;
-            _portrait = portrait;
             _text = text;
 
             ObserveConversations();
@@ -138,9 +131,6 @@ namespace GallaTix.FuryCash.Gameplay
             bool wasShowing = _text != null;
 
             _owner = null;
-            _ownerTag = null;
-            _speakerName = null;
-            _portrait = null;
             _text = null;
             StopObservingConversations();
 

@@ -22,12 +22,9 @@ namespace GallaTix.FuryCash.Gameplay
         /// </summary>
         public void GetOccupiedCells(ScrapYardPuzzleController controller, List<Vector2Int> cells)
         {
-            if (cells == null)
-                return;
-
             cells.Clear();
 
-            if (controller == null || !gameObject.activeInHierarchy)
+            if (!gameObject.activeInHierarchy)
                 return;
 
             if (blockerCollider == null)

@@ -51,9 +51,6 @@ namespace GallaTix.FuryCash.Gameplay
         /// </summary>
         public void Initialize(ScrapYardPuzzleController controller)
         {
-            if (controller == null)
-                return;
-
             _controller = controller;
             if (isMoving)
                 return;
@@ -90,9 +87,6 @@ namespace GallaTix.FuryCash.Gameplay
         /// </summary>
         public void BeginMove(Vector2Int cell)
         {
-            if (_controller == null)
-                return;
-
             StopMove();
             isMoving = true;
 
@@ -103,22 +97,6 @@ namespace GallaTix.FuryCash.Gameplay
             }
 
             _moveCoroutine = StartCoroutine(MoveRoutine(cell));
-        }
-
-        /// <summary>
-        /// Pushes away from the player along the axis on which the player is farther from the
-        /// block's centre; a player to the left pushes it right.
-        /// </summary>
-        private Vector2Int GetPushDirection(Vector3 pusherPosition)
-        {
-            Vector3 delta = transform.position - pusherPosition;
-            if (Mathf.Approximately(delta.x, 0f) && Mathf.Approximately(delta.y, 0f))
-                return Vector2Int.zero;
-
-            if (Mathf.Abs(delta.x) >= Mathf.Abs(delta.y))
-                return new Vector2Int(delta.x > 0f ? 1 : -1, 0);
-
-            return new Vector2Int(0, delta.y > 0f ? 1 : -1);
         }
 
         private void OnCollisionEnter2D(Collision2D collision)
@@ -154,7 +132,17 @@ namespace GallaTix.FuryCash.Gameplay
             if (Time.time - _contactStartTime < pushHoldTime)
                 return;
 
-            Vector2Int direction = GetPushDirection(collision.transform.position);
+            // Away from the player, along the axis on which the player is farther from the block's
+            // centre: a player to the left pushes it right.
+            Vector3 delta = transform.position - collision.transform.position;
+            Vector2Int direction;
+            if (Mathf.Approximately(delta.x, 0f) && Mathf.Approximately(delta.y, 0f))
+                direction = Vector2Int.zero;
+            else if (Mathf.Abs(delta.x) >= Mathf.Abs(delta.y))
+                direction = new Vector2Int(delta.x > 0f ? 1 : -1, 0);
+            else
+                direction = new Vector2Int(0, delta.y > 0f ? 1 : -1);
+
             if (!_controller.HasFreeAdjacentCell(this, direction))
                 return;
 

@@ -356,7 +356,7 @@ public class InvestData
     public int GetProjectedReturnEstimate()
     {
         InitializeMarketRuntime();
-        // Passing stepMarketState false leaves the state unchanged, and the seed is not written
+        // Passing mutateRuntimeState false leaves the state unchanged, and the seed is not written
         // back, so repeated estimates return the same value.
         return InvestmentEconomyCalculator.ResolveNightlyReturn(InvestmentEconomyCalculator.CreateSpec(this), InvestmentEconomyCalculator.CreateState(this), mutateRuntimeState: false).expectedGrossReturn;
     }

@@ -185,7 +185,8 @@ namespace GallaTix.FuryCash.Gameplay
             }
 
             SpawnLoot();
-            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended;
+            if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
 
         private bool IsAttackCollider(Collider2D other)

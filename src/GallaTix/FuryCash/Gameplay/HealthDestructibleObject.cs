@@ -241,7 +241,8 @@ namespace GallaTix.FuryCash.Gameplay
             {
                 // Saves the reduced health after every hit that does not destroy the object. A
                 // destroying hit saves later, from Shatter.
-                var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
+                var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended;
+                if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
             }
         }
 
@@ -391,7 +392,8 @@ namespace GallaTix.FuryCash.Gameplay
             }
 
             SpawnLoot();
-            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended;
+            if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
 
         private float GetAttackDamage(Collider2D attackCollider)

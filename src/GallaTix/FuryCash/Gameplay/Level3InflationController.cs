@@ -13,7 +13,7 @@ namespace GallaTix.FuryCash.Gameplay
         [SerializeField] private InflationProfileSO inflationProfile;
 
         /// <summary>
-        /// Stays 0 until the first DayChanged event arrives.
+        /// Stays 0 until the first Night event (a new day) arrives.
         /// </summary>
         private int _currentDay;
 

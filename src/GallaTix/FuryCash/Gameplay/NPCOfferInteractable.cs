@@ -1599,8 +1599,8 @@ namespace GallaTix.FuryCash.Gameplay
         }
 
         /// <summary>
-        /// Only NewDay events are used. The stored day feeds ApplyOfferPricing, so inflated prices
-        /// change once per in-game day. Before the first NewDay arrives, the day is 0.
+        /// Only Night events, which start a new day, are used. The stored day feeds ApplyOfferPricing, so inflated prices
+        /// change once per in-game day. Before the first Night arrives, the day is 0.
         /// </summary>
         public void OnMMEvent(TimeOfDayEvent eventType)
         {

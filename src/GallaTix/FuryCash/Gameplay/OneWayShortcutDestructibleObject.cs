@@ -226,7 +226,8 @@ namespace GallaTix.FuryCash.Gameplay
 
             SpawnLoot();
             // Saves last, so the persisted state already has isOpened true and currentHealth 0.
-            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
+            var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended;
+            if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
         }
 
         [ContextMenu("Reset Shortcut")]
@@ -305,7 +306,8 @@ namespace GallaTix.FuryCash.Gameplay
             {
                 // Every hit that does not open the barrier saves the reduced health, so partial
                 // progress survives a reload.
-                var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended; if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
+                var persistenceManager = MMPersistenceManager.Instance as MMPersistanceManagerExtended;
+                if (persistenceManager != null) persistenceManager.SavePersistentObject(this);
             }
         }
 

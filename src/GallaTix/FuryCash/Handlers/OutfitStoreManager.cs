@@ -56,7 +56,7 @@ namespace GallaTix.FuryCash.Handlers
         private void Awake()
         {
             storeGameObject.SetActive(false);
-            // Day stays 0 until the first DayChanged event arrives, so prices before that use day
+            // Day stays 0 until the first Night event (a new day) arrives, so prices before that use day
             // 0.
             _currentDay = 0;
         }

@@ -82,7 +82,7 @@ namespace GallaTix.FuryCash.Handlers
             ResolveMissingReferences();
             SetActive(selectionPanel, false);
             SetActive(buyItemsPanel, false);
-            // Day zero is used for pricing until the first DayChange event arrives.
+            // Day zero is used for pricing until the first Night event (a new day) arrives.
             _currentDay = 0;
         }
         
@@ -728,7 +728,7 @@ namespace GallaTix.FuryCash.Handlers
 
         #region Day Management
         /// <summary>
-        /// Only DayChange updates the day. Other time-of-day events are ignored.
+        /// Only Night, which starts a new day, updates the day. Other time-of-day events are ignored.
         /// </summary>
         public void OnMMEvent(TimeOfDayEvent eventType)
         {

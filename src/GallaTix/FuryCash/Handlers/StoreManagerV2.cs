@@ -1289,7 +1289,7 @@ namespace GallaTix.FuryCash.Handlers
         {
             if (eventType.EventType == TimeOfDay.Night)
             {
-                // The day changes only on EndDay events. Prices shown afterwards use the new day,
+                // The day changes only on Night events. Prices shown afterwards use the new day,
                 // while cards already built keep their old price until they are rebuilt.
                 _currentDay = eventType.CurrentDay;
             }

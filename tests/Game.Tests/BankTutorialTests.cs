@@ -1,12 +1,8 @@
-using System.Collections.Generic;
 using System.Linq;
 using GallaTix.FuryCash.Handlers;
-using MoreMountains.InventoryEngine;
-using MoreMountains.TopDownEngine;
 using PixelCrushers.DialogueSystem;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -26,75 +22,21 @@ namespace Game.Tests
             EarningCurrencyState.DeactivateLevelContext();
         }
 
-        private static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go.AddComponent<T>();
-        }
-
-        private static BaseElementInteractable Button(GameObject parent, string name, UIEventTypes action)
-        {
-            var button = Child<BaseElementInteractable>(parent, name);
-            button.SetButtonAction(Engine.CreateAsset<ButtonInteractableActionSO>(a => a.buttonAction = action));
-            return button;
-        }
-
-        /// <summary>The bank scene of BankTests (one bought bakery), with a close button and the level 2 onboarding.</summary>
+        /// <summary>The bank scene (BankLevel, one bought bakery) with a close button, and the level 2 onboarding.</summary>
         private void BuildLevel()
         {
-            var coin = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Coin"; i.TargetInventoryName = "CoinInventory"; i.MaximumStack = 100000; });
-            var baker = Engine.CreateAsset<NPCInvestSO>(n => n.npcName = "Baker");
-            var bakery = Engine.CreateAsset<InvestmentItem>(i =>
-            {
-                i.ItemName = "Panadería";
-                i.investData = new InvestData { npc = baker, investMoney = 500, mortgageExpense = 300, dailyEarned = 40 };
-            });
-            var settings = Engine.CreateAsset<InvestSettingsSO>(s => { s.investData = new List<InvestmentItem> { bakery }; s.loanInstallments = 5; s.maxLoanRate = 10; });
-            MoneyInvestmentManager investments = null;
+            BankLevel level = null;
             Engine.Build(() =>
             {
-                new GameObject("LevelManager").AddComponent<LevelManager>();
-                var api = new GameObject("ApiManager").AddComponent<ApiManager>();
-                api.enviroment = Engine.CreateAsset<EnviromentSO>(e => { e.CurrentEnviroment = EnvironmentType.Local; e.SetUrls(); });
-                var player = new GameObject("Player").AddComponent<Character>();
-                player.CharacterType = Character.CharacterTypes.Player;
-                player.PlayerID = "Player1";
-                var coins = new GameObject("CoinInventory").AddComponent<Inventory>();
-                coins.Persistent = false;
-                coins.Content = new InventoryItem[1];
-                var wallet = new GameObject("MoneyHandler").AddComponent<MoneyHandler>();
-                Engine.SetField(wallet, "coinReference", coin);
-
-                var ui = new GameObject("BankUI");
-                _hud = new GameObject("HUD");
-                _list = Child<RectTransform>(ui, "List").gameObject;
-                var template = Child<InvestmentDisplayTemplate>(ui, "Entry");
-                Engine.SetField(template, "investmentImage", Child<Image>(template.gameObject, "Image"));
-                foreach (var field in new[] { "investmentNameText", "shortDescriptionText", "longDescriptionText", "investmentValueText", "performanceText", "grossPercentageText", "investmentMorgagedText" })
-                {
-                    Engine.SetField(template, field, Child<TextMeshProUGUI>(template.gameObject, field));
-                }
-                Engine.SetField(template, "selectButton", Button(template.gameObject, "Select", UIEventTypes.Select));
-                Engine.SetField(template, "mortgageButton", Button(template.gameObject, "Mortgage", UIEventTypes.Mortgage));
-                var store = ui.AddComponent<BankStoreUIController>();
-                _close = Button(ui, "CloseButton", UIEventTypes.CloseBank);
-                Engine.SetField(store, "investmentParent", _list.transform);
-                Engine.SetField(store, "bankStoreFrame", _frame = ui.AddComponent<CanvasGroup>());
-                Engine.SetField(store, "storeButtons", new[] { _close, null });
-                Engine.SetField(store, "hud", _hud);
-                Engine.SetField(store, "investmentDisplayTemplate", template);
-                var bank = new GameObject("Bank").AddComponent<BankManager>();
-                Engine.SetField(bank, "bankStoreUIController", store);
-
-                var invest = new GameObject("Investments");
-                Engine.SetField(invest.AddComponent<InvestmentsStorage>(), "settings", settings);
-                investments = invest.AddComponent<MoneyInvestmentManager>();
-                Engine.SetField(invest.AddComponent<InvestController>(), "settings", settings);
+                level = BankLevel.Build(withCloseButton: true);
+                _list = level.List;
+                _hud = level.Hud;
+                _frame = level.Frame;
+                _close = level.Close;
 
                 var onboarding = new GameObject("Onboarding");
-                _bg = Child<RectTransform>(onboarding, "IndicationBg").gameObject;
-                _indications = Ids.Select(id => Child<OnBoardingIndication>(_bg, "Indication" + id).gameObject).ToArray();
+                _bg = BankLevel.Child<RectTransform>(onboarding, "IndicationBg").gameObject;
+                _indications = Ids.Select(id => BankLevel.Child<OnBoardingIndication>(_bg, "Indication" + id).gameObject).ToArray();
                 for (int i = 0; i < Ids.Length; i++)
                 {
                     Engine.SetField(_indications[i].GetComponent<OnBoardingIndication>(), "indicationID", Ids[i]);
@@ -108,7 +50,7 @@ namespace Game.Tests
                 _tutorial = onboarding.AddComponent<OnBoardingLevel2Controller>();
             });
             Engine.RunFrames(2);
-            investments.SetInvestmentState(baker, InvestStates.Bought);
+            level.Investments.SetInvestmentState(level.Baker, InvestStates.Bought);
         }
 
         private int[] Shown() => _bg.activeSelf

@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.Feedbacks.MMF_Fade (MoreMountains Feedbacks): a feedback that asks the faders to fade
-// in or out (raises MMFadeInEvent / MMFadeOutEvent / MMFadeEvent with its ID, duration and tween when played).
+// in or out (raises MMFadeInEvent / MMFadeOutEvent with its ID when played); it lasts Duration seconds.
 using System;
 using MoreMountains.Tools;
 using UnityEngine;
@@ -9,34 +9,23 @@ namespace MoreMountains.Feedbacks
     [Serializable]
     public class MMF_Fade : MMF_Feedback
     {
-        public enum FadeTypes { FadeIn, FadeOut, Custom }
+        public enum FadeTypes { FadeIn, FadeOut }
 
         public FadeTypes FadeType = FadeTypes.FadeIn;
         public int ID = 0;
         public float Duration = 1f;
-        public float TargetAlpha = 1f;
-        public MMTweenType Curve = new MMTweenType(MMTween.MMTweenCurve.EaseInCubic);
-        public bool IgnoreTimeScale = true;
 
-        public override float FeedbackDuration
-        {
-            get => Duration;
-            set => Duration = value;
-        }
+        public override float FeedbackDuration => Duration;
 
-        protected override void CustomPlayFeedback(Vector3 position, float feedbacksIntensity = 1.0f)
+        public override void PlayFeedback(Vector3 position, float feedbacksIntensity = 1.0f)
         {
-            switch (FadeType)
+            if (FadeType == FadeTypes.FadeIn)
             {
-                case FadeTypes.FadeIn:
-                    MMFadeInEvent.Trigger(Duration, Curve, ID, IgnoreTimeScale, position);
-                    break;
-                case FadeTypes.FadeOut:
-                    MMFadeOutEvent.Trigger(Duration, Curve, ID, IgnoreTimeScale, position);
-                    break;
-                case FadeTypes.Custom:
-                    MMFadeEvent.Trigger(Duration, TargetAlpha, Curve, ID, IgnoreTimeScale, position);
-                    break;
+                MMFadeInEvent.Trigger(Duration, null, ID, true, position);
+            }
+            else
+            {
+                MMFadeOutEvent.Trigger(Duration, null, ID, true, position);
             }
         }
     }

@@ -10,13 +10,5 @@ namespace MoreMountains.Feedbacks
     {
         [Tooltip("the renderer to flicker")]
         public Renderer BoundRenderer;
-        [Tooltip("how long the flicker lasts")]
-        public float FlickerDuration = 0.2f;
-
-        public override float FeedbackDuration
-        {
-            get => FlickerDuration;
-            set => FlickerDuration = value;
-        }
     }
 }

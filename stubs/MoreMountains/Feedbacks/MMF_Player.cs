@@ -30,7 +30,7 @@ namespace MoreMountains.Feedbacks
                 float total = 0f;
                 foreach (MMF_Feedback feedback in FeedbacksList)
                 {
-                    if (feedback != null && feedback.Active)
+                    if (feedback != null)
                     {
                         total = Mathf.Max(total, feedback.FeedbackDuration);
                     }

@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.Feedbacks.MMFeedbacks (MoreMountains Feedbacks): a player of feedbacks (sounds, shakes,
-// flashes). Nothing is rendered: PlayFeedbacks records the call, raises Events.OnPlay, plays the feedbacks it holds
+// flashes). Nothing is rendered: PlayFeedbacks counts the play, raises Events.OnPlay, plays the feedbacks it holds
 // and raises Events.OnComplete once their longest duration has passed (at the earliest on the next frame).
 using System.Collections;
 using UnityEngine;
@@ -11,21 +11,13 @@ namespace MoreMountains.Feedbacks
         [Tooltip("the events raised when the feedbacks start and complete")]
         public MMFeedbacksEvents Events = new MMFeedbacksEvents();
 
-        /// <summary>Whether the feedbacks are playing (from PlayFeedbacks until completion).</summary>
-        public bool IsPlaying { get; protected set; }
         /// <summary>How many times PlayFeedbacks ran.</summary>
         public int PlayCount { get; protected set; }
-        /// <summary>The position and intensity of the last play.</summary>
-        public Vector3 LastPlayPosition { get; protected set; }
-        public float LastPlayIntensity { get; protected set; }
-        /// <summary>The object given to Initialization.</summary>
-        public GameObject Owner { get; protected set; }
 
-        protected Coroutine _completionCoroutine;
+        private Coroutine _completionCoroutine;
 
         public virtual void Initialization(GameObject owner)
         {
-            Owner = owner;
         }
 
         public virtual void PlayFeedbacks()
@@ -40,9 +32,6 @@ namespace MoreMountains.Feedbacks
                 return;
             }
             PlayCount++;
-            LastPlayPosition = position;
-            LastPlayIntensity = feedbacksIntensity;
-            IsPlaying = true;
             Events?.OnPlay?.Invoke();
             PlayAllFeedbacks(position, feedbacksIntensity);
             if (_completionCoroutine != null)
@@ -59,7 +48,6 @@ namespace MoreMountains.Feedbacks
                 StopCoroutine(_completionCoroutine);
                 _completionCoroutine = null;
             }
-            IsPlaying = false;
         }
 
         /// <summary>How long a play lasts, in seconds.</summary>
@@ -69,14 +57,13 @@ namespace MoreMountains.Feedbacks
         {
         }
 
-        protected virtual IEnumerator CompleteAfter(float duration)
+        private IEnumerator CompleteAfter(float duration)
         {
             yield return null;
             for (float timer = Time.deltaTime; timer < duration; timer += Time.deltaTime)
             {
                 yield return null;
             }
-            IsPlaying = false;
             _completionCoroutine = null;
             Events?.OnComplete?.Invoke();
         }

@@ -5,7 +5,6 @@ namespace MoreMountains.Tools
     public interface IMMPersistent
     {
         string GetGuid();
-        void SetGuid(string newGUID);
         string OnSave();
         void OnLoad(string data);
         bool ShouldBeSaved();

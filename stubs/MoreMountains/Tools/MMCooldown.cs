@@ -8,7 +8,7 @@ namespace MoreMountains.Tools
     [Serializable]
     public class MMCooldown
     {
-        public enum CooldownStates { Idle, Consuming, Stopped, Refilling, PauseOnEmpty }
+        public enum CooldownStates { Idle, Consuming, Refilling, PauseOnEmpty }
 
         public delegate void OnStateChangeDelegate(CooldownStates newState);
 
@@ -44,24 +44,11 @@ namespace MoreMountains.Tools
         /// <summary>Starts consuming, from Idle, or from Refilling when CanInterruptRefill.</summary>
         public virtual void Start()
         {
-            if (Ready())
+            if (Unlimited || CooldownState == CooldownStates.Idle
+                || (CooldownState == CooldownStates.Refilling && CanInterruptRefill))
             {
                 ChangeState(CooldownStates.Consuming);
             }
-        }
-
-        /// <summary>Whether the cooldown can start consuming now.</summary>
-        public virtual bool Ready()
-        {
-            if (Unlimited)
-            {
-                return true;
-            }
-            if (CooldownState == CooldownStates.Idle)
-            {
-                return true;
-            }
-            return CooldownState == CooldownStates.Refilling && CanInterruptRefill;
         }
 
         /// <summary>Stops consuming: the cooldown waits, then refills.</summary>
@@ -73,9 +60,6 @@ namespace MoreMountains.Tools
                 ChangeState(CooldownStates.PauseOnEmpty);
             }
         }
-
-        /// <summary>The share of the duration left, 0 to 1.</summary>
-        public float Progress => ConsumptionDuration <= 0f ? 0f : Mathf.Clamp01(CurrentDurationLeft / ConsumptionDuration);
 
         /// <summary>Advances the cooldown by Time.deltaTime.</summary>
         public virtual void Update()
@@ -125,7 +109,7 @@ namespace MoreMountains.Tools
             }
         }
 
-        protected virtual void ChangeState(CooldownStates newState)
+        private void ChangeState(CooldownStates newState)
         {
             CooldownState = newState;
             OnStateChange?.Invoke(newState);

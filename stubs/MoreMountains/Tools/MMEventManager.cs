@@ -18,10 +18,6 @@ namespace MoreMountains.Tools
         /// <summary>Registers a listener for events of type T (a listener is registered once per type).</summary>
         public static void AddListener<T>(MMEventListener<T> listener) where T : struct
         {
-            if (listener == null)
-            {
-                return;
-            }
             Type eventType = typeof(T);
             if (!_subscribersList.TryGetValue(eventType, out List<MMEventListenerBase> listeners))
             {

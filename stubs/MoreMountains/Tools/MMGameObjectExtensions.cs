@@ -5,7 +5,7 @@ namespace MoreMountains.Tools
 {
     public static class MMGameObjectExtensions
     {
-        /// <summary>The first component of type T on the object, or null (without allocating in the original).</summary>
+        /// <summary>The first component of type T on the object, or null.</summary>
         public static T MMGetComponentNoAlloc<T>(this GameObject @this) where T : Component
         {
             if (@this == null)
@@ -14,6 +14,5 @@ namespace MoreMountains.Tools
             }
             return @this.GetComponent<T>();
         }
-
     }
 }

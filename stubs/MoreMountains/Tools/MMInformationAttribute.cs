@@ -6,17 +6,10 @@ namespace MoreMountains.Tools
 {
     public class MMInformationAttribute : PropertyAttribute
     {
-        public enum InformationType { Error, Info, None, Warning }
-
-        public string Message;
-        public InformationType Type;
-        public bool MessageAfterProperty;
+        public enum InformationType { Info }
 
         public MMInformationAttribute(string message, InformationType type, bool messageAfterProperty)
         {
-            Message = message;
-            Type = type;
-            MessageAfterProperty = messageAfterProperty;
         }
     }
 }

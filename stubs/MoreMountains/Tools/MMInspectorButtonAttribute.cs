@@ -6,11 +6,8 @@ namespace MoreMountains.Tools
 {
     public class MMInspectorButtonAttribute : PropertyAttribute
     {
-        public readonly string MethodName;
-
         public MMInspectorButtonAttribute(string methodName)
         {
-            MethodName = methodName;
         }
     }
 }

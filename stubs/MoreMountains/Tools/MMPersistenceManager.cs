@@ -13,12 +13,6 @@ namespace MoreMountains.Tools
         [Tooltip("the id of this persistence manager, used to name its save file")]
         public string PersistenceID = "MMPersistence";
 
-        [Tooltip("whether the \"Save\" and \"Load\" game events save to and load from file")]
-        public bool ListenForSaveLoadEvents = true;
-
-        [Tooltip("whether objects are restored from memory when a scene finishes loading")]
-        public bool LoadFromMemoryOnSceneLoad = true;
-
         /// <summary>The saved data of each scene, by scene name.</summary>
         public DictionaryStringSceneData SceneDatas = new DictionaryStringSceneData();
 
@@ -58,7 +52,6 @@ namespace MoreMountains.Tools
             }
 
             SceneDatas[_currentSceneName] = sceneData;
-            MMPersistenceEvent.Trigger(MMPersistenceEventType.DataSavedToMemory, PersistenceID);
         }
 
         /// <summary>Hands each persistent object of the loaded scenes the data stored for its guid in the current scene.</summary>
@@ -83,7 +76,6 @@ namespace MoreMountains.Tools
                     persistent.OnLoad(data);
                 }
             }
-            MMPersistenceEvent.Trigger(MMPersistenceEventType.DataLoadedFromMemory, PersistenceID);
         }
 
         /// <summary>Writes the memory to the save file.</summary>
@@ -94,7 +86,6 @@ namespace MoreMountains.Tools
             data.SaveDate = System.DateTime.Now.ToString();
             data.SceneDatas = SceneDatas;
             MMSaveLoadManager.Save(data, DetermineSaveName(), GetUserFolderName());
-            MMPersistenceEvent.Trigger(MMPersistenceEventType.DataSavedFromMemoryToFile, PersistenceID);
         }
 
         /// <summary>Reads the save file into memory; a missing file leaves the memory as it is.</summary>
@@ -105,7 +96,6 @@ namespace MoreMountains.Tools
             {
                 SceneDatas = data.SceneDatas;
             }
-            MMPersistenceEvent.Trigger(MMPersistenceEventType.DataLoadedFromFileToMemory, PersistenceID);
         }
 
         /// <summary>Forgets everything in memory and deletes the save file.</summary>
@@ -140,10 +130,6 @@ namespace MoreMountains.Tools
 
         public virtual void OnMMEvent(MMGameEvent gameEvent)
         {
-            if (!ListenForSaveLoadEvents)
-            {
-                return;
-            }
             if (gameEvent.EventName == "Save")
             {
                 SaveToMemory();
@@ -158,10 +144,7 @@ namespace MoreMountains.Tools
 
         protected virtual void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            if (LoadFromMemoryOnSceneLoad)
-            {
-                LoadFromMemory();
-            }
+            LoadFromMemory();
         }
 
         protected virtual void OnEnable()

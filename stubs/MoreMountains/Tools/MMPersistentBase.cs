@@ -47,30 +47,14 @@ namespace MoreMountains.Tools
             ValidateGuid();
         }
 
-        /// <summary>Creates a new guid from the scene, the object's name and a random part.</summary>
-        public virtual string GenerateGuid()
-        {
-            string newGuid = gameObject.scene.name + "-" + gameObject.name + "-" + Guid.NewGuid();
-            SetGuid(newGuid);
-            return newGuid;
-        }
-
-        /// <summary>Whether no other persistent object of the scene holds this guid.</summary>
-        public virtual bool GuidIsUnique(string guid)
-        {
-            return FindObjectsOfType<MonoBehaviour>(true)
-                .OfType<IMMPersistent>()
-                .Count(p => p.GetGuid() == guid) <= 1;
-        }
-
-        /// <summary>Gives the object a guid when it has none or shares it with another object.</summary>
+        /// <summary>Gives the object a new guid (scene, name and a random part) when it has none or shares it with
+        /// another persistent object of the scene.</summary>
         public virtual void ValidateGuid()
         {
-            int guard = 0;
-            while ((string.IsNullOrEmpty(_guid) || !GuidIsUnique(_guid)) && guard < 1000)
+            if (string.IsNullOrEmpty(_guid)
+                || FindObjectsOfType<MonoBehaviour>(true).OfType<IMMPersistent>().Count(p => p.GetGuid() == _guid) > 1)
             {
-                GenerateGuid();
-                guard++;
+                _guid = gameObject.scene.name + "-" + gameObject.name + "-" + Guid.NewGuid();
             }
         }
     }

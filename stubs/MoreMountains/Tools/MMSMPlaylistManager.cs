@@ -1,6 +1,7 @@
-// Stand-in for MoreMountains.Tools.MMSMPlaylistManager (MoreMountains Tools): plays the songs of a playlist one
-// after the other through the MMSoundManager, keeps the current song index, name, duration and time left, and a
-// state machine (Idle, Playing, Stopped); switches playlist on MMPlaylistChangeEvent for its channel.
+// Stand-in for MoreMountains.Tools.MMSMPlaylistManager (MoreMountains Tools): keeps a playlist, the current song's
+// index, name, duration and time left, and a state machine (Idle, Playing, Stopped); asks for the next song when one
+// ends, frees the song on Stop and switches playlist on MMPlaylistChangeEvent for its channel. Starting a song is
+// left to the PlaySongAt of a derived manager.
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -53,14 +54,9 @@ namespace MoreMountains.Tools
             }
         }
 
+        /// <summary>Runs before the first frame; nothing to set up here.</summary>
         protected virtual void Start()
         {
-            Initialization();
-            StartListening();
-            if (PlayOnStart)
-            {
-                PlayFirstSong();
-            }
         }
 
         /// <summary>Creates the state machine (Idle) and forgets the current song.</summary>
@@ -73,10 +69,6 @@ namespace MoreMountains.Tools
 
         protected virtual void ChangePlaylistManagerState(PlaylistManagerStates newState)
         {
-            if (PlaylistManagerState == null)
-            {
-                PlaylistManagerState = new MMStateMachine<PlaylistManagerStates>(gameObject, true);
-            }
             PlaylistManagerState.ChangeState(newState);
         }
 
@@ -95,38 +87,9 @@ namespace MoreMountains.Tools
             PlayFirstSong();
         }
 
-        /// <summary>Stops the current song and plays the song at the index.</summary>
+        /// <summary>Plays the song at the index; a derived manager does the playing.</summary>
         public virtual void PlaySongAt(int songIndex)
         {
-            if (Playlist == null || Playlist.Songs == null || songIndex < 0 || songIndex >= Playlist.Songs.Count)
-            {
-                return;
-            }
-            Stop();
-
-            MMSMSong song = Playlist.Songs[songIndex];
-            _options = song.Options;
-            _options.MmSoundManagerTrack = Playlist.Track;
-            _options.Volume *= VolumeMultiplier;
-            _options.Pitch *= PitchMultiplier;
-            _options.Persistent = Persistent;
-            float intendedVolume = _options.Volume;
-
-            _currentlyPlayingAudioSource = MMSoundManagerSoundPlayEvent.Trigger(song.Clip, _options);
-            OnSongStart?.Invoke();
-            if (FadeIn && _currentlyPlayingAudioSource != null)
-            {
-                MMSoundManager.Instance.FadeSound(_currentlyPlayingAudioSource, FadeDuration, 0f, intendedVolume, FadeTween, false);
-            }
-            ChangePlaylistManagerState(PlaylistManagerStates.Playing);
-
-            CurrentSongIndex = songIndex;
-            CurrentClipDuration = song.Clip != null ? song.Clip.length : 0f;
-            CurrentTimeLeft = CurrentClipDuration;
-            CurrentSongName = song.Name;
-            song.PlayCount++;
-            Playlist.PlayCount++;
-            MMPlaylistNewSongStartedEvent.Trigger(Channel);
         }
 
         /// <summary>Stops and frees the current song.</summary>
@@ -211,14 +174,9 @@ namespace MoreMountains.Tools
             this.MMEventStartListening<MMPlaylistChangeEvent>();
         }
 
-        protected virtual void StopListening()
-        {
-            this.MMEventStopListening<MMPlaylistChangeEvent>();
-        }
-
         protected virtual void OnDestroy()
         {
-            StopListening();
+            this.MMEventStopListening<MMPlaylistChangeEvent>();
         }
     }
 }

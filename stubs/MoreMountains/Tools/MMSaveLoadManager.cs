@@ -12,11 +12,8 @@ namespace MoreMountains.Tools
         private const string _baseFolderName = "/MMData/";
         private const string _defaultFolderName = "MMSaveLoadManager";
 
-        /// <summary>The method that turns objects into text and back.</summary>
-        public static MMSaveLoadManagerMethodJson SaveLoadMethod = new MMSaveLoadManagerMethodJson();
-
         /// <summary>The folder the files of the given save folder go to (ends with a separator).</summary>
-        public static string DetermineSavePath(string folderName = _defaultFolderName)
+        private static string DetermineSavePath(string folderName)
         {
             if (string.IsNullOrEmpty(folderName))
             {
@@ -26,22 +23,17 @@ namespace MoreMountains.Tools
             return path.Replace('/', Path.DirectorySeparatorChar);
         }
 
-        private static string DetermineSaveFileName(string fileName)
-        {
-            return fileName;
-        }
-
         /// <summary>Saves the object (its serialized fields) to the file.</summary>
-        public static void Save(object saveObject, string fileName, string foldername = _defaultFolderName)
+        public static void Save(object saveObject, string fileName, string foldername)
         {
-            string path = DetermineSavePath(foldername) + DetermineSaveFileName(fileName);
-            MMSaveLoadManagerMethodJson.Write(path, SaveLoadMethod.Serialize(saveObject));
+            string path = DetermineSavePath(foldername) + fileName;
+            MMSaveLoadManagerMethodJson.Write(path, JsonUtility.ToJson(saveObject));
         }
 
         /// <summary>Loads an object of the given type from the file; null when there is no file or it cannot be read.</summary>
-        public static object Load(Type objectType, string fileName, string foldername = _defaultFolderName)
+        public static object Load(Type objectType, string fileName, string foldername)
         {
-            string path = DetermineSavePath(foldername) + DetermineSaveFileName(fileName);
+            string path = DetermineSavePath(foldername) + fileName;
             string content = MMSaveLoadManagerMethodJson.Read(path);
             if (content == null)
             {
@@ -49,7 +41,7 @@ namespace MoreMountains.Tools
             }
             try
             {
-                return SaveLoadMethod.Deserialize(content, objectType);
+                return JsonUtility.FromJson(content, objectType);
             }
             catch (Exception e)
             {
@@ -59,9 +51,9 @@ namespace MoreMountains.Tools
         }
 
         /// <summary>Deletes one save file.</summary>
-        public static void DeleteSave(string fileName, string folderName = _defaultFolderName)
+        public static void DeleteSave(string fileName, string folderName)
         {
-            string path = DetermineSavePath(folderName) + DetermineSaveFileName(fileName);
+            string path = DetermineSavePath(folderName) + fileName;
             MMSaveLoadManagerMethodJson.Delete(path);
         }
 

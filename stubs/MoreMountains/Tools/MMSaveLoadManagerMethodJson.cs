@@ -1,6 +1,6 @@
 // Stand-in for MoreMountains.Tools.MMSaveLoadManagerMethodJson (MoreMountains Tools, as extended by the game): the
-// JSON save method (serialized fields, JsonUtility's rules) with a static write cache: reads are served from the
-// cache, writes go to disk at once or, inside BeginBatch/EndBatch, when the batch ends or FlushPendingWrites runs.
+// file access of the JSON saves with a write cache: reads are served from the cache, writes go to disk at once or,
+// inside BeginBatch/EndBatch, when the batch ends or FlushPendingWrites runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace MoreMountains.Tools
 {
-    public class MMSaveLoadManagerMethodJson
+    public static class MMSaveLoadManagerMethodJson
     {
         private static readonly Dictionary<string, string> _cache = new Dictionary<string, string>();
         private static readonly HashSet<string> _pendingWrites = new HashSet<string>();
@@ -23,18 +23,6 @@ namespace MoreMountains.Tools
                 _pendingWrites.Clear();
                 _batchDepth = 0;
             };
-        }
-
-        /// <summary>Turns an object into JSON.</summary>
-        public virtual string Serialize(object saveObject)
-        {
-            return JsonUtility.ToJson(saveObject);
-        }
-
-        /// <summary>Turns JSON back into an object of the given type.</summary>
-        public virtual object Deserialize(string json, Type objectType)
-        {
-            return JsonUtility.FromJson(json, objectType);
         }
 
         /// <summary>Starts a batch: writes stay in the cache until the outermost EndBatch.</summary>

@@ -9,29 +9,22 @@ namespace MoreMountains.Tools
 {
     public class MMSceneLoadingManager : MonoBehaviour
     {
-        /// <summary>The name of the loading screen scene asked for by the last LoadScene call.</summary>
-        public static string LoadingScreenSceneName = "LoadingScreen";
-
-        protected static string _sceneToLoad = "";
-
         /// <summary>Replaces the current scene with the given one.</summary>
         public static void LoadScene(string sceneToLoad)
         {
-            LoadScene(sceneToLoad, LoadingScreenSceneName);
-        }
-
-        /// <summary>Replaces the current scene with the given one; loadingSceneName names the loading screen.</summary>
-        public static void LoadScene(string sceneToLoad, string loadingSceneName)
-        {
-            _sceneToLoad = sceneToLoad;
-            LoadingScreenSceneName = loadingSceneName;
             GameObject loaderObject = new GameObject("[MMSceneLoadingManager]");
             DontDestroyOnLoad(loaderObject);
             MMSceneLoadingManager loader = loaderObject.AddComponent<MMSceneLoadingManager>();
             loader.StartCoroutine(loader.LoadAsynchronously(sceneToLoad));
         }
 
-        protected virtual IEnumerator LoadAsynchronously(string sceneToLoad)
+        /// <summary>Replaces the current scene with the given one; loadingSceneName names the loading screen.</summary>
+        public static void LoadScene(string sceneToLoad, string loadingSceneName)
+        {
+            LoadScene(sceneToLoad);
+        }
+
+        private IEnumerator LoadAsynchronously(string sceneToLoad)
         {
             AsyncOperation operation = SceneManager.LoadSceneAsync(sceneToLoad, LoadSceneMode.Single);
             while (operation != null && !operation.isDone)

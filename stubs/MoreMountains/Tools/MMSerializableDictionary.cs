@@ -8,12 +8,5 @@ namespace MoreMountains.Tools
     [Serializable]
     public class MMSerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>
     {
-        public MMSerializableDictionary()
-        {
-        }
-
-        public MMSerializableDictionary(IDictionary<TKey, TValue> dictionary) : base(dictionary)
-        {
-        }
     }
 }

@@ -7,23 +7,12 @@ namespace MoreMountains.Tools
     public struct MMSfxEvent
     {
         public AudioClip ClipToPlay;
-        public float Volume;
-        public float Pitch;
-
-        public MMSfxEvent(AudioClip clipToPlay, float volume = 1f, float pitch = 1f)
-        {
-            ClipToPlay = clipToPlay;
-            Volume = volume;
-            Pitch = pitch;
-        }
 
         private static MMSfxEvent e;
 
-        public static void Trigger(AudioClip clipToPlay, float volume = 1f, float pitch = 1f)
+        public static void Trigger(AudioClip clipToPlay)
         {
             e.ClipToPlay = clipToPlay;
-            e.Volume = volume;
-            e.Pitch = pitch;
             MMEventManager.TriggerEvent(e);
         }
     }

@@ -11,9 +11,6 @@ namespace MoreMountains.Tools
         /// <summary>Whether an instance exists, without creating one.</summary>
         public static bool HasInstance => _instance != null;
 
-        /// <summary>The instance if there is one, without creating it.</summary>
-        public static T Current => _instance;
-
         /// <summary>The instance: the registered one, else one found in the scene, else a new one.</summary>
         public static T Instance
         {
@@ -35,15 +32,6 @@ namespace MoreMountains.Tools
 
         protected virtual void Awake()
         {
-            InitializeSingleton();
-        }
-
-        protected virtual void InitializeSingleton()
-        {
-            if (!Application.isPlaying)
-            {
-                return;
-            }
             _instance = this as T;
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for MoreMountains.Tools.MMSoundManager (MoreMountains Tools): plays sounds on AudioSources it creates,
 // and keeps each track's volume and on/off state in its settings (no mixer: track volumes are held, not applied to
 // the sources). Fades are plain: the final volume is set at once.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace MoreMountains.Tools
@@ -13,30 +12,12 @@ namespace MoreMountains.Tools
         [Tooltip("the settings of the tracks")]
         public MMSoundManagerSettingsSO settingsSo;
 
-        protected readonly List<AudioSource> _sources = new List<AudioSource>();
-
         protected override void Awake()
         {
             base.Awake();
             if (settingsSo == null)
             {
                 settingsSo = ScriptableObject.CreateInstance<MMSoundManagerSettingsSO>();
-            }
-        }
-
-        protected MMSoundManagerSettings Settings
-        {
-            get
-            {
-                if (settingsSo == null)
-                {
-                    settingsSo = ScriptableObject.CreateInstance<MMSoundManagerSettingsSO>();
-                }
-                if (settingsSo.Settings == null)
-                {
-                    settingsSo.Settings = new MMSoundManagerSettings();
-                }
-                return settingsSo.Settings;
             }
         }
 
@@ -55,7 +36,6 @@ namespace MoreMountains.Tools
             source.pitch = options.Pitch;
             source.loop = options.Loop;
             source.Play();
-            _sources.Add(source);
             return source;
         }
 
@@ -67,7 +47,6 @@ namespace MoreMountains.Tools
                 return;
             }
             source.Stop();
-            _sources.Remove(source);
             Destroy(source.gameObject);
         }
 
@@ -90,7 +69,7 @@ namespace MoreMountains.Tools
         public virtual void SetTrackVolume(MMSoundManagerTracks track, float volume)
         {
             volume = Mathf.Max(0f, volume);
-            MMSoundManagerSettings settings = Settings;
+            MMSoundManagerSettings settings = settingsSo.Settings;
             switch (track)
             {
                 case MMSoundManagerTracks.Master:
@@ -108,20 +87,20 @@ namespace MoreMountains.Tools
             }
         }
 
-        /// <summary>A track's volume; with mutedVolume, the volume it had when it was muted.</summary>
+        /// <summary>A track's volume; with mutedVolume, the master track's volume from before it was muted.</summary>
         public virtual float GetTrackVolume(MMSoundManagerTracks track, bool mutedVolume)
         {
-            MMSoundManagerSettings settings = Settings;
+            MMSoundManagerSettings settings = settingsSo.Settings;
             switch (track)
             {
                 case MMSoundManagerTracks.Master:
                     return mutedVolume ? settings.MutedMasterVolume : settings.MasterVolume;
                 case MMSoundManagerTracks.Music:
-                    return mutedVolume ? settings.MutedMusicVolume : settings.MusicVolume;
+                    return settings.MusicVolume;
                 case MMSoundManagerTracks.Sfx:
-                    return mutedVolume ? settings.MutedSfxVolume : settings.SfxVolume;
+                    return settings.SfxVolume;
                 case MMSoundManagerTracks.UI:
-                    return mutedVolume ? settings.MutedUIVolume : settings.UIVolume;
+                    return settings.UIVolume;
                 default:
                     return 1f;
             }
@@ -135,7 +114,7 @@ namespace MoreMountains.Tools
         /// <summary>Mutes the master track, keeping its volume for UnmuteMaster.</summary>
         public virtual void MuteMaster()
         {
-            MMSoundManagerSettings settings = Settings;
+            MMSoundManagerSettings settings = settingsSo.Settings;
             if (!settings.MasterOn)
             {
                 return;
@@ -148,7 +127,7 @@ namespace MoreMountains.Tools
         /// <summary>Unmutes the master track, restoring the volume it had when muted.</summary>
         public virtual void UnmuteMaster()
         {
-            MMSoundManagerSettings settings = Settings;
+            MMSoundManagerSettings settings = settingsSo.Settings;
             if (settings.MasterOn)
             {
                 return;
@@ -159,11 +138,7 @@ namespace MoreMountains.Tools
 
         public virtual void OnMMEvent(MMSfxEvent sfxEvent)
         {
-            MMSoundManagerPlayOptions options = MMSoundManagerPlayOptions.Default;
-            options.MmSoundManagerTrack = MMSoundManagerTracks.Sfx;
-            options.Volume = sfxEvent.Volume;
-            options.Pitch = sfxEvent.Pitch;
-            PlaySound(sfxEvent.ClipToPlay, options);
+            PlaySound(sfxEvent.ClipToPlay, MMSoundManagerPlayOptions.Default);
         }
 
         protected virtual void OnEnable()

@@ -1,5 +1,5 @@
-// Stand-in for MoreMountains.Tools.MMSoundManagerSettings (MoreMountains Tools): the on/off state and volume of each
-// sound track, and the volumes kept while a track is muted.
+// Stand-in for MoreMountains.Tools.MMSoundManagerSettings (MoreMountains Tools): the volume of each sound track, the
+// on/off state of the master and music tracks, and the master volume kept while it is muted.
 using System;
 
 namespace MoreMountains.Tools
@@ -13,14 +13,8 @@ namespace MoreMountains.Tools
 
         public bool MusicOn = true;
         public float MusicVolume = 1f;
-        public float MutedMusicVolume = 1f;
 
-        public bool SfxOn = true;
         public float SfxVolume = 1f;
-        public float MutedSfxVolume = 1f;
-
-        public bool UIOn = true;
         public float UIVolume = 1f;
-        public float MutedUIVolume = 1f;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for MoreMountains.Tools.MMStateMachine<T> (MoreMountains Tools): holds a current and a previous state of
-// an enum and raises an MMStateChangeEvent<T> on each change when TriggerEvents is on.
+// Stand-in for MoreMountains.Tools.MMStateMachine<T> (MoreMountains Tools): holds the current state of an enum and
+// raises an MMStateChangeEvent<T> on each change when TriggerEvents is on.
 using System;
 using UnityEngine;
 
@@ -12,11 +12,6 @@ namespace MoreMountains.Tools
         /// <summary>The object the machine belongs to (sent with the events).</summary>
         public GameObject Target;
         public T CurrentState { get; protected set; }
-        public T PreviousState { get; protected set; }
-
-        public delegate void OnStateChangeDelegate();
-        /// <summary>Called after every state change.</summary>
-        public OnStateChangeDelegate OnStateChange;
 
         public MMStateMachine(GameObject target, bool triggerEvents)
         {
@@ -31,20 +26,7 @@ namespace MoreMountains.Tools
             {
                 return;
             }
-            PreviousState = CurrentState;
             CurrentState = newState;
-            OnStateChange?.Invoke();
-            if (TriggerEvents)
-            {
-                MMEventManager.TriggerEvent(new MMStateChangeEvent<T>(this));
-            }
-        }
-
-        /// <summary>Goes back to the previous state.</summary>
-        public virtual void RestorePreviousState()
-        {
-            CurrentState = PreviousState;
-            OnStateChange?.Invoke();
             if (TriggerEvents)
             {
                 MMEventManager.TriggerEvent(new MMStateChangeEvent<T>(this));

@@ -1,5 +1,5 @@
-// Stand-in for MoreMountains.Tools.MMTriggerAndCollision (MoreMountains Tools): turns 2D trigger and collision
-// messages from objects on the chosen layers into UnityEvents.
+// Stand-in for MoreMountains.Tools.MMTriggerAndCollision (MoreMountains Tools): turns 2D trigger enter messages from
+// objects on the chosen layers into a UnityEvent.
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -12,9 +12,6 @@ namespace MoreMountains.Tools
         public LayerMask CollisionLayerMask;
         [Tooltip("the layers 2D collisions are reported for")]
         public LayerMask Collision2DLayerMask;
-        public UnityEvent OnCollisionEnter2DEvent = new UnityEvent();
-        public UnityEvent OnCollisionExit2DEvent = new UnityEvent();
-        public UnityEvent OnCollisionStay2DEvent = new UnityEvent();
 
         [Header("Trigger")]
         [Tooltip("the layers 3D triggers are reported for")]
@@ -22,60 +19,13 @@ namespace MoreMountains.Tools
         [Tooltip("the layers 2D triggers are reported for")]
         public LayerMask Trigger2DLayerMask;
         public UnityEvent OnTriggerEnter2DEvent = new UnityEvent();
-        public UnityEvent OnTriggerExit2DEvent = new UnityEvent();
-        public UnityEvent OnTriggerStay2DEvent = new UnityEvent();
-
-        protected virtual void OnCollisionEnter2D(Collision2D collision)
-        {
-            if (collision != null && InMask(Collision2DLayerMask, collision.gameObject))
-            {
-                OnCollisionEnter2DEvent?.Invoke();
-            }
-        }
-
-        protected virtual void OnCollisionExit2D(Collision2D collision)
-        {
-            if (collision != null && InMask(Collision2DLayerMask, collision.gameObject))
-            {
-                OnCollisionExit2DEvent?.Invoke();
-            }
-        }
-
-        protected virtual void OnCollisionStay2D(Collision2D collision)
-        {
-            if (collision != null && InMask(Collision2DLayerMask, collision.gameObject))
-            {
-                OnCollisionStay2DEvent?.Invoke();
-            }
-        }
 
         protected virtual void OnTriggerEnter2D(Collider2D collider)
         {
-            if (collider != null && InMask(Trigger2DLayerMask, collider.gameObject))
+            if (collider != null && (Trigger2DLayerMask.value & (1 << collider.gameObject.layer)) != 0)
             {
                 OnTriggerEnter2DEvent?.Invoke();
             }
-        }
-
-        protected virtual void OnTriggerExit2D(Collider2D collider)
-        {
-            if (collider != null && InMask(Trigger2DLayerMask, collider.gameObject))
-            {
-                OnTriggerExit2DEvent?.Invoke();
-            }
-        }
-
-        protected virtual void OnTriggerStay2D(Collider2D collider)
-        {
-            if (collider != null && InMask(Trigger2DLayerMask, collider.gameObject))
-            {
-                OnTriggerStay2DEvent?.Invoke();
-            }
-        }
-
-        private static bool InMask(LayerMask mask, GameObject other)
-        {
-            return other != null && (mask.value & (1 << other.layer)) != 0;
         }
     }
 }

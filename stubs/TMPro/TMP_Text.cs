@@ -1,7 +1,6 @@
 // Stand-in for TMPro.TMP_Text (TextMesh Pro): base of the TextMesh Pro texts. Holds the string and the style settings;
 // setting the text parses its rich-text tags into textInfo (visible characters and <link> ranges). Nothing is drawn.
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,12 +19,11 @@ namespace TMPro
         [SerializeField] protected Vector4 m_margin;
         [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] protected TMP_SpriteAsset m_spriteAsset;
-        [SerializeField] protected bool m_isRichText = true;
 
         private TMP_TextInfo _textInfo;
         private Material _instanceMaterial;
 
-        public virtual string text
+        public string text
         {
             get { return m_text; }
             set
@@ -37,83 +35,56 @@ namespace TMPro
                 }
                 m_text = newText;
                 _textInfo = null;
-                if (m_fontAsset != null)
-                {
-                    m_fontAsset.AddGlyphs(newText);
-                }
-                SetVerticesDirty();
-                SetLayoutDirty();
             }
         }
 
         public TMP_FontAsset font
         {
             get { return m_fontAsset; }
-            set
-            {
-                m_fontAsset = value;
-                SetAllDirty();
-            }
+            set { m_fontAsset = value; }
         }
 
-        /// <summary>The material shared with the font asset.</summary>
-        public virtual Material fontSharedMaterial
+        /// <summary>The material shared with other texts of the same look.</summary>
+        public Material fontSharedMaterial
         {
-            get { return m_sharedMaterial != null ? m_sharedMaterial : m_fontAsset != null ? m_fontAsset.material : null; }
+            get { return m_sharedMaterial; }
             set
             {
                 m_sharedMaterial = value;
                 _instanceMaterial = null;
-                SetMaterialDirty();
             }
         }
 
         /// <summary>This text's own material (a copy of the shared one, made on first use).</summary>
-        public virtual Material fontMaterial
+        public Material fontMaterial
         {
             get
             {
-                if (_instanceMaterial == null && fontSharedMaterial != null)
+                if (_instanceMaterial == null && m_sharedMaterial != null)
                 {
-                    _instanceMaterial = Object.Instantiate(fontSharedMaterial);
+                    _instanceMaterial = Object.Instantiate(m_sharedMaterial);
                 }
                 return _instanceMaterial;
             }
-            set
-            {
-                _instanceMaterial = value;
-                SetMaterialDirty();
-            }
+            set { _instanceMaterial = value; }
         }
 
         public float fontSize
         {
             get { return m_fontSize; }
-            set
-            {
-                m_fontSize = value;
-                SetVerticesDirty();
-            }
+            set { m_fontSize = value; }
         }
 
         public FontStyles fontStyle
         {
             get { return m_fontStyle; }
-            set
-            {
-                m_fontStyle = value;
-                SetVerticesDirty();
-            }
+            set { m_fontStyle = value; }
         }
 
         public TextAlignmentOptions alignment
         {
             get { return m_textAlignment; }
-            set
-            {
-                m_textAlignment = value;
-                SetVerticesDirty();
-            }
+            set { m_textAlignment = value; }
         }
 
         public bool enableAutoSizing
@@ -161,8 +132,8 @@ namespace TMPro
 
         private TMP_TextInfo Parse()
         {
-            var info = new TMP_TextInfo(this);
-            var visible = new StringBuilder();
+            var info = new TMP_TextInfo();
+            int visible = 0;
             var links = new List<TMP_LinkInfo>();
             TMP_LinkInfo? open = null;
             string source = m_text ?? string.Empty;
@@ -170,10 +141,10 @@ namespace TMPro
             while (i < source.Length)
             {
                 char c = source[i];
-                int close = c == '<' && m_isRichText ? source.IndexOf('>', i + 1) : -1;
+                int close = c == '<' ? source.IndexOf('>', i + 1) : -1;
                 if (close < 0)
                 {
-                    visible.Append(c);
+                    visible++;
                     i++;
                     continue;
                 }
@@ -183,31 +154,25 @@ namespace TMPro
                     string id = tag.Substring(tag.IndexOf('=') + 1).Trim().Trim('"', '\'');
                     open = new TMP_LinkInfo
                     {
-                        textComponent = this,
-                        hashCode = id.GetHashCode(),
                         linkId = id,
-                        linkIdFirstCharacterIndex = i + tag.IndexOf('=') + 2,
-                        linkIdLength = id.Length,
-                        linkTextfirstCharacterIndex = visible.Length
+                        linkTextfirstCharacterIndex = visible
                     };
                 }
                 else if (tag == "/link" && open.HasValue)
                 {
                     var link = open.Value;
-                    link.linkTextLength = visible.Length - link.linkTextfirstCharacterIndex;
-                    link.linkText = visible.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
+                    link.linkTextLength = visible - link.linkTextfirstCharacterIndex;
                     links.Add(link);
                     open = null;
                 }
                 else if (tag.StartsWith("sprite"))
                 {
                     // An inline sprite shows as one character.
-                    visible.Append('\u25A1');
+                    visible++;
                 }
                 i = close + 1;
             }
-            info.parsedText = visible.ToString();
-            info.characterCount = visible.Length;
+            info.characterCount = visible;
             info.linkInfo = links.ToArray();
             info.linkCount = links.Count;
             return info;

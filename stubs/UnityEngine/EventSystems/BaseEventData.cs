@@ -1,19 +1,7 @@
-// Stand-in for UnityEngine.EventSystems.BaseEventData (Unity UI): event data tied to an event system.
+// Stand-in for UnityEngine.EventSystems.BaseEventData (Unity UI): the data an event handler is given.
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
-        private readonly EventSystem _eventSystem;
-
-        public BaseEventData(EventSystem eventSystem)
-        {
-            _eventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject
-        {
-            get { return _eventSystem != null ? _eventSystem.currentSelectedGameObject : null; }
-            set { if (_eventSystem != null) _eventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's input module (Unity UI): the engine's entry points for pointer and keyboard input on
 // the UI, for the host and tests (src/ never calls them). A tap is sent as the input module sends it: pointer down
-// (which selects a Selectable), pointer up, then click on the object that handles it; CanvasGroups that do not block
+// (which selects a Selectable), then click on the object that handles it; CanvasGroups that do not block
 // raycasts let the tap through, and non-interactable ones make Selectables ignore it.
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ namespace UnityEngine
         private static readonly List<GameObject> s_hovered = new List<GameObject>();
 
         /// <summary>
-        /// Taps the object, as a tap on its centre would if it were on top: OnPointerDown/Up/Click go to the object or
+        /// Taps the object, as a tap on its centre would if it were on top: OnPointerDown and OnPointerClick go to the object or
         /// the nearest parent that handles them. False (nothing sent) when the object is inactive or a CanvasGroup
         /// above it does not block raycasts; otherwise true if a click handler got the click.
         /// </summary>
@@ -35,17 +35,6 @@ namespace UnityEngine
         /// object hit, or null.
         /// </summary>
         public static GameObject ClickAt(Vector2 screenPosition)
-        {
-            var hit = RaycastUI(screenPosition);
-            if (hit != null)
-            {
-                Tap(hit.gameObject, screenPosition);
-            }
-            return hit != null ? hit.gameObject : null;
-        }
-
-        /// <summary>The topmost graphic a pointer at the screen point would hit, or null.</summary>
-        public static Graphic RaycastUI(Vector2 screenPosition)
         {
             Graphic best = null;
             int bestOrder = int.MinValue;
@@ -84,7 +73,12 @@ namespace UnityEngine
                     bestPath = path;
                 }
             }
-            return best;
+            if (best == null)
+            {
+                return null;
+            }
+            Tap(best.gameObject, screenPosition);
+            return best.gameObject;
         }
 
         /// <summary>
@@ -98,7 +92,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            var data = NewPointerData(ScreenCentre(target));
+            var data = new PointerEventData { position = ScreenCentre(target) };
             var chain = Chain(target);
             foreach (var left in s_hovered.Where(g => !chain.Contains(g)).ToList())
             {
@@ -107,7 +101,6 @@ namespace UnityEngine
             }
             foreach (var entered in chain.Where(g => !s_hovered.Contains(g)).ToList())
             {
-                data.pointerEnter = target;
                 ExecuteEvents.Execute<IPointerEnterHandler>(entered, data, (h, d) => h.OnPointerEnter((PointerEventData)d));
                 s_hovered.Add(entered);
             }
@@ -122,7 +115,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            var data = NewPointerData(ScreenCentre(target));
+            var data = new PointerEventData { position = ScreenCentre(target) };
             foreach (var left in Chain(target))
             {
                 ExecuteEvents.Execute<IPointerExitHandler>(left, data, (h, d) => h.OnPointerExit((PointerEventData)d));
@@ -132,7 +125,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Types into the field as a user would: the field takes the focus, its text is cleared, then each accepted
+        /// Types into the field as a user would: the field takes the focus, its text is cleared, then each printable
         /// character is added (onValueChanged is raised for each change). False when the field cannot take input.
         /// </summary>
         public static bool TypeText(TMP_InputField field, string text)
@@ -152,11 +145,7 @@ namespace UnityEngine
             field.text = string.Empty;
             foreach (char c in text ?? string.Empty)
             {
-                if (field.CharacterLimit > 0 && field.text.Length >= field.CharacterLimit)
-                {
-                    break;
-                }
-                if (field.Accepts(c))
+                if (!char.IsControl(c))
                 {
                     field.text = field.text + c;
                 }
@@ -164,76 +153,38 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Presses Enter in the field: onSubmit, then onEndEdit as the field loses the focus.</summary>
-        public static bool Submit(TMP_InputField field)
-        {
-            if (field == null || !field.IsActive() || !field.IsInteractable())
-            {
-                return false;
-            }
-            if (!field.isFocused)
-            {
-                field.ActivateInputField();
-            }
-            field.OnSubmit(new BaseEventData(EventSystem.current));
-            return true;
-        }
-
-        /// <summary>Rebuilds the graphic's mesh now (its OnPopulateMesh) and returns the vertices and triangle indices.</summary>
-        public static (Vector3[] positions, Color32[] colors, int[] indices) BuildMesh(Graphic graphic)
+        /// <summary>Builds the graphic's mesh now (its OnPopulateMesh) and returns the vertex positions and triangle indices.</summary>
+        public static (Vector3[] positions, int[] indices) BuildMesh(Graphic graphic)
         {
             var vh = graphic.Rebuild();
-            return (vh.positions.ToArray(), vh.colors.ToArray(), vh.indices.ToArray());
-        }
-
-        /// <summary>Shows (a non-empty area) or hides (Rect.zero) the on-screen keyboard.</summary>
-        public static void SetTouchScreenKeyboardArea(Rect area)
-        {
-            TouchScreenKeyboard.area = area;
+            return (vh.positions.ToArray(), vh.indices.ToArray());
         }
 
         private static bool Tap(GameObject target, Vector2 position)
         {
             var eventSystem = EventSystem.current;
-            var data = NewPointerData(position);
-            data.pressPosition = position;
-            data.clickCount = 1;
+            var data = new PointerEventData { position = position };
 
             // A press on something that cannot be selected clears the selection.
             var selectHandler = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
             if (eventSystem != null && selectHandler != eventSystem.currentSelectedGameObject)
             {
-                eventSystem.SetSelectedGameObject(null, data);
+                eventSystem.SetSelectedGameObject(null);
             }
 
-            var pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
-            if (pressed == null)
+            // The press goes to the nearest object that handles presses; the click counts only when it lands on
+            // that same object (or when nothing handles presses).
+            var pressed = ExecuteEvents.GetEventHandler<IPointerDownHandler>(target);
+            if (pressed != null)
             {
-                pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+                ExecuteEvents.Execute<IPointerDownHandler>(pressed, data, (h, d) => h.OnPointerDown((PointerEventData)d));
             }
-            data.pointerPress = pressed;
-            if (pressed == null)
-            {
-                return false;
-            }
-
-            ExecuteEvents.Execute<IPointerUpHandler>(pressed, data, (h, d) => h.OnPointerUp((PointerEventData)d));
             var clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-            if (clickHandler == null || clickHandler != pressed)
+            if (clickHandler == null || (pressed != null && clickHandler != pressed))
             {
                 return false;
             }
             return ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, data, (h, d) => h.OnPointerClick((PointerEventData)d));
-        }
-
-        private static PointerEventData NewPointerData(Vector2 position)
-        {
-            return new PointerEventData(EventSystem.current)
-            {
-                pointerId = -1,
-                position = position,
-                button = PointerEventData.InputButton.Left
-            };
         }
 
         /// <summary>Where the object's centre shows on the screen (through its canvas camera, if any).</summary>

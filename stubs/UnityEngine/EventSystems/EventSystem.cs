@@ -19,29 +19,14 @@ namespace UnityEngine.EventSystems
                 s_systems.RemoveAll(s => s == null);
                 return s_systems.Count > 0 ? s_systems[s_systems.Count - 1] : null;
             }
-            set
-            {
-                s_systems.RemoveAll(s => s == null);
-                if (value == null)
-                {
-                    return;
-                }
-                s_systems.Remove(value);
-                s_systems.Add(value);
-            }
         }
 
         public GameObject currentSelectedGameObject => _currentSelected;
 
         public bool alreadySelecting => _selecting;
 
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            SetSelectedGameObject(selected, new BaseEventData(this));
-        }
-
         /// <summary>Moves the selection: the old object gets OnDeselect, the new one OnSelect.</summary>
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        public void SetSelectedGameObject(GameObject selected)
         {
             if (_selecting)
             {
@@ -58,12 +43,12 @@ namespace UnityEngine.EventSystems
                 var previous = _currentSelected;
                 if (previous != null)
                 {
-                    ExecuteEvents.Execute<IDeselectHandler>(previous, pointer ?? new BaseEventData(this), (h, d) => h.OnDeselect(d));
+                    ExecuteEvents.Execute<IDeselectHandler>(previous, new BaseEventData(), (h, d) => h.OnDeselect(d));
                 }
                 _currentSelected = selected;
                 if (selected != null)
                 {
-                    ExecuteEvents.Execute<ISelectHandler>(selected, pointer ?? new BaseEventData(this), (h, d) => h.OnSelect(d));
+                    ExecuteEvents.Execute<ISelectHandler>(selected, new BaseEventData(), (h, d) => h.OnSelect(d));
                 }
             }
             finally
@@ -75,18 +60,14 @@ namespace UnityEngine.EventSystems
         protected override void OnEnable()
         {
             base.OnEnable();
-            current = this;
+            s_systems.Remove(this);
+            s_systems.Add(this);
         }
 
         protected override void OnDisable()
         {
             s_systems.Remove(this);
             base.OnDisable();
-        }
-
-        public override string ToString()
-        {
-            return "EventSystem selected: " + (_currentSelected != null ? _currentSelected.name : "none");
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handler components of an object
-// (enabled ones on an active object), or to the first object up the hierarchy that handles it.
+// (enabled ones on an active object), and finds the first object up the hierarchy that handles it.
 using System;
 using System.Collections.Generic;
 
@@ -27,22 +27,6 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
-        /// <summary>Sends the event to the object or its nearest parent that handles it; returns that object or null.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            var handlerObject = GetEventHandler<T>(root);
-            if (handlerObject != null)
-            {
-                Execute(handlerObject, eventData, callbackFunction);
-            }
-            return handlerObject;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            return GetHandlers<T>(go).Count > 0;
-        }
-
         /// <summary>The object itself or its nearest parent with a handler of type T.</summary>
         public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
         {
@@ -52,7 +36,7 @@ namespace UnityEngine.EventSystems
             }
             for (var t = root.transform; t != null; t = t.parent)
             {
-                if (CanHandleEvent<T>(t.gameObject))
+                if (GetHandlers<T>(t.gameObject).Count > 0)
                 {
                     return t.gameObject;
                 }

@@ -1,18 +1,10 @@
-// Stand-in for UnityEngine.EventSystems.UIBehaviour (Unity UI): base of the UI components; declares the Unity messages
-// as protected virtuals so that UI stand-ins and game subclasses can override them.
+// Stand-in for UnityEngine.EventSystems.UIBehaviour (Unity UI): base of the UI components; declares OnEnable and
+// OnDisable as protected virtuals so that UI stand-ins can override them.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake()
-        {
-        }
-
         protected virtual void OnEnable()
-        {
-        }
-
-        protected virtual void Start()
         {
         }
 
@@ -20,19 +12,10 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        protected virtual void OnDestroy()
-        {
-        }
-
         /// <summary>True while the component is enabled on an active object.</summary>
-        public virtual bool IsActive()
+        public bool IsActive()
         {
             return isActiveAndEnabled;
-        }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.AspectRatioFitter (Unity UI): resizes its rectangle to keep an aspect ratio (width /
-// height) in the way the mode says, whenever the mode or the ratio is set.
+// height); in FitInParent mode the largest such rectangle that fits in the parent, whenever the mode or ratio is set.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,10 +9,7 @@ namespace UnityEngine.UI
         public enum AspectMode
         {
             None,
-            WidthControlsHeight,
-            HeightControlsWidth,
-            FitInParent,
-            EnvelopeParent
+            FitInParent
         }
 
         [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
@@ -46,40 +43,19 @@ namespace UnityEngine.UI
 
         private void UpdateRect()
         {
-            if (!IsActive() || m_AspectRatio <= 0f || !(transform is RectTransform rect))
+            if (!IsActive() || m_AspectMode != AspectMode.FitInParent || m_AspectRatio <= 0f
+                || !(transform is RectTransform rect) || !(rect.parent is RectTransform parent))
             {
                 return;
             }
-            Vector2 size = rect.rect.size;
-            switch (m_AspectMode)
+            Vector2 parentSize = parent.rect.size;
+            if (parentSize.y <= 0f)
             {
-                case AspectMode.WidthControlsHeight:
-                    rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, size.x / m_AspectRatio);
-                    break;
-                case AspectMode.HeightControlsWidth:
-                    rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, size.y * m_AspectRatio);
-                    break;
-                case AspectMode.FitInParent:
-                case AspectMode.EnvelopeParent:
-                    if (!(rect.parent is RectTransform parent))
-                    {
-                        break;
-                    }
-                    Vector2 parentSize = parent.rect.size;
-                    if (parentSize.y <= 0f)
-                    {
-                        break;
-                    }
-                    bool widthLimits = parentSize.x / parentSize.y < m_AspectRatio;
-                    if (m_AspectMode == AspectMode.EnvelopeParent)
-                    {
-                        widthLimits = !widthLimits;
-                    }
-                    rect.sizeDelta = widthLimits
-                        ? new Vector2(parentSize.x, parentSize.x / m_AspectRatio)
-                        : new Vector2(parentSize.y * m_AspectRatio, parentSize.y);
-                    break;
+                return;
             }
+            rect.sizeDelta = parentSize.x / parentSize.y < m_AspectRatio
+                ? new Vector2(parentSize.x, parentSize.x / m_AspectRatio)
+                : new Vector2(parentSize.y * m_AspectRatio, parentSize.y);
         }
     }
 }

@@ -1,12 +1,12 @@
-// Stand-in for UnityEngine.UI.Button (Unity UI): a click or a submit raises onClick, but only while the button is
-// active, enabled and interactable (CanvasGroups above included).
+// Stand-in for UnityEngine.UI.Button (Unity UI): a click raises onClick, but only while the button is active, enabled
+// and interactable (CanvasGroups above included).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -15,33 +15,15 @@ namespace UnityEngine.UI
 
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
-        }
+        public ButtonClickedEvent onClick => m_OnClick;
 
-        private void Press()
+        public void OnPointerClick(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable())
             {
                 return;
             }
             m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
         }
     }
 }

@@ -9,15 +9,12 @@ namespace UnityEngine.UI
         public enum ScaleMode
         {
             ConstantPixelSize,
-            ScaleWithScreenSize,
-            ConstantPhysicalSize
+            ScaleWithScreenSize
         }
 
         public enum ScreenMatchMode
         {
-            MatchWidthOrHeight = 0,
-            Expand = 1,
-            Shrink = 2
+            MatchWidthOrHeight = 0
         }
 
         [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
@@ -48,6 +45,5 @@ namespace UnityEngine.UI
             get { return m_MatchWidthOrHeight; }
             set { m_MatchWidthOrHeight = Mathf.Clamp01(value); }
         }
-
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.ContentSizeFitter (Unity UI): asks LayoutRebuilder to size the object to its content
-// (the preferred size of its layout group) on the axes set to PreferredSize or MinSize.
+// (the preferred size of its layout group) on the axes set to PreferredSize.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,7 +9,6 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained,
-            MinSize,
             PreferredSize
         }
 

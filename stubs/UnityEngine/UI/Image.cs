@@ -11,40 +11,19 @@ namespace UnityEngine.UI
         public Sprite sprite
         {
             get { return m_Sprite; }
-            set
-            {
-                if (m_Sprite == value)
-                {
-                    return;
-                }
-                m_Sprite = value;
-                SetAllDirty();
-            }
+            set { m_Sprite = value; }
         }
 
         public float fillAmount
         {
             get { return m_FillAmount; }
-            set
-            {
-                float clamped = Mathf.Clamp01(value);
-                if (m_FillAmount == clamped)
-                {
-                    return;
-                }
-                m_FillAmount = clamped;
-                SetVerticesDirty();
-            }
+            set { m_FillAmount = Mathf.Clamp01(value); }
         }
 
         public bool preserveAspect
         {
             get { return m_PreserveAspect; }
-            set
-            {
-                m_PreserveAspect = value;
-                SetVerticesDirty();
-            }
+            set { m_PreserveAspect = value; }
         }
     }
 }

@@ -12,7 +12,7 @@ namespace UnityEngine.UI
         public RectOffset padding
         {
             get { return m_Padding; }
-            set { m_Padding = value ?? new RectOffset(); }
+            set { m_Padding = value; }
         }
 
         public TextAnchor childAlignment

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.LayoutRebuilder (Unity UI): a small layout pass. Under the given rectangle, every
 // Horizontal/VerticalLayoutGroup places its active children in a row or column (padding, spacing, alignment, the
-// sizes it controls taken from LayoutElement preferred sizes), and a ContentSizeFitter set to PreferredSize/MinSize
-// sizes its object to the group's content. Children are laid out before their parents.
+// heights it controls taken from LayoutElement preferred sizes), and a ContentSizeFitter set to PreferredSize sizes
+// its object to the group's content. Children are laid out before their parents.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
@@ -15,11 +15,6 @@ namespace UnityEngine.UI
                 return;
             }
             Rebuild(layoutRoot);
-        }
-
-        public static void MarkLayoutForRebuild(RectTransform rect)
-        {
-            ForceRebuildLayoutImmediate(rect);
         }
 
         private static void Rebuild(RectTransform rect)
@@ -60,12 +55,12 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            float size = TotalSize(rect, group, axis, mode == ContentSizeFitter.FitMode.MinSize);
+            float size = TotalSize(rect, group, axis);
             rect.SetSizeWithCurrentAnchors(axis == 0 ? RectTransform.Axis.Horizontal : RectTransform.Axis.Vertical, size);
         }
 
         /// <summary>The size the group's content needs on an axis: padding plus children (and spacing along the main axis).</summary>
-        private static float TotalSize(RectTransform rect, HorizontalOrVerticalLayoutGroup group, int axis, bool minimum)
+        private static float TotalSize(RectTransform rect, HorizontalOrVerticalLayoutGroup group, int axis)
         {
             var children = LayoutChildren(rect);
             float padding = axis == 0 ? group.padding.horizontal : group.padding.vertical;
@@ -73,7 +68,7 @@ namespace UnityEngine.UI
             float total = 0f;
             foreach (var child in children)
             {
-                float size = ChildSize(child, axis, controls, minimum);
+                float size = ChildSize(child, axis, controls);
                 total = axis == group.MainAxis ? total + size : Mathf.Max(total, size);
             }
             if (axis == group.MainAxis && children.Count > 1)
@@ -100,7 +95,7 @@ namespace UnityEngine.UI
             float used = 0f;
             foreach (var child in children)
             {
-                float size = ChildSize(child, main, controlMain, false);
+                float size = ChildSize(child, main, controlMain);
                 sizes.Add(size);
                 used += size;
             }
@@ -127,7 +122,7 @@ namespace UnityEngine.UI
             for (int i = 0; i < children.Count; i++)
             {
                 var child = children[i];
-                float crossSize = ChildSize(child, cross, controlCross, false);
+                float crossSize = ChildSize(child, cross, controlCross);
                 if (controlCross && expandCross)
                 {
                     crossSize = Mathf.Max(crossSize, innerCross);
@@ -167,21 +162,16 @@ namespace UnityEngine.UI
                 {
                     continue;
                 }
-                var element = child.GetComponent<LayoutElement>();
-                if (element != null && element.enabled && element.ignoreLayout)
-                {
-                    continue;
-                }
                 result.Add(childRect);
             }
             return result;
         }
 
         /// <summary>
-        /// A child's size on an axis: when the group controls it, the LayoutElement's preferred (or minimum) size if
-        /// set, else the content size of the child's own group; otherwise, and as a fallback, its current size.
+        /// A child's size on an axis: when the group controls it, the LayoutElement's preferred (else minimum) height
+        /// if set, else the content size of the child's own group; otherwise, and as a fallback, its current size.
         /// </summary>
-        private static float ChildSize(RectTransform child, int axis, bool controlled, bool minimum)
+        private static float ChildSize(RectTransform child, int axis, bool controlled)
         {
             float current = axis == 0 ? child.rect.width : child.rect.height;
             if (!controlled)
@@ -189,23 +179,21 @@ namespace UnityEngine.UI
                 return current;
             }
             var element = child.GetComponent<LayoutElement>();
-            if (element != null && element.enabled)
+            if (axis == 1 && element != null && element.enabled)
             {
-                float min = axis == 0 ? element.minWidth : element.minHeight;
-                float preferred = axis == 0 ? element.preferredWidth : element.preferredHeight;
-                if (!minimum && preferred >= 0f)
+                if (element.preferredHeight >= 0f)
                 {
-                    return Mathf.Max(preferred, min);
+                    return Mathf.Max(element.preferredHeight, element.minHeight);
                 }
-                if (min >= 0f)
+                if (element.minHeight >= 0f)
                 {
-                    return min;
+                    return element.minHeight;
                 }
             }
             var group = ActiveGroup(child);
             if (group != null)
             {
-                return TotalSize(child, group, axis, minimum);
+                return TotalSize(child, group, axis);
             }
             return current;
         }

@@ -3,9 +3,5 @@ namespace UnityEngine.UI
 {
     public abstract class MaskableGraphic : Graphic
     {
-        public override bool Raycast(Vector2 sp, Camera eventCamera)
-        {
-            return base.Raycast(sp, eventCamera);
-        }
     }
 }

@@ -8,16 +8,7 @@ namespace UnityEngine.UI
         public Texture texture
         {
             get { return m_Texture; }
-            set
-            {
-                if (m_Texture == value)
-                {
-                    return;
-                }
-                m_Texture = value;
-                SetAllDirty();
-            }
+            set { m_Texture = value; }
         }
-
     }
 }

@@ -1,14 +1,10 @@
-// Stand-in for UnityEngine.UI.RectMask2D (Unity UI): clips its children to its rectangle; as a raycast filter it lets
-// pointer events through only inside that rectangle. Nothing is drawn.
+// Stand-in for UnityEngine.UI.RectMask2D (Unity UI): clips its children to its rectangle. Nothing is drawn, so nothing
+// is clipped.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class RectMask2D : UIBehaviour, ICanvasRaycastFilter
+    public class RectMask2D : UIBehaviour
     {
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return !isActiveAndEnabled || !(transform is RectTransform rect) || RectTransformUtility.RectangleContainsScreenPoint(rect, sp, eventCamera);
-        }
     }
 }

@@ -5,14 +5,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
     {
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
-
-        private bool _pointerInside;
-        private bool _pointerDown;
-        private bool _selected;
 
         public bool interactable
         {
@@ -31,29 +27,16 @@ namespace UnityEngine.UI
             }
         }
 
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
-        /// <summary>True while a pointer is over the control.</summary>
-        protected bool isPointerInside => _pointerInside;
-
-        /// <summary>True while a pointer is pressed on the control.</summary>
-        protected bool isPointerDown => _pointerDown;
-
-        /// <summary>True while the control is the selected object.</summary>
-        protected bool hasSelection => _selected;
+        public Graphic targetGraphic => m_TargetGraphic;
 
         /// <summary>Its own switch and every CanvasGroup above it allow interaction.</summary>
-        public virtual bool IsInteractable()
+        public bool IsInteractable()
         {
             return m_Interactable && CanvasGroup.AllowsInteraction(gameObject);
         }
 
         /// <summary>Makes this the selected object of the current EventSystem.</summary>
-        public virtual void Select()
+        public void Select()
         {
             var eventSystem = EventSystem.current;
             if (eventSystem == null || eventSystem.alreadySelecting)
@@ -63,53 +46,22 @@ namespace UnityEngine.UI
             eventSystem.SetSelectedGameObject(gameObject);
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
+        public void OnPointerDown(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left)
+            if (IsInteractable())
             {
-                return;
+                Select();
             }
-            if (IsInteractable() && EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            }
-            _pointerDown = true;
         }
 
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            _pointerDown = false;
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            _pointerInside = true;
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            _pointerInside = false;
-        }
-
+        /// <summary>Called when the control becomes the selected object.</summary>
         public virtual void OnSelect(BaseEventData eventData)
         {
-            _selected = true;
         }
 
+        /// <summary>Called when the control stops being the selected object.</summary>
         public virtual void OnDeselect(BaseEventData eventData)
         {
-            _selected = false;
-        }
-
-        protected override void OnDisable()
-        {
-            _pointerInside = false;
-            _pointerDown = false;
-            base.OnDisable();
         }
     }
 }

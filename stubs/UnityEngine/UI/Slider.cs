@@ -14,14 +14,10 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] protected float m_Value;
+        [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public SliderEvent onValueChanged => m_OnValueChanged;
 
         public float minValue
         {
@@ -43,18 +39,18 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual float value
+        public float value
         {
             get { return m_Value; }
             set { Set(value, true); }
         }
 
-        public virtual void SetValueWithoutNotify(float input)
+        public void SetValueWithoutNotify(float input)
         {
             Set(input, false);
         }
 
-        protected virtual void Set(float input, bool sendCallback)
+        private void Set(float input, bool sendCallback)
         {
             float newValue = ClampValue(input);
             if (m_Value == newValue)

@@ -1,15 +1,10 @@
 // Stand-in for UnityEngine.Canvas (Unity engine UI module): the root of a UI tree, holding its render mode, sorting and
-// camera. ForceUpdateCanvases rebuilds the meshes of the graphics marked dirty. Nothing is drawn.
-using System;
-using UnityEngine.UI;
-
+// camera. Nothing is drawn.
 namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     public sealed class Canvas : Behaviour
@@ -57,53 +52,42 @@ namespace UnityEngine
             set { m_TargetDisplay = value; }
         }
 
-        /// <summary>True when no enabled canvas sits above this one.</summary>
-        public bool isRootCanvas => FindParentCanvas() == null;
-
-        /// <summary>The top canvas of the tree this canvas belongs to.</summary>
-        public Canvas rootCanvas
+        /// <summary>The order the canvas is sorted by: its own when it overrides sorting or is the top canvas, else the top canvas's.</summary>
+        internal int renderOrder
         {
             get
             {
                 var root = this;
-                for (var parent = FindParentCanvas(); parent != null; parent = parent.FindParentCanvas())
+                if (!overrideSorting)
                 {
-                    root = parent;
+                    for (var above = InParents(transform.parent); above != null; above = InParents(above.transform.parent))
+                    {
+                        root = above;
+                    }
                 }
-                return root;
+                return root.sortingOrder;
             }
         }
 
-        /// <summary>The order the canvas is sorted by: its own when root or overriding, else its root's.</summary>
-        public int renderOrder => isRootCanvas || overrideSorting ? sortingOrder : rootCanvas.sortingOrder;
-
-        private Canvas FindParentCanvas()
+        /// <summary>The nearest enabled canvas on the transform or above it.</summary>
+        internal static Canvas InParents(Transform start)
         {
-            for (var t = transform.parent; t != null; t = t.parent)
+            for (var t = start; t != null; t = t.parent)
             {
-                var canvas = t.GetComponent<Canvas>();
-                if (canvas != null && canvas.enabled)
+                foreach (var canvas in t.GetComponents<Canvas>())
                 {
-                    return canvas;
+                    if (canvas.enabled)
+                    {
+                        return canvas;
+                    }
                 }
             }
             return null;
         }
 
-        /// <summary>Rebuilds the meshes of every dirty graphic on an active object, as the engine does before drawing.</summary>
+        /// <summary>Brings the canvases up to date before drawing; nothing is drawn here.</summary>
         public static void ForceUpdateCanvases()
         {
-            foreach (var graphic in Object.FindObjectsOfType<Graphic>())
-            {
-                try
-                {
-                    graphic.RebuildIfDirty();
-                }
-                catch (Exception e)
-                {
-                    Engine.Report(e);
-                }
-            }
         }
     }
 }

@@ -3,7 +3,7 @@
 // walk up the hierarchy.
 namespace UnityEngine
 {
-    public sealed class CanvasGroup : Behaviour, ICanvasRaycastFilter
+    public sealed class CanvasGroup : Behaviour
     {
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
@@ -28,16 +28,7 @@ namespace UnityEngine
             set { m_BlocksRaycasts = value; }
         }
 
-        public bool ignoreParentGroups
-        {
-            get { return m_IgnoreParentGroups; }
-            set { m_IgnoreParentGroups = value; }
-        }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return blocksRaycasts;
-        }
+        public bool ignoreParentGroups => m_IgnoreParentGroups;
 
         /// <summary>Whether the enabled groups on the object and its parents let pointer events reach it.</summary>
         internal static bool AllowsRaycasts(GameObject go)
@@ -49,18 +40,6 @@ namespace UnityEngine
         internal static bool AllowsInteraction(GameObject go)
         {
             return Walk(go, g => g.interactable);
-        }
-
-        /// <summary>Product of the alphas of the enabled groups on the object and its parents.</summary>
-        internal static float CombinedAlpha(GameObject go)
-        {
-            float result = 1f;
-            Walk(go, g =>
-            {
-                result *= g.alpha;
-                return true;
-            });
-            return result;
         }
 
         private static bool Walk(GameObject go, System.Func<CanvasGroup, bool> allows)

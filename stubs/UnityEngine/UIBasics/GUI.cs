@@ -17,7 +17,6 @@ namespace UnityEngine
                 }
                 return s_skin;
             }
-            set { s_skin = value; }
         }
 
         public static void DragWindow(Rect position)

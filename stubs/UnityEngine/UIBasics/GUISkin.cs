@@ -3,6 +3,6 @@ namespace UnityEngine
 {
     public sealed class GUISkin : ScriptableObject
     {
-        public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
+        public GUIStyle box { get; } = new GUIStyle();
     }
 }

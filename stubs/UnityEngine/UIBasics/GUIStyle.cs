@@ -1,8 +1,7 @@
-// Stand-in for UnityEngine.GUIStyle (Unity engine immediate-mode GUI): a named style, held only.
+// Stand-in for UnityEngine.GUIStyle (Unity engine immediate-mode GUI): a style, passed by reference only.
 namespace UnityEngine
 {
     public class GUIStyle
     {
-        public string name { get; set; } = "";
     }
 }

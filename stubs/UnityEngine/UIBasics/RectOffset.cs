@@ -21,37 +21,12 @@ namespace UnityEngine
             m_Bottom = bottom;
         }
 
-        public int left
-        {
-            get { return m_Left; }
-            set { m_Left = value; }
-        }
+        public int left => m_Left;
 
-        public int right
-        {
-            get { return m_Right; }
-            set { m_Right = value; }
-        }
-
-        public int top
-        {
-            get { return m_Top; }
-            set { m_Top = value; }
-        }
-
-        public int bottom
-        {
-            get { return m_Bottom; }
-            set { m_Bottom = value; }
-        }
+        public int top => m_Top;
 
         public int horizontal => m_Left + m_Right;
 
         public int vertical => m_Top + m_Bottom;
-
-        public override string ToString()
-        {
-            return "RectOffset (l:" + m_Left + " r:" + m_Right + " t:" + m_Top + " b:" + m_Bottom + ")";
-        }
     }
 }

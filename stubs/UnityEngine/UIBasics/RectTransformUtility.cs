@@ -51,23 +51,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>The world point of the rectangle's plane that shows at the screen point.</summary>
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = Vector3.zero;
-            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local))
-            {
-                return false;
-            }
-            worldPoint = rect.TransformPoint(new Vector3(local.x, local.y, 0f));
-            return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);

@@ -1,16 +1,11 @@
-// Stand-in for UnityEngine.TextAnchor (Unity engine): where text or layout children sit in their box.
+// Stand-in for UnityEngine.TextAnchor (Unity engine): where text or layout children sit in their box (the value's
+// column is left/centre/right, its row upper/middle/lower).
 namespace UnityEngine
 {
     public enum TextAnchor
     {
         UpperLeft = 0,
         UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        MiddleCenter = 4
     }
 }

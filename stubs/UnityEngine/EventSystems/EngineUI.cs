@@ -56,7 +56,8 @@ namespace UnityEngine
                     continue;
                 }
                 Camera eventCamera = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
-                if (!RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, screenPosition, eventCamera))
+                var rect = graphic.rectTransform;
+                if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screenPosition, eventCamera, out var local) || !rect.rect.Contains(local))
                 {
                     continue;
                 }

@@ -51,11 +51,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
-        }
-
         private static Vector2 ToScreen(RectTransform rect, Camera cam, Vector2 local)
         {
             return WorldToScreenPoint(cam, rect.TransformPoint(new Vector3(local.x, local.y, 0f)));

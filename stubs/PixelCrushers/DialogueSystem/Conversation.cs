@@ -8,8 +8,6 @@ namespace PixelCrushers.DialogueSystem
     [Serializable]
     public class Conversation
     {
-        public int id;
-
         public string Title;
 
         public List<DialogueEntry> dialogueEntries = new List<DialogueEntry>();

@@ -1,6 +1,5 @@
 // Stand-in for PixelCrushers.DialogueSystem.DialogueDatabase (Dialogue System): the asset with the actors,
-// the quests and items, and the conversations. The host or a test fills it.
-using System;
+// the quests and the conversations. The host or a test fills it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,7 +9,6 @@ namespace PixelCrushers.DialogueSystem
     {
         public List<Actor> actors = new List<Actor>();
 
-        /// <summary>Quests and items (a quest is an item whose IsItem is false).</summary>
         public List<Item> items = new List<Item>();
 
         public List<Conversation> conversations = new List<Conversation>();
@@ -18,13 +16,13 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The actor with this name, or null.</summary>
         public Actor GetActor(string actorName)
         {
-            return actors.Find(actor => actor != null && string.Equals(actor.Name, actorName, StringComparison.Ordinal));
+            return actors.Find(actor => actor.Name == actorName);
         }
 
         /// <summary>The conversation with this title, or null.</summary>
         public Conversation GetConversation(string conversationTitle)
         {
-            return conversations.Find(conversation => conversation != null && string.Equals(conversation.Title, conversationTitle, StringComparison.Ordinal));
+            return conversations.Find(conversation => conversation.Title == conversationTitle);
         }
     }
 }

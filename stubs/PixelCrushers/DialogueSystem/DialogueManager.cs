@@ -33,22 +33,14 @@ namespace PixelCrushers.DialogueSystem
         public static StandardDialogueUI standardDialogueUI => instance != null ? instance.standardDialogueUI : null;
 
         /// <summary>Starts the conversation with this title (see DialogueSystemController.StartConversation).</summary>
-        public static void StartConversation(string title, Transform actor = null, Transform conversant = null)
+        public static void StartConversation(string title, Transform actor = null)
         {
-            if (instance == null)
-            {
-                Debug.LogWarning($"{DialogueDebug.Prefix}: No dialogue manager to start conversation '{title}'.");
-                return;
-            }
-            instance.StartConversation(title, actor, conversant);
+            instance?.StartConversation(title, actor);
         }
 
         public static void StopConversation()
         {
-            if (instance != null)
-            {
-                instance.StopConversation();
-            }
+            instance?.StopConversation();
         }
 
         public static void StopAllConversations()
@@ -60,7 +52,7 @@ namespace PixelCrushers.DialogueSystem
         public static void SetDialoguePanel(bool show, bool immediate = false)
         {
             StandardDialogueUI ui = standardDialogueUI;
-            if (ui == null || ui.conversationUIElements == null)
+            if (ui == null)
             {
                 return;
             }
@@ -80,10 +72,6 @@ namespace PixelCrushers.DialogueSystem
         /// </summary>
         public static void AddLuaObserver(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
         {
-            if (string.IsNullOrWhiteSpace(luaExpression) || luaChangedHandler == null)
-            {
-                return;
-            }
             LuaWatchers.Add(luaExpression, frequency, luaChangedHandler);
         }
 

@@ -17,11 +17,6 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The dialogue database (actors, quests, conversations) loaded when the controller wakes.</summary>
         public DialogueDatabase initialDatabase;
 
-        /// <summary>The dialogue UI; when unset, the one on this object or its children.</summary>
-        public StandardDialogueUI dialogueUI;
-
-        public bool dontDestroyOnLoad = true;
-
         private Conversation _conversation;
         private int _entryIndex;
         private int _shownFrame;
@@ -36,19 +31,17 @@ namespace PixelCrushers.DialogueSystem
 
         public bool isConversationActive => _conversation != null;
 
-        /// <summary>The entry of the running conversation that is shown now (null when none runs).</summary>
-        public DialogueEntry currentEntry => _conversation != null ? _conversation.dialogueEntries[_entryIndex] : null;
+        /// <summary>The dialogue UI on this object or its children.</summary>
+        public StandardDialogueUI standardDialogueUI => GetComponentInChildren<StandardDialogueUI>(true);
 
-        public StandardDialogueUI standardDialogueUI => dialogueUI != null ? dialogueUI : GetComponentInChildren<StandardDialogueUI>(true);
-
-        protected virtual void Awake()
+        private void Awake()
         {
             if (!DialogueManager.TryClaimInstance(this))
             {
                 Destroy(gameObject);
                 return;
             }
-            if (dontDestroyOnLoad && transform.parent == null)
+            if (transform.parent == null)
             {
                 DontDestroyOnLoad(gameObject);
             }
@@ -57,14 +50,14 @@ namespace PixelCrushers.DialogueSystem
         }
 
         /// <summary>Starts the database conversation with this title, unless one is already running.</summary>
-        public void StartConversation(string title, Transform actor, Transform conversant)
+        public void StartConversation(string title, Transform actor)
         {
             if (isConversationActive)
             {
                 Debug.LogWarning($"{DialogueDebug.Prefix}: Conversation '{title}' not started: another conversation is active.");
                 return;
             }
-            Conversation conversation = masterDatabase != null ? masterDatabase.GetConversation(title) : null;
+            Conversation conversation = masterDatabase.GetConversation(title);
             if (conversation == null)
             {
                 Debug.LogWarning($"{DialogueDebug.Prefix}: Conversation '{title}' not found in the database.");
@@ -96,7 +89,7 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>A sequencer message: lets a conversation go on that waits for it.</summary>
         internal void ReceiveSequencerMessage(string message)
         {
-            if (_waitingForMessage != null && _waitingForMessage == message)
+            if (_waitingForMessage == message)
             {
                 _waitingForMessage = null;
             }
@@ -122,7 +115,7 @@ namespace PixelCrushers.DialogueSystem
             LuaWatchers.Check(LuaWatchFrequency.EveryDialogueEntry);
         }
 
-        protected virtual void Update()
+        private void Update()
         {
             if (_conversation != null && _waitingForMessage == null && Time.frameCount > _shownFrame)
             {

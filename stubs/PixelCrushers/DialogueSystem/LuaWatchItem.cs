@@ -1,6 +1,5 @@
 // Stand-in for PixelCrushers.DialogueSystem.LuaWatchItem (Dialogue System): one Lua observer, a Lua
 // expression whose value is compared with the last one seen; a change calls its handler.
-using System;
 using MoonSharp.Interpreter;
 using UnityEngine;
 
@@ -11,36 +10,26 @@ namespace PixelCrushers.DialogueSystem
 
     public class LuaWatchItem
     {
+        private readonly string _luaExpression;
+        private readonly LuaChangedDelegate _luaChangedHandler;
         private readonly DynValue _compiled;
         private string _lastValue;
 
-        /// <summary>The observed expression, e.g. <c>Variable['Bank']</c>.</summary>
-        public string luaExpression { get; }
-
-        public LuaWatchFrequency frequency { get; }
-
-        public LuaChangedDelegate luaChangedHandler { get; }
+        internal LuaWatchFrequency frequency { get; }
 
         internal LuaWatchItem(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
         {
-            this.luaExpression = luaExpression;
+            _luaExpression = luaExpression;
             this.frequency = frequency;
-            this.luaChangedHandler = luaChangedHandler;
-            try
-            {
-                _compiled = Lua.CompileExpression(luaExpression);
-            }
-            catch (InterpreterException e)
-            {
-                Debug.LogError($"{DialogueDebug.Prefix}: Can't watch Lua expression '{luaExpression}': {e.DecoratedMessage ?? e.Message}");
-            }
+            _luaChangedHandler = luaChangedHandler;
+            _compiled = Lua.Environment.LoadString("return " + luaExpression);
             // The value when the observer starts is the baseline: only later changes are reported.
             _lastValue = Key(Evaluate());
         }
 
         internal bool Matches(string expression, LuaWatchFrequency watchFrequency, LuaChangedDelegate handler)
         {
-            return luaExpression == expression && frequency == watchFrequency && Equals(luaChangedHandler, handler);
+            return _luaExpression == expression && frequency == watchFrequency && Equals(_luaChangedHandler, handler);
         }
 
         /// <summary>Evaluates the expression and calls the handler when its value changed.</summary>
@@ -53,19 +42,21 @@ namespace PixelCrushers.DialogueSystem
                 return;
             }
             _lastValue = key;
-            try
-            {
-                luaChangedHandler?.Invoke(this, value);
-            }
-            catch (Exception e)
-            {
-                UnityEngine.Engine.Report(e);
-            }
+            _luaChangedHandler(this, value);
         }
 
+        /// <summary>The expression's value; a Lua error (e.g. a field of a missing quest) is logged and gives nil.</summary>
         private Lua.Result Evaluate()
         {
-            return _compiled == null ? Lua.noResult : Lua.Evaluate(_compiled, luaExpression);
+            try
+            {
+                return new Lua.Result(Lua.Environment.Call(_compiled).ToScalar());
+            }
+            catch (InterpreterException e)
+            {
+                Debug.LogError($"{DialogueDebug.Prefix}: Lua expression '{_luaExpression}' threw exception '{e.DecoratedMessage ?? e.Message}'");
+                return Lua.noResult;
+            }
         }
 
         private static string Key(Lua.Result value)

@@ -12,24 +12,15 @@ namespace PixelCrushers.DialogueSystem
 
         private readonly List<LuaWatchItem> _items = new List<LuaWatchItem>();
 
-        /// <summary>The runner, made when there is none.</summary>
-        internal static LuaWatchers Runner
-        {
-            get
-            {
-                if (s_runner == null)
-                {
-                    var go = new GameObject("[Lua Watchers]");
-                    Object.DontDestroyOnLoad(go);
-                    s_runner = go.AddComponent<LuaWatchers>();
-                }
-                return s_runner;
-            }
-        }
-
         internal static void Add(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate handler)
         {
-            Runner._items.Add(new LuaWatchItem(luaExpression, frequency, handler));
+            if (s_runner == null)
+            {
+                var go = new GameObject("[Lua Watchers]");
+                Object.DontDestroyOnLoad(go);
+                s_runner = go.AddComponent<LuaWatchers>();
+            }
+            s_runner._items.Add(new LuaWatchItem(luaExpression, frequency, handler));
         }
 
         internal static void Remove(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate handler)
@@ -59,10 +50,7 @@ namespace PixelCrushers.DialogueSystem
 
         private void Update()
         {
-            if (s_runner == this)
-            {
-                Check(LuaWatchFrequency.EveryUpdate);
-            }
+            Check(LuaWatchFrequency.EveryUpdate);
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for PixelCrushers.DialogueSystem.PersistentDataManager (Dialogue System): resets and records the
-// dialogue data kept in Lua (variables, quest states).
+// Stand-in for PixelCrushers.DialogueSystem.PersistentDataManager (Dialogue System): resets the dialogue
+// data kept in Lua (variables, quest states).
 namespace PixelCrushers.DialogueSystem
 {
     public static class PersistentDataManager
@@ -8,13 +8,7 @@ namespace PixelCrushers.DialogueSystem
         public static void Reset()
         {
             DialogueLua.ResetTables(DialogueManager.masterDatabase);
-            QuestLog.NotifyQuestsChanged(null);
-        }
-
-        /// <summary>The dialogue data of a saved game (JSON of the Variable and Item tables).</summary>
-        internal static string GetSaveData()
-        {
-            return DialogueLua.ExportTables();
+            QuestLog.NotifyQuestsChanged();
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for PixelCrushers.DialogueSystem.QuestLog (Dialogue System): quests and their entries, kept in
-// the Lua table Item (alias Quest): Quest["name"].State holds the state as a lower-case word ("active",
-// "success", "returnToNPC"...), Entry_n / Entry_n_State the entries, Track whether the tracker shows it.
-// Titles and descriptions come from the database rows loaded into that table.
+// the Lua table Quest: Quest["name"].State holds the state as a lower-case word ("active", "success",
+// "returnToNPC"...), Entry_n / Entry_n_State the entries, Track whether the tracker shows it. Titles come
+// from the database rows loaded into that table, descriptions from what scripts put there.
 using System;
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
@@ -13,8 +13,8 @@ namespace PixelCrushers.DialogueSystem
 
     public static class QuestLog
     {
-        /// <summary>Raised with the quest name when a quest or entry state or its tracking changes (null: all).</summary>
-        internal static event Action<string> QuestsChanged;
+        /// <summary>Raised when a quest or entry state changes, or all quests are reset.</summary>
+        internal static event Action QuestsChanged;
 
         public static QuestState GetQuestState(string questName)
         {
@@ -30,25 +30,20 @@ namespace PixelCrushers.DialogueSystem
                 return;
             }
             row["State"] = StateToString(state);
-            QuestsChanged?.Invoke(questName);
+            QuestsChanged?.Invoke();
         }
 
         /// <summary>The names of the quests whose state is one of the given flags, sorted by name.</summary>
         public static string[] GetAllQuests(QuestState flags)
         {
             var quests = new List<string>();
-            foreach (TablePair pair in DialogueLua.GetTable(DialogueLua.ItemTableName).Pairs)
+            foreach (TablePair pair in DialogueLua.GetTable(DialogueLua.QuestTableName).Pairs)
             {
                 if (pair.Key.Type != DataType.String || pair.Value.Type != DataType.Table)
                 {
                     continue;
                 }
-                Table row = pair.Value.Table;
-                if (row.Get("Is_Item").CastToBool())
-                {
-                    continue;
-                }
-                QuestState state = StringToState(ReadString(row, "State"));
+                QuestState state = StringToState(ReadString(pair.Value.Table, "State"));
                 if ((state & flags) != 0)
                 {
                     quests.Add(pair.Key.String);
@@ -70,27 +65,17 @@ namespace PixelCrushers.DialogueSystem
             return string.IsNullOrEmpty(title) ? questName : title;
         }
 
-        /// <summary>The description for the quest's current state.</summary>
+        /// <summary>The quest's description; empty when it has none.</summary>
         public static string GetQuestDescription(string questName)
         {
-            return GetQuestDescription(questName, GetQuestState(questName));
+            Table row = DialogueLua.GetItemRow(questName, false);
+            return row == null ? string.Empty : ReadString(row, "Description") ?? string.Empty;
         }
 
-        /// <summary>The success or failure description for those states when the quest has one, else its description.</summary>
+        /// <summary>The quest's description (one description for every state here).</summary>
         public static string GetQuestDescription(string questName, QuestState state)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
-            if (row == null)
-            {
-                return string.Empty;
-            }
-            string special = state switch
-            {
-                QuestState.Success => ReadString(row, "Success_Description"),
-                QuestState.Failure => ReadString(row, "Failure_Description"),
-                _ => null
-            };
-            return string.IsNullOrEmpty(special) ? ReadString(row, "Description") ?? string.Empty : special;
+            return GetQuestDescription(questName);
         }
 
         public static bool IsQuestTrackingEnabled(string questName)
@@ -121,7 +106,7 @@ namespace PixelCrushers.DialogueSystem
         public static void SetQuestEntryState(string questName, int entryNumber, QuestState state)
         {
             Table row = DialogueLua.GetItemRow(questName, true);
-            if (row == null || entryNumber < 1)
+            if (row == null)
             {
                 return;
             }
@@ -130,7 +115,7 @@ namespace PixelCrushers.DialogueSystem
             {
                 row["Entry_Count"] = entryNumber;
             }
-            QuestsChanged?.Invoke(questName);
+            QuestsChanged?.Invoke();
         }
 
         /// <summary>The word a state is kept as in Lua.</summary>
@@ -149,14 +134,13 @@ namespace PixelCrushers.DialogueSystem
         }
 
         /// <summary>The state a Lua word stands for (any case); unknown words and nil are Unassigned.</summary>
-        public static QuestState StringToState(string s)
+        internal static QuestState StringToState(string s)
         {
             switch (s?.Trim().ToLowerInvariant())
             {
                 case "active":
                     return QuestState.Active;
                 case "success":
-                case "done":
                     return QuestState.Success;
                 case "failure":
                     return QuestState.Failure;
@@ -174,24 +158,14 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>Calls questChangedHandler whenever Quest[questName].State changes, checked at the given frequency.</summary>
         public static void AddQuestStateObserver(string questName, LuaWatchFrequency frequency, QuestChangedDelegate questChangedHandler)
         {
-            if (string.IsNullOrEmpty(questName) || questChangedHandler == null)
-            {
-                return;
-            }
-            DialogueManager.AddLuaObserver(QuestStateExpression(questName), frequency,
+            DialogueManager.AddLuaObserver(DialogueLua.QuestTableName + "[\"" + questName + "\"].State", frequency,
                 (watchItem, newValue) => questChangedHandler(questName, StringToState(newValue.AsString)));
         }
 
-        /// <summary>The Lua expression of a quest's state.</summary>
-        internal static string QuestStateExpression(string questName)
-        {
-            return DialogueLua.QuestTableName + "[\"" + questName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"].State";
-        }
-
         /// <summary>Tells listeners (quest trackers) that quests changed some other way, e.g. a reset.</summary>
-        internal static void NotifyQuestsChanged(string questName)
+        internal static void NotifyQuestsChanged()
         {
-            QuestsChanged?.Invoke(questName);
+            QuestsChanged?.Invoke();
         }
 
         /// <summary>The quest functions that dialogue scripts call.</summary>
@@ -202,17 +176,12 @@ namespace PixelCrushers.DialogueSystem
                 SetQuestState(args.AsType(0, "SetQuestState", DataType.String).String, StringToState(new Lua.Result(args[1]).AsString));
                 return DynValue.Nil;
             });
-            Lua.RegisterCallback("GetQuestState", args =>
-                DynValue.NewString(StateToString(GetQuestState(args.AsType(0, "GetQuestState", DataType.String).String))));
             Lua.RegisterCallback("SetQuestEntryState", args =>
             {
                 SetQuestEntryState(args.AsType(0, "SetQuestEntryState", DataType.String).String,
                     new Lua.Result(args[1]).AsInt, StringToState(new Lua.Result(args[2]).AsString));
                 return DynValue.Nil;
             });
-            Lua.RegisterCallback("GetQuestEntryState", args =>
-                DynValue.NewString(StateToString(GetQuestEntryState(args.AsType(0, "GetQuestEntryState", DataType.String).String,
-                    new Lua.Result(args[1]).AsInt))));
         }
 
         private static string ReadString(Table row, string field)

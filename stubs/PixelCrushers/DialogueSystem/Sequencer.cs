@@ -7,11 +7,7 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>Sends a sequencer message (what WaitForMessage(X) / @Message(X) in a sequence waits for).</summary>
         public static void Message(string message)
         {
-            DialogueSystemController controller = DialogueManager.instance;
-            if (controller != null)
-            {
-                controller.ReceiveSequencerMessage(message);
-            }
+            DialogueManager.instance?.ReceiveSequencerMessage(message);
         }
     }
 }

@@ -1,13 +1,13 @@
 // Stand-in for PixelCrushers.DialogueSystem.StandardUIQuestTracker (Dialogue System): the on-screen list of
-// tracked quests. It rebuilds the list at the end of the frame whenever quests change: one instance of the
-// template per tracked quest in the shown states, under the container, reusing earlier instances.
+// tracked quests. It asks for a rebuild of the list whenever quests change; how the list is rebuilt
+// (RefreshAtEndOfFrame, AddQuestTrack) is left to the subclass.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem
 {
-    public class StandardUIQuestTracker : MonoBehaviour
+    public abstract class StandardUIQuestTracker : MonoBehaviour
     {
         /// <summary>Parent of the quest instances.</summary>
         public Transform container;
@@ -33,7 +33,7 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The running rebuild, null when none runs.</summary>
         protected Coroutine refreshCoroutine;
 
-        protected virtual void Awake()
+        private void Awake()
         {
             if (questTrackTemplate != null)
             {
@@ -43,88 +43,32 @@ namespace PixelCrushers.DialogueSystem
 
         protected virtual void OnEnable()
         {
-            QuestLog.QuestsChanged += OnQuestsChanged;
+            QuestLog.QuestsChanged += UpdateTracker;
             UpdateTracker();
         }
 
         protected virtual void OnDisable()
         {
-            QuestLog.QuestsChanged -= OnQuestsChanged;
+            QuestLog.QuestsChanged -= UpdateTracker;
             // Disabling stops the coroutines of this object.
             refreshCoroutine = null;
         }
 
-        /// <summary>Rebuilds the list at the end of the frame, unless a rebuild is already running.</summary>
-        public virtual void UpdateTracker()
+        /// <summary>Rebuilds the list (at the end of the frame), unless a rebuild is already running.</summary>
+        private void UpdateTracker()
         {
-            if (!isActiveAndEnabled || refreshCoroutine != null)
+            if (refreshCoroutine != null)
             {
                 return;
             }
             refreshCoroutine = StartCoroutine(RefreshAtEndOfFrame());
         }
 
-        protected virtual IEnumerator RefreshAtEndOfFrame()
-        {
-            yield return CoroutineUtility.endOfFrame;
-            unusedInstances.AddRange(instantiatedItems);
-            instantiatedItems.Clear();
-            siblingIndexCounter = 0;
-            int numShown = 0;
-            QuestState shownStates = (showActiveQuests ? QuestState.Active | QuestState.ReturnToNPC : 0) |
-                                     (showCompletedQuests ? QuestState.Success | QuestState.Failure : 0);
-            foreach (string quest in QuestLog.GetAllQuests(shownStates))
-            {
-                if (QuestLog.IsQuestTrackingEnabled(quest))
-                {
-                    AddQuestTrack(quest);
-                    numShown++;
-                }
-            }
-            if (container != null)
-            {
-                container.gameObject.SetActive(showContainerIfEmpty || numShown > 0);
-            }
-            foreach (StandardUIQuestTrackTemplate unused in unusedInstances)
-            {
-                if (unused != null)
-                {
-                    Destroy(unused.gameObject);
-                }
-            }
-            unusedInstances.Clear();
-            refreshCoroutine = null;
-        }
+        /// <summary>Waits for the end of the frame, then shows each tracked quest in the shown states.</summary>
+        protected abstract IEnumerator RefreshAtEndOfFrame();
 
         /// <summary>Shows one quest: takes an unused instance or copies the template, then fills it.</summary>
-        protected virtual void AddQuestTrack(string quest)
-        {
-            if (container == null || questTrackTemplate == null)
-            {
-                return;
-            }
-            string heading = GetQuestHeading(quest);
-            StandardUIQuestTrackTemplate instance;
-            if (unusedInstances.Count > 0)
-            {
-                instance = unusedInstances[0];
-                unusedInstances.RemoveAt(0);
-            }
-            else
-            {
-                instance = Instantiate(questTrackTemplate.gameObject).GetComponent<StandardUIQuestTrackTemplate>();
-            }
-            if (instance == null)
-            {
-                return;
-            }
-            instance.name = heading;
-            instance.transform.SetParent(container, false);
-            instance.gameObject.SetActive(true);
-            instantiatedItems.Add(instance);
-            SetupQuestTrackInstance(instance, quest, heading);
-            instance.transform.SetSiblingIndex(siblingIndexCounter++);
-        }
+        protected abstract void AddQuestTrack(string quest);
 
         /// <summary>The heading of a quest: its title.</summary>
         protected string GetQuestHeading(string quest)
@@ -132,25 +76,10 @@ namespace PixelCrushers.DialogueSystem
             return QuestLog.GetQuestTitle(quest);
         }
 
-        /// <summary>Gives the instance the quest's heading and the texts of its active entries.</summary>
+        /// <summary>Gives the instance the quest's heading.</summary>
         protected void SetupQuestTrackInstance(StandardUIQuestTrackTemplate instance, string quest, string heading)
         {
-            instance.Initialize();
-            instance.SetDescription(heading, QuestLog.GetQuestState(quest));
-            int entryCount = QuestLog.GetQuestEntryCount(quest);
-            for (int i = 1; i <= entryCount; i++)
-            {
-                QuestState entryState = QuestLog.GetQuestEntryState(quest, i);
-                if (entryState == QuestState.Active || entryState == QuestState.ReturnToNPC)
-                {
-                    instance.AddEntryDescription(QuestLog.GetQuestEntry(quest, i), entryState);
-                }
-            }
-        }
-
-        private void OnQuestsChanged(string quest)
-        {
-            UpdateTracker();
+            instance.description = heading;
         }
     }
 }

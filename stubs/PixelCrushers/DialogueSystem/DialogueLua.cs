@@ -28,14 +28,14 @@ namespace PixelCrushers.DialogueSystem
         }
 
         /// <summary>The row of Quest for a quest (null for no name); made when create is set.</summary>
-        internal static Table GetItemRow(string itemName, bool create)
+        internal static Table GetQuestRow(string questName, bool create)
         {
-            if (string.IsNullOrEmpty(itemName))
+            if (string.IsNullOrEmpty(questName))
             {
                 return null;
             }
             Table quests = GetTable(QuestTableName);
-            DynValue row = quests.Get(itemName);
+            DynValue row = quests.Get(questName);
             if (row.Type == DataType.Table)
             {
                 return row.Table;
@@ -45,7 +45,7 @@ namespace PixelCrushers.DialogueSystem
                 return null;
             }
             var newRow = new Table(Lua.Environment);
-            quests[itemName] = newRow;
+            quests[questName] = newRow;
             return newRow;
         }
 

@@ -109,7 +109,7 @@ namespace PixelCrushers.DialogueSystem
                 }
                 try
                 {
-                    method.Invoke(method.IsStatic ? null : target, values);
+                    method.Invoke(target, values);
                 }
                 catch (TargetInvocationException e)
                 {

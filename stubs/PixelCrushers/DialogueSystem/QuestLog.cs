@@ -18,13 +18,13 @@ namespace PixelCrushers.DialogueSystem
 
         public static QuestState GetQuestState(string questName)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             return row == null ? QuestState.Unassigned : StringToState(ReadString(row, "State"));
         }
 
         public static void SetQuestState(string questName, QuestState state)
         {
-            Table row = DialogueLua.GetItemRow(questName, true);
+            Table row = DialogueLua.GetQuestRow(questName, true);
             if (row == null)
             {
                 return;
@@ -56,7 +56,7 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The quest's title, or its name when it has none; empty for an unknown quest.</summary>
         public static string GetQuestTitle(string questName)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             if (row == null)
             {
                 return string.Empty;
@@ -68,7 +68,7 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The quest's description; empty when it has none.</summary>
         public static string GetQuestDescription(string questName)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             return row == null ? string.Empty : ReadString(row, "Description") ?? string.Empty;
         }
 
@@ -80,32 +80,32 @@ namespace PixelCrushers.DialogueSystem
 
         public static bool IsQuestTrackingEnabled(string questName)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             return row != null && new Lua.Result(row.Get("Track")).AsBool;
         }
 
         public static int GetQuestEntryCount(string questName)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             return row == null ? 0 : new Lua.Result(row.Get("Entry_Count")).AsInt;
         }
 
         /// <summary>The text of entry entryNumber (counted from 1).</summary>
         public static string GetQuestEntry(string questName, int entryNumber)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             return row == null ? string.Empty : ReadString(row, "Entry_" + entryNumber) ?? string.Empty;
         }
 
         public static QuestState GetQuestEntryState(string questName, int entryNumber)
         {
-            Table row = DialogueLua.GetItemRow(questName, false);
+            Table row = DialogueLua.GetQuestRow(questName, false);
             return row == null ? QuestState.Unassigned : StringToState(ReadString(row, "Entry_" + entryNumber + "_State"));
         }
 
         public static void SetQuestEntryState(string questName, int entryNumber, QuestState state)
         {
-            Table row = DialogueLua.GetItemRow(questName, true);
+            Table row = DialogueLua.GetQuestRow(questName, true);
             if (row == null)
             {
                 return;

@@ -11,22 +11,13 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The method called by a lambda such as <c>() => ShowStore()</c>.</summary>
         public static MethodInfo GetMethodInfo(Expression<Action> expression)
         {
-            return FromLambda(expression);
+            return ((MethodCallExpression)expression.Body).Method;
         }
 
         /// <summary>The method called by a lambda such as <c>(MyType x) => x.DoIt(0.0)</c>.</summary>
         public static MethodInfo GetMethodInfo<T>(Expression<Action<T>> expression)
         {
-            return FromLambda(expression);
-        }
-
-        private static MethodInfo FromLambda(LambdaExpression expression)
-        {
-            if (expression?.Body is MethodCallExpression call)
-            {
-                return call.Method;
-            }
-            throw new ArgumentException("The expression is not a method call.", nameof(expression));
+            return ((MethodCallExpression)expression.Body).Method;
         }
     }
 }

@@ -47,32 +47,8 @@ namespace MoreMountains.InventoryEngine
 
         private ItemSourceType _currentSource = ItemSourceType.Default;
 
-        /// <summary>Empty slots left.</summary>
-        public int NumberOfFreeSlots
-        {
-            get
-            {
-                int free = 0;
-                if (Content == null)
-                {
-                    return 0;
-                }
-                foreach (InventoryItem item in Content)
-                {
-                    if (InventoryItem.IsNull(item))
-                    {
-                        free++;
-                    }
-                }
-                return free;
-            }
-        }
-
-        /// <summary>Slots holding an item.</summary>
-        public int NumberOfFilledSlots => (Content == null ? 0 : Content.Length) - NumberOfFreeSlots;
-
         /// <summary>True when no slot is empty.</summary>
-        public bool IsFull => NumberOfFreeSlots <= 0;
+        public bool IsFull => Content == null || !System.Array.Exists(Content, InventoryItem.IsNull);
 
         /// <summary>The inventory with this name and player ID, or null.</summary>
         public static Inventory FindInventory(string inventoryName, string playerID)
@@ -93,7 +69,15 @@ namespace MoreMountains.InventoryEngine
 
         protected virtual void Awake()
         {
-            RegisterInventory();
+            if (RegisteredInventories == null)
+            {
+                RegisteredInventories = new List<Inventory>();
+            }
+            RegisteredInventories.RemoveAll(inventory => inventory == null);
+            if (!RegisteredInventories.Contains(this))
+            {
+                RegisteredInventories.Add(this);
+            }
             if (Content == null)
             {
                 Content = new InventoryItem[0];
@@ -125,19 +109,6 @@ namespace MoreMountains.InventoryEngine
             if (RegisteredInventories != null)
             {
                 RegisteredInventories.Remove(this);
-            }
-        }
-
-        protected virtual void RegisterInventory()
-        {
-            if (RegisteredInventories == null)
-            {
-                RegisteredInventories = new List<Inventory>();
-            }
-            RegisteredInventories.RemoveAll(inventory => inventory == null);
-            if (!RegisteredInventories.Contains(this))
-            {
-                RegisteredInventories.Add(this);
             }
         }
 
@@ -229,25 +200,6 @@ namespace MoreMountains.InventoryEngine
             return added == quantity;
         }
 
-        /// <summary>Removes up to the quantity from one slot; an emptied slot becomes null.</summary>
-        public virtual bool RemoveItem(int index, int quantity)
-        {
-            if (Content == null || index < 0 || index >= Content.Length || quantity <= 0)
-            {
-                return false;
-            }
-            InventoryItem slot = Content[index];
-            if (InventoryItem.IsNull(slot))
-            {
-                return false;
-            }
-
-            int removed = TakeFromSlot(index, quantity);
-            MMInventoryEvent.Trigger(MMInventoryEventType.ItemRemovedFromInventory, null, name, slot, -removed, index, PlayerID, _currentSource);
-            MMInventoryEvent.Trigger(MMInventoryEventType.ContentChanged, null, name, null, 0, 0, PlayerID, _currentSource);
-            return true;
-        }
-
         /// <summary>Removes the quantity of the item with this ID, across slots (last slots first).</summary>
         public virtual bool RemoveItemByID(string itemID, int quantity)
         {
@@ -274,20 +226,6 @@ namespace MoreMountains.InventoryEngine
                 return false;
             }
             MMInventoryEvent.Trigger(MMInventoryEventType.ItemRemovedFromInventory, null, name, removedItem, -removedTotal, 0, PlayerID, _currentSource);
-            MMInventoryEvent.Trigger(MMInventoryEventType.ContentChanged, null, name, null, 0, 0, PlayerID, _currentSource);
-            return true;
-        }
-
-        /// <summary>Empties a slot entirely.</summary>
-        public virtual bool DestroyItem(int index)
-        {
-            if (Content == null || index < 0 || index >= Content.Length || InventoryItem.IsNull(Content[index]))
-            {
-                return false;
-            }
-            InventoryItem item = Content[index];
-            Content[index] = null;
-            MMInventoryEvent.Trigger(MMInventoryEventType.Destroy, null, name, item, item.Quantity, index, PlayerID, _currentSource);
             MMInventoryEvent.Trigger(MMInventoryEventType.ContentChanged, null, name, null, 0, 0, PlayerID, _currentSource);
             return true;
         }
@@ -332,7 +270,7 @@ namespace MoreMountains.InventoryEngine
             return UseItem(Content[indexes[0]], indexes[0]);
         }
 
-        /// <summary>Uses the item in the slot; a consumable loses its ConsumeQuantity.</summary>
+        /// <summary>Uses the item in the slot; a consumable loses one.</summary>
         public virtual bool UseItem(InventoryItem item, int index, InventorySlot slot = null)
         {
             if (InventoryItem.IsNull(item) || !item.IsUsable)
@@ -347,7 +285,7 @@ namespace MoreMountains.InventoryEngine
             int consumed = 0;
             if (item.Consumable && Content != null && index >= 0 && index < Content.Length && Content[index] == item)
             {
-                consumed = TakeFromSlot(index, Mathf.Max(1, item.ConsumeQuantity));
+                consumed = TakeFromSlot(index, 1);
             }
             MMInventoryEvent.Trigger(MMInventoryEventType.ItemUsed, slot, name, item, consumed, index, PlayerID, _currentSource);
             MMInventoryEvent.Trigger(MMInventoryEventType.ContentChanged, null, name, null, 0, 0, PlayerID, _currentSource);
@@ -368,11 +306,10 @@ namespace MoreMountains.InventoryEngine
             Inventory equipmentInventory = item.TargetEquipmentInventory(PlayerID);
             if (InventoryType == InventoryTypes.Main && equipmentInventory != null && equipmentInventory != this)
             {
-                if (equipmentInventory.IsFull && equipmentInventory.NumberOfFilledSlots > 0)
+                if (equipmentInventory.IsFull && equipmentInventory.Content.Length > 0)
                 {
                     int previousIndex = equipmentInventory.Content.Length - 1;
                     InventoryItem previous = equipmentInventory.Content[previousIndex];
-                    previous.Swap(PlayerID);
                     if (!equipmentInventory.UnEquipItem(previous, previousIndex))
                     {
                         return false;
@@ -435,14 +372,10 @@ namespace MoreMountains.InventoryEngine
             return true;
         }
 
-        /// <summary>Drops the item: its Drop runs, then the slot is emptied.</summary>
+        /// <summary>Drops the item: the slot is emptied.</summary>
         public virtual bool DropItem(InventoryItem item, int index, InventorySlot slot = null)
         {
             if (InventoryItem.IsNull(item) || !item.Droppable)
-            {
-                return false;
-            }
-            if (!item.Drop(PlayerID))
             {
                 return false;
             }
@@ -454,20 +387,6 @@ namespace MoreMountains.InventoryEngine
             MMInventoryEvent.Trigger(MMInventoryEventType.Drop, slot, name, item, item.Quantity, index, PlayerID, _currentSource);
             MMInventoryEvent.Trigger(MMInventoryEventType.ContentChanged, null, name, null, 0, 0, PlayerID, _currentSource);
             return true;
-        }
-
-        /// <summary>Empties every slot.</summary>
-        public virtual void EmptyInventory()
-        {
-            if (Content == null)
-            {
-                return;
-            }
-            for (int i = 0; i < Content.Length; i++)
-            {
-                Content[i] = null;
-            }
-            MMInventoryEvent.Trigger(MMInventoryEventType.ContentChanged, null, name, null, 0, 0, PlayerID, _currentSource);
         }
 
         /// <summary>The save file name of this inventory.</summary>

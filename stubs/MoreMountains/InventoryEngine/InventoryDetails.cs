@@ -21,10 +21,6 @@ namespace MoreMountains.InventoryEngine
         public bool Hidden;
 
         [Header("Default values")]
-        public string DefaultTitle;
-        public string DefaultShortDescription;
-        public string DefaultDescription;
-        public string DefaultQuantity;
         public Sprite DefaultIcon;
 
         [Header("Bindings")]
@@ -109,14 +105,14 @@ namespace MoreMountains.InventoryEngine
             }
         }
 
-        /// <summary>Fills the fields with the default values after the delay.</summary>
+        /// <summary>Clears the texts and shows the default icon after the delay.</summary>
         protected virtual IEnumerator FillDetailFieldsWithDefaults(float initialDelay)
         {
             yield return new WaitForSeconds(initialDelay);
-            SetTitle(DefaultTitle);
-            SetShortDescription(DefaultShortDescription);
-            SetDescription(DefaultDescription);
-            SetQuantity(DefaultQuantity);
+            SetTitle(null);
+            SetShortDescription(null);
+            SetDescription(null);
+            SetQuantity(null);
             SetRarity(string.Empty);
             if (Icon != null)
             {

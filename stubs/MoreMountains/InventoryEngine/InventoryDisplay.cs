@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.InventoryEngine.InventoryDisplay (MoreMountains InventoryEngine): the on-screen grid of an
-// inventory. Nothing is drawn; it knows its inventory and whether it has the focus; focusing selects its first usable slot.
+// inventory. Nothing is drawn; it knows its inventory; focusing selects its first usable slot.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -10,19 +10,11 @@ namespace MoreMountains.InventoryEngine
         public string TargetInventoryName = "MainInventory";
         public string PlayerID = "Player1";
 
-        /// <summary>True after Focus until another display takes it.</summary>
-        public bool IsFocused { get; protected set; }
-
         public Inventory TargetInventory => Inventory.FindInventory(TargetInventoryName, PlayerID);
 
-        /// <summary>Gives this display the input focus: its first active, interactable slot becomes the selection.</summary>
+        /// <summary>Makes its first active, interactable slot the selection.</summary>
         public virtual void Focus()
         {
-            foreach (InventoryDisplay display in FindObjectsOfType<InventoryDisplay>())
-            {
-                display.IsFocused = false;
-            }
-            IsFocused = true;
             if (EventSystem.current == null)
             {
                 return;

@@ -8,7 +8,6 @@ namespace MoreMountains.InventoryEngine
     public class InventoryInputManager : MonoBehaviour
     {
         public InventoryDisplay TargetInventoryDisplay;
-        public CanvasGroup TargetInventoryContainer;
 
         /// <summary>Whether the inventory may be opened now.</summary>
         public bool canOpenInventory = true;
@@ -39,12 +38,6 @@ namespace MoreMountains.InventoryEngine
                 return;
             }
             InventoryIsOpen = true;
-            if (TargetInventoryContainer != null)
-            {
-                TargetInventoryContainer.alpha = 1f;
-                TargetInventoryContainer.interactable = true;
-                TargetInventoryContainer.blocksRaycasts = true;
-            }
             if (TargetInventoryDisplay != null)
             {
                 TargetInventoryDisplay.Focus();
@@ -59,12 +52,6 @@ namespace MoreMountains.InventoryEngine
                 return;
             }
             InventoryIsOpen = false;
-            if (TargetInventoryContainer != null)
-            {
-                TargetInventoryContainer.alpha = 0f;
-                TargetInventoryContainer.interactable = false;
-                TargetInventoryContainer.blocksRaycasts = false;
-            }
             MMInventoryEvent.Trigger(MMInventoryEventType.InventoryCloses, null, DisplayedInventoryName, null, 0, 0, DisplayedPlayerID);
         }
 

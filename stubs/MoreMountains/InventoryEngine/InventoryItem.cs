@@ -16,11 +16,8 @@ namespace MoreMountains.InventoryEngine
         [Header("Properties")]
         public bool Usable = false;
         public bool Consumable = true;
-        public int ConsumeQuantity = 1;
         public bool Equippable = false;
         public bool Droppable = true;
-        public bool CanMoveObject = true;
-        public bool CanSwapObject = true;
 
         [Header("Basic info")]
         public string ItemName;
@@ -108,17 +105,6 @@ namespace MoreMountains.InventoryEngine
 
         /// <summary>What happens when the item is unequipped; the base has no effect and succeeds.</summary>
         public virtual bool UnEquip(string playerID)
-        {
-            return true;
-        }
-
-        /// <summary>What happens when the item is swapped out of an equipment slot.</summary>
-        public virtual void Swap(string playerID)
-        {
-        }
-
-        /// <summary>What happens when the item is dropped; the base succeeds.</summary>
-        public virtual bool Drop(string playerID)
         {
             return true;
         }

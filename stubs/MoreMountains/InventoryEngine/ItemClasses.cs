@@ -5,7 +5,6 @@ namespace MoreMountains.InventoryEngine
     {
         Neutral,
         Weapon,
-        Armor,
-        HealthBonus
+        Armor
     }
 }

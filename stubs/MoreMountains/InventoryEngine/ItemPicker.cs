@@ -1,6 +1,6 @@
 // Stand-in for MoreMountains.InventoryEngine.ItemPicker (MoreMountains InventoryEngine, as edited by the game): a pickup
-// that gives its item to the target inventory when a player walks into it or Pick is called. In play mode the item is
-// handed over through a Pick MMInventoryEvent, which the target inventory applies.
+// that gives its item to the target inventory when a player walks into it or Pick is called. The item is handed over
+// through a Pick MMInventoryEvent, which the target inventory applies.
 using MoreMountains.TopDownEngine;
 using UnityEngine;
 
@@ -13,9 +13,7 @@ namespace MoreMountains.InventoryEngine
         public int Quantity = 1;
 
         [Header("Conditions")]
-        public bool PickableIfInventoryIsFull = false;
         public bool DisableObjectWhenDepleted = false;
-        public bool RequireCharacter = false;
 
         [Header("Debug")]
         public int RemainingQuantity;
@@ -56,7 +54,7 @@ namespace MoreMountains.InventoryEngine
                 Pick(Item.TargetInventoryName, character.PlayerID);
                 return;
             }
-            if (!RequireCharacter && collider.CompareTag("Player"))
+            if (collider.CompareTag("Player"))
             {
                 Pick(Item.TargetInventoryName);
             }
@@ -94,21 +92,7 @@ namespace MoreMountains.InventoryEngine
                 return;
             }
 
-            if (!Application.isPlaying)
-            {
-                if (!Item.ForceSlotIndex)
-                {
-                    _targetInventory.AddItem(Item, _pickedQuantity);
-                }
-                else
-                {
-                    _targetInventory.AddItemAt(Item, _pickedQuantity, Item.TargetIndex);
-                }
-            }
-            else
-            {
-                MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, _targetInventory.name, Item, _pickedQuantity, 0, playerID, ItemSourceType.Pickable);
-            }
+            MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, _targetInventory.name, Item, _pickedQuantity, 0, playerID, ItemSourceType.Pickable);
 
             if (Item.Pick(playerID))
             {
@@ -133,20 +117,20 @@ namespace MoreMountains.InventoryEngine
         protected virtual void DetermineMaxQuantity()
         {
             _pickedQuantity = Mathf.Min(Quantity, RemainingQuantity);
-            if (!PickableIfInventoryIsFull && _targetInventory != null)
+            if (_targetInventory != null)
             {
                 _pickedQuantity = Mathf.Min(_pickedQuantity, RoomFor(_targetInventory, Item));
             }
         }
 
-        /// <summary>True when there is something left and the inventory has room for it (or that is not required).</summary>
+        /// <summary>True when there is something left and the inventory has room for it.</summary>
         public virtual bool Pickable()
         {
             if (RemainingQuantity <= 0)
             {
                 return false;
             }
-            if (PickableIfInventoryIsFull || _targetInventory == null)
+            if (_targetInventory == null)
             {
                 return true;
             }

@@ -4,27 +4,15 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class AIBrain : TopDownMonoBehaviour
+    public class AIBrain : MonoBehaviour
     {
         public bool BrainActive = true;
         public Transform Target;
 
-        /// <summary>Time since the last reset.</summary>
-        public float TimeInThisState { get; protected set; }
-
-        protected virtual void Update()
-        {
-            if (BrainActive)
-            {
-                TimeInThisState += Time.deltaTime;
-            }
-        }
-
-        /// <summary>Forgets the target and restarts the state time.</summary>
+        /// <summary>Forgets the target.</summary>
         public virtual void ResetBrain()
         {
             Target = null;
-            TimeInThisState = 0f;
         }
     }
 }

@@ -7,7 +7,7 @@ using UnityEngine.Events;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class ButtonActivated : TopDownMonoBehaviour
+    public class ButtonActivated : MonoBehaviour
     {
         [Header("Activation")]
         public bool Activable = true;

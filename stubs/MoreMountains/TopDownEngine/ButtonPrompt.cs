@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class ButtonPrompt : TopDownMonoBehaviour
+    public class ButtonPrompt : MonoBehaviour
     {
         public bool Shown { get; protected set; }
 

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class Character : TopDownMonoBehaviour
+    public class Character : MonoBehaviour
     {
         public enum CharacterTypes
         {

@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class CharacterAbility : TopDownMonoBehaviour
+    public class CharacterAbility : MonoBehaviour
     {
         [Header("Feedbacks")]
         public MMFeedbacks AbilityStartFeedbacks;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class DamageOnTouch : TopDownMonoBehaviour
+    public class DamageOnTouch : MonoBehaviour
     {
         [Header("Targets")]
         public LayerMask TargetLayerMask = ~0;

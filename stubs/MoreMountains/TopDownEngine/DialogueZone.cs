@@ -14,9 +14,6 @@ namespace MoreMountains.TopDownEngine
         /// <summary>Whether a dialogue is being shown.</summary>
         public bool Playing { get; protected set; }
 
-        /// <summary>The line shown now, or null.</summary>
-        public string CurrentLine => Playing && Dialogue != null && _currentIndex < Dialogue.Length ? Dialogue[_currentIndex].DialogueLine : null;
-
         protected int _currentIndex;
 
         public override void TriggerButtonAction()

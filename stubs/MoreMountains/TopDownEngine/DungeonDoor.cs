@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class DungeonDoor : TopDownMonoBehaviour
+    public class DungeonDoor : MonoBehaviour
     {
         public enum DoorStates
         {

@@ -1,5 +1,5 @@
-// Stand-in for MoreMountains.TopDownEngine.GUIManager (MoreMountains TopDownEngine): the HUD singleton. Holds the HUD
-// objects and health bars; shows the pause screen and puts the health into the bar of the matching player.
+// Stand-in for MoreMountains.TopDownEngine.GUIManager (MoreMountains TopDownEngine): the HUD singleton. Holds the health
+// bars and the buttons; shows the pause screen and puts the health into the bar of the matching player.
 using MoreMountains.Tools;
 using UnityEngine;
 
@@ -8,7 +8,6 @@ namespace MoreMountains.TopDownEngine
     public class GUIManager : MMSingleton<GUIManager>
     {
         [Header("Bindings")]
-        public GameObject HUD;
         public MMProgressBar[] HealthBars;
         public GameObject PauseScreen;
         public GameObject Buttons;
@@ -19,15 +18,6 @@ namespace MoreMountains.TopDownEngine
             if (PauseScreen != null)
             {
                 PauseScreen.SetActive(state);
-            }
-        }
-
-        /// <summary>Shows or hides the HUD.</summary>
-        public virtual void SetHUDActive(bool state)
-        {
-            if (HUD != null)
-            {
-                HUD.SetActive(state);
             }
         }
 

@@ -9,7 +9,7 @@ using UnityEngine.Events;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class Health : TopDownMonoBehaviour
+    public class Health : MonoBehaviour
     {
         public delegate void OnHitDelegate();
         public delegate void OnReviveDelegate();
@@ -25,7 +25,6 @@ namespace MoreMountains.TopDownEngine
         [Header("Health")]
         public float InitialHealth = 10f;
         public float MaximumHealth = 10f;
-        public bool ResetHealthOnEnable = true;
 
         [Header("Damage")]
         public bool ImmuneToDamage = false;
@@ -33,10 +32,7 @@ namespace MoreMountains.TopDownEngine
 
         [Header("Death")]
         public bool DestroyOnDeath = true;
-        public float DelayBeforeDestruction = 0f;
         public bool DisableModelOnDeath = true;
-        public bool DisableCollisionsOnDeath = true;
-        public MMFeedbacks DeathMMFeedbacks;
 
         [Header("Shared Health")]
         public Health MasterHealth;
@@ -49,8 +45,6 @@ namespace MoreMountains.TopDownEngine
         public OnDeathDelegate OnDeath;
 
         public float LastDamage { get; protected set; }
-        public Vector3 LastDamageDirection { get; protected set; }
-        public GameObject LastInstigator { get; protected set; }
 
         /// <summary>False during the invincibility time after a hit.</summary>
         public bool CanTakeDamageThisFrame => _damageEnabled;
@@ -58,7 +52,6 @@ namespace MoreMountains.TopDownEngine
         protected Character _character;
         protected bool _damageEnabled = true;
         protected bool _initialized = false;
-        protected Coroutine _invincibilityCoroutine;
 
         protected virtual void Awake()
         {
@@ -71,7 +64,7 @@ namespace MoreMountains.TopDownEngine
 
         protected virtual void OnEnable()
         {
-            if (_initialized && ResetHealthOnEnable && CurrentHealth <= 0f)
+            if (_initialized && CurrentHealth <= 0f)
             {
                 InitializeCurrentHealth();
             }
@@ -104,7 +97,7 @@ namespace MoreMountains.TopDownEngine
         }
 
         /// <summary>
-        /// Takes the damage (plus the typed damages) unless invulnerable, immune, already dead or in invincibility
+        /// Takes the damage unless invulnerable, immune, already dead or in invincibility
         /// time; then starts the invincibility time and dies at zero.
         /// </summary>
         public virtual void Damage(float damage, GameObject instigator, float flickerDuration, float invincibilityDuration, Vector3 damageDirection, List<TypedDamage> typedDamages = null)
@@ -124,22 +117,8 @@ namespace MoreMountains.TopDownEngine
                 return;
             }
 
-            float total = damage;
-            if (typedDamages != null)
-            {
-                foreach (TypedDamage typedDamage in typedDamages)
-                {
-                    if (typedDamage != null)
-                    {
-                        total += Random.Range(typedDamage.MinDamageCaused, typedDamage.MaxDamageCaused);
-                    }
-                }
-            }
-
-            LastDamage = total;
-            LastDamageDirection = damageDirection;
-            LastInstigator = instigator;
-            SetHealth(Mathf.Max(0f, CurrentHealth - total));
+            LastDamage = damage;
+            SetHealth(Mathf.Max(0f, CurrentHealth - damage));
 
             OnHit?.Invoke();
             if (DamageMMFeedbacks != null)
@@ -150,7 +129,7 @@ namespace MoreMountains.TopDownEngine
             if (invincibilityDuration > 0f && CurrentHealth > 0f)
             {
                 DamageDisabled();
-                _invincibilityCoroutine = StartCoroutine(DamageEnabled(invincibilityDuration));
+                StartCoroutine(DamageEnabled(invincibilityDuration));
             }
 
             if (CurrentHealth <= 0f)
@@ -187,11 +166,6 @@ namespace MoreMountains.TopDownEngine
             SetHealth(0f);
             DamageDisabled();
 
-            if (DeathMMFeedbacks != null)
-            {
-                DeathMMFeedbacks.PlayFeedbacks(transform.position);
-            }
-
             OnDeath?.Invoke();
             OnDead?.Invoke();
 
@@ -201,12 +175,9 @@ namespace MoreMountains.TopDownEngine
                 _character.MovementState.ChangeState(CharacterStates.MovementStates.Idle);
             }
 
-            if (DisableCollisionsOnDeath)
+            foreach (Collider2D collider in GetComponents<Collider2D>())
             {
-                foreach (Collider2D collider in GetComponents<Collider2D>())
-                {
-                    collider.enabled = false;
-                }
+                collider.enabled = false;
             }
 
             if (DisableModelOnDeath && Model != null)
@@ -216,14 +187,7 @@ namespace MoreMountains.TopDownEngine
 
             if (DestroyOnDeath)
             {
-                if (DelayBeforeDestruction > 0f)
-                {
-                    Invoke(nameof(DestroyObject), DelayBeforeDestruction);
-                }
-                else
-                {
-                    DestroyObject();
-                }
+                gameObject.SetActive(false);
             }
         }
 
@@ -249,12 +213,6 @@ namespace MoreMountains.TopDownEngine
                 _character.ResetCharacter();
             }
             OnRevive?.Invoke();
-        }
-
-        /// <summary>Disables the object (a character or object killed with DestroyOnDeath).</summary>
-        protected virtual void DestroyObject()
-        {
-            gameObject.SetActive(false);
         }
 
         public virtual void DamageDisabled()

@@ -4,11 +4,8 @@ namespace MoreMountains.TopDownEngine
     public enum MMCameraEventTypes
     {
         SetTargetCharacter,
-        SetConfiner,
         StartFollowing,
-        StopFollowing,
         RefreshPosition,
-        ResetPriorities,
         RefreshAutoFocus
     }
 }

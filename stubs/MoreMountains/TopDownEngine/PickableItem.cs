@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class PickableItem : TopDownMonoBehaviour
+    public class PickableItem : MonoBehaviour
     {
         [Header("Pickable Item")]
         public MMFeedbacks PickedMMFeedbacks;

@@ -7,7 +7,7 @@ using UnityEngine.Events;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class Room : TopDownMonoBehaviour
+    public class Room : MonoBehaviour
     {
         [Header("Bounds")]
         public Collider2D RoomCollider2D;

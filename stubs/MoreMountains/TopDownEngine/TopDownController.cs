@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
-    public class TopDownController : TopDownMonoBehaviour
+    public class TopDownController : MonoBehaviour
     {
         /// <summary>The velocity applied last frame.</summary>
         public Vector3 Speed { get; set; }

@@ -1,5 +1,5 @@
-// Stand-in for MoreMountains.TopDownEngine.TypedDamage (MoreMountains TopDownEngine): an extra damage amount of a kind,
-// added to a hit.
+// Stand-in for MoreMountains.TopDownEngine.TypedDamage (MoreMountains TopDownEngine): an extra damage of a kind that a
+// hit may carry; the game sends none.
 using System;
 
 namespace MoreMountains.TopDownEngine
@@ -7,8 +7,5 @@ namespace MoreMountains.TopDownEngine
     [Serializable]
     public class TypedDamage
     {
-        public string AssociatedDamageType;
-        public float MinDamageCaused = 10f;
-        public float MaxDamageCaused = 10f;
     }
 }

@@ -33,9 +33,6 @@ namespace MoreMountains.TopDownEngine
         public Animator CharacterAnimator;
         public GameObject CameraTarget;
 
-        [Header("Events")]
-        public bool SendStateChangeEvents = true;
-
         [Header("Animator")]
         public bool RunAnimatorSanityChecks = false;
 
@@ -49,7 +46,6 @@ namespace MoreMountains.TopDownEngine
         public InputManager LinkedInputManager { get; protected set; }
 
         protected CharacterAbility[] _characterAbilities = new CharacterAbility[0];
-        protected bool _initialized;
 
         protected virtual void Awake()
         {
@@ -61,12 +57,12 @@ namespace MoreMountains.TopDownEngine
         {
             if (ConditionState == null)
             {
-                ConditionState = new MMStateMachine<CharacterStates.CharacterConditions>(gameObject, SendStateChangeEvents);
+                ConditionState = new MMStateMachine<CharacterStates.CharacterConditions>(gameObject, true);
                 ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
             }
             if (MovementState == null)
             {
-                MovementState = new MMStateMachine<CharacterStates.MovementStates>(gameObject, SendStateChangeEvents);
+                MovementState = new MMStateMachine<CharacterStates.MovementStates>(gameObject, true);
                 MovementState.ChangeState(CharacterStates.MovementStates.Idle);
             }
             if (CharacterHealth == null)
@@ -78,39 +74,18 @@ namespace MoreMountains.TopDownEngine
                 CameraTarget = gameObject;
             }
             AssignAnimator();
-            SetInputManager();
-            CacheAbilities();
-            _initialized = true;
-        }
-
-        /// <summary>Finds the input manager with this character's player ID (a player only).</summary>
-        public virtual void SetInputManager()
-        {
-            if (CharacterType == CharacterTypes.AI)
+            if (CharacterType == CharacterTypes.Player)
+            {
+                // The input manager with this character's player ID, else the only one there is.
+                InputManager[] managers = FindObjectsOfType<InputManager>();
+                LinkedInputManager = System.Array.Find(managers, manager => manager.PlayerID == PlayerID)
+                    ?? (managers.Length == 1 ? managers[0] : null);
+            }
+            else
             {
                 LinkedInputManager = null;
-                return;
             }
-            InputManager[] managers = FindObjectsOfType<InputManager>();
-            foreach (InputManager manager in managers)
-            {
-                if (manager.PlayerID == PlayerID)
-                {
-                    LinkedInputManager = manager;
-                    return;
-                }
-            }
-            LinkedInputManager = managers.Length == 1 ? managers[0] : null;
-        }
-
-        /// <summary>Gives the character an input manager and hands it to the abilities.</summary>
-        public virtual void SetInputManager(InputManager inputManager)
-        {
-            LinkedInputManager = inputManager;
-            foreach (CharacterAbility ability in _characterAbilities)
-            {
-                ability.SetInputManager(inputManager);
-            }
+            CacheAbilities();
         }
 
         /// <summary>Finds the animator (on the model, else on the character) and restarts the parameter list.</summary>
@@ -189,13 +164,8 @@ namespace MoreMountains.TopDownEngine
             return null;
         }
 
-        protected virtual void Update()
-        {
-            EveryFrame();
-        }
-
         /// <summary>Runs the abilities' input, processing and animator steps.</summary>
-        protected virtual void EveryFrame()
+        protected virtual void Update()
         {
             CacheAbilities();
             foreach (CharacterAbility ability in _characterAbilities)

@@ -3,7 +3,6 @@
 // Early/Process/LateProcessAbility and UpdateAnimator every frame, and HandleInput runs while the ability is authorized.
 using System.Collections.Generic;
 using MoreMountains.Feedbacks;
-using MoreMountains.Tools;
 using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
@@ -12,53 +11,23 @@ namespace MoreMountains.TopDownEngine
     {
         [Header("Feedbacks")]
         public MMFeedbacks AbilityStartFeedbacks;
-        public MMFeedbacks AbilityStopFeedbacks;
 
         [Header("Permission")]
         public bool AbilityPermitted = true;
-        public CharacterStates.MovementStates[] BlockingMovementStates;
-        public CharacterStates.CharacterConditions[] BlockingConditionStates;
 
         public bool AbilityInitialized => _abilityInitialized;
 
         protected Character _character;
         protected TopDownController _controller;
         protected TopDownController2D _controller2D;
-        protected GameObject _model;
         protected Health _health;
         protected CharacterMovement _characterMovement;
         protected InputManager _inputManager;
         protected Animator _animator;
-        protected MMStateMachine<CharacterStates.MovementStates> _movement;
-        protected MMStateMachine<CharacterStates.CharacterConditions> _condition;
         protected bool _abilityInitialized = false;
-        protected bool _startFeedbackIsPlaying = false;
 
-        /// <summary>True when the ability is permitted and no blocking state is current.</summary>
-        public virtual bool AbilityAuthorized
-        {
-            get
-            {
-                if (!AbilityPermitted)
-                {
-                    return false;
-                }
-                if (_character != null)
-                {
-                    if (BlockingMovementStates != null && _character.MovementState != null
-                        && System.Array.IndexOf(BlockingMovementStates, _character.MovementState.CurrentState) >= 0)
-                    {
-                        return false;
-                    }
-                    if (BlockingConditionStates != null && _character.ConditionState != null
-                        && System.Array.IndexOf(BlockingConditionStates, _character.ConditionState.CurrentState) >= 0)
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-        }
+        /// <summary>True when the ability is permitted.</summary>
+        public virtual bool AbilityAuthorized => AbilityPermitted;
 
         protected virtual void Awake()
         {
@@ -96,10 +65,7 @@ namespace MoreMountains.TopDownEngine
                 _controller = _character.GetComponent<TopDownController>();
                 _controller2D = _character.GetComponent<TopDownController2D>();
                 _characterMovement = _character.FindAbility<CharacterMovement>();
-                _model = _character.CharacterModel;
                 _health = _character.CharacterHealth != null ? _character.CharacterHealth : _character.GetComponent<Health>();
-                _movement = _character.MovementState;
-                _condition = _character.ConditionState;
                 _inputManager = _character.LinkedInputManager;
             }
             BindAnimator();
@@ -123,12 +89,6 @@ namespace MoreMountains.TopDownEngine
             {
                 InitializeAnimatorParameters();
             }
-        }
-
-        /// <summary>Gives the ability another input manager.</summary>
-        public virtual void SetInputManager(InputManager inputManager)
-        {
-            _inputManager = inputManager;
         }
 
         protected virtual void InitializeAnimatorParameters()
@@ -203,7 +163,6 @@ namespace MoreMountains.TopDownEngine
             {
                 AbilityStartFeedbacks.PlayFeedbacks(transform.position);
             }
-            _startFeedbackIsPlaying = true;
         }
 
         protected virtual void StopStartFeedbacks()
@@ -211,15 +170,6 @@ namespace MoreMountains.TopDownEngine
             if (AbilityStartFeedbacks != null)
             {
                 AbilityStartFeedbacks.StopFeedbacks();
-            }
-            _startFeedbackIsPlaying = false;
-        }
-
-        protected virtual void PlayAbilityStopFeedbacks()
-        {
-            if (AbilityStopFeedbacks != null)
-            {
-                AbilityStopFeedbacks.PlayFeedbacks(transform.position);
             }
         }
 
@@ -236,10 +186,6 @@ namespace MoreMountains.TopDownEngine
         {
         }
 
-        protected virtual void OnRespawn()
-        {
-        }
-
         protected virtual void OnEnable()
         {
             if (_health == null)
@@ -250,7 +196,6 @@ namespace MoreMountains.TopDownEngine
             {
                 _health.OnDeath += OnDeath;
                 _health.OnHit += OnHit;
-                _health.OnRevive += OnRespawn;
             }
         }
 
@@ -260,7 +205,6 @@ namespace MoreMountains.TopDownEngine
             {
                 _health.OnDeath -= OnDeath;
                 _health.OnHit -= OnHit;
-                _health.OnRevive -= OnRespawn;
             }
         }
     }

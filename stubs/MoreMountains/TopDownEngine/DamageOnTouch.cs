@@ -20,9 +20,6 @@ namespace MoreMountains.TopDownEngine
         /// <summary>The health that SelfDamage hurts (the owner's, when not set).</summary>
         public Health DamageTakenHealth;
 
-        /// <summary>The health damaged last.</summary>
-        public Health LastDamagedHealth { get; protected set; }
-
         protected virtual void Awake()
         {
             if (Owner == null)
@@ -53,7 +50,6 @@ namespace MoreMountains.TopDownEngine
             }
             float damage = Random.Range(MinDamageCaused, Mathf.Max(MinDamageCaused, MaxDamageCaused));
             Vector3 direction = (collider.transform.position - transform.position).normalized;
-            LastDamagedHealth = health;
             health.Damage(damage, Owner != null ? Owner : gameObject, 0f, InvincibilityDuration, direction);
         }
 

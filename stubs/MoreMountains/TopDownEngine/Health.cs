@@ -12,7 +12,6 @@ namespace MoreMountains.TopDownEngine
     public class Health : MonoBehaviour
     {
         public delegate void OnHitDelegate();
-        public delegate void OnReviveDelegate();
         public delegate void OnDeathDelegate();
 
         [Header("Bindings")]
@@ -41,7 +40,6 @@ namespace MoreMountains.TopDownEngine
         public UnityEvent OnDead = new UnityEvent();
 
         public OnHitDelegate OnHit;
-        public OnReviveDelegate OnRevive;
         public OnDeathDelegate OnDeath;
 
         public float LastDamage { get; protected set; }
@@ -212,7 +210,6 @@ namespace MoreMountains.TopDownEngine
             {
                 _character.ResetCharacter();
             }
-            OnRevive?.Invoke();
         }
 
         public virtual void DamageDisabled()

@@ -75,12 +75,6 @@ namespace MoreMountains.TopDownEngine
             _primaryMovement = Vector2.zero;
         }
 
-        /// <summary>Sets the shoot axis state.</summary>
-        public virtual void SetShootAxis(MMInput.ButtonStates state)
-        {
-            ShootAxis = state;
-        }
-
         /// <summary>After the frame: Down becomes Pressed, Up becomes Off.</summary>
         protected virtual void LateUpdate()
         {

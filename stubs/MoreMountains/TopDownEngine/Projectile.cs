@@ -12,7 +12,6 @@ namespace MoreMountains.TopDownEngine
         public Vector3 Direction = Vector3.left;
         public bool DirectionCanBeChangedBySpawner = true;
 
-        protected GameObject _owner;
         protected DamageOnTouch _damageOnTouch;
         protected Rigidbody2D _rigidBody2D;
         protected float _initialSpeed;
@@ -57,7 +56,6 @@ namespace MoreMountains.TopDownEngine
 
         public virtual void SetOwner(GameObject newOwner)
         {
-            _owner = newOwner;
             if (_damageOnTouch == null)
             {
                 _damageOnTouch = GetComponent<DamageOnTouch>();
@@ -66,11 +64,6 @@ namespace MoreMountains.TopDownEngine
             {
                 _damageOnTouch.Owner = newOwner;
             }
-        }
-
-        public virtual GameObject GetOwner()
-        {
-            return _owner;
         }
 
         public virtual void SetDamage(float minDamage, float maxDamage)

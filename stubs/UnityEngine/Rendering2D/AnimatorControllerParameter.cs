@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.AnimatorControllerParameter (Unity engine): a named, typed animator parameter with its
-// default value; the Animator stand-in also keeps the current value in it.
+// Stand-in for UnityEngine.AnimatorControllerParameter (Unity engine): a named, typed animator parameter; the Animator
+// stand-in keeps the current value in it.
 namespace UnityEngine
 {
     public class AnimatorControllerParameter
@@ -20,31 +20,8 @@ namespace UnityEngine
 
         public AnimatorControllerParameterType type { get; set; }
 
-        public float defaultFloat
-        {
-            get { return Value; }
-            set { Value = value; }
-        }
-
-        public int defaultInt
-        {
-            get { return (int)Value; }
-            set { Value = value; }
-        }
-
-        public bool defaultBool
-        {
-            get { return Value != 0f; }
-            set { Value = value ? 1f : 0f; }
-        }
-
         /// <summary>The value, whatever the type (bools and triggers are 0 or 1).</summary>
         internal float Value { get; set; }
-
-        internal AnimatorControllerParameter Copy()
-        {
-            return new AnimatorControllerParameter { name = _name, type = type, Value = Value };
-        }
     }
 
     public enum AnimatorControllerParameterType

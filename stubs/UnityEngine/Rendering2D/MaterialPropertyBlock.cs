@@ -7,40 +7,18 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> _values = new Dictionary<int, object>();
 
-        public bool isEmpty => _values.Count == 0;
-
-        public void Clear() => _values.Clear();
-
         public void SetFloat(int nameID, float value) => _values[nameID] = value;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int nameID) => Get(nameID, 0f);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+        public float GetFloat(string name) => Get(name, 0f);
 
-        public void SetInt(int nameID, int value) => _values[nameID] = value;
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
-        public int GetInt(int nameID) => Get(nameID, 0);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
+        public void SetInt(string name, int value) => _values[Shader.PropertyToID(name)] = value;
+        public int GetInt(string name) => Get(name, 0);
 
         public void SetColor(int nameID, Color value) => _values[nameID] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => Get(nameID, new Color(0f, 0f, 0f, 0f));
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-
-        public void SetVector(int nameID, Vector4 value) => _values[nameID] = value;
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-        public Vector4 GetVector(int nameID) => Get(nameID, Vector4.zero);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-
-        public void SetTexture(int nameID, Texture value) => _values[nameID] = value;
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
         /// <summary>Keeps a copy of the array, as Unity copies it into the block.</summary>
-        public void SetVectorArray(int nameID, Vector4[] values) => _values[nameID] = values != null ? (Vector4[])values.Clone() : new Vector4[0];
-        public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
-        public Vector4[] GetVectorArray(int nameID) => Get<Vector4[]>(nameID, null);
-        public Vector4[] GetVectorArray(string name) => GetVectorArray(Shader.PropertyToID(name));
+        public void SetVectorArray(string name, Vector4[] values) => _values[Shader.PropertyToID(name)] = (Vector4[])values.Clone();
+        public Vector4[] GetVectorArray(string name) => Get<Vector4[]>(name, null);
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
@@ -55,9 +33,9 @@ namespace UnityEngine
             }
         }
 
-        private T Get<T>(int nameID, T fallback)
+        private T Get<T>(string name, T fallback)
         {
-            return _values.TryGetValue(nameID, out object value) && value is T typed ? typed : fallback;
+            return _values.TryGetValue(Shader.PropertyToID(name), out object value) && value is T typed ? typed : fallback;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> s_sortingLayerIds = new Dictionary<string, int> { { "Default", 0 } };
         private static readonly Dictionary<int, string> s_sortingLayerNames = new Dictionary<int, string> { { 0, "Default" } };
 
-        private Material[] _sharedMaterials = new Material[0];
+        private Material _sharedMaterial;
         private bool _materialInstanced;
         private readonly MaterialPropertyBlock _propertyBlock = new MaterialPropertyBlock();
         private bool _enabled = true;
@@ -25,48 +25,45 @@ namespace UnityEngine
 
         public int sortingLayerID { get; set; }
 
+        /// <summary>Each new name gets the next id, as the project's sorting layers would.</summary>
         public string sortingLayerName
         {
-            get { return SortingLayerName(sortingLayerID); }
-            set { sortingLayerID = SortingLayerId(value); }
+            get { return s_sortingLayerNames.TryGetValue(sortingLayerID, out string name) ? name : string.Empty; }
+            set
+            {
+                string name = value ?? string.Empty;
+                if (!s_sortingLayerIds.TryGetValue(name, out int id))
+                {
+                    id = s_sortingLayerIds.Count;
+                    s_sortingLayerIds[name] = id;
+                    s_sortingLayerNames[id] = name;
+                }
+                sortingLayerID = id;
+            }
         }
 
         public Material sharedMaterial
         {
-            get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
+            get { return _sharedMaterial; }
             set
             {
-                if (_sharedMaterials.Length == 0)
-                {
-                    _sharedMaterials = new Material[1];
-                }
-                _sharedMaterials[0] = value;
+                _sharedMaterial = value;
                 _materialInstanced = false;
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])_sharedMaterials.Clone(); }
-            set
-            {
-                _sharedMaterials = value != null ? (Material[])value.Clone() : new Material[0];
-                _materialInstanced = false;
-            }
-        }
+        public Material[] sharedMaterials => _sharedMaterial != null ? new[] { _sharedMaterial } : new Material[0];
 
         public Material material
         {
             get
             {
-                Material shared = sharedMaterial;
-                if (shared != null && !_materialInstanced)
+                if (_sharedMaterial != null && !_materialInstanced)
                 {
-                    var instance = new Material(shared) { name = shared.name + " (Instance)" };
-                    _sharedMaterials[0] = instance;
+                    _sharedMaterial = new Material(_sharedMaterial);
                     _materialInstanced = true;
                 }
-                return sharedMaterial;
+                return _sharedMaterial;
             }
             set
             {
@@ -100,11 +97,6 @@ namespace UnityEngine
         /// <summary>Bounds in the renderer's own space; subclasses with a shape override it.</summary>
         public virtual Bounds localBounds => new Bounds(Vector3.zero, Vector3.zero);
 
-        public bool HasPropertyBlock()
-        {
-            return !_propertyBlock.isEmpty;
-        }
-
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             properties.CopyFrom(_propertyBlock);
@@ -112,29 +104,7 @@ namespace UnityEngine
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
-            if (properties == null)
-            {
-                _propertyBlock.Clear();
-                return;
-            }
             _propertyBlock.CopyFrom(properties);
-        }
-
-        internal static int SortingLayerId(string name)
-        {
-            name ??= string.Empty;
-            if (!s_sortingLayerIds.TryGetValue(name, out int id))
-            {
-                id = s_sortingLayerIds.Count;
-                s_sortingLayerIds[name] = id;
-                s_sortingLayerNames[id] = name;
-            }
-            return id;
-        }
-
-        internal static string SortingLayerName(int id)
-        {
-            return s_sortingLayerNames.TryGetValue(id, out string name) ? name : string.Empty;
         }
     }
 }

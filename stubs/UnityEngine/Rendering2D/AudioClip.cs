@@ -1,54 +1,25 @@
-// Stand-in for UnityEngine.AudioClip (Unity engine): no samples are kept; a clip knows its sample count, channels
-// and frequency (so its length) and whether its data is loaded. AudioClip.Create is how host/tests make one.
-using System;
-
+// Stand-in for UnityEngine.AudioClip (Unity engine): no samples are kept; a clip knows its length (samples over
+// frequency) and whether its data is loaded. AudioClip.Create is how host/tests make one.
 namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        private bool _loaded;
-
         private AudioClip()
         {
         }
 
-        public int samples { get; private set; }
+        public float length { get; private set; }
 
-        public int channels { get; private set; } = 1;
-
-        public int frequency { get; private set; } = 44100;
-
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
-
-        public bool preloadAudioData { get; set; } = true;
-
-        public AudioDataLoadState loadState => _loaded || preloadAudioData ? AudioDataLoadState.Loaded : AudioDataLoadState.Unloaded;
+        public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Unloaded;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            if (lengthSamples < 0 || channels <= 0 || frequency <= 0)
-            {
-                throw new ArgumentException("AudioClip.Create needs a non-negative length and positive channels and frequency.");
-            }
-            return new AudioClip
-            {
-                name = name,
-                samples = lengthSamples,
-                channels = channels,
-                frequency = frequency,
-            };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
 
         public bool LoadAudioData()
         {
-            _loaded = true;
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
-            _loaded = false;
-            preloadAudioData = false;
+            loadState = AudioDataLoadState.Loaded;
             return true;
         }
     }
@@ -56,8 +27,6 @@ namespace UnityEngine
     public enum AudioDataLoadState
     {
         Unloaded = 0,
-        Loading = 1,
         Loaded = 2,
-        Failed = 3,
     }
 }

@@ -1,10 +1,8 @@
-// Stand-in for UnityEngine.AudioListener (Unity engine): the global pause flag and volume, held.
+// Stand-in for UnityEngine.AudioListener (Unity engine): the global pause flag, held.
 namespace UnityEngine
 {
     public class AudioListener : Behaviour
     {
         public static bool pause { get; set; }
-
-        public static float volume { get; set; } = 1f;
     }
 }

@@ -1,18 +1,13 @@
 // Stand-in for UnityEngine.AudioSource (Unity engine): nothing is heard. It holds its settings and reports
 // isPlaying for as long as its clip lasts in game time (length / |pitch|; for ever when looping), including the
-// one-shots it plays. Pause freezes the clip's remaining time; UnPause resumes it.
-using System.Collections.Generic;
-
+// one-shots it plays.
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
         private bool _playing;
-        private bool _paused;
         private float _playStart;
-        private float _pausedAt;
         private float _oneShotsEnd = float.NegativeInfinity;
-        private readonly List<AudioClip> _oneShots = new List<AudioClip>();
 
         public AudioClip clip { get; set; }
 
@@ -22,11 +17,6 @@ namespace UnityEngine
 
         public bool loop { get; set; }
 
-        public bool mute { get; set; }
-
-        /// <summary>Clips passed to PlayOneShot, in order (what a check can read back).</summary>
-        public IReadOnlyList<AudioClip> playedOneShots => _oneShots;
-
         public float time
         {
             get
@@ -35,7 +25,7 @@ namespace UnityEngine
                 {
                     return 0f;
                 }
-                float elapsed = ((_paused ? _pausedAt : Time.time) - _playStart) * Mathf.Abs(pitch);
+                float elapsed = (Time.time - _playStart) * Mathf.Abs(pitch);
                 return loop && clip.length > 0f ? elapsed % clip.length : Mathf.Min(elapsed, clip.length);
             }
         }
@@ -48,7 +38,7 @@ namespace UnityEngine
                 {
                     return true;
                 }
-                if (!_playing || _paused || clip == null)
+                if (!_playing || clip == null)
                 {
                     return false;
                 }
@@ -56,7 +46,7 @@ namespace UnityEngine
                 {
                     return true;
                 }
-                if (Time.time - _playStart >= ClipDuration(clip))
+                if (Time.time - _playStart >= ClipDuration(clip, pitch))
                 {
                     _playing = false;
                 }
@@ -67,33 +57,13 @@ namespace UnityEngine
         public void Play()
         {
             _playing = true;
-            _paused = false;
             _playStart = Time.time;
         }
 
         public void Stop()
         {
             _playing = false;
-            _paused = false;
             _oneShotsEnd = float.NegativeInfinity;
-        }
-
-        public void Pause()
-        {
-            if (_playing && !_paused)
-            {
-                _paused = true;
-                _pausedAt = Time.time;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (_paused)
-            {
-                _paused = false;
-                _playStart += Time.time - _pausedAt;
-            }
         }
 
         public void PlayOneShot(AudioClip clip)
@@ -108,17 +78,11 @@ namespace UnityEngine
                 Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
                 return;
             }
-            _oneShots.Add(clip);
-            _oneShotsEnd = Mathf.Max(_oneShotsEnd, Time.time + ClipDuration(clip));
+            _oneShotsEnd = Mathf.Max(_oneShotsEnd, Time.time + ClipDuration(clip, pitch));
         }
 
         /// <summary>Makes a temporary object with an AudioSource at the position that plays the clip and is destroyed after it.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-            PlayClipAtPoint(clip, position, 1f);
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
             if (clip == null)
             {
@@ -128,14 +92,8 @@ namespace UnityEngine
             go.transform.position = position;
             var source = go.AddComponent<AudioSource>();
             source.clip = clip;
-            source.volume = volume;
             source.Play();
             Object.Destroy(go, ClipDuration(clip, source.pitch));
-        }
-
-        private float ClipDuration(AudioClip c)
-        {
-            return ClipDuration(c, pitch);
         }
 
         private static float ClipDuration(AudioClip c, float pitch)

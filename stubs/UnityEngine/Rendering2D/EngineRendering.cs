@@ -1,5 +1,5 @@
 // Part of the engine stand-in's host entry points: puts the static state of the rendering, audio, quality and video
-// stand-ins back to their defaults. Engine.Reset() should call ResetRenderingState().
+// stand-ins back to their defaults; Engine.Reset() calls it.
 using UnityEngine.Rendering;
 using UnityEngine.Video;
 
@@ -15,7 +15,6 @@ namespace UnityEngine
             Shader.ResetGlobals();
             Gizmos.ResetToDefaults();
             AudioListener.pause = false;
-            AudioListener.volume = 1f;
             VideoPlayer.ResetUrlLengths();
         }
     }

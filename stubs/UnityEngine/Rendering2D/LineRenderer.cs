@@ -10,28 +10,16 @@ namespace UnityEngine
         public int positionCount
         {
             get { return _positions.Length; }
-            set
-            {
-                int count = Math.Max(0, value);
-                Array.Resize(ref _positions, count);
-            }
+            set { Array.Resize(ref _positions, value); }
         }
 
         public void SetPosition(int index, Vector3 position)
         {
-            if (index < 0 || index >= _positions.Length)
-            {
-                throw new IndexOutOfRangeException("LineRenderer position index out of range.");
-            }
             _positions[index] = position;
         }
 
         public Vector3 GetPosition(int index)
         {
-            if (index < 0 || index >= _positions.Length)
-            {
-                throw new IndexOutOfRangeException("LineRenderer position index out of range.");
-            }
             return _positions[index];
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.QualitySettings (Unity engine): the quality levels (names), the current level, vSync and
-// each level's render pipeline asset, held. `names` can be set by host/tests to mirror a project's levels.
+// each level's render pipeline asset, held.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -8,19 +8,11 @@ namespace UnityEngine
 {
     public static class QualitySettings
     {
-        private static string[] s_names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+        private static readonly string[] s_names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         private static int s_level = 5;
         private static readonly Dictionary<int, RenderPipelineAsset> s_pipelines = new Dictionary<int, RenderPipelineAsset>();
 
-        public static string[] names
-        {
-            get { return (string[])s_names.Clone(); }
-            set
-            {
-                s_names = value != null && value.Length > 0 ? (string[])value.Clone() : new[] { "Default" };
-                s_level = Math.Min(s_level, s_names.Length - 1);
-            }
-        }
+        public static string[] names => (string[])s_names.Clone();
 
         public static int vSyncCount { get; set; } = 1;
 
@@ -35,24 +27,13 @@ namespace UnityEngine
             return s_level;
         }
 
-        public static void SetQualityLevel(int index)
-        {
-            SetQualityLevel(index, true);
-        }
-
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             s_level = Math.Clamp(index, 0, s_names.Length - 1);
         }
 
-        public static RenderPipelineAsset GetRenderPipelineAssetAt(int index)
-        {
-            return s_pipelines.TryGetValue(index, out var asset) ? asset : null;
-        }
-
         internal static void ResetToDefaults()
         {
-            s_names = new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
             s_level = 5;
             s_pipelines.Clear();
             vSyncCount = 1;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RenderTexture (Unity engine): holds size and depth; Create/Release track whether it is created.
+// Stand-in for UnityEngine.RenderTexture (Unity engine): holds its size; nothing is allocated, so Release frees nothing.
 namespace UnityEngine
 {
     public class RenderTexture : Texture
@@ -7,27 +7,10 @@ namespace UnityEngine
         {
             _width = width;
             _height = height;
-            this.depth = depth;
-        }
-
-        public int depth { get; set; }
-
-        public bool IsCreated()
-        {
-            return _created;
-        }
-
-        private bool _created;
-
-        public bool Create()
-        {
-            _created = true;
-            return true;
         }
 
         public void Release()
         {
-            _created = false;
         }
     }
 }

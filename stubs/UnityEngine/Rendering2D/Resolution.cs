@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resolution (Unity engine): a screen size and refresh rate.
+// Stand-in for UnityEngine.Resolution (Unity engine): a screen size.
 namespace UnityEngine
 {
     public struct Resolution
@@ -6,9 +6,5 @@ namespace UnityEngine
         public int width { get; set; }
 
         public int height { get; set; }
-
-        public int refreshRate { get; set; }
-
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 }

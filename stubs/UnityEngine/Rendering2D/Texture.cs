@@ -6,17 +6,9 @@ namespace UnityEngine
         protected int _width;
         protected int _height;
 
-        public virtual int width
-        {
-            get { return _width; }
-            set { _width = value; }
-        }
+        public int width => _width;
 
-        public virtual int height
-        {
-            get { return _height; }
-            set { _height = value; }
-        }
+        public int height => _height;
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
@@ -27,14 +19,11 @@ namespace UnityEngine
     {
         Point = 0,
         Bilinear = 1,
-        Trilinear = 2,
     }
 
     public enum TextureWrapMode
     {
         Repeat = 0,
         Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3,
     }
 }

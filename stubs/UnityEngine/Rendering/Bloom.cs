@@ -13,7 +13,5 @@ namespace UnityEngine.Rendering.Universal
         public ClampedFloatParameter scatter = new ClampedFloatParameter(0.7f, 0f, 1f);
 
         public ColorParameter tint = new ColorParameter(Color.white);
-
-        public bool IsActive() => active && intensity.value > 0f;
     }
 }

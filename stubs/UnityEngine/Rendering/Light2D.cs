@@ -3,25 +3,12 @@ namespace UnityEngine.Rendering.Universal
 {
     public sealed class Light2D : Light2DBase
     {
-        public enum LightType
-        {
-            Parametric = 0,
-            Freeform = 1,
-            Sprite = 2,
-            Point = 3,
-            Global = 4,
-        }
-
         [SerializeField]
         private float m_Intensity = 1f;
         [SerializeField]
         private Color m_Color = Color.white;
         [SerializeField]
-        private LightType m_LightType = LightType.Point;
-        [SerializeField]
         private float m_PointLightInnerRadius;
-        [SerializeField]
-        private float m_PointLightOuterRadius = 1f;
         [SerializeField]
         private bool m_ShadowsEnabled;
         [SerializeField]
@@ -34,12 +21,6 @@ namespace UnityEngine.Rendering.Universal
         private bool m_LightVolumeEnabled;
         [SerializeField]
         private float m_LightVolumeIntensity = 1f;
-
-        public LightType lightType
-        {
-            get { return m_LightType; }
-            set { m_LightType = value; }
-        }
 
         public float intensity
         {
@@ -57,12 +38,6 @@ namespace UnityEngine.Rendering.Universal
         {
             get { return m_PointLightInnerRadius; }
             set { m_PointLightInnerRadius = value; }
-        }
-
-        public float pointLightOuterRadius
-        {
-            get { return m_PointLightOuterRadius; }
-            set { m_PointLightOuterRadius = value; }
         }
 
         public bool shadowsEnabled

@@ -15,8 +15,6 @@ namespace UnityEngine.Rendering.Universal
             set { m_RenderShadows = value; }
         }
 
-        public bool renderPostProcessing { get; set; }
-
         /// <summary>The index given to SetRenderer (the stand-in's way to read it back).</summary>
         public int rendererIndex => m_RendererIndex;
 

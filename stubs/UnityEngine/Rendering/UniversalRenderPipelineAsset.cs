@@ -12,9 +12,5 @@ namespace UnityEngine.Rendering.Universal
             get { return m_RenderScale; }
             set { m_RenderScale = Mathf.Clamp(value, 0.1f, 2f); }
         }
-
-        public bool supportsHDR { get; set; } = true;
-
-        public int msaaSampleCount { get; set; } = 1;
     }
 }

@@ -10,12 +10,6 @@ namespace UnityEngine.Rendering
 
         public bool isGlobal = true;
 
-        public float weight = 1f;
-
-        public float priority;
-
-        public float blendDistance;
-
         public VolumeProfile sharedProfile
         {
             get { return sharedProfileField; }
@@ -37,11 +31,6 @@ namespace UnityEngine.Rendering
                 return _instance;
             }
             set { _instance = value; }
-        }
-
-        public bool HasInstantiatedProfile()
-        {
-            return _instance != null;
         }
     }
 }

@@ -1,22 +1,10 @@
-// Stand-in for UnityEngine.Rendering.VolumeParameter<T> (Unity engine): a volume setting's value and whether it
-// overrides; setting value does not change overrideState, as in Unity.
+// Stand-in for UnityEngine.Rendering.VolumeParameter<T> (Unity engine): a volume setting's value.
 using System;
 
 namespace UnityEngine.Rendering
 {
     [Serializable]
-    public abstract class VolumeParameter
-    {
-        public bool overrideState;
-
-        public virtual void Override(object value)
-        {
-            overrideState = true;
-        }
-    }
-
-    [Serializable]
-    public class VolumeParameter<T> : VolumeParameter
+    public class VolumeParameter<T>
     {
         [SerializeField]
         protected T m_Value;
@@ -25,10 +13,9 @@ namespace UnityEngine.Rendering
         {
         }
 
-        protected VolumeParameter(T value, bool overrideState)
+        protected VolumeParameter(T value)
         {
             m_Value = value;
-            this.overrideState = overrideState;
         }
 
         public virtual T value
@@ -36,13 +23,5 @@ namespace UnityEngine.Rendering
             get { return m_Value; }
             set { m_Value = value; }
         }
-
-        public override void Override(object value)
-        {
-            overrideState = true;
-            m_Value = (T)value;
-        }
-
-        public override string ToString() => $"{m_Value} ({(overrideState ? "override" : "default")})";
     }
 }

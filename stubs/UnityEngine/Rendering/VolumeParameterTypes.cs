@@ -1,22 +1,10 @@
 // Stand-ins for the UnityEngine.Rendering volume parameter kinds (Unity engine) that Bloom uses: clamped floats and
-// a colour. Clamped ones keep their value within their bounds.
+// a colour. Clamped ones keep their value within their bounds. The parameterless constructors let a copied profile
+// clone them.
 using System;
 
 namespace UnityEngine.Rendering
 {
-    [Serializable]
-    public class FloatParameter : VolumeParameter<float>
-    {
-        private FloatParameter()
-        {
-        }
-
-        public FloatParameter(float value, bool overrideState = false)
-            : base(value, overrideState)
-        {
-        }
-    }
-
     [Serializable]
     public class MinFloatParameter : VolumeParameter<float>
     {
@@ -26,8 +14,8 @@ namespace UnityEngine.Rendering
         {
         }
 
-        public MinFloatParameter(float value, float min, bool overrideState = false)
-            : base(Math.Max(value, min), overrideState)
+        public MinFloatParameter(float value, float min)
+            : base(Math.Max(value, min))
         {
             this.min = min;
         }
@@ -49,8 +37,8 @@ namespace UnityEngine.Rendering
         {
         }
 
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false)
-            : base(Math.Clamp(value, min, max), overrideState)
+        public ClampedFloatParameter(float value, float min, float max)
+            : base(Math.Clamp(value, min, max))
         {
             this.min = min;
             this.max = max;
@@ -70,8 +58,8 @@ namespace UnityEngine.Rendering
         {
         }
 
-        public ColorParameter(Color value, bool overrideState = false)
-            : base(value, overrideState)
+        public ColorParameter(Color value)
+            : base(value)
         {
         }
     }

@@ -1,17 +1,10 @@
-// Stand-in for UnityEngine.SpriteRenderer (Unity engine): holds the sprite, tint, flips and size; its bounds are the
+// Stand-in for UnityEngine.SpriteRenderer (Unity engine): holds the sprite, tint and flips; its bounds are the
 // sprite's (flipped) carried through the transform.
 namespace UnityEngine
 {
     public class SpriteRenderer : Renderer
     {
-        private Sprite _sprite;
-        private Vector2? _size;
-
-        public Sprite sprite
-        {
-            get { return _sprite; }
-            set { _sprite = value; }
-        }
+        public Sprite sprite { get; set; }
 
         public Color color { get; set; } = Color.white;
 
@@ -19,29 +12,15 @@ namespace UnityEngine
 
         public bool flipY { get; set; }
 
-        /// <summary>Size in units: the sprite's size unless set.</summary>
-        public Vector2 size
-        {
-            get
-            {
-                if (_size.HasValue)
-                {
-                    return _size.Value;
-                }
-                return _sprite != null ? (Vector2)_sprite.bounds.size : Vector2.zero;
-            }
-            set { _size = value; }
-        }
-
         public override Bounds localBounds
         {
             get
             {
-                if (_sprite == null)
+                if (sprite == null)
                 {
                     return new Bounds(Vector3.zero, Vector3.zero);
                 }
-                Bounds b = _sprite.bounds;
+                Bounds b = sprite.bounds;
                 Vector3 center = b.center;
                 if (flipX)
                 {
@@ -51,8 +30,7 @@ namespace UnityEngine
                 {
                     center.y = -center.y;
                 }
-                Vector2 s = size;
-                return new Bounds(center, new Vector3(s.x, s.y, 0f));
+                return new Bounds(center, b.size);
             }
         }
     }

@@ -1,17 +1,9 @@
 // Stand-in for UnityEngine.Playables.PlayableBinding (Unity engine): one output of a playable asset, keyed by its
-// source object (the track), with a stream name.
+// source object (the track).
 namespace UnityEngine.Playables
 {
     public struct PlayableBinding
     {
-        public PlayableBinding(string streamName, Object sourceObject)
-        {
-            this.streamName = streamName;
-            this.sourceObject = sourceObject;
-        }
-
-        public string streamName { get; set; }
-
-        public Object sourceObject { get; set; }
+        public Object sourceObject { get; }
     }
 }

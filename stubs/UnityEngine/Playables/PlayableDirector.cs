@@ -1,21 +1,16 @@
 // Stand-in for UnityEngine.Playables.PlayableDirector (Unity engine): nothing is evaluated. Unity's director is a
 // Behaviour the engine drives; here it derives from MonoBehaviour so the frame loop calls its Update.
 // Play() sets state Playing and raises played; time then advances with game time and, at the asset's duration,
-// the director stops (time back to 0) and raises stopped. Stop() does the same at once; Pause/Resume hold the time.
-// Generic bindings are kept in a dictionary keyed by the track object.
+// the director stops (time back to 0) and raises stopped. Stop() does the same at once.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
     public class PlayableDirector : MonoBehaviour
     {
-        private readonly Dictionary<Object, Object> _bindings = new Dictionary<Object, Object>();
-        private bool _active;
+        private double _time;
 
         public event Action<PlayableDirector> played;
-
-        public event Action<PlayableDirector> paused;
 
         public event Action<PlayableDirector> stopped;
 
@@ -23,82 +18,31 @@ namespace UnityEngine.Playables
 
         public PlayState state { get; private set; } = PlayState.Paused;
 
-        public double time { get; set; }
-
-        public double duration => playableAsset != null ? playableAsset.duration : 0.0;
-
         public void Play()
         {
             if (playableAsset == null)
             {
                 return;
             }
-            _active = true;
             state = PlayState.Playing;
             played?.Invoke(this);
         }
 
-        public void Play(PlayableAsset asset)
-        {
-            if (!ReferenceEquals(asset, playableAsset))
-            {
-                playableAsset = asset;
-                time = 0.0;
-            }
-            Play();
-        }
-
-        public void Pause()
-        {
-            if (state != PlayState.Playing)
-            {
-                return;
-            }
-            state = PlayState.Paused;
-            paused?.Invoke(this);
-        }
-
-        public void Resume()
-        {
-            if (_active && state == PlayState.Paused)
-            {
-                state = PlayState.Playing;
-                played?.Invoke(this);
-            }
-        }
-
         public void Stop()
         {
-            bool wasActive = _active;
-            _active = false;
+            bool wasPlaying = state == PlayState.Playing;
             state = PlayState.Paused;
-            time = 0.0;
-            if (wasActive)
+            _time = 0.0;
+            if (wasPlaying)
             {
                 stopped?.Invoke(this);
             }
         }
 
+        /// <summary>The asset has no tracks here, so nothing is bound to them.</summary>
         public Object GetGenericBinding(Object key)
         {
-            return key != null && _bindings.TryGetValue(key, out Object value) ? value : null;
-        }
-
-        public void SetGenericBinding(Object key, Object value)
-        {
-            if (key == null)
-            {
-                return;
-            }
-            _bindings[key] = value;
-        }
-
-        public void ClearGenericBinding(Object key)
-        {
-            if (key != null)
-            {
-                _bindings.Remove(key);
-            }
+            return null;
         }
 
         private void Update()
@@ -107,8 +51,8 @@ namespace UnityEngine.Playables
             {
                 return;
             }
-            time += Time.deltaTime;
-            if (time + 1e-6 >= duration)
+            _time += Time.deltaTime;
+            if (_time + 1e-6 >= playableAsset.duration)
             {
                 Stop();
             }

@@ -1,7 +1,6 @@
-// Part of the engine stand-in's host entry points: puts the static state of the rendering, audio, quality and video
+// Part of the engine stand-in's host entry points: puts the static state of the rendering, audio and quality
 // stand-ins back to their defaults; Engine.Reset() calls it.
 using UnityEngine.Rendering;
-using UnityEngine.Video;
 
 namespace UnityEngine
 {
@@ -15,7 +14,6 @@ namespace UnityEngine
             Shader.ResetGlobals();
             Gizmos.ResetToDefaults();
             AudioListener.pause = false;
-            VideoPlayer.ResetUrlLengths();
         }
     }
 }

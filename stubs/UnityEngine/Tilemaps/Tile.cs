@@ -1,10 +1,8 @@
-// Stand-in for UnityEngine.Tilemaps.Tile (Unity engine): a tile asset with a sprite and colour.
+// Stand-in for UnityEngine.Tilemaps.Tile (Unity engine): a tile asset with a colour.
 namespace UnityEngine.Tilemaps
 {
     public class Tile : TileBase
     {
-        public Sprite sprite;
-
         public Color color = Color.white;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Tilemaps.Tilemap (Unity engine): tiles and per-cell colours kept in dictionaries by cell.
-// Its layout (cell size and gap) is that of the Grid above it; cellBounds is computed from the cells that hold tiles.
+// Stand-in for UnityEngine.Tilemaps.Tilemap (Unity engine): tiles and per-cell colours kept in dictionaries by cell;
+// cellBounds is computed from the cells that hold tiles.
 using System.Collections.Generic;
 
 namespace UnityEngine.Tilemaps
@@ -8,30 +8,6 @@ namespace UnityEngine.Tilemaps
     {
         private readonly Dictionary<Vector3Int, TileBase> _tiles = new Dictionary<Vector3Int, TileBase>();
         private readonly Dictionary<Vector3Int, Color> _colors = new Dictionary<Vector3Int, Color>();
-
-        public Color color { get; set; } = Color.white;
-
-        public Vector3 tileAnchor { get; set; } = new Vector3(0.5f, 0.5f, 0f);
-
-        public Grid layoutGrid => gameObject != null ? gameObject.GetComponentInParent<Grid>(true) : null;
-
-        internal override Vector3 LayoutCellSize
-        {
-            get
-            {
-                Grid grid = layoutGrid;
-                return grid != null ? grid.cellSize : base.LayoutCellSize;
-            }
-        }
-
-        internal override Vector3 LayoutCellGap
-        {
-            get
-            {
-                Grid grid = layoutGrid;
-                return grid != null ? grid.cellGap : base.LayoutCellGap;
-            }
-        }
 
         /// <summary>The smallest box holding every cell with a tile (size 0 when empty).</summary>
         public BoundsInt cellBounds
@@ -61,24 +37,9 @@ namespace UnityEngine.Tilemaps
             }
         }
 
-        public int GetUsedTilesCount()
-        {
-            return new HashSet<TileBase>(_tiles.Values).Count;
-        }
-
         public TileBase GetTile(Vector3Int position)
         {
             return _tiles.TryGetValue(position, out TileBase tile) && tile != null ? tile : null;
-        }
-
-        public T GetTile<T>(Vector3Int position) where T : TileBase
-        {
-            return GetTile(position) as T;
-        }
-
-        public bool HasTile(Vector3Int position)
-        {
-            return GetTile(position) != null;
         }
 
         /// <summary>Setting null removes the tile (and its colour).</summary>
@@ -110,19 +71,6 @@ namespace UnityEngine.Tilemaps
                 return c;
             }
             return GetTile(position) is Tile tile ? tile.color : Color.white;
-        }
-
-        public void ClearAllTiles()
-        {
-            _tiles.Clear();
-            _colors.Clear();
-        }
-
-        public override Vector3 GetCellCenterWorld(Vector3Int position)
-        {
-            Vector3 size = LayoutCellSize;
-            Vector3 anchor = tileAnchor;
-            return LocalToWorld(CellToLocal(position) + new Vector3(size.x * anchor.x, size.y * anchor.y, size.z * anchor.z));
         }
     }
 }

@@ -3,9 +3,7 @@ namespace UnityEngine.Video
 {
     public enum VideoAudioOutputMode
     {
-        None = 0,
         AudioSource = 1,
         Direct = 2,
-        APIOnly = 3,
     }
 }

@@ -1,9 +1,6 @@
 // Stand-in for UnityEngine.Rendering.Universal.Bloom (URP): the bloom volume settings, held (nothing is drawn).
-using System;
-
 namespace UnityEngine.Rendering.Universal
 {
-    [Serializable]
     public sealed class Bloom : VolumeComponent
     {
         public MinFloatParameter threshold = new MinFloatParameter(0.9f, 0f);

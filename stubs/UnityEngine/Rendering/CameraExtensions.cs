@@ -6,10 +6,6 @@ namespace UnityEngine.Rendering.Universal
     {
         public static UniversalAdditionalCameraData GetUniversalAdditionalCameraData(this Camera camera)
         {
-            if (camera == null)
-            {
-                return null;
-            }
             var data = camera.gameObject.GetComponent<UniversalAdditionalCameraData>();
             if (data == null)
             {

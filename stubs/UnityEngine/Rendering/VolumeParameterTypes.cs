@@ -8,7 +8,7 @@ namespace UnityEngine.Rendering
     [Serializable]
     public class MinFloatParameter : VolumeParameter<float>
     {
-        public float min;
+        private readonly float _min;
 
         private MinFloatParameter()
         {
@@ -17,21 +17,21 @@ namespace UnityEngine.Rendering
         public MinFloatParameter(float value, float min)
             : base(Math.Max(value, min))
         {
-            this.min = min;
+            _min = min;
         }
 
         public override float value
         {
             get { return m_Value; }
-            set { m_Value = Math.Max(value, min); }
+            set { m_Value = Math.Max(value, _min); }
         }
     }
 
     [Serializable]
     public class ClampedFloatParameter : VolumeParameter<float>
     {
-        public float min;
-        public float max;
+        private readonly float _min;
+        private readonly float _max;
 
         private ClampedFloatParameter()
         {
@@ -40,14 +40,14 @@ namespace UnityEngine.Rendering
         public ClampedFloatParameter(float value, float min, float max)
             : base(Math.Clamp(value, min, max))
         {
-            this.min = min;
-            this.max = max;
+            _min = min;
+            _max = max;
         }
 
         public override float value
         {
             get { return m_Value; }
-            set { m_Value = Math.Clamp(value, min, max); }
+            set { m_Value = Math.Clamp(value, _min, _max); }
         }
     }
 

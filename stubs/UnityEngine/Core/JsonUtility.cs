@@ -46,14 +46,6 @@ namespace UnityEngine
             return JsonConvert.DeserializeObject(json, type, s_settings);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrEmpty(json))
-            {
-                JsonConvert.PopulateObject(json, objectToOverwrite, s_settings);
-            }
-        }
-
         private sealed class SerializedFieldsResolver : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)

@@ -13,8 +13,6 @@ namespace UnityEngine
         internal bool _awoken;
         internal bool _started;
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -32,29 +30,12 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var method = Engine.FindMessage(GetType(), methodName, 0);
-            return method == null ? null : StartCoroutine((IEnumerator)method.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
             {
                 routine.Stop();
                 _coroutines.Remove(routine);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _coroutines.ToArray())
-            {
-                if (c.Root == routine)
-                {
-                    StopCoroutine(c);
-                }
             }
         }
 
@@ -72,16 +53,6 @@ namespace UnityEngine
             _invokes.Add(new Engine.PendingInvoke(methodName, Time.time + time, -1f));
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            _invokes.Add(new Engine.PendingInvoke(methodName, Time.time + time, repeatRate));
-        }
-
-        public void CancelInvoke()
-        {
-            _invokes.Clear();
-        }
-
         public void CancelInvoke(string methodName)
         {
             _invokes.RemoveAll(i => i.Method == methodName);
@@ -90,16 +61,6 @@ namespace UnityEngine
         public bool IsInvoking(string methodName)
         {
             return _invokes.Exists(i => i.Method == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return _invokes.Count > 0;
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -205,18 +166,6 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         private bool _done;
@@ -227,8 +176,6 @@ namespace UnityEngine
         public virtual float progress => isDone ? 1f : 0f;
 
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 

@@ -25,11 +25,6 @@ namespace UnityEngine
             return (T)Load(path, typeof(T));
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static Object Load(string path, Type type)
         {
             path = path.Trim('/');
@@ -65,10 +60,6 @@ namespace UnityEngine
             var operation = new AsyncOperation();
             operation.Complete();
             return operation;
-        }
-
-        public static void UnloadAsset(Object asset)
-        {
         }
     }
 }

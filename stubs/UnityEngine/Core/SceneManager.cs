@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.SceneManagement (Unity engine): scenes as handles kept by Engine; loading unloads the
 // scene objects (not those kept with DontDestroyOnLoad), runs the scene's registered builder and raises the events.
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
 
@@ -21,15 +20,9 @@ namespace UnityEngine.SceneManagement
             _handle = handle;
         }
 
-        public int handle => _handle;
-
         public string name => Engine.SceneName(_handle);
 
         public bool isLoaded => Engine.SceneLoaded(_handle);
-
-        public int buildIndex => Engine.SceneBuildIndex(_handle);
-
-        public string path => name;
 
         public bool IsValid() => _handle != 0 && Engine.SceneName(_handle) != null;
 
@@ -59,52 +52,18 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => Engine.LoadedScenes().Count();
 
-        public static int sceneCountInBuildSettings => sceneCount;
-
         public static Scene GetActiveScene() => Engine.ActiveScene;
 
-        public static Scene GetSceneAt(int index) => Engine.LoadedScenes().ElementAt(index);
-
         public static Scene GetSceneByName(string name) => Engine.FindScene(name);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded)
-            {
-                return false;
-            }
-            Engine.SetActiveScene(scene.handle);
-            return true;
-        }
 
         public static void LoadScene(string sceneName)
         {
             Engine.RequestLoad(sceneName, LoadSceneMode.Single);
         }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            Engine.RequestLoad(sceneName, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return Engine.RequestLoad(sceneName, LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return Engine.RequestLoad(sceneName, mode);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return Engine.RequestUnload(Engine.FindScene(sceneName).handle);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            return Engine.RequestUnload(scene.handle);
         }
 
         internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode) => sceneLoaded?.Invoke(scene, mode);

@@ -15,17 +15,7 @@ namespace UnityEngine
 
         public static float realtimeSinceStartup { get; private set; }
 
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
-
-        public static float timeSinceLevelLoad => time;
-
-        public static float fixedTime => time;
-
         public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-
-        public static float smoothDeltaTime => deltaTime;
 
         public static int frameCount { get; private set; }
 

@@ -11,8 +11,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -21,11 +19,6 @@ namespace UnityEngine.Events
         public void RemoveAllListeners()
         {
             _listeners.Clear();
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
         }
 
         protected void AddDelegate(Delegate listener)
@@ -84,10 +77,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-
         public void Invoke(T0 arg0, T1 arg1) => InvokeAll(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.AnimationCurve (Unity engine): keyframed curve evaluated by cubic Hermite interpolation, clamped at the ends.
 using System;
 using System.Linq;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -26,9 +25,6 @@ namespace UnityEngine
             get => (Keyframe[])_keys.Clone();
             set => _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
         }
-
-        [JsonIgnore]
-        public int length => _keys.Length;
 
         /// <summary>Straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)

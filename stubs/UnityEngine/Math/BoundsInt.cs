@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace UnityEngine
 {
     [Serializable]
-    public struct BoundsInt : IEquatable<BoundsInt>
+    public struct BoundsInt
     {
         private Vector3Int _position;
         private Vector3Int _size;
@@ -15,32 +15,6 @@ namespace UnityEngine
             _position = position;
             _size = size;
         }
-
-        public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ)
-            : this(new Vector3Int(xMin, yMin, zMin), new Vector3Int(sizeX, sizeY, sizeZ))
-        {
-        }
-
-        public Vector3Int position
-        {
-            get => _position;
-            set => _position = value;
-        }
-
-        public Vector3Int size
-        {
-            get => _size;
-            set => _size = value;
-        }
-
-        [JsonIgnore]
-        public int x => _position.x;
-
-        [JsonIgnore]
-        public int y => _position.y;
-
-        [JsonIgnore]
-        public int z => _position.z;
 
         /// <summary>Lowest cell coordinate on X (inclusive).</summary>
         [JsonIgnore]
@@ -56,35 +30,8 @@ namespace UnityEngine
         [JsonIgnore]
         public int yMax => Math.Max(_position.y, _position.y + _size.y);
 
-        [JsonIgnore]
-        public int zMin => Math.Min(_position.z, _position.z + _size.z);
-
-        [JsonIgnore]
-        public int zMax => Math.Max(_position.z, _position.z + _size.z);
-
-        [JsonIgnore]
-        public Vector3Int min => new Vector3Int(xMin, yMin, zMin);
-
-        [JsonIgnore]
-        public Vector3Int max => new Vector3Int(xMax, yMax, zMax);
-
-        /// <summary>True when the cell lies inside (max edges excluded).</summary>
-        public bool Contains(Vector3Int position)
-        {
-            return position.x >= xMin && position.y >= yMin && position.z >= zMin && position.x < xMax
-                && position.y < yMax && position.z < zMax;
-        }
-
         public static bool operator ==(BoundsInt lhs, BoundsInt rhs) => lhs._position == rhs._position && lhs._size == rhs._size;
 
         public static bool operator !=(BoundsInt lhs, BoundsInt rhs) => !(lhs == rhs);
-
-        public bool Equals(BoundsInt other) => this == other;
-
-        public override bool Equals(object other) => other is BoundsInt b && Equals(b);
-
-        public override int GetHashCode() => _position.GetHashCode() ^ (_size.GetHashCode() << 2);
-
-        public override string ToString() => "Position: " + _position + ", Size: " + _size;
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Mathf (Unity engine): float maths helpers, constants and 2D Perlin noise.
 using System;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -31,23 +30,6 @@ namespace UnityEngine
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
         public static float Min(float a, float b) => a < b ? a : b;
-
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0f;
-            }
-            float result = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] < result)
-                {
-                    result = values[i];
-                }
-            }
-            return result;
-        }
 
         public static int Min(int a, int b) => a < b ? a : b;
 
@@ -88,23 +70,6 @@ namespace UnityEngine
         }
 
         public static int Max(int a, int b) => a > b ? a : b;
-
-        public static int Max(params int[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0;
-            }
-            int result = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] > result)
-                {
-                    result = values[i];
-                }
-            }
-            return result;
-        }
 
         /// <summary>Rounds to the nearest integer; halves go to the even neighbour, as in Unity.</summary>
         public static float Round(float f) => (float)Math.Round(f);
@@ -249,12 +214,6 @@ namespace UnityEngine
                 case 6: return y;
                 default: return -y;
             }
-        }
-
-        /// <summary>Time.deltaTime, for the SmoothDamp overloads that read it.</summary>
-        internal static float DeltaTime()
-        {
-            return Time.deltaTime;
         }
     }
 }

@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Rect (Unity engine): 2D rectangle given by position and size, with settable edges.
 using System;
-using System.Globalization;
 using Newtonsoft.Json;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Rect : IEquatable<Rect>
+    public struct Rect
     {
         private float _xMin;
         private float _yMin;
@@ -20,13 +19,6 @@ namespace UnityEngine
             _width = width;
             _height = height;
         }
-
-        public Rect(Vector2 position, Vector2 size)
-            : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
         {
@@ -55,17 +47,6 @@ namespace UnityEngine
         {
             get => _height;
             set => _height = value;
-        }
-
-        [JsonIgnore]
-        public Vector2 position
-        {
-            get => new Vector2(_xMin, _yMin);
-            set
-            {
-                _xMin = value.x;
-                _yMin = value.y;
-            }
         }
 
         [JsonIgnore]
@@ -159,34 +140,11 @@ namespace UnityEngine
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
-        public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
         public static bool operator ==(Rect lhs, Rect rhs)
         {
             return lhs._xMin == rhs._xMin && lhs._yMin == rhs._yMin && lhs._width == rhs._width && lhs._height == rhs._height;
         }
 
         public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
-
-        public bool Equals(Rect other) => this == other;
-
-        public override bool Equals(object other) => other is Rect r && Equals(r);
-
-        public override int GetHashCode()
-        {
-            return _xMin.GetHashCode() ^ (_width.GetHashCode() << 2) ^ (_yMin.GetHashCode() >> 2) ^ (_height.GetHashCode() >> 1);
-        }
-
-        public override string ToString()
-        {
-            CultureInfo c = CultureInfo.InvariantCulture;
-            return "(x:" + _xMin.ToString("F2", c) + ", y:" + _yMin.ToString("F2", c) + ", width:" + _width.ToString("F2", c)
-                + ", height:" + _height.ToString("F2", c) + ")";
-        }
     }
 }

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World = 0,
-        Self = 1,
+        Self = 1
     }
 }

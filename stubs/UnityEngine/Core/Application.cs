@@ -45,28 +45,17 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>The last URL the scripts asked to open (nothing is opened here).</summary>
-        public static string LastOpenedUrl { get; private set; }
-
-        /// <summary>True once the scripts asked the application to quit.</summary>
-        public static bool QuitRequested { get; private set; }
-
-        public static event Action quitting;
-
         public static void OpenURL(string url)
         {
-            LastOpenedUrl = url;
             Debug.Log("Application.OpenURL: " + url);
         }
 
         public static void Quit()
         {
-            QuitRequested = true;
             foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>(true))
             {
                 Engine.SendMessageTo(behaviour, "OnApplicationQuit", null);
             }
-            quitting?.Invoke();
         }
     }
 

@@ -91,20 +91,9 @@ namespace UnityEngine
         }
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -119,14 +108,13 @@ namespace UnityEngine
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
+        private readonly float _waitTime;
         private float _endTime = -1f;
 
         public WaitForSecondsRealtime(float time)
         {
-            waitTime = time;
+            _waitTime = time;
         }
-
-        public float waitTime { get; set; }
 
         public override bool keepWaiting
         {
@@ -134,7 +122,7 @@ namespace UnityEngine
             {
                 if (_endTime < 0f)
                 {
-                    _endTime = Time.realtimeSinceStartup + waitTime;
+                    _endTime = Time.realtimeSinceStartup + _waitTime;
                 }
                 if (Time.realtimeSinceStartup < _endTime)
                 {
@@ -177,8 +165,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public event Action<AsyncOperation> completed;
-
         internal void Complete()
         {
             if (_done)
@@ -187,7 +173,6 @@ namespace UnityEngine
             }
             _done = true;
             OnDone?.Invoke();
-            completed?.Invoke(this);
         }
     }
 

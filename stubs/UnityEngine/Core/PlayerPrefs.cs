@@ -44,11 +44,9 @@ namespace UnityEngine
             return s_values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
         }
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-
-        public static float GetFloat(string key, float defaultValue)
+        public static float GetFloat(string key)
         {
-            return s_values.TryGetValue(key, out var value) && value is float f ? f : defaultValue;
+            return s_values.TryGetValue(key, out var value) && value is float f ? f : 0f;
         }
 
         public static bool HasKey(string key) => s_values.ContainsKey(key);

@@ -22,13 +22,8 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object
         {
-            return (T)Load(path, typeof(T));
-        }
-
-        public static Object Load(string path, Type type)
-        {
             path = path.Trim('/');
-            return s_assets.Where(a => a.path == path && a.asset && type.IsInstanceOfType(a.asset)).Select(a => a.asset).FirstOrDefault();
+            return s_assets.Where(a => a.path == path && a.asset).Select(a => a.asset).OfType<T>().FirstOrDefault();
         }
 
         public static T[] LoadAll<T>(string path) where T : Object

@@ -46,8 +46,6 @@ namespace UnityEngine.SceneManagement
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event UnityAction<Scene> sceneUnloaded;
-
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => Engine.LoadedScenes().Count();
@@ -68,14 +66,11 @@ namespace UnityEngine.SceneManagement
 
         internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode) => sceneLoaded?.Invoke(scene, mode);
 
-        internal static void RaiseSceneUnloaded(Scene scene) => sceneUnloaded?.Invoke(scene);
-
         internal static void RaiseActiveSceneChanged(Scene previous, Scene next) => activeSceneChanged?.Invoke(previous, next);
 
         internal static void ClearHandlers()
         {
             sceneLoaded = null;
-            sceneUnloaded = null;
             activeSceneChanged = null;
         }
     }

@@ -29,9 +29,5 @@ namespace UnityEngine
 
         [JsonIgnore]
         public int yMax => Math.Max(_position.y, _position.y + _size.y);
-
-        public static bool operator ==(BoundsInt lhs, BoundsInt rhs) => lhs._position == rhs._position && lhs._size == rhs._size;
-
-        public static bool operator !=(BoundsInt lhs, BoundsInt rhs) => !(lhs == rhs);
     }
 }

@@ -34,17 +34,14 @@ namespace UnityEngine
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
-        public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Color LerpUnclamped(Color a, Color b, float t)
+        public static Color Lerp(Color a, Color b, float t)
         {
+            t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        /// <summary>Opaque colour from hue (0..1 around the wheel), saturation and value; without hdr the channels are clamped to 0..1.</summary>
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        /// <summary>Opaque colour from hue (0..1 around the wheel), saturation and value.</summary>
+        public static Color HSVToRGB(float H, float S, float V)
         {
             Color result = new Color(V, V, V, 1f);
             if (S != 0f)
@@ -64,12 +61,6 @@ namespace UnityEngine
                     case 4: result = new Color(t, p, V); break;
                     default: result = new Color(V, p, q); break;
                 }
-            }
-            if (!hdr)
-            {
-                result.r = Mathf.Clamp01(result.r);
-                result.g = Mathf.Clamp01(result.g);
-                result.b = Mathf.Clamp01(result.b);
             }
             return result;
         }

@@ -113,18 +113,14 @@ namespace UnityEngine
             return vector;
         }
 
+        /// <summary>
+        /// Critically damped spring towards target over this frame's Time.deltaTime (approximated exponential decay),
+        /// speed limited to maxSpeed.
+        /// </summary>
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime,
             float maxSpeed)
         {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
-        /// <summary>
-        /// Critically damped spring towards target (approximated exponential decay), speed limited to maxSpeed.
-        /// </summary>
-        public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime,
-            float maxSpeed, float deltaTime)
-        {
+            float deltaTime = Time.deltaTime;
             smoothTime = Math.Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float k = omega * deltaTime;

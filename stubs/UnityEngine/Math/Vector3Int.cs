@@ -24,11 +24,7 @@ namespace UnityEngine
 
         public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
 
-        public static bool operator ==(Vector3Int lhs, Vector3Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y && lhs.z == rhs.z;
-
-        public static bool operator !=(Vector3Int lhs, Vector3Int rhs) => !(lhs == rhs);
-
-        public bool Equals(Vector3Int other) => this == other;
+        public bool Equals(Vector3Int other) => x == other.x && y == other.y && z == other.z;
 
         public override bool Equals(object other) => other is Vector3Int v && Equals(v);
 

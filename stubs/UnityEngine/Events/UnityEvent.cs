@@ -14,7 +14,7 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        [NonSerialized] protected readonly List<Delegate> _listeners = new List<Delegate>();
+        [NonSerialized] private readonly List<Delegate> _listeners = new List<Delegate>();
 
         public void RemoveAllListeners()
         {

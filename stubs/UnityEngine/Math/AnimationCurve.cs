@@ -16,14 +16,7 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
-        }
-
-        /// <summary>Copy of the keys, ordered by time.</summary>
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])_keys.Clone();
-            set => _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
+            _keys = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
         }
 
         /// <summary>Straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>

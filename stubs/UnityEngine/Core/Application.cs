@@ -35,17 +35,9 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
-        public static string dataPath => AppContext.BaseDirectory;
-
         public static bool isPlaying => true;
 
-        public static bool isEditor => false;
-
-        public static bool isFocused => true;
-
         public static string version { get; set; } = "1.0.0";
-
-        public static string productName => "Game";
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
@@ -53,52 +45,24 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        public static bool runInBackground { get; set; }
-
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
-
-        /// <summary>The last URL the scripts asked to open (nothing is opened here).</summary>
-        public static string LastOpenedUrl { get; private set; }
-
-        /// <summary>True once the scripts asked the application to quit.</summary>
-        public static bool QuitRequested { get; private set; }
-
-        public static event Action quitting;
-
         public static void OpenURL(string url)
         {
-            LastOpenedUrl = url;
             Debug.Log("Application.OpenURL: " + url);
         }
 
         public static void Quit()
         {
-            QuitRequested = true;
             foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>(true))
             {
                 Engine.SendMessageTo(behaviour, "OnApplicationQuit", null);
             }
-            quitting?.Invoke();
         }
     }
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
+        LinuxPlayer = 13
     }
 }

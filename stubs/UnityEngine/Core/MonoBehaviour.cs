@@ -13,8 +13,6 @@ namespace UnityEngine
         internal bool _awoken;
         internal bool _started;
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -32,29 +30,12 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var method = Engine.FindMessage(GetType(), methodName, 0);
-            return method == null ? null : StartCoroutine((IEnumerator)method.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
             {
                 routine.Stop();
                 _coroutines.Remove(routine);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _coroutines.ToArray())
-            {
-                if (c.Root == routine)
-                {
-                    StopCoroutine(c);
-                }
             }
         }
 
@@ -72,16 +53,6 @@ namespace UnityEngine
             _invokes.Add(new Engine.PendingInvoke(methodName, Time.time + time, -1f));
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            _invokes.Add(new Engine.PendingInvoke(methodName, Time.time + time, repeatRate));
-        }
-
-        public void CancelInvoke()
-        {
-            _invokes.Clear();
-        }
-
         public void CancelInvoke(string methodName)
         {
             _invokes.RemoveAll(i => i.Method == methodName);
@@ -90,16 +61,6 @@ namespace UnityEngine
         public bool IsInvoking(string methodName)
         {
             return _invokes.Exists(i => i.Method == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return _invokes.Count > 0;
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -110,7 +71,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Root;
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         internal object Waiting;
         internal int WaitFrame = -1;
@@ -119,7 +79,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Root = routine;
             Stack.Push(routine);
         }
 
@@ -130,20 +89,9 @@ namespace UnityEngine
         }
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -158,14 +106,13 @@ namespace UnityEngine
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
+        private readonly float _waitTime;
         private float _endTime = -1f;
 
         public WaitForSecondsRealtime(float time)
         {
-            waitTime = time;
+            _waitTime = time;
         }
-
-        public float waitTime { get; set; }
 
         public override bool keepWaiting
         {
@@ -173,7 +120,7 @@ namespace UnityEngine
             {
                 if (_endTime < 0f)
                 {
-                    _endTime = Time.realtimeSinceStartup + waitTime;
+                    _endTime = Time.realtimeSinceStartup + _waitTime;
                 }
                 if (Time.realtimeSinceStartup < _endTime)
                 {
@@ -205,18 +152,6 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         private bool _done;
@@ -228,10 +163,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed;
-
         internal void Complete()
         {
             if (_done)
@@ -240,7 +171,6 @@ namespace UnityEngine
             }
             _done = true;
             OnDone?.Invoke();
-            completed?.Invoke(this);
         }
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.AnimationCurve (Unity engine): keyframed curve evaluated by cubic Hermite interpolation, clamped at the ends.
 using System;
 using System.Linq;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -17,18 +16,8 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
+            _keys = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
         }
-
-        /// <summary>Copy of the keys, ordered by time.</summary>
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])_keys.Clone();
-            set => _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
-        }
-
-        [JsonIgnore]
-        public int length => _keys.Length;
 
         /// <summary>Straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)

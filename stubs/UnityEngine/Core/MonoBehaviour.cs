@@ -155,13 +155,12 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         private bool _done;
-        internal Action OnDone;
 
         public virtual bool isDone => _done;
 
-        public virtual float progress => isDone ? 1f : 0f;
-
         public bool allowSceneActivation { get; set; } = true;
+
+        public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
@@ -170,7 +169,7 @@ namespace UnityEngine
                 return;
             }
             _done = true;
-            OnDone?.Invoke();
+            completed?.Invoke(this);
         }
     }
 

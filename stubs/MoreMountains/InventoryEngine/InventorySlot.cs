@@ -1,5 +1,6 @@
 // Stand-in for MoreMountains.InventoryEngine.InventorySlot (MoreMountains InventoryEngine): a button showing one slot of
-// an inventory display; its actions ask the inventory to use, equip or drop the item in that slot.
+// an inventory display (its parent), the one at its place among the display's slots; its actions ask the inventory to
+// use, equip or drop the item in that slot.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,22 +8,33 @@ namespace MoreMountains.InventoryEngine
 {
     public class InventorySlot : Button
     {
-        public InventoryDisplay ParentInventoryDisplay;
-        public int Index;
+        /// <summary>The display holding this slot (its parent).</summary>
+        protected InventoryDisplay ParentInventoryDisplay => GetComponentInParent<InventoryDisplay>();
+
+        /// <summary>The slot's place among its display's slots: the index of the inventory content it shows.</summary>
+        protected int Index
+        {
+            get
+            {
+                InventoryDisplay display = ParentInventoryDisplay;
+                return display != null ? System.Array.IndexOf(display.GetComponentsInChildren<InventorySlot>(true), this) : -1;
+            }
+        }
 
         protected virtual Inventory SlotInventory => ParentInventoryDisplay != null ? ParentInventoryDisplay.TargetInventory : null;
 
         /// <summary>The item in this slot, or null.</summary>
-        public virtual InventoryItem SlotItem
+        protected virtual InventoryItem SlotItem
         {
             get
             {
                 Inventory inventory = SlotInventory;
-                if (inventory == null || inventory.Content == null || Index < 0 || Index >= inventory.Content.Length)
+                int index = Index;
+                if (inventory == null || inventory.Content == null || index < 0 || index >= inventory.Content.Length)
                 {
                     return null;
                 }
-                return inventory.Content[Index];
+                return inventory.Content[index];
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for MoreMountains.TopDownEngine.ButtonActivated (MoreMountains TopDownEngine): a zone a character activates,
-// automatically on entering or with the interact button while inside. Counts its uses, shows a prompt while a
-// character is inside and raises OnActivation.
+// with the interact button while a character is inside. Shows a prompt while a character is inside and raises
+// OnActivation.
 using MoreMountains.Tools;
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,42 +11,26 @@ namespace MoreMountains.TopDownEngine
     {
         [Header("Activation")]
         public bool Activable = true;
-        public bool AutoActivation = false;
-        public bool OnlyOneActivationAtOnce = true;
         public LayerMask TargetLayerMask = ~0;
-
-        [Header("Number of activations")]
-        public bool UnlimitedActivations = true;
-        public int MaxNumberOfActivations = 0;
 
         [Header("Prompt")]
         public ButtonPrompt ButtonPrompt;
         public bool AlwaysShowPrompt = false;
-        public bool ShowPromptWhenColliding = true;
 
         [Header("Actions")]
         public UnityEvent OnActivation = new UnityEvent();
-        public UnityEvent OnExit = new UnityEvent();
 
         protected GameObject _collidingObject;
-        protected int _numberOfActivationsLeft;
-        protected bool _promptShown;
 
         protected virtual void Awake()
         {
-            Initialization();
-        }
-
-        public virtual void Initialization()
-        {
-            _numberOfActivationsLeft = MaxNumberOfActivations;
             if (AlwaysShowPrompt)
             {
                 ShowPrompt();
             }
         }
 
-        /// <summary>Runs the zone's action when activable and uses are left.</summary>
+        /// <summary>Runs the zone's action when activable.</summary>
         public virtual void TriggerButtonAction()
         {
             if (!CheckNumberOfUses())
@@ -57,24 +41,16 @@ namespace MoreMountains.TopDownEngine
             ActivateZone();
         }
 
-        /// <summary>Counts one use and raises OnActivation.</summary>
+        /// <summary>Raises OnActivation.</summary>
         protected virtual void ActivateZone()
         {
-            if (!UnlimitedActivations)
-            {
-                _numberOfActivationsLeft--;
-            }
             OnActivation?.Invoke();
         }
 
-        /// <summary>True when the zone is activable and has uses left.</summary>
+        /// <summary>True when the zone is activable.</summary>
         protected virtual bool CheckNumberOfUses()
         {
-            if (!Activable)
-            {
-                return false;
-            }
-            return UnlimitedActivations || _numberOfActivationsLeft > 0;
+            return Activable;
         }
 
         /// <summary>What happens when an activation is refused.</summary>
@@ -84,7 +60,6 @@ namespace MoreMountains.TopDownEngine
 
         public virtual void ShowPrompt()
         {
-            _promptShown = true;
             if (ButtonPrompt != null)
             {
                 ButtonPrompt.Show();
@@ -93,37 +68,27 @@ namespace MoreMountains.TopDownEngine
 
         public virtual void HidePrompt()
         {
-            _promptShown = false;
             if (ButtonPrompt != null)
             {
                 ButtonPrompt.Hide();
             }
         }
 
-        /// <summary>True when the object is on one of the target layers.</summary>
-        protected virtual bool TestForLayer(GameObject collider)
-        {
-            return (TargetLayerMask.value & (1 << collider.layer)) != 0;
-        }
-
         public virtual void OnTriggerEnter2D(Collider2D collider)
         {
-            if (collider == null || !TestForLayer(collider.gameObject))
+            // Only objects on the target layers, one at a time.
+            if (collider == null || (TargetLayerMask.value & (1 << collider.gameObject.layer)) == 0)
             {
                 return;
             }
-            if (OnlyOneActivationAtOnce && _collidingObject != null && _collidingObject != collider.gameObject)
+            if (_collidingObject != null && _collidingObject != collider.gameObject)
             {
                 return;
             }
             _collidingObject = collider.gameObject;
-            if (ShowPromptWhenColliding && Activable)
+            if (Activable)
             {
                 ShowPrompt();
-            }
-            if (AutoActivation)
-            {
-                TriggerButtonAction();
             }
         }
 
@@ -138,13 +103,12 @@ namespace MoreMountains.TopDownEngine
             {
                 HidePrompt();
             }
-            OnExit?.Invoke();
         }
 
         /// <summary>The interact button pressed while a character is inside activates the zone.</summary>
         protected virtual void Update()
         {
-            if (AutoActivation || _collidingObject == null || !_collidingObject.activeInHierarchy)
+            if (_collidingObject == null || !_collidingObject.activeInHierarchy)
             {
                 return;
             }

@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.TopDownEngine.CharacterHandleWeapon (MoreMountains TopDownEngine): lets a character hold a
-// weapon (an instance of the weapon prefab under the attachment) and use it with the shoot button.
+// weapon (an instance of the weapon prefab under the character) and use it with the shoot button.
 using MoreMountains.Tools;
 using UnityEngine;
 
@@ -10,8 +10,6 @@ namespace MoreMountains.TopDownEngine
         public delegate void OnWeaponChangeDelegate();
 
         [Header("Weapon")]
-        public Weapon InitialWeapon;
-        public Transform WeaponAttachment;
         public bool AutomaticallyBindAnimator = true;
 
         public Weapon CurrentWeapon { get; protected set; }
@@ -27,10 +25,6 @@ namespace MoreMountains.TopDownEngine
             {
                 CharacterAnimator = _character.CharacterAnimator;
             }
-            if (InitialWeapon != null && CurrentWeapon == null)
-            {
-                ChangeWeapon(InitialWeapon, InitialWeapon.WeaponName, false);
-            }
         }
 
         protected override void HandleInput()
@@ -38,7 +32,11 @@ namespace MoreMountains.TopDownEngine
             if (_inputManager.ShootButton.State.CurrentState == MMInput.ButtonStates.ButtonDown
                 || _inputManager.ShootAxis == MMInput.ButtonStates.ButtonDown)
             {
-                ShootStart();
+                if (CurrentWeapon != null && AbilityAuthorized)
+                {
+                    PlayAbilityStartFeedbacks();
+                    CurrentWeapon.WeaponInputStart();
+                }
             }
             if (_inputManager.ShootButton.State.CurrentState == MMInput.ButtonStates.ButtonUp
                 || _inputManager.ShootAxis == MMInput.ButtonStates.ButtonUp)
@@ -59,25 +57,14 @@ namespace MoreMountains.TopDownEngine
 
             if (newWeapon != null)
             {
-                Transform parent = WeaponAttachment != null ? WeaponAttachment : transform;
-                CurrentWeapon = Instantiate(newWeapon, parent);
-                CurrentWeapon.transform.position = parent.position;
+                CurrentWeapon = Instantiate(newWeapon, transform);
+                CurrentWeapon.transform.position = transform.position;
                 CurrentWeapon.WeaponID = weaponID;
                 CurrentWeapon.Initialization();
                 CurrentWeapon.SetOwner(_character, this);
             }
 
             OnWeaponChange?.Invoke();
-        }
-
-        public virtual void ShootStart()
-        {
-            if (CurrentWeapon == null || !AbilityAuthorized)
-            {
-                return;
-            }
-            PlayAbilityStartFeedbacks();
-            CurrentWeapon.WeaponInputStart();
         }
 
         public virtual void ShootStop()

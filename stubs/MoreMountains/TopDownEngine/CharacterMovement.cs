@@ -21,16 +21,10 @@ namespace MoreMountains.TopDownEngine
         [Header("Direction")]
         public Movements Movement = Movements.Free;
 
-        [Header("Settings")]
-        public bool InputAuthorized = true;
-        public bool ScriptDrivenInput = false;
-
         [Header("Speed")]
         public float WalkSpeed = 6f;
         public float MovementSpeed;
-        public float MovementSpeedMultiplier = 1f;
         public float ContextSpeedMultiplier = 1f;
-        public float IdleThreshold = 0.05f;
 
         /// <summary>Raised after this ability updated the animator.</summary>
         public event Action OnAnimatorUpdated;
@@ -56,10 +50,6 @@ namespace MoreMountains.TopDownEngine
 
         protected override void HandleInput()
         {
-            if (ScriptDrivenInput || !InputAuthorized)
-            {
-                return;
-            }
             Vector2 input = _inputManager.PrimaryMovement;
             _horizontalMovement = input.x;
             _verticalMovement = input.y;
@@ -131,13 +121,13 @@ namespace MoreMountains.TopDownEngine
             {
                 _currentInput = _currentInput.normalized;
             }
-            Vector3 movement = (Vector3)_currentInput * MovementSpeed * MovementSpeedMultiplier * ContextSpeedMultiplier;
+            Vector3 movement = (Vector3)_currentInput * MovementSpeed * ContextSpeedMultiplier;
             _controller.SetMovement(movement);
 
             CharacterStates.MovementStates state = _character.MovementState.CurrentState;
             if (state == CharacterStates.MovementStates.Idle || state == CharacterStates.MovementStates.Walking)
             {
-                _character.MovementState.ChangeState(_currentInput.magnitude > IdleThreshold
+                _character.MovementState.ChangeState(_currentInput.magnitude > 0.05f
                     ? CharacterStates.MovementStates.Walking
                     : CharacterStates.MovementStates.Idle);
             }

@@ -6,10 +6,6 @@ namespace MoreMountains.TopDownEngine
 {
     public class CharacterOrientation2D : CharacterAbility
     {
-        [Header("Orientation")]
-        public Character.FacingDirections InitialFacingDirection = Character.FacingDirections.East;
-        public float AbsoluteThresholdMovement = 0.5f;
-
         public Character.FacingDirections CurrentFacingDirection { get; protected set; }
 
         protected CharacterHandleWeapon _characterHandleWeapon;
@@ -17,7 +13,7 @@ namespace MoreMountains.TopDownEngine
         protected override void Initialization()
         {
             base.Initialization();
-            CurrentFacingDirection = InitialFacingDirection;
+            CurrentFacingDirection = Character.FacingDirections.East;
             if (_character != null)
             {
                 _characterHandleWeapon = _character.FindAbility<CharacterHandleWeapon>();
@@ -38,7 +34,7 @@ namespace MoreMountains.TopDownEngine
                 return;
             }
             Vector3 movement = _controller.CurrentMovement;
-            if (Mathf.Abs(movement.x) < AbsoluteThresholdMovement && Mathf.Abs(movement.y) < AbsoluteThresholdMovement)
+            if (Mathf.Abs(movement.x) < 0.5f && Mathf.Abs(movement.y) < 0.5f)
             {
                 return;
             }
@@ -55,7 +51,7 @@ namespace MoreMountains.TopDownEngine
         public override void ResetAbility()
         {
             base.ResetAbility();
-            CurrentFacingDirection = InitialFacingDirection;
+            CurrentFacingDirection = Character.FacingDirections.East;
         }
     }
 }

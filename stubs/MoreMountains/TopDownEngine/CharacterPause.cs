@@ -16,13 +16,8 @@ namespace MoreMountains.TopDownEngine
         {
             if (canPause && _inputManager.PauseButton.State.CurrentState == MMInput.ButtonStates.ButtonDown)
             {
-                TriggerPause();
+                TopDownEngineEvent.Trigger(TopDownEngineEventTypes.TogglePause, null);
             }
-        }
-
-        protected virtual void TriggerPause()
-        {
-            TopDownEngineEvent.Trigger(TopDownEngineEventTypes.TogglePause, null);
         }
 
         public virtual void PauseCharacter()

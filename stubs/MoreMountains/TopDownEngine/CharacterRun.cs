@@ -17,30 +17,24 @@ namespace MoreMountains.TopDownEngine
             MMInput.ButtonStates state = _inputManager.RunButton.State.CurrentState;
             if (state == MMInput.ButtonStates.ButtonDown || state == MMInput.ButtonStates.ButtonPressed)
             {
-                RunStart();
+                // Held: runs, when the character may.
+                if (!AbilityAuthorized || _characterMovement == null || _character.ConditionState.CurrentState != CharacterStates.CharacterConditions.Normal)
+                {
+                    return;
+                }
+                _running = true;
+                _characterMovement.MovementSpeed = RunSpeed;
+                if (_character.MovementState.CurrentState == CharacterStates.MovementStates.Walking)
+                {
+                    _character.MovementState.ChangeState(CharacterStates.MovementStates.Running);
+                }
+                return;
             }
-            else if (_running)
-            {
-                RunStop();
-            }
-        }
-
-        public virtual void RunStart()
-        {
-            if (!AbilityAuthorized || _characterMovement == null || _character.ConditionState.CurrentState != CharacterStates.CharacterConditions.Normal)
+            // Released: back to walking.
+            if (!_running)
             {
                 return;
             }
-            _running = true;
-            _characterMovement.MovementSpeed = RunSpeed;
-            if (_character.MovementState.CurrentState == CharacterStates.MovementStates.Walking)
-            {
-                _character.MovementState.ChangeState(CharacterStates.MovementStates.Running);
-            }
-        }
-
-        public virtual void RunStop()
-        {
             _running = false;
             if (_characterMovement != null)
             {

@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.TopDownEngine.CharacterSwitchModel (MoreMountains TopDownEngine): switches the character's
-// visible model among its models (next or random) with the switch-character button.
+// visible model among its models (next or random) with the switch-character button, and binds its animator.
 using MoreMountains.Tools;
 using UnityEngine;
 
@@ -21,34 +21,13 @@ namespace MoreMountains.TopDownEngine
         [Header("Animator")]
         public bool AutoBindAnimator = true;
 
-        [Header("Visual effect")]
-        public ParticleSystem CharacterSwitchVFX;
-
         protected ParticleSystem _instantiatedVFX;
         protected string _bindAnimatorMessage = "BindAnimator";
 
-        protected override void Initialization()
-        {
-            base.Initialization();
-            if (CharacterSwitchVFX != null && _instantiatedVFX == null)
-            {
-                _instantiatedVFX = Instantiate(CharacterSwitchVFX);
-                _instantiatedVFX.gameObject.SetActive(false);
-            }
-        }
-
         protected override void HandleInput()
         {
-            if (_inputManager.SwitchCharacterButton.State.CurrentState == MMInput.ButtonStates.ButtonDown)
-            {
-                SwitchModel();
-            }
-        }
-
-        /// <summary>Shows the next (or a random) model and binds its animator.</summary>
-        public virtual void SwitchModel()
-        {
-            if (CharacterModels == null || CharacterModels.Length <= 1)
+            if (_inputManager.SwitchCharacterButton.State.CurrentState != MMInput.ButtonStates.ButtonDown
+                || CharacterModels == null || CharacterModels.Length <= 1)
             {
                 return;
             }
@@ -65,12 +44,6 @@ namespace MoreMountains.TopDownEngine
             {
                 _character.CharacterAnimator = CharacterModels[CurrentIndex].GetComponent<Animator>();
                 _character.AssignAnimator(true);
-            }
-            if (_instantiatedVFX != null)
-            {
-                _instantiatedVFX.gameObject.SetActive(true);
-                _instantiatedVFX.transform.position = transform.position;
-                _instantiatedVFX.Play();
             }
             PlayAbilityStartFeedbacks();
         }

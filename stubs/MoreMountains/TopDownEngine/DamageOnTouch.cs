@@ -14,7 +14,6 @@ namespace MoreMountains.TopDownEngine
         [Header("Damage caused")]
         public float MinDamageCaused = 10f;
         public float MaxDamageCaused = 10f;
-        public float InvincibilityDuration = 0.5f;
 
         [Header("Damage taken")]
         /// <summary>The health that SelfDamage hurts (the owner's, when not set).</summary>
@@ -50,7 +49,7 @@ namespace MoreMountains.TopDownEngine
             }
             float damage = Random.Range(MinDamageCaused, Mathf.Max(MinDamageCaused, MaxDamageCaused));
             Vector3 direction = (collider.transform.position - transform.position).normalized;
-            health.Damage(damage, Owner != null ? Owner : gameObject, 0f, InvincibilityDuration, direction);
+            health.Damage(damage, Owner != null ? Owner : gameObject, 0f, 0.5f, direction);
         }
 
         /// <summary>The attacker (its controller) hurts the health this object stands for.</summary>
@@ -66,7 +65,7 @@ namespace MoreMountains.TopDownEngine
                 return;
             }
             Vector3 direction = attacker != null ? (transform.position - attacker.transform.position).normalized : Vector3.zero;
-            health.Damage(damage, attacker != null ? attacker.gameObject : null, 0f, InvincibilityDuration, direction);
+            health.Damage(damage, attacker != null ? attacker.gameObject : null, 0f, 0.5f, direction);
         }
 
         public virtual void OnTriggerEnter2D(Collider2D collider)

@@ -11,54 +11,43 @@ namespace MoreMountains.TopDownEngine
         public DialogueElement[] Dialogue;
         public UnityEvent OnDialogueFinished = new UnityEvent();
 
-        /// <summary>Whether a dialogue is being shown.</summary>
-        public bool Playing { get; protected set; }
-
+        protected bool _playing;
         protected int _currentIndex;
 
+        /// <summary>Starts the dialogue, or moves to its next line while it plays.</summary>
         public override void TriggerButtonAction()
         {
-            if (!Playing)
+            if (_playing)
             {
-                if (!CheckNumberOfUses())
+                _currentIndex++;
+                if (Dialogue == null || _currentIndex >= Dialogue.Length)
                 {
-                    PromptError();
-                    return;
+                    FinishDialogue();
                 }
-                ActivateZone();
-                StartDialogue();
                 return;
             }
-            NextLine();
-        }
-
-        protected virtual void StartDialogue()
-        {
+            if (!CheckNumberOfUses())
+            {
+                PromptError();
+                return;
+            }
+            ActivateZone();
             if (Dialogue == null || Dialogue.Length == 0)
             {
                 FinishDialogue();
                 return;
             }
             _currentIndex = 0;
-            Playing = true;
+            _playing = true;
             if (!AlwaysShowPrompt)
             {
                 HidePrompt();
             }
         }
 
-        protected virtual void NextLine()
-        {
-            _currentIndex++;
-            if (Dialogue == null || _currentIndex >= Dialogue.Length)
-            {
-                FinishDialogue();
-            }
-        }
-
         protected virtual void FinishDialogue()
         {
-            Playing = false;
+            _playing = false;
             _currentIndex = 0;
             OnDialogueFinished?.Invoke();
         }

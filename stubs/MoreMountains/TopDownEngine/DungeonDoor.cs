@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.TopDownEngine.DungeonDoor (MoreMountains TopDownEngine demo): a door that ToggleDoor opens
-// or closes, showing the matching object.
+// or closes (closed at first), showing the matching object.
 using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
@@ -13,7 +13,6 @@ namespace MoreMountains.TopDownEngine
         }
 
         [Header("Door")]
-        public DoorStates InitialState = DoorStates.Closed;
         public GameObject OpenDoor;
         public GameObject ClosedDoor;
 
@@ -21,7 +20,7 @@ namespace MoreMountains.TopDownEngine
 
         protected virtual void Awake()
         {
-            SetState(InitialState);
+            SetState(DoorStates.Closed);
         }
 
         public virtual void ToggleDoor()

@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.TopDownEngine.GUIManager (MoreMountains TopDownEngine): the HUD singleton. Holds the health
-// bars and the buttons; shows the pause screen and puts the health into the bar of the matching player.
+// bars and the buttons and puts the health into the bar of the matching player. There is no pause screen to show.
 using MoreMountains.Tools;
 using UnityEngine;
 
@@ -9,16 +9,11 @@ namespace MoreMountains.TopDownEngine
     {
         [Header("Bindings")]
         public MMProgressBar[] HealthBars;
-        public GameObject PauseScreen;
         public GameObject Buttons;
 
-        /// <summary>Shows or hides the pause screen.</summary>
+        /// <summary>Shows or hides the pause screen (none here).</summary>
         public virtual void SetPauseScreen(bool state)
         {
-            if (PauseScreen != null)
-            {
-                PauseScreen.SetActive(state);
-            }
         }
 
         /// <summary>Puts the values into the health bars of the player.</summary>

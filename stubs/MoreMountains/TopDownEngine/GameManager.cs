@@ -8,22 +8,21 @@ namespace MoreMountains.TopDownEngine
 {
     public class GameManager : MMPersistentSingleton<GameManager>, MMEventListener<TopDownEngineEvent>
     {
-        public bool Paused { get; protected set; }
+        protected bool _paused;
+        protected float _timeScaleBeforePause = 1f;
 
         /// <summary>The character kept from scene to scene, if any.</summary>
-        public Character PersistentCharacter { get; protected set; }
-
-        protected float _timeScaleBeforePause = 1f;
+        protected Character _persistentCharacter;
 
         public virtual void Pause(bool showMenu = true)
         {
-            if (Paused)
+            if (_paused)
             {
                 return;
             }
             _timeScaleBeforePause = Time.timeScale;
             Time.timeScale = 0f;
-            Paused = true;
+            _paused = true;
             if (showMenu && GUIManager.HasInstance)
             {
                 GUIManager.Instance.SetPauseScreen(true);
@@ -32,12 +31,12 @@ namespace MoreMountains.TopDownEngine
 
         public virtual void UnPause()
         {
-            if (!Paused)
+            if (!_paused)
             {
                 return;
             }
             Time.timeScale = _timeScaleBeforePause;
-            Paused = false;
+            _paused = false;
             if (GUIManager.HasInstance)
             {
                 GUIManager.Instance.SetPauseScreen(false);
@@ -52,17 +51,17 @@ namespace MoreMountains.TopDownEngine
                 return;
             }
             DontDestroyOnLoad(newCharacter.gameObject);
-            PersistentCharacter = newCharacter;
+            _persistentCharacter = newCharacter;
         }
 
         /// <summary>Destroys the persistent character.</summary>
         public virtual void DestroyPersistentCharacter()
         {
-            if (PersistentCharacter != null)
+            if (_persistentCharacter != null)
             {
-                Destroy(PersistentCharacter.gameObject);
+                Destroy(_persistentCharacter.gameObject);
             }
-            PersistentCharacter = null;
+            _persistentCharacter = null;
         }
 
         public virtual void OnMMEvent(TopDownEngineEvent engineEvent)
@@ -79,7 +78,7 @@ namespace MoreMountains.TopDownEngine
                     UnPause();
                     break;
                 case TopDownEngineEventTypes.TogglePause:
-                    if (Paused)
+                    if (_paused)
                     {
                         UnPause();
                     }

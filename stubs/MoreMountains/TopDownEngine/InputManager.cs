@@ -28,7 +28,6 @@ namespace MoreMountains.TopDownEngine
         public MMInput.IMButton InteractButton { get; protected set; }
         public MMInput.IMButton ShootButton { get; protected set; }
         public MMInput.IMButton RunButton { get; protected set; }
-        public MMInput.IMButton DashButton { get; protected set; }
         public MMInput.IMButton PauseButton { get; protected set; }
         public MMInput.IMButton SwitchWeaponButton { get; protected set; }
         public MMInput.IMButton SwitchCharacterButton { get; protected set; }
@@ -45,18 +44,12 @@ namespace MoreMountains.TopDownEngine
         protected override void Awake()
         {
             base.Awake();
-            InitializeButtons();
             IsMobile = InputForcedMode == InputForcedModes.Mobile
                 || (InputForcedMode == InputForcedModes.None && (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer));
-        }
-
-        protected virtual void InitializeButtons()
-        {
             ButtonList = new List<MMInput.IMButton>();
             ButtonList.Add(InteractButton = new MMInput.IMButton(PlayerID, "Interact"));
             ButtonList.Add(ShootButton = new MMInput.IMButton(PlayerID, "Shoot"));
             ButtonList.Add(RunButton = new MMInput.IMButton(PlayerID, "Run"));
-            ButtonList.Add(DashButton = new MMInput.IMButton(PlayerID, "Dash"));
             ButtonList.Add(PauseButton = new MMInput.IMButton(PlayerID, "Pause"));
             ButtonList.Add(SwitchWeaponButton = new MMInput.IMButton(PlayerID, "SwitchWeapon"));
             ButtonList.Add(SwitchCharacterButton = new MMInput.IMButton(PlayerID, "SwitchCharacter"));

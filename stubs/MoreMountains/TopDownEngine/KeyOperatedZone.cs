@@ -11,7 +11,6 @@ namespace MoreMountains.TopDownEngine
         [Header("Key")]
         public bool RequiresKey = true;
         public string KeyID;
-        public string KeyInventoryName = "MainInventory";
         public UnityEvent KeyAction = new UnityEvent();
 
         public override void TriggerButtonAction()
@@ -33,7 +32,7 @@ namespace MoreMountains.TopDownEngine
                     PromptError();
                     return;
                 }
-                Inventory inventory = Inventory.FindInventory(KeyInventoryName, character.PlayerID);
+                Inventory inventory = Inventory.FindInventory("MainInventory", character.PlayerID);
                 if (inventory == null || inventory.InventoryContains(KeyID).Count == 0)
                 {
                     PromptError();

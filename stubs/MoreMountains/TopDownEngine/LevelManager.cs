@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.TopDownEngine.LevelManager (MoreMountains TopDownEngine): the level's singleton. Holds the
-// player characters (those listed in SceneCharacters, else the player characters found in the scene), raises LevelStart
+// player characters (those found in the scene), raises LevelStart
 // on Start and loads other levels.
 using System.Collections.Generic;
 using MoreMountains.Tools;
@@ -9,12 +9,6 @@ namespace MoreMountains.TopDownEngine
 {
     public class LevelManager : MMSingleton<LevelManager>
     {
-        [Header("Characters")]
-        public List<Character> SceneCharacters = new List<Character>();
-
-        [Header("Level")]
-        public string LoadingSceneName = "";
-
         protected readonly List<Character> _players = new List<Character>();
 
         /// <summary>The player characters of the level.</summary>
@@ -31,12 +25,6 @@ namespace MoreMountains.TopDownEngine
             }
         }
 
-        protected override void Awake()
-        {
-            base.Awake();
-            CollectPlayers();
-        }
-
         protected virtual void Start()
         {
             CollectPlayers();
@@ -48,24 +36,10 @@ namespace MoreMountains.TopDownEngine
             TopDownEngineEvent.Trigger(TopDownEngineEventTypes.LevelStart, null);
         }
 
-        /// <summary>Fills Players from SceneCharacters, else from the player characters in the scene.</summary>
+        /// <summary>Fills Players with the player characters in the scene.</summary>
         protected virtual void CollectPlayers()
         {
             _players.Clear();
-            if (SceneCharacters != null)
-            {
-                foreach (Character character in SceneCharacters)
-                {
-                    if (character != null)
-                    {
-                        _players.Add(character);
-                    }
-                }
-            }
-            if (_players.Count > 0)
-            {
-                return;
-            }
             foreach (Character character in FindObjectsOfType<Character>(true))
             {
                 if (character.CharacterType == Character.CharacterTypes.Player)
@@ -79,14 +53,7 @@ namespace MoreMountains.TopDownEngine
         public virtual void GotoLevel(string levelName)
         {
             TopDownEngineEvent.Trigger(TopDownEngineEventTypes.LevelEnd, null);
-            if (string.IsNullOrEmpty(LoadingSceneName))
-            {
-                MMSceneLoadingManager.LoadScene(levelName);
-            }
-            else
-            {
-                MMSceneLoadingManager.LoadScene(levelName, LoadingSceneName);
-            }
+            MMSceneLoadingManager.LoadScene(levelName);
         }
     }
 }

@@ -8,9 +8,7 @@ namespace MoreMountains.TopDownEngine
     {
         [Header("Movement")]
         public float Speed = 0f;
-        public float Acceleration = 0f;
         public Vector3 Direction = Vector3.left;
-        public bool DirectionCanBeChangedBySpawner = true;
 
         protected DamageOnTouch _damageOnTouch;
         protected Rigidbody2D _rigidBody2D;
@@ -42,15 +40,11 @@ namespace MoreMountains.TopDownEngine
         public virtual void Movement()
         {
             transform.position += Direction * Speed * Time.deltaTime;
-            Speed += Acceleration * Time.deltaTime;
         }
 
         public virtual void SetDirection(Vector3 newDirection, Quaternion newRotation, bool spawnerIsFacingRight = true)
         {
-            if (DirectionCanBeChangedBySpawner)
-            {
-                Direction = newDirection;
-            }
+            Direction = newDirection;
             transform.rotation = newRotation;
         }
 

@@ -9,12 +9,8 @@ namespace MoreMountains.TopDownEngine
 {
     public class Room : MonoBehaviour
     {
-        [Header("Bounds")]
-        public Collider2D RoomCollider2D;
-
         [Header("State")]
         public bool CurrentRoom = false;
-        public bool RoomVisited = false;
 
         [Header("Events")]
         public UnityEvent OnPlayerEntersRoomForTheFirstTime = new UnityEvent();
@@ -23,12 +19,12 @@ namespace MoreMountains.TopDownEngine
 
         protected static readonly List<Room> _rooms = new List<Room>();
 
+        protected Collider2D _roomCollider2D;
+        protected bool _roomVisited;
+
         protected virtual void Awake()
         {
-            if (RoomCollider2D == null)
-            {
-                RoomCollider2D = GetComponent<Collider2D>();
-            }
+            _roomCollider2D = GetComponent<Collider2D>();
         }
 
         protected virtual void OnEnable()
@@ -48,9 +44,9 @@ namespace MoreMountains.TopDownEngine
         public virtual void PlayerEntersRoom()
         {
             CurrentRoom = true;
-            if (!RoomVisited)
+            if (!_roomVisited)
             {
-                RoomVisited = true;
+                _roomVisited = true;
                 OnPlayerEntersRoomForTheFirstTime?.Invoke();
             }
             OnPlayerEntersRoom?.Invoke();
@@ -65,11 +61,11 @@ namespace MoreMountains.TopDownEngine
         /// <summary>True when the position lies inside the room's collider (x and y).</summary>
         public virtual bool Contains(Vector3 position)
         {
-            if (RoomCollider2D == null)
+            if (_roomCollider2D == null)
             {
                 return false;
             }
-            Bounds bounds = RoomCollider2D.bounds;
+            Bounds bounds = _roomCollider2D.bounds;
             return position.x >= bounds.min.x && position.x <= bounds.max.x && position.y >= bounds.min.y && position.y <= bounds.max.y;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for MoreMountains.TopDownEngine.Teleporter (MoreMountains TopDownEngine, as edited by the game): a zone that
-// moves the character inside it to its Destination teleporter (at once), switching rooms, then ends the sequence. The
+// moves the player character inside it to its Destination teleporter (at once, frozen meanwhile), switching rooms. The
 // sequence asks the faders with FaderID to fade to black at its start and back at its end (zero-length fades), so
 // listeners of those fade events hear the jump. isActive is true while a character stands in it.
 using System.Collections.Generic;
@@ -11,10 +11,7 @@ namespace MoreMountains.TopDownEngine
     public class Teleporter : ButtonActivated
     {
         [Header("Teleporter")]
-        public bool OnlyAffectsPlayer = true;
-        public Vector3 ExitOffset;
         public Teleporter Destination;
-        public bool FreezeCharacter = true;
 
         [Header("Rooms")]
         public Room CurrentRoom;
@@ -35,13 +32,10 @@ namespace MoreMountains.TopDownEngine
             {
                 return;
             }
-            if (OnlyAffectsPlayer)
+            Character character = collider.GetComponentInParent<Character>();
+            if (character == null || character.CharacterType != Character.CharacterTypes.Player)
             {
-                Character character = collider.GetComponentInParent<Character>();
-                if (character == null || character.CharacterType != Character.CharacterTypes.Player)
-                {
-                    return;
-                }
+                return;
             }
             isActive = true;
             base.OnTriggerEnter2D(collider);
@@ -93,11 +87,28 @@ namespace MoreMountains.TopDownEngine
                 return;
             }
             _player = collider.GetComponentInParent<Character>();
-            SequenceStart(collider);
+            if (_player != null)
+            {
+                _player.Freeze();
+            }
+            MMFadeInEvent.Trigger(0f, new MMTweenType(MMTween.MMTweenCurve.LinearTween), FaderID, true, transform.position);
+
             Transform moved = _player != null ? _player.transform : collider.transform;
-            Destination.AddToIgnoreList(collider.transform);
-            moved.position = Destination.transform.position + Destination.ExitOffset;
-            ChangeRooms();
+            // The arriving object is ignored by the destination until it leaves it.
+            if (!Destination._ignoreList.Contains(collider.transform))
+            {
+                Destination._ignoreList.Add(collider.transform);
+            }
+            moved.position = Destination.transform.position;
+
+            if (CurrentRoom != null && CurrentRoom != TargetRoom)
+            {
+                CurrentRoom.PlayerExitsRoom();
+            }
+            if (TargetRoom != null)
+            {
+                TargetRoom.PlayerEntersRoom();
+            }
             if (collider == _collidingObject)
             {
                 _collidingObject = null;
@@ -107,39 +118,9 @@ namespace MoreMountains.TopDownEngine
             SequenceEnd(collider);
         }
 
-        /// <summary>Makes the arriving object ignored until it leaves this teleporter.</summary>
-        public virtual void AddToIgnoreList(Transform objectToIgnore)
-        {
-            if (!_ignoreList.Contains(objectToIgnore))
-            {
-                _ignoreList.Add(objectToIgnore);
-            }
-        }
-
-        protected virtual void ChangeRooms()
-        {
-            if (CurrentRoom != null && CurrentRoom != TargetRoom)
-            {
-                CurrentRoom.PlayerExitsRoom();
-            }
-            if (TargetRoom != null)
-            {
-                TargetRoom.PlayerEntersRoom();
-            }
-        }
-
-        protected virtual void SequenceStart(GameObject collider)
-        {
-            if (FreezeCharacter && _player != null)
-            {
-                _player.Freeze();
-            }
-            MMFadeInEvent.Trigger(0f, new MMTweenType(MMTween.MMTweenCurve.LinearTween), FaderID, true, transform.position);
-        }
-
         protected virtual void SequenceEnd(GameObject collider)
         {
-            if (FreezeCharacter && _player != null)
+            if (_player != null)
             {
                 _player.UnFreeze();
             }

@@ -13,9 +13,6 @@ namespace MoreMountains.TopDownEngine
         /// <summary>The movement asked for (units per second).</summary>
         public Vector3 CurrentMovement { get; set; }
 
-        public bool FreeMovement = true;
-        public float ImpactFalloff = 5f;
-
         protected Vector3 _impact;
         protected Vector3 _addedForce;
 
@@ -39,16 +36,11 @@ namespace MoreMountains.TopDownEngine
 
         protected virtual void Update()
         {
-            if (!FreeMovement)
-            {
-                Speed = Vector3.zero;
-                return;
-            }
             Vector3 velocity = CurrentMovement + _impact + _addedForce;
             _addedForce = Vector3.zero;
             Speed = velocity;
             transform.position += velocity * Time.deltaTime;
-            _impact = Vector3.Lerp(_impact, Vector3.zero, Mathf.Clamp01(ImpactFalloff * Time.deltaTime));
+            _impact = Vector3.Lerp(_impact, Vector3.zero, Mathf.Clamp01(5f * Time.deltaTime));
         }
     }
 }

@@ -18,9 +18,6 @@ namespace MoreMountains.TopDownEngine
             WeaponInterrupted
         }
 
-        [Header("ID")]
-        public string WeaponName;
-
         [Header("Use")]
         public float TimeBetweenUses = 1f;
 

@@ -2,16 +2,12 @@
 // ability. Finds its character, controller, movement, health, input manager and animator; the character calls its
 // Early/Process/LateProcessAbility and UpdateAnimator every frame, and HandleInput runs while the ability is authorized.
 using System.Collections.Generic;
-using MoreMountains.Feedbacks;
 using UnityEngine;
 
 namespace MoreMountains.TopDownEngine
 {
     public class CharacterAbility : MonoBehaviour
     {
-        [Header("Feedbacks")]
-        public MMFeedbacks AbilityStartFeedbacks;
-
         [Header("Permission")]
         public bool AbilityPermitted = true;
 
@@ -110,15 +106,6 @@ namespace MoreMountains.TopDownEngine
             _character._animatorParameters.Add(parameter);
         }
 
-        protected virtual void InternalHandleInput()
-        {
-            if (_inputManager == null)
-            {
-                return;
-            }
-            HandleInput();
-        }
-
         protected virtual void HandleInput()
         {
         }
@@ -129,9 +116,9 @@ namespace MoreMountains.TopDownEngine
 
         public virtual void EarlyProcessAbility()
         {
-            if (AbilityAuthorized)
+            if (AbilityAuthorized && _inputManager != null)
             {
-                InternalHandleInput();
+                HandleInput();
             }
         }
 
@@ -157,20 +144,14 @@ namespace MoreMountains.TopDownEngine
         {
         }
 
+        /// <summary>Plays the ability's start feedbacks (none here).</summary>
         protected virtual void PlayAbilityStartFeedbacks()
         {
-            if (AbilityStartFeedbacks != null)
-            {
-                AbilityStartFeedbacks.PlayFeedbacks(transform.position);
-            }
         }
 
+        /// <summary>Stops the ability's start feedbacks (none here).</summary>
         protected virtual void StopStartFeedbacks()
         {
-            if (AbilityStartFeedbacks != null)
-            {
-                AbilityStartFeedbacks.StopFeedbacks();
-            }
         }
 
         protected virtual void StopAbilityUsedSfx()
@@ -179,7 +160,6 @@ namespace MoreMountains.TopDownEngine
 
         protected virtual void OnDeath()
         {
-            StopStartFeedbacks();
         }
 
         protected virtual void OnHit()

@@ -126,7 +126,7 @@ namespace MoreMountains.TopDownEngine
 
             if (invincibilityDuration > 0f && CurrentHealth > 0f)
             {
-                DamageDisabled();
+                _damageEnabled = false;
                 StartCoroutine(DamageEnabled(invincibilityDuration));
             }
 
@@ -162,7 +162,7 @@ namespace MoreMountains.TopDownEngine
                 return;
             }
             SetHealth(0f);
-            DamageDisabled();
+            _damageEnabled = false;
 
             OnDeath?.Invoke();
             OnDead?.Invoke();
@@ -205,21 +205,11 @@ namespace MoreMountains.TopDownEngine
                 Model.SetActive(true);
             }
             InitializeCurrentHealth();
-            DamageEnabled();
+            _damageEnabled = true;
             if (_character != null)
             {
                 _character.ResetCharacter();
             }
-        }
-
-        public virtual void DamageDisabled()
-        {
-            _damageEnabled = false;
-        }
-
-        public virtual void DamageEnabled()
-        {
-            _damageEnabled = true;
         }
 
         /// <summary>Enables damage again after the delay.</summary>

@@ -40,8 +40,8 @@ public class PauseGameEventListener : MonoBehaviour, MMEventListener<MMGameEvent
     
     protected virtual void ContinueGame()
     {
-        // A resume with no recorded start is ignored, so an unpause that arrives before any pause
-        // sends nothing.
+        // A resume with no recorded start is ignored, so an unpause that arrives before any pause,
+        // or again after the break was reported, sends nothing.
         if (_decisionStartTime == default(DateTime))
         {
             return;
@@ -50,6 +50,7 @@ public class PauseGameEventListener : MonoBehaviour, MMEventListener<MMGameEvent
         // Elapsed wall-clock time; a pause at 10:00:00 and resume at 10:02:30 gives 2.5 minutes.
         _decisionLast = _decisionEndTime - _decisionStartTime;
         ReportPauseGameTime(_decisionLast);
+        _decisionStartTime = default(DateTime);
         UpdateEndTime();
         UpdateLastTime();
     }

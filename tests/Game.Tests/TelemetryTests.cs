@@ -5,6 +5,7 @@ using MoreMountains.Tools;
 using MoreMountains.TopDownEngine;
 using Server;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -41,8 +42,8 @@ namespace Game.Tests
             PlayerPrefs.SetString("UserEmail", Email);
             MainMenuController.SetSaveId("save-1");
             var env = Engine.CreateAsset<EnviromentSO>(e => { e.CurrentEnviroment = EnvironmentType.Local; e.LocalServerUrl = serverUrl; e.SetUrls(); });
-            var events = Engine.CreateAsset<SaveDataEventsSO>(e => e.eventName = "InventoryOpens");
-            var closes = Engine.CreateAsset<SaveDataEventsSO>(e => e.eventName = "InventoryCloses");
+            var events = Engine.CreateAsset<SaveDataEventsSO>(e => e.eventName = "inventoryOpenning");
+            var closes = Engine.CreateAsset<SaveDataEventsSO>(e => e.eventName = "inventoryClosing");
 
             Engine.Build(() =>
             {
@@ -55,6 +56,9 @@ namespace Game.Tests
                 var pause = telemetry.AddComponent<PauseGameEventListener>();
                 Engine.SetField(pause, "inventoryOpenEvent", events);
                 Engine.SetField(pause, "inventoryClosesEvent", closes);
+                var tutorial = new GameObject("Tutorial").AddComponent<TutorialView>();
+                Engine.SetField(tutorial, "closeBtn", new GameObject("Close", typeof(RectTransform)).AddComponent<Button>());
+                Engine.SetField(new GameObject("PauseMenu").AddComponent<PauseMenuController>(), "tutorialView", tutorial);
                 _levelListener = new GameObject("LevelTelemetry").AddComponent<InventoryEventListener>();
 
                 var playerGo = new GameObject("New_Player_Cash") { tag = "Player" };
@@ -112,9 +116,17 @@ namespace Game.Tests
             TopDownEngineEvent.Trigger(TopDownEngineEventTypes.Pause, null);
             Engine.RunFrames(5);
             TopDownEngineEvent.Trigger(TopDownEngineEventTypes.UnPause, null);
+            // The pause menu re-raises UnPause on inventory and store closes: one break each for pause and inventory.
+            MMGameEvent.Trigger("inventoryOpenning");
+            Engine.RunFrames(5);
+            MMGameEvent.Trigger("inventoryClosing");
+            MMGameEvent.Trigger("StoreOpens");
+            MMGameEvent.Trigger("StoreCloses");
 
             Assert.True(RunUntilReceived("articles", 2) && RunUntilReceived("transactions", 1)
-                        && RunUntilReceived("actions", 1) && RunUntilReceived("time", 1));
+                        && RunUntilReceived("actions", 1) && RunUntilReceived("time", 2));
+            Engine.RunUntil(() => ApiManager.Instance.PendingRequestCount == 0, 300);
+            Assert.Equal(2, _server.State.Received("time").Count);
             Assert.Equal("POST", _server.State.Received("articles")[0]["method"].GetValue<string>());
             Assert.Equal("Gem", Body("articles")["id_game"].GetValue<string>());
             Assert.Equal("save-1", Body("articles")["save_id"].GetValue<string>());

@@ -10,28 +10,23 @@ using UnityEngine;
 public class BlacksmithReceiptHandler
 {
     /// <summary>
-    /// Returns true only when the crafted item is not yet in the inventory and an ingredient,
-    /// checked in list order, is present in at least its required quantity.
+    /// Returns true only when the crafted item is not yet in the inventory and every ingredient is
+    /// present in at least its required quantity; a recipe with no ingredients gives false.
     /// </summary>
     public bool ItemToCraft(Inventory inventory, BlacksmithReceipts receipt)
     {
-        bool canCraft = false;
+        bool canCraft = receipt.receiptItems.Count > 0;
 
         foreach (var recipeItem in receipt.receiptItems)
         {
             InventoryItem inventoryItemCrafted = GetInventoryItem(inventory, receipt.itemCrafted.inventoryItem);
             InventoryItem inventoryItem = GetInventoryItem(inventory, recipeItem.inventoryItem);
 
-            // Stops with false as soon as a missing ingredient is found while the crafted item is
+            // Stops with false at the first ingredient missing or short, or when the crafted item is
             // already held.
-            if (inventoryItem == null && inventoryItemCrafted != null)
+            if (inventoryItem == null || inventoryItemCrafted != null || inventory.GetQuantity(recipeItem.inventoryItem.ItemID) < recipeItem.itemQuantity)
             {
-                break;
-            }
-
-            if (inventoryItem != null && inventoryItemCrafted == null && inventory.GetQuantity(recipeItem.inventoryItem.ItemID) >= recipeItem.itemQuantity)
-            {
-                canCraft = true;
+                canCraft = false;
                 break;
             }
         }

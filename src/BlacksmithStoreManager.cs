@@ -342,6 +342,13 @@ public class BlacksmithStoreManager : MonoBehaviour, MMEventListener<MMInventory
                 return;
             }
 
+            // Checked again as VerifyReceipts offers it: one inventory must still hold every ingredient.
+            if (!(_receiptHandler.ItemToCraft(_mainInventory, craftableReceipts) || _receiptHandler.ItemToCraft(_weaponInventory, craftableReceipts) ||
+                  _receiptHandler.ItemToCraft(_armorInventory, craftableReceipts) || (_keyInventory != null && _receiptHandler.ItemToCraft(_keyInventory, craftableReceipts))))
+            {
+                return;
+            }
+
             // Checked again here because the money message from VerifyReceipts only hides the
             // forge button.
             if (_coinInventory.GetQuantity(settings.coins.ItemID) < craftableReceipts.coinsNeeded)

@@ -18,6 +18,7 @@ namespace Game.Tests
         private Inventory _armors;
         private InventoryItem _coin;
         private InventoryItem _ore;
+        private InventoryItem _wood;
         private InventoryItem _forged;
         private BaseElementInteractable _openForge;
         private BaseElementInteractable _forgeButton;
@@ -52,11 +53,12 @@ namespace Game.Tests
             return entry;
         }
 
-        /// <summary>A level whose player has no key inventory, a blacksmith recipe (3 ore + 50 coins) for the given class, and the forge screen.</summary>
+        /// <summary>A level whose player has no key inventory, a blacksmith recipe (3 ore + 1 wood + 50 coins) for the given class, and the forge screen.</summary>
         private void BuildForge(ItemClasses forgedClass)
         {
             _coin = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Coin"; i.TargetInventoryName = "CoinInventory"; i.MaximumStack = 10000; });
             _ore = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Ore"; i.ItemName = "Mineral"; i.MaximumStack = 10; });
+            _wood = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Wood"; i.ItemName = "Madera"; i.MaximumStack = 10; });
             _forged = Engine.CreateAsset<InventoryItem>(i =>
             {
                 i.ItemID = "Forged"; i.ItemName = "Acero"; i.ItemClass = forgedClass; i.Equippable = true;
@@ -66,7 +68,7 @@ namespace Game.Tests
             {
                 r.coinsNeeded = 50;
                 r.itemCrafted = new ReceiptItem { inventoryItem = _forged, itemQuantity = 1, weaponLevel = 1 };
-                r.receiptItems = new List<ReceiptItem> { new ReceiptItem { inventoryItem = _ore, itemQuantity = 3 } };
+                r.receiptItems = new List<ReceiptItem> { new ReceiptItem { inventoryItem = _ore, itemQuantity = 3 }, new ReceiptItem { inventoryItem = _wood, itemQuantity = 1 } };
             });
             var settings = Engine.CreateAsset<BlacksmithSettingsSO>(s =>
             {
@@ -126,7 +128,7 @@ namespace Game.Tests
         private void ChooseTheRecipe()
         {
             Engine.Click(_openForge.gameObject);
-            var entry = _entries.GetComponentsInChildren<BlacksmithItemToForgeInteractable>().Single();
+            var entry = _entries.GetComponentsInChildren<BlacksmithItemToForgeInteractable>().First();
             Assert.Equal("Mineral", Engine.GetField<TextMeshProUGUI>(entry, "itemNametext").text);
             Engine.Click(entry.gameObject);
         }
@@ -137,11 +139,24 @@ namespace Game.Tests
             BuildForge(ItemClasses.Weapon);
             _coins.AddItem(_coin, 80);
 
+            // Without the wood the recipe is not offered.
+            Engine.Click(_openForge.gameObject);
+            Assert.Empty(_entries.GetComponentsInChildren<BlacksmithItemToForgeInteractable>());
+
+            // Wood lost after choosing: nothing is forged.
+            _main.AddItem(_wood, 1);
+            ChooseTheRecipe();
+            _main.RemoveItemByID("Wood", 1);
+            Engine.Click(_forgeButton.gameObject);
+            Assert.Equal((3, 80, 0), (_main.GetQuantity("Ore"), _coins.GetQuantity("Coin"), _weapons.GetQuantity("Forged")));
+
+            _main.AddItem(_wood, 1);
             ChooseTheRecipe();
             Assert.True(_forgeButton.gameObject.activeSelf);
             Engine.Click(_forgeButton.gameObject);
 
             Assert.Equal(0, _main.GetQuantity("Ore"));
+            Assert.Equal(0, _main.GetQuantity("Wood"));
             Assert.Equal(30, _coins.GetQuantity("Coin"));
             Assert.Equal(1, _weapons.GetQuantity("Forged"));
             Assert.Equal(0, _armors.GetQuantity("Forged"));
@@ -155,6 +170,7 @@ namespace Game.Tests
         public void ArmourIsForgedIntoTheArmourSlotOnlyWhenTheCoinsSuffice()
         {
             BuildForge(ItemClasses.Armor);
+            _main.AddItem(_wood, 1);
             _coins.AddItem(_coin, 40);
 
             ChooseTheRecipe();

@@ -127,7 +127,7 @@ public class BankSteps : ITutorialStep, MMEventListener<UIEvent>
         switch (eventType.EventType)
         {
             // Closing the bank screen ends the tutorial at any stage.
-            case UIEventTypes.Close:
+            case UIEventTypes.CloseBank:
                 EnableIndication(false);
                 IsComplete = true;
                 onComplete?.Invoke();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The level 2 bank tutorial (BankSteps) over the bank store, and the store's closing and reopening.</summary>
+    /// <summary>The level 2 bank tutorial (BankSteps) over the bank store, and the store's closing (which ends the tutorial) and reopening.</summary>
     public class BankTutorialTests : GameTest
     {
         private static readonly int[] Ids = { 0, 2, 3, 4 };
@@ -91,6 +91,10 @@ namespace Game.Tests
             BuildLevel();
             Assert.Equal(0f, _frame.alpha);
             Assert.True(_hud.activeSelf);
+            _tutorial.ActivateStep(0);
+            Lua.Run("Variable['Bank'] = true");
+            Engine.RunSeconds(1.5f);
+            Assert.Equal(new[] { 2 }, Shown());
 
             Lua.Run("BankLoan(0, 0)");
             Assert.Equal(1f, _frame.alpha);
@@ -101,6 +105,9 @@ namespace Game.Tests
             Assert.False(_frame.blocksRaycasts);
             Assert.True(_hud.activeSelf);
             Assert.False(_close.IsActive);
+            // Closing the bank mid-tutorial ends it.
+            Engine.RunSeconds(8f);
+            Assert.Empty(Shown());
 
             Lua.Run("BankLoan(0, 0)");
             Lua.Run("BankLoan(0, 0)");

@@ -402,6 +402,7 @@ public class InvestmentsStorage : MonoBehaviour,  MMEventListener<MMGameEvent>
     }
     protected virtual InvestStorageSerializable GetInvestStorage()
     {
+        EnsureLoaded();
         if (_investStorage == null)
         {
             _investStorage = new InvestStorageSerializable();

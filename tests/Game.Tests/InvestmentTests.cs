@@ -126,6 +126,12 @@ namespace Game.Tests
             BuildLevel();
             MMGameEvent.Trigger("Load");
             Assert.Equal(500, _manager.DataStored.TotalInvestment);
+
+            // A purchase after the restart adds to the restored total.
+            _money.AddMoney(500);
+            Lua.Run("UserInvestMoneyCharacter(\"Ana\")");
+            MMGameEvent.Trigger("Save");
+            Assert.Equal(1000, _manager.DataStored.TotalInvestment);
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -214,8 +214,8 @@ public class BedController : MonoBehaviour
             feedback.Events.OnComplete.RemoveAllListeners();
         }
 
-        // Example: 12 game hours times 60 adds 720 to ElapsedTime.
-        float finalElapsedTime = timeOfDayHandler.ElapsedTime + (passTimeInBed * RealTimePerGameHour);
+        // Example: 12 game hours times 60 adds 720 to ElapsedTime, wrapped past midnight (20:00 → 08:00).
+        float finalElapsedTime = (timeOfDayHandler.ElapsedTime + (passTimeInBed * RealTimePerGameHour)) % (24f * RealTimePerGameHour);
         timeOfDayHandler.SetTime(finalElapsedTime);
         if (slotSelectorSO != null)
         {

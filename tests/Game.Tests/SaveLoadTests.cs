@@ -77,7 +77,7 @@ namespace Game.Tests
                 _apple2 = Child<PickableItem>(apples.gameObject, "Apple2");
 
                 _clock = new GameObject("TimeOfDayHandler").AddComponent<TimeOfDayHandler>();
-                Engine.SetField(_clock, "initialTime", 600);
+                Engine.SetField(_clock, "initialTime", 1200);
                 Engine.SetField(_clock, "persistent", true);
 
                 var slot = Engine.CreateAsset<SaveSlotSelectorSO>();
@@ -131,7 +131,7 @@ namespace Game.Tests
             _slots.SetSlot(2);
             _bed.SetSleep();
 
-            Assert.Equal(600f + 12 * 60f, _clock.ElapsedTime);
+            Assert.Equal(8 * 60f, _clock.ElapsedTime);
             Assert.True(_localIcon.enabled);
             Assert.True(_slots.GameSaved);
             Assert.True(PlayerPrefs.HasKey("Save2"));
@@ -155,7 +155,7 @@ namespace Game.Tests
             Assert.False(_apple1.gameObject.activeSelf);
             Assert.True(_apple2.gameObject.activeSelf);
             Assert.False(_gem.activeSelf);
-            Assert.Equal(600f + 12 * 60f, _clock.ElapsedTime);
+            Assert.Equal(8 * 60f, _clock.ElapsedTime);
             Assert.Empty(Engine.Exceptions);
         }
         private sealed class SaveCounter : MMEventListener<MMGameEvent>

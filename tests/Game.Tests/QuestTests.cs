@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using GallaTix.FuryCash.Entities;
+using CharacterBattle = GallaTix.FuryCash.Gameplay.CharacterBattle;
 using NPC = GallaTix.FuryCash.Gameplay.NPC;
+using PhysicsEventSensor2D = GallaTix.FuryCash.Gameplay.PhysicsEventSensor2D;
 using GallaTix.FuryCash.Gameplay.SideQuests;
 using GallaTix.FuryCash.Handlers;
 using GallaTix.FuryCash.UI;
@@ -185,13 +187,20 @@ namespace Game.Tests
         {
             var map = Engine.CreateAsset<InventoryItem>(so => { so.ItemID = "Map"; so.ItemName = "Mapa"; so.MaximumStack = 5; });
             MissionsManager missions = null;
+            LocalStorageHandler storage = null;
             Inventory inventory = null;
             TMP_Text log = null;
             Text message = null;
+            Image bar = null;
             NPCData ana = null, luis = null, eva = null;
             int completed = 0;
-            Engine.Build(() =>
+            void BuildLevel() => Engine.Build(() =>
             {
+                var level = WalletLevel.Build();
+                level.Player.gameObject.AddComponent<Health>();
+                var battle = level.Player.gameObject.AddComponent<CharacterBattle>();
+                Engine.SetField(battle, "damageCollider", new GameObject("Hit").AddComponent<PhysicsEventSensor2D>());
+                Engine.SetField(battle, "objectInteractableCollider", new GameObject("Reach").AddComponent<PhysicsEventSensor2D>());
                 inventory = new GameObject("MainInventory").AddComponent<Inventory>();
                 inventory.Persistent = false;
                 inventory.Content = new InventoryItem[4];
@@ -218,10 +227,19 @@ namespace Game.Tests
                 Engine.SetField(missions, "itemPicker", new GameObject("Picker").AddComponent<ItemPicker>());
                 Engine.SetField(missions, "gameInventory", inventory);
                 Engine.SetField(missions, "missionLog", missionLog);
-                Engine.SetField(missions, "controlStatusMission", new GameObject("Bar").AddComponent<Image>());
-                missions.LoadMission(null, npcs);
+                Engine.SetField(missions, "controlStatusMission", bar = new GameObject("Bar").AddComponent<Image>());
+                storage = new GameObject("LocalStorage").AddComponent<LocalStorageHandler>();
+                Engine.SetField(storage, "availableItems", new List<InventoryItem> { map });
+                Engine.SetField(storage, "timeOfDayHandler", new GameObject("TimeOfDayHandler").AddComponent<TimeOfDayHandler>());
+                Engine.SetField(storage, "moneyHandler", level.Money);
+                Engine.SetField(storage, "inventory", inventory);
+                Engine.SetField(storage, "uiQuests", ui);
+                Engine.SetField(storage, "missionsManager", missions);
+                Engine.SetField(storage, "npcsParent", npcs);
             });
+            BuildLevel();
             Engine.RunFrames(2);
+            Assert.Equal(0f, bar.fillAmount);
             Assert.True(ana.npc.gameObject.activeSelf);
             Assert.False(luis.npc.gameObject.activeSelf);
 
@@ -239,8 +257,14 @@ namespace Game.Tests
             var saved = missions.GetMissionsData().missions;
             Assert.Equal(new[] { (int)MissionStatus.Completed, (int)MissionStatus.InProgress }, saved.ConvertAll(m => m.missionStatus));
             Assert.Equal("Busca a Luis\n", log.text);
+            storage.SaveAllGame();
+
+            Restart();
+            BuildLevel();
+            Engine.RunFrames(2);
+            Assert.True(eva.npc.gameObject.activeSelf);
             Talk(eva);
-            Assert.Equal("<s>Busca a Luis</s>\nVe al banco\n", log.text);
+            Assert.Equal("Ve al banco\n", log.text);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -70,6 +70,10 @@ namespace GallaTix.FuryCash.Handlers
             LoadPlayerFeatures();
             LoadChests();
             LoadCollectables();
+            if (missionsManager != null)
+            {
+                missionsManager.LoadMission(gameData.missionsData, npcsParent);
+            }
         }
 
         private void LoadPlayerFeatures()

@@ -257,6 +257,7 @@ namespace Game.Tests
             var saved = missions.GetMissionsData().missions;
             Assert.Equal(new[] { (int)MissionStatus.Completed, (int)MissionStatus.InProgress }, saved.ConvertAll(m => m.missionStatus));
             Assert.Equal("Busca a Luis\n", log.text);
+            Assert.Equal(0.5f, bar.fillAmount);
             storage.SaveAllGame();
 
             Restart();
@@ -265,6 +266,7 @@ namespace Game.Tests
             Assert.True(eva.npc.gameObject.activeSelf);
             Talk(eva);
             Assert.Equal("Ve al banco\n", log.text);
+            Assert.Equal(1f, bar.fillAmount);
             Assert.Empty(Engine.Exceptions);
         }
     }

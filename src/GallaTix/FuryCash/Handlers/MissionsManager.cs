@@ -96,6 +96,7 @@ namespace GallaTix.FuryCash.Handlers
 
         private void UpdateBarStatusMission()
         {
+            controlStatusMission.fillAmount = (float)missionIndex / mainMissions.Count;
         }
 
         public MissionsData GetMissionsData()

@@ -188,6 +188,8 @@ public class QuestionnaireHandler : MonoBehaviour
                     this.enemiesManager.OnConversationEnded(null);
                     characterPause.UnPauseCharacter();
                 }
+                // UnPauseCharacter brings back the Frozen set before the pause; every player is released here.
+                character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
             }
 
             return;

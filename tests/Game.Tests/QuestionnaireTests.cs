@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using GallaTix.FuryCash.Handlers;
+using MoreMountains.TopDownEngine;
 using PixelCrushers.DialogueSystem;
 using TMPro;
 using UnityEngine;
@@ -51,8 +53,15 @@ namespace Game.Tests
             ActiveCuestionnaireComponent point = null;
             Dictionary<string, GameObject> intro = null, yesNo = null, choice = null;
             TMP_Text introTime = null;
+            Character[] players = null;
             Engine.Build(() =>
             {
+                new GameObject("LevelManager").AddComponent<LevelManager>();
+                players = new[] { "Ana", "Luis" }.Select(n => new GameObject(n).AddComponent<Character>()).ToArray();
+                players[0].CharacterType = players[1].CharacterType = Character.CharacterTypes.Player;
+                players[0].gameObject.AddComponent<CharacterPause>();
+                var enemies = new GameObject("Enemies").AddComponent<EnemiesManager>();
+                Engine.SetField(enemies, "enemiesParent", enemies.transform);
                 api = new GameObject("Api").AddComponent<ApiManager>();
                 api.enviroment = environment;
                 var canvas = new GameObject("Popups");
@@ -76,12 +85,16 @@ namespace Game.Tests
                 point.trigger.luaCode = "Variable['QuestionnaireDone'] = true";
                 var handler = new GameObject("Questionnaires").AddComponent<QuestionnaireHandler>();
                 Engine.SetField(handler, "points", new List<QuestionnairePoints> { new QuestionnairePoints { questionnarie = questionnaire, point = point } });
+                Engine.SetField(handler, "enemiesManager", enemies);
             });
             Engine.RunFrames(2);
 
             point.StartQuestions();
             Engine.RunFrames(2);
             Assert.Equal("Toma alrededor de 5 minutos", introTime.text);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(CharacterStates.CharacterConditions.Paused, players[0].ConditionState.CurrentState);
+            Assert.Equal(CharacterStates.CharacterConditions.Frozen, players[1].ConditionState.CurrentState);
             Engine.TapKey(KeyCode.Space);
 
             Engine.Click(yesNo["continueBtn"]);
@@ -106,6 +119,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "receives_money_from_parents_or_guardian=Yes", "emergency_financial=C" }, sent);
             Assert.Contains(Engine.Logs, l => l.Contains("Question mapping not found for: Pregunta sin clave"));
             Assert.True(DialogueLua.GetVariable("QuestionnaireDone").AsBool);
+            Assert.All(players, p => Assert.Equal(CharacterStates.CharacterConditions.Normal, p.ConditionState.CurrentState));
 
             point.StartQuestions();
             Engine.RunFrames(2);

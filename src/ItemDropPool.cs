@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MoreMountains.TopDownEngine;
 using UnityEngine;
 
 /// <summary>
@@ -123,8 +122,7 @@ public class ItemDropPool : MonoBehaviour
 
     /// <summary>
     /// Skips copies destroyed while they waited (a scene unload, or a pickup that destroys itself).
-    /// A copy that still counts as picked would not react to the player again, so it is dropped and
-    /// a fresh one is made instead.
+    /// A waiting copy still counts as picked; turning it on again makes it pickable again.
     /// </summary>
     private GameObject TakeFromQueue(GameObject prefab)
     {
@@ -139,13 +137,6 @@ public class ItemDropPool : MonoBehaviour
             _pooledInstances.Remove(candidate);
             if (candidate == null)
             {
-                continue;
-            }
-
-            PickableItem pickable = candidate.GetComponent<PickableItem>();
-            if (pickable != null && pickable.IsPicked)
-            {
-                Destroy(candidate);
                 continue;
             }
 

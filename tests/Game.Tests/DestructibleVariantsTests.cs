@@ -162,6 +162,7 @@ namespace Game.Tests
             var coinItem = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Coin"; i.MaximumStack = 99; });
             var coinPrefab = Engine.CreatePrefab("CoinPickup");
             coinPrefab.AddComponent<ItemPicker>().Item = coinItem;
+            coinPrefab.AddComponent<PickableItem>();
             var profile = Engine.CreateAsset<EnemyLootProfileSO>(so =>
             {
                 foreach (var weight in new[] { "commonItemWeight", "rareItemWeight", "singleCoinWeight", "nothingWeight" })
@@ -174,7 +175,7 @@ namespace Game.Tests
                 Engine.SetField(so, "coinBundleCoinValue", 2);
             });
             Inventory main = null;
-            GameObject bandit = null, thug = null, ball = null;
+            GameObject bandit = null, bandit2 = null, thug = null, ball = null;
             Engine.Build(() =>
             {
                 BuildPlayer(Vector3.zero);
@@ -186,6 +187,9 @@ namespace Game.Tests
                 bandit.transform.position = new Vector3(4f, 0f, 0f);
                 bandit.AddComponent<Health>().DestroyOnDeath = false;
                 Engine.SetField(bandit.AddComponent<EnemyDeathLoot>(), "lootProfile", profile);
+                bandit2 = new GameObject("Bandit2");
+                bandit2.AddComponent<Health>().DestroyOnDeath = false;
+                Engine.SetField(bandit2.AddComponent<EnemyDeathLoot>(), "lootProfile", profile);
                 thug = new GameObject("Thug");
                 thug.AddComponent<Health>().DestroyOnDeath = false;
                 var wallet = thug.AddComponent<ItemPicker>();
@@ -209,6 +213,18 @@ namespace Game.Tests
             Assert.Equal(3, coins.Length);
             Assert.All(coins, c => Assert.Equal(2, c.Quantity));
             Assert.All(coins, c => Assert.InRange(Vector3.Distance(c.transform.position, bandit.transform.position), 0.3f, 1.2f));
+
+            // Picked coins go back to the pool, and a second bandit's bundle reuses them, pickable again.
+            Engine.RunSeconds(0.5f);
+            foreach (var coin in coins)
+            {
+                Engine.Send(coin.gameObject, "OnTriggerEnter2D", _attack);
+            }
+            bandit2.GetComponent<Health>().Kill();
+            Engine.RunSeconds(1.5f);
+            var reused = Object.FindObjectsOfType<PickableItem>().Where(p => p.name.StartsWith("CoinPickup")).ToArray();
+            Assert.Equal(coins.Select(c => c.gameObject).OrderBy(g => g.GetInstanceID()), reused.Select(p => p.gameObject).OrderBy(g => g.GetInstanceID()));
+            Assert.All(reused, p => Assert.False(p.IsPicked));
 
             // A thug hands over what it carries once it is dead, and only once.
             Engine.RunSeconds(0.5f);

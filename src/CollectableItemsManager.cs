@@ -75,9 +75,10 @@ public class CollectableItemsManager : MonoBehaviour, MMEventListener<MMInventor
 
     public void OnMMEvent(MMInventoryEvent eventType)
     {
-        // Initialization runs on the first InventoryLoaded only; later loads don't re-sync the
-        // statues.
-        if (eventType.InventoryEventType == MMInventoryEventType.InventoryLoaded && !_hasInitialized)
+        // Initialization runs on the first InventoryLoaded of the collectable inventory only; loads
+        // of other inventories and later loads don't re-sync the statues.
+        if (eventType.InventoryEventType == MMInventoryEventType.InventoryLoaded && !_hasInitialized &&
+            eventType.TargetInventoryName == settings.collectableItemReference)
         {
             _hasInitialized = true;
             InitializeInventory();

@@ -45,6 +45,9 @@ namespace Game.Tests
                 Engine.Build(() =>
                 {
                     _level = WalletLevel.Build();
+                    var main = new GameObject("MainInventory").AddComponent<Inventory>();
+                    main.PlayerID = "Player1";
+                    main.Content = new InventoryItem[4];
                     var collectables = new GameObject("CollectablesInventory").AddComponent<Inventory>();
                     collectables.PlayerID = "Player1";
                     collectables.Content = new InventoryItem[4];

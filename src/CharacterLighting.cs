@@ -267,6 +267,9 @@ public class CharacterLighting : CharacterAbility, MMEventListener<TimeCounterEv
     {
         UpdateLightState(OilLightStates.Unequipped);
         _isEquiped = false;
+        // ProcessAbility stops once the lamp leaves its slot, so the light is put out here.
+        lampLight.intensity = 0;
+        lampLight.pointLightInnerRadius = 0;
     }
 
     protected void UpdateLightState(OilLightStates state)

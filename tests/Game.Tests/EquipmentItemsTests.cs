@@ -129,6 +129,13 @@ namespace Game.Tests
             Assert.Equal(1, _main.GetQuantity("Lamp"));
             Engine.RunSeconds(1f);
             Assert.False(lighting.HasLightEquipped);
+            Assert.False(lighting.IsLampGlowing);
+
+            // Put back on with oil in the bag, it lights again.
+            Request(MMInventoryEventType.EquipRequest, "MainInventory", _main.Content[SlotOf(_main, "Lamp")], SlotOf(_main, "Lamp"));
+            Engine.RunSeconds(0.7f);
+            Assert.Equal(OilLightStates.Using, lighting.LightState);
+            Assert.True(lighting.IsLampGlowing);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -54,6 +54,7 @@ public class TeleporterHandler
 
     public void RestartTeleporter()
     {
+        if (_currentTeleport != null) _currentTeleport.Destination = null;
         _currentTeleport = null;
 
     }

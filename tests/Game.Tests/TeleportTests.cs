@@ -110,6 +110,17 @@ namespace Game.Tests
             Assert.Equal(new Vector3(50f, 10f, 0f), _player.transform.position);
             Assert.False(_canvas.activeSelf);
             Assert.True(_player.ConditionState.CurrentState != CharacterStates.CharacterConditions.Frozen);
+
+            // Back at the village, using it again opens the menu without moving the player.
+            _player.transform.position = Vector3.zero;
+            Engine.Send(_village, "OnTriggerEnter2D", _player.GetComponent<BoxCollider2D>());
+            InputManager.Instance.InteractButton.TriggerButtonDown();
+            Engine.Step();
+            Assert.True(_canvas.activeSelf);
+            Assert.Equal(Vector3.zero, _player.transform.position);
+            Assert.True(Engine.Click(_buttons[mine]));
+            Engine.RunSeconds(1.5f);
+            Assert.Equal(new Vector3(50f, 10f, 0f), _player.transform.position);
             string saved = _manager.OnSave();
             Assert.Empty(Engine.Exceptions);
 

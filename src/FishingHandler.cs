@@ -105,12 +105,13 @@ public class FishingHandler : MonoBehaviour, MMEventListener<TimeCounterEvent>
     }
     
     /// <summary>
-    /// Stops the timer updates between waves; the timer is started again when the next wave raises
+    /// Stops the timer between waves; the timer is started again when the next wave raises
     /// SequenceStarted.
     /// </summary>
     void OnSequenceComplete()
     {
         _isFishing = false;
+        _timerCounter.StopCounting();
         SequenceCompletedMethod();
     }
 

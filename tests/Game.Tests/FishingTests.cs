@@ -111,13 +111,21 @@ namespace Game.Tests
         public void TimeoutFailsWithoutFishAndWrongKeyDoesNotCount()
         {
             BuildLake(2f);
+            // A successful attempt first: the timeout of the next one is still handled once.
+            Interact();
+            Engine.TapKey(KeyCode.A);
+            Engine.TapKey(KeyCode.S);
+            Engine.RunSeconds(5f);
+            Assert.Equal(2, _inventory.GetQuantity("Fish"));
+
             Interact();
             Engine.TapKey(KeyCode.S);
             Engine.TapKey(KeyCode.A);
             Engine.RunSeconds(2.5f);
 
-            Assert.Equal(0, _inventory.GetQuantity("Fish"));
+            Assert.Equal(2, _inventory.GetQuantity("Fish"));
             Assert.True(_point.GetComponent<ButtonActivated>().Activable);
+            Assert.True(_panel.activeSelf);
             Engine.RunSeconds(2.5f);
             Assert.False(_panel.activeSelf);
             Assert.Empty(Engine.Exceptions);

@@ -109,5 +109,6 @@ public static class MobileHaptics
         // multipliers the callers passed.
         durationMs = Mathf.Clamp((int)durationMs, 1, 500);
         intensity = Mathf.Clamp01(intensity);
+        Handheld.Vibrate();
     }
 }

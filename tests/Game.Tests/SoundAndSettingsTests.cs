@@ -22,6 +22,7 @@ namespace Game.Tests
         {
             Slider slider = null;
             Toggle vibration = null;
+            Health health = null;
             TextMeshProUGUI percent = null;
             GameObject frame = null;
             Engine.Build(() =>
@@ -45,6 +46,9 @@ namespace Game.Tests
                 var toggleGo = new GameObject("VibrationsToggle", typeof(RectTransform));
                 toggleGo.transform.SetParent(frame.transform);
                 vibration = toggleGo.AddComponent<Toggle>();
+                var player = new GameObject("Player");
+                health = player.AddComponent<Health>();
+                player.AddComponent<PlayerHitHapticFeedback>();
 
                 var audio = new GameObject("AudioUI").AddComponent<UIAudioController>();
                 Engine.SetField(audio, "soundFrame", frame.transform);
@@ -54,6 +58,8 @@ namespace Game.Tests
             Engine.Step();
             Assert.False(frame.activeSelf);
             Assert.True(vibration.isOn);
+            health.Damage(5f, null, 0f, 0f, Vector3.up);
+            Assert.Equal(1, Engine.Vibrations);
 
             // Moving the slider while the panel is closed changes nothing.
             slider.value = 0.2f;
@@ -69,6 +75,9 @@ namespace Game.Tests
 
             vibration.isOn = false;
             Assert.False(MobileHaptics.IsEnabled);
+            Engine.RunSeconds(0.5f);
+            health.Damage(5f, null, 0f, 0f, Vector3.up);
+            Assert.Equal(1, Engine.Vibrations);
             UIEvent.Trigger(UIEventTypes.CloseAudio, null);
             Assert.False(frame.activeSelf);
 

@@ -16,8 +16,6 @@ public class BlinkSprite : MonoBehaviour
         {
             spriteRenderer = GetComponent<SpriteRenderer>();
         }
-
-        StartCoroutine(Blink());
     }
 
     IEnumerator Blink()

@@ -37,6 +37,7 @@ namespace Game.Tests
             float minY = float.MaxValue, maxY = float.MinValue, maxAngle = 0f;
             int lampChanges = 0;
             bool lampOn = lamp.enabled;
+            float lastToggle = Time.time, shortestGap = float.MaxValue;
             for (int frame = 0; frame < 300; frame++)
             {
                 Engine.Step();
@@ -48,6 +49,8 @@ namespace Game.Tests
                 {
                     lampChanges++;
                     lampOn = lamp.enabled;
+                    shortestGap = Mathf.Min(shortestGap, Time.time - lastToggle);
+                    lastToggle = Time.time;
                 }
             }
 
@@ -56,8 +59,14 @@ namespace Game.Tests
             Assert.InRange(maxY, 0.2f, 0.251f);
             Assert.InRange(maxAngle, 2f, 3.01f);
             Assert.Equal(new Vector3(10f, 4f, 0f), hull.parent.position);
-            // The lamp toggles every one to three seconds.
+            // The lamp toggles every one to three seconds, and again after being disabled and enabled.
             Assert.InRange(lampChanges, 3, 20);
+            Assert.True(shortestGap >= 0.99f, $"shortest gap {shortestGap}");
+            var blink = lamp.GetComponent<BlinkSprite>();
+            blink.enabled = false;
+            lampOn = lamp.enabled;
+            blink.enabled = true;
+            Assert.NotEqual(lampOn, lamp.enabled);
             // 100 units a second to the left; the far layer passed -1920 and jumped back to the start.
             Assert.Equal(-1000f, near.anchoredPosition.x, 0);
             Assert.InRange(far.anchoredPosition.x, 1920f - 1000f, 1920f - 970f);

@@ -125,7 +125,7 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
         isReproduced = false;
         loading.alpha = 1;
         // Each handler is removed before being added so re-enabling never stacks duplicate
-        // subscriptions; finalization unsubscribes them, so they return only on the next enable.
+        // subscriptions; finalization unsubscribes them and each prepared video subscribes them again.
         videoPlayer.loopPointReached -= OnVideoEnd;
         videoPlayer.loopPointReached += OnVideoEnd;
         videoPlayer.prepareCompleted -= OnVideoPrepared;
@@ -246,6 +246,10 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
 
         videoPlayer.prepareCompleted -= OnVideoPrepared;
         videoPlayer.prepareCompleted += OnVideoPrepared;
+        videoPlayer.loopPointReached -= OnVideoEnd;
+        videoPlayer.loopPointReached += OnVideoEnd;
+        videoPlayer.errorReceived -= OnVideoError;
+        videoPlayer.errorReceived += OnVideoError;
         videoPlayer.Stop();
 
         LeanTween.cancel(loading.gameObject);
@@ -488,8 +492,7 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
             TopDownEngineEvent.Trigger(TopDownEngineEventTypes.RespawnComplete, null);
         }
 
-        // Handlers are removed here, so a second video in the same enable cycle gets no end or
-        // error callback until OnEnable runs again.
+        // Handlers are removed here; the next video's preparation subscribes them again.
         videoPlayer.loopPointReached -= OnVideoEnd;
         videoPlayer.prepareCompleted -= OnVideoPrepared;
         videoPlayer.errorReceived -= OnVideoError;

@@ -109,6 +109,14 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => player.isPlaying && player.url.Contains("CINE_1_FEM"), 120));
             manager.PlayPreviousVideo();   // before the first one: the last
             Assert.True(Engine.RunUntil(() => player.isPlaying && player.url.Contains("CINE_3_FEM"), 120));
+            // It ends; a second video in the same enable cycle ends too, unmutes and reports completion.
+            Assert.True(Engine.RunUntil(() => !VideoManager.IsStartupVideoBusy, 600));
+            int second = 0;
+            manager.OnVideoComplete.Add(new UnityEvent());
+            manager.OnVideoComplete[1].AddListener(() => second++);
+            manager.PlayVideoByIndex(1);
+            Assert.True(Engine.RunUntil(() => second == 1, 600));
+            Assert.True(MMSoundManager.Instance.settingsSo.Settings.MasterOn);
             Assert.Empty(Engine.Exceptions);
         }
 

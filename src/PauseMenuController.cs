@@ -253,7 +253,7 @@ public class PauseMenuController : MonoBehaviour,MMEventListener<TopDownEngineEv
         Application.Quit();
     }
 
-    private void ReturnToLogin()
+    public void ReturnToLogin()
     {
         ReturnToLoginRuntimeReset.StartReturn(loginSceneName);
     }

@@ -26,6 +26,7 @@ namespace Game.Tests
             MMEventManager.AddListener(fades);
             AdditiveSceneManager loader = null;
             Character hero = null;
+            PauseMenuController pauseMenu = null;
             Engine.Build(() =>
             {
                 loader = new GameObject("AdditiveSceneManager").AddComponent<AdditiveSceneManager>();
@@ -34,6 +35,8 @@ namespace Game.Tests
                 var heroGo = new GameObject("Hero");
                 hero = heroGo.AddComponent<Character>();
                 new GameObject("GameManager").AddComponent<GameManager>();
+                pauseMenu = new GameObject("PauseMenu").AddComponent<PauseMenuController>();
+                Engine.SetField(pauseMenu, "loginSceneName", "Login");
             });
             Engine.Step();
 
@@ -61,8 +64,8 @@ namespace Game.Tests
             loader.GoToLevel();
             Assert.True(AdditiveSceneManager.IsAnySceneLoading);
 
-            ReturnToLoginRuntimeReset.StartReturn("Login");
-            ReturnToLoginRuntimeReset.StartReturn("Login");   // a second request while returning is dropped
+            pauseMenu.ReturnToLogin();   // the pause menu's button
+            pauseMenu.ReturnToLogin();   // a second request while returning is dropped
             Assert.Equal(1f, Time.timeScale);
             Assert.False(AudioListener.pause);
             Assert.False(AdditiveSceneManager.IsAnySceneLoading);

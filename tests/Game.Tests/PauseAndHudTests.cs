@@ -58,6 +58,16 @@ namespace Game.Tests
         [Fact]
         public void OverlaysFreezeThePlayerAndDialogueHidesTheHud()
         {
+            InputManager input = null;
+            GameObject pauseScreen = null;
+            Engine.Build(() =>
+            {
+                new GameObject("GameManager").AddComponent<GameManager>();
+                input = new GameObject("InputManager").AddComponent<InputManager>();
+                pauseScreen = new GameObject("PauseScreen");
+                pauseScreen.SetActive(false);
+                new GameObject("GUIManager").AddComponent<GUIManager>().PauseScreen = pauseScreen;
+            });
             BuildLevel();
             var canPause = _player.FindAbility<CharacterPause>();
 
@@ -87,6 +97,18 @@ namespace Game.Tests
             Assert.Equal(0f, _hud.alpha);
             DialogueManager.StopConversation();
             Assert.Equal(1f, _hud.alpha);
+
+            // The hero's pause button pauses and opens the pause menu; a second press resumes.
+            input.PauseButton.TriggerButtonDown();
+            Engine.Step();
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(pauseScreen.activeSelf);
+            input.PauseButton.TriggerButtonUp();
+            Engine.Step();
+            input.PauseButton.TriggerButtonDown();
+            Engine.Step();
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(pauseScreen.activeSelf);
             Assert.Empty(Engine.Exceptions);
         }
 

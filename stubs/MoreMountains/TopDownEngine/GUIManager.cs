@@ -1,5 +1,6 @@
 // Stand-in for MoreMountains.TopDownEngine.GUIManager (MoreMountains TopDownEngine): the HUD singleton. Holds the health
-// bars and the buttons and puts the health into the bar of the matching player. There is no pause screen to show.
+// bars, the buttons and the pause screen, puts the health into the bar of the matching player and shows or hides the
+// pause screen.
 using MoreMountains.Tools;
 using UnityEngine;
 
@@ -10,10 +11,15 @@ namespace MoreMountains.TopDownEngine
         [Header("Bindings")]
         public MMProgressBar[] HealthBars;
         public GameObject Buttons;
+        public GameObject PauseScreen;
 
-        /// <summary>Shows or hides the pause screen (none here).</summary>
+        /// <summary>Shows or hides the pause screen.</summary>
         public virtual void SetPauseScreen(bool state)
         {
+            if (PauseScreen != null)
+            {
+                PauseScreen.SetActive(state);
+            }
         }
 
         /// <summary>Puts the values into the health bars of the player.</summary>

@@ -103,12 +103,14 @@ namespace Game.Tests
             Engine.Step();
             Assert.Equal(0f, Time.timeScale);
             Assert.True(pauseScreen.activeSelf);
+            Assert.Equal(0f, _hud.alpha);
             input.PauseButton.TriggerButtonUp();
             Engine.Step();
             input.PauseButton.TriggerButtonDown();
             Engine.Step();
             Assert.Equal(1f, Time.timeScale);
             Assert.False(pauseScreen.activeSelf);
+            Assert.Equal(1f, _hud.alpha);
             Assert.Empty(Engine.Exceptions);
         }
 

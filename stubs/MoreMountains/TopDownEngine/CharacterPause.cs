@@ -1,6 +1,6 @@
 // Stand-in for MoreMountains.TopDownEngine.CharacterPause (MoreMountains TopDownEngine, as edited by the game): the pause
-// button raises the Pause event (when canPause); PauseCharacter/UnPauseCharacter put the character in and out of the
-// Paused condition.
+// button raises the TogglePause event (when canPause); PauseCharacter/UnPauseCharacter put the character in and out
+// of the Paused condition.
 using MoreMountains.Tools;
 
 namespace MoreMountains.TopDownEngine

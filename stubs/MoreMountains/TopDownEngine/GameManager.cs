@@ -1,6 +1,6 @@
 // Stand-in for MoreMountains.TopDownEngine.GameManager (MoreMountains TopDownEngine): the persistent game singleton.
-// Pauses (time scale 0, pause screen) and unpauses on the Pause/UnPause/PauseNoMenu/TogglePause events, and keeps a
-// persistent character across scenes.
+// Pauses (time scale 0, pause screen) and unpauses on the Pause/UnPause/PauseNoMenu events, turns TogglePause into a
+// Pause or UnPause event so every listener hears it, and keeps a persistent character across scenes.
 using MoreMountains.Tools;
 using UnityEngine;
 
@@ -78,14 +78,7 @@ namespace MoreMountains.TopDownEngine
                     UnPause();
                     break;
                 case TopDownEngineEventTypes.TogglePause:
-                    if (_paused)
-                    {
-                        UnPause();
-                    }
-                    else
-                    {
-                        Pause(true);
-                    }
+                    TopDownEngineEvent.Trigger(_paused ? TopDownEngineEventTypes.UnPause : TopDownEngineEventTypes.Pause, null);
                     break;
             }
         }

@@ -120,12 +120,13 @@ namespace Game.Tests
             BuildLevel();
             EnvironmentDetail detail = null;
             int activations = 0;
+            var portrait = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             Engine.Build(() =>
             {
                 var sign = new GameObject("Sign");
                 sign.AddComponent<BoxCollider2D>();
                 detail = sign.AddComponent<EnvironmentDetail>();
-                detail.Configure("Letrero", null, "Bienvenido");
+                detail.Configure("Letrero", portrait, "Bienvenido");
                 var area = sign.AddComponent<SimpleInteractionArea>();
                 Engine.SetField(area, "key", KeyCode.E);
                 var onActivation = new UnityEvent();
@@ -138,6 +139,7 @@ namespace Game.Tests
 
             Engine.Send(detail.gameObject, "OnTriggerEnter2D", playerCollider);
             Assert.True(panel.isVisible);
+            Assert.Equal(("Letrero", portrait, "Bienvenido"), (panel.subtitleSpeakerName, panel.subtitlePortrait, panel.subtitleText));
             // Another owner cannot hide the subtitle.
             ConversationRuntimeGuard.Instance.HideManualSubtitle(_player);
             Assert.True(panel.isVisible);
@@ -149,6 +151,7 @@ namespace Game.Tests
             Engine.Step();
             Assert.Equal(1, activations);
             Assert.False(panel.isVisible);
+            Assert.Null(panel.subtitleText);
 
             // While a conversation runs, no manual subtitle is taken; its end hides the panel.
             Engine.Send(detail.gameObject, "OnTriggerExit2D", playerCollider);
@@ -158,6 +161,9 @@ namespace Game.Tests
             Assert.False(panel.isVisible);
             Engine.Send(detail.gameObject, "OnTriggerEnter2D", playerCollider);
             Assert.True(panel.isVisible);
+            DialogueManager.StartConversation("Hello");   // a conversation takes the panel
+            Assert.Null(panel.subtitleText);
+            DialogueManager.StopConversation();
             Engine.Send(detail.gameObject, "OnTriggerExit2D", playerCollider);
             Assert.False(panel.isVisible);
             Assert.Empty(Engine.Exceptions);

@@ -75,7 +75,7 @@ namespace GallaTix.FuryCash.Gameplay
         }
 
         /// <summary>
-        /// Opens the dialogue panel for the owner's text and records the owner. Returns false, and shows nothing, while a conversation runs, when there is no
+        /// Opens the dialogue panel with the speaker's name, portrait and text, and records the owner. Returns false, and shows nothing, while a conversation runs, when there is no
         /// owner or text, or when the scene has no dialogue UI. A new owner takes the subtitle
         /// over from the previous one.
         /// </summary>
@@ -95,6 +95,7 @@ namespace GallaTix.FuryCash.Gameplay
             _text = text;
 
             ObserveConversations();
+            DialogueManager.standardDialogueUI.conversationUIElements.SetSubtitle(speakerName, portrait, text);
             DialogueManager.SetDialoguePanel(true);
             return true;
         }
@@ -124,7 +125,7 @@ namespace GallaTix.FuryCash.Gameplay
         }
 
         /// <summary>
-        /// The panel is hidden only while no conversation uses it.
+        /// The subtitle is taken off the panel; the panel is hidden only while no conversation uses it.
         /// </summary>
         private void ClearSubtitle(bool hidePanel)
         {
@@ -133,6 +134,11 @@ namespace GallaTix.FuryCash.Gameplay
             _owner = null;
             _text = null;
             StopObservingConversations();
+
+            if (wasShowing && DialogueManager.standardDialogueUI != null)
+            {
+                DialogueManager.standardDialogueUI.conversationUIElements.SetSubtitle(null, null, null);
+            }
 
             if (hidePanel && wasShowing && !DialogueManager.isConversationActive)
             {

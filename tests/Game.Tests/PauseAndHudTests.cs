@@ -121,8 +121,12 @@ namespace Game.Tests
             EnvironmentDetail detail = null;
             int activations = 0;
             var portrait = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+            StandardUISubtitlePanel subtitle = null;
             Engine.Build(() =>
             {
+                subtitle = new GameObject("NPCSubtitlePanel").AddComponent<StandardUISubtitlePanel>();
+                subtitle.portraitImage = subtitle.gameObject.AddComponent<Image>();
+                _dialogueUI.conversationUIElements.defaultNPCSubtitlePanel = subtitle;
                 var sign = new GameObject("Sign");
                 sign.AddComponent<BoxCollider2D>();
                 detail = sign.AddComponent<EnvironmentDetail>();
@@ -139,7 +143,7 @@ namespace Game.Tests
 
             Engine.Send(detail.gameObject, "OnTriggerEnter2D", playerCollider);
             Assert.True(panel.isVisible);
-            Assert.Equal(("Letrero", portrait, "Bienvenido"), (panel.subtitleSpeakerName, panel.subtitlePortrait, panel.subtitleText));
+            Assert.Equal(("Letrero", portrait, "Bienvenido"), (subtitle.portraitName.text, subtitle.portraitImage.sprite, subtitle.subtitleText.text));
             // Another owner cannot hide the subtitle.
             ConversationRuntimeGuard.Instance.HideManualSubtitle(_player);
             Assert.True(panel.isVisible);
@@ -151,7 +155,7 @@ namespace Game.Tests
             Engine.Step();
             Assert.Equal(1, activations);
             Assert.False(panel.isVisible);
-            Assert.Null(panel.subtitleText);
+            Assert.Null(subtitle.subtitleText.text);
 
             // While a conversation runs, no manual subtitle is taken; its end hides the panel.
             Engine.Send(detail.gameObject, "OnTriggerExit2D", playerCollider);
@@ -162,7 +166,7 @@ namespace Game.Tests
             Engine.Send(detail.gameObject, "OnTriggerEnter2D", playerCollider);
             Assert.True(panel.isVisible);
             DialogueManager.StartConversation("Hello");   // a conversation takes the panel
-            Assert.Null(panel.subtitleText);
+            Assert.Null(subtitle.subtitleText.text);
             DialogueManager.StopConversation();
             Engine.Send(detail.gameObject, "OnTriggerExit2D", playerCollider);
             Assert.False(panel.isVisible);

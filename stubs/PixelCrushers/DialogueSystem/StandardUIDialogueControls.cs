@@ -1,7 +1,6 @@
 // Stand-in for PixelCrushers.DialogueSystem.StandardUIDialogueControls (Dialogue System): the panels of a
-// conversation in the dialogue UI. Nothing is drawn; it holds whether they are shown and the subtitle put on them.
+// conversation in the dialogue UI. Nothing is drawn; it holds whether they are shown and the NPC subtitle panel.
 using System;
-using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem
 {
@@ -10,20 +9,7 @@ namespace PixelCrushers.DialogueSystem
     {
         public bool isVisible { get; private set; }
 
-        /// <summary>The subtitle on the panels: speaker name, portrait and text (null when none).</summary>
-        public string subtitleSpeakerName { get; private set; }
-
-        public Sprite subtitlePortrait { get; private set; }
-
-        public string subtitleText { get; private set; }
-
-        /// <summary>Puts the subtitle on the panels; nulls clear it.</summary>
-        public void SetSubtitle(string speakerName, Sprite portrait, string text)
-        {
-            subtitleSpeakerName = speakerName;
-            subtitlePortrait = portrait;
-            subtitleText = text;
-        }
+        public StandardUISubtitlePanel defaultNPCSubtitlePanel;
 
         public void Show()
         {

@@ -75,9 +75,10 @@ namespace GallaTix.FuryCash.Gameplay
         }
 
         /// <summary>
-        /// Opens the dialogue panel with the speaker's name, portrait and text, and records the owner. Returns false, and shows nothing, while a conversation runs, when there is no
-        /// owner or text, or when the scene has no dialogue UI. A new owner takes the subtitle
-        /// over from the previous one.
+        /// Opens the dialogue panel with the speaker's name, portrait and text, and records the owner.
+        /// Returns false, and shows nothing, while a conversation runs, when there is no owner or
+        /// text, or when the scene has no dialogue UI. A new owner takes the subtitle over from the
+        /// previous one.
         /// </summary>
         public bool TryShowManualSubtitle(MonoBehaviour owner, string ownerTag, string speakerName, Sprite portrait, string text)
         {
@@ -95,7 +96,7 @@ namespace GallaTix.FuryCash.Gameplay
             _text = text;
 
             ObserveConversations();
-            DialogueManager.standardDialogueUI.conversationUIElements.SetSubtitle(speakerName, portrait, text);
+            SetSubtitlePanel(speakerName, portrait, text);
             DialogueManager.SetDialoguePanel(true);
             return true;
         }
@@ -137,12 +138,32 @@ namespace GallaTix.FuryCash.Gameplay
 
             if (wasShowing && DialogueManager.standardDialogueUI != null)
             {
-                DialogueManager.standardDialogueUI.conversationUIElements.SetSubtitle(null, null, null);
+                SetSubtitlePanel(null, null, null);
             }
 
             if (hidePanel && wasShowing && !DialogueManager.isConversationActive)
             {
                 DialogueManager.SetDialoguePanel(false, true);
+            }
+        }
+
+        /// <summary>
+        /// Puts the speaker's name, portrait and text on the dialogue UI's NPC subtitle panel; nulls
+        /// clear it.
+        /// </summary>
+        private static void SetSubtitlePanel(string speakerName, Sprite portrait, string text)
+        {
+            StandardUISubtitlePanel panel = DialogueManager.standardDialogueUI.conversationUIElements.defaultNPCSubtitlePanel;
+            if (panel == null)
+            {
+                return;
+            }
+
+            panel.portraitName.text = speakerName;
+            panel.subtitleText.text = text;
+            if (panel.portraitImage != null)
+            {
+                panel.portraitImage.sprite = portrait;
             }
         }
 

@@ -41,15 +41,6 @@ namespace MoreMountains.Feedbacks
             _completionCoroutine = StartCoroutine(CompleteAfter(TotalDuration));
         }
 
-        public virtual void StopFeedbacks()
-        {
-            if (_completionCoroutine != null)
-            {
-                StopCoroutine(_completionCoroutine);
-                _completionCoroutine = null;
-            }
-        }
-
         /// <summary>How long a play lasts, in seconds.</summary>
         public virtual float TotalDuration => 0f;
 

@@ -52,6 +52,7 @@ public class BedController : MonoBehaviour
     private static bool _pendingImmediateSave;
     private static bool _isSaveInFlight;
     private Coroutine _autosaveCoroutine;
+    private bool _cloudUploadPending;
     private float _enabledRealtime;
 
     private void OnEnable()
@@ -67,10 +68,16 @@ public class BedController : MonoBehaviour
 
     private void OnDisable()
     {
-        // Stopping coroutines drops any pending coalesced autosave or deferred cloud upload for
-        // this bed.
+        // Stopping coroutines drops any pending coalesced autosave for this bed; a deferred cloud
+        // upload is sent right away instead.
         StopAllCoroutines();
         _autosaveCoroutine = null;
+        if (_cloudUploadPending)
+        {
+            _cloudUploadPending = false;
+            _isSaveInFlight = false;
+            GameDataSaveLoaderController.SaveGameInCloud?.Invoke();
+        }
         SetAutoSave -= AutoSave;
         SetImmediateSave -= SaveImmediately;
         GameDataSaveLoaderController.OnGameSavedInCloud -= OnGameSavedInCloud;
@@ -263,6 +270,7 @@ public class BedController : MonoBehaviour
         // Autosaves push the cloud upload one frame later, after the local save.
         if (deferCloudUploadForAndroid)
         {
+            _cloudUploadPending = true;
             StartCoroutine(InvokeCloudSaveAfterAndroidDelay());
             return;
         }
@@ -272,6 +280,7 @@ public class BedController : MonoBehaviour
     private IEnumerator InvokeCloudSaveAfterAndroidDelay()
     {
         yield return WaitBetweenAutosaveStages();
+        _cloudUploadPending = false;
         GameDataSaveLoaderController.SaveGameInCloud?.Invoke();
     }
 

@@ -171,6 +171,8 @@ namespace Game.Tests
             BuildLevel();
             var counter = new SaveCounter();
             counter.MMEventStartListening<MMGameEvent>();
+            int uploads = 0;
+            Action upload = () => uploads++;
             try
             {
                 BedController.SetAutoSave();
@@ -189,9 +191,24 @@ namespace Game.Tests
                 GameDataSaveLoaderController.OnGameSavedInCloud?.Invoke(false);
                 Engine.RunSeconds(1.5f);
                 Assert.Equal(2, counter.Saves);
+
+                // A bed turned off while its upload waits a frame still uploads, and saving goes on.
+                GameDataSaveLoaderController.OnGameSavedInCloud?.Invoke(true);
+                GameDataSaveLoaderController.SaveGameInCloud += upload;
+                BedController.SetAutoSave();
+                Assert.True(Engine.RunUntil(() => counter.Saves == 3));
+                _bed.gameObject.SetActive(false);
+                GameDataSaveLoaderController.IsSaving = false; // the controller's answer, unheard by the bed
+                GameDataSaveLoaderController.OnGameSavedInCloud?.Invoke(true);
+                Assert.Equal(1, uploads);
+                _bed.gameObject.SetActive(true);
+                BedController.SetAutoSave();
+                Engine.RunSeconds(1.5f);
+                Assert.Equal(4, counter.Saves);
             }
             finally
             {
+                GameDataSaveLoaderController.SaveGameInCloud -= upload;
                 counter.MMEventStopListening<MMGameEvent>();
             }
         }

@@ -136,9 +136,8 @@ public class BlacksmithStoreUIView : MonoBehaviour
 
         if (_itemToForgeList.Contains(item))
         {
-            // Assumes the container's child order matches the list order; a container child other
-            // than the created entries would shift the index.
-            itemsContainer.transform.GetChild(_itemToForgeList.IndexOf(item)).gameObject.SetActive(false);
+            // Hides the created entry itself, independent of the container's child order.
+            item.gameObject.SetActive(false);
             ClearItemToForge();
         }
 

@@ -53,14 +53,26 @@ public class BoatContourRippleField : MonoBehaviour
     {
         if (_runtimeMaterial != null)
         {
-            Destroy(_runtimeMaterial);
+            DestroyResource(_runtimeMaterial);
             _runtimeMaterial = null;
         }
 
         if (_fallbackSprite != null)
         {
-            Destroy(_fallbackSprite);
+            DestroyResource(_fallbackSprite);
             _fallbackSprite = null;
+        }
+    }
+
+    private static void DestroyResource(Object target)
+    {
+        if (Application.isPlaying)
+        {
+            Destroy(target);
+        }
+        else
+        {
+            DestroyImmediate(target);
         }
     }
 
@@ -112,7 +124,7 @@ public class BoatContourRippleField : MonoBehaviour
 
         if (_runtimeMaterial != null && _lastMaterialTemplate != rippleMaterialTemplate)
         {
-            Destroy(_runtimeMaterial);
+            DestroyResource(_runtimeMaterial);
             _runtimeMaterial = null;
         }
 

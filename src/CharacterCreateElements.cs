@@ -65,6 +65,7 @@ public class CharacterCreateElements : CharacterAbility
         // The list tracks only the current run. ClearElementParent removes every child of
         // areaCreateCollider, including those from earlier runs.
         _elementsCreated.Clear();
+        RestartElementDestroyed();
         _isCreating = true;
         ClearElementParent();
         StartCoroutine(SubCreatingElement());
@@ -72,6 +73,7 @@ public class CharacterCreateElements : CharacterAbility
 
     public virtual void CharacterRespawned()
     {
+        _isCreating = false;
         ClearElementParent();
     }
 
@@ -177,11 +179,11 @@ public class CharacterCreateElements : CharacterAbility
     }
 
     /// <summary>
-    /// Also true when nothing was counted, either after a restart or when no element had Health.
+    /// When no run is in progress, also true when nothing was counted, either after a restart or when no element had Health.
     /// </summary>
     public virtual bool ElementsDestroyed()
     {
-        var elementsDestroying = _destroyedCounted >= _elementCounts;
+        var elementsDestroying = !_isCreating && _destroyedCounted >= _elementCounts;
         return elementsDestroying;
     }
 

@@ -116,7 +116,10 @@ public class CharacterGenderSelection : CharacterSwitchModel
             var flickerFeed = _damageFeedbacks.GetFeedbackOfType<MMF_Flicker>();
             // The renderer is read from the model root, so each model needs its SpriteRenderer on
             // that same object.
-            flickerFeed.BoundRenderer = CharacterModels[CurrentIndex].GetComponent<SpriteRenderer>();
+            if (flickerFeed != null)
+            {
+                flickerFeed.BoundRenderer = CharacterModels[CurrentIndex].GetComponent<SpriteRenderer>();
+            }
         }
     }
 

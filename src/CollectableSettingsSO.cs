@@ -14,8 +14,9 @@ public class CollectableSettingsSO : ScriptableObject
 
     public void Initialize(List<CollectableItemData> itemData)
     {
-        // The map is built once per asset instance; later calls with different data leave it
-        // unchanged.
+        // The map is rebuilt on every call, so it always reflects the data of the current
+        // scene.
+        _collectableMaps = null;
         if (_collectableMaps == null)
         {
             _collectableMaps = new Dictionary<InventoryItem, Transform>();

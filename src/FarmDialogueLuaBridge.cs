@@ -55,6 +55,11 @@ public class FarmDialogueLuaBridge : MonoBehaviour
 
     private void OnEnable()
     {
+        if (_instance != this)
+        {
+            return;
+        }
+
         SceneManager.sceneLoaded += OnSceneLoaded;
         // Registered on enable and again after every scene load, unregistering first each time so
         // the name is never bound twice.
@@ -63,6 +68,11 @@ public class FarmDialogueLuaBridge : MonoBehaviour
 
     private void OnDisable()
     {
+        if (_instance != this)
+        {
+            return;
+        }
+
         SceneManager.sceneLoaded -= OnSceneLoaded;
         Lua.UnregisterFunction("CompletePropertyTask");
     }

@@ -345,6 +345,8 @@ public class FarmTaskDisplayTemplate : MonoBehaviour
         SetInteractionEnabled(false);
 
         // The requirement panels are hidden here, but a later DisplayTask turns them on again.
+        _shouldCycleRequirements = false;
+        StopRequirementCycle();
         if (coinRequirementContainer != null)
         {
             coinRequirementContainer.SetActive(false);

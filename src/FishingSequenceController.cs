@@ -159,6 +159,7 @@ public class FishingSequenceController : MonoBehaviour
 
     public void FishingFailed()
     {
+        StopAllCoroutines();
         _sequenceStarted = false;
         _sequenceCounter = 0;
         _currentWave = 0;

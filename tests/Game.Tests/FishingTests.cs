@@ -130,5 +130,23 @@ namespace Game.Tests
             Assert.False(_panel.activeSelf);
             Assert.Empty(Engine.Exceptions);
         }
+
+        [Fact]
+        public void FailingBetweenTwoWavesEndsTheAttemptAndTheNextOneRuns()
+        {
+            BuildLake(3f);
+            _settings.fishingData.Add(new FishingData { sequenceTime = 3f, buttonReferences = _settings.fishingData[0].buttonReferences });
+            Interact();
+            Engine.TapKey(KeyCode.A);
+            Engine.TapKey(KeyCode.S);
+            // Another timer ends in the pause between the waves: the attempt fails there.
+            TimeCounterEvent.Trigger(TimeCounterTypes.TimerEnded, 0f);
+            Engine.RunSeconds(3f);
+            Interact();
+            Assert.True(_panel.activeSelf);
+            Engine.RunSeconds(6f);
+            Assert.True(_player.GetComponent<Character>().ConditionState.CurrentState != CharacterStates.CharacterConditions.Frozen);
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }

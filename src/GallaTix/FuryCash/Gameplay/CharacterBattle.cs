@@ -61,6 +61,11 @@ namespace GallaTix.FuryCash.Gameplay
             _collider = GetComponent<Collider2D>();
             _characterOrientation2D = _character?.FindAbility<CharacterOrientation2D>();
             _weaponOrientation2D = _character?.FindAbility<CharacterOrientation2DWeaponHandler>();
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
             this.MMEventStartListening<MMFadeInEvent>();
             this.MMEventStartListening<MMFadeOutEvent>();
         }

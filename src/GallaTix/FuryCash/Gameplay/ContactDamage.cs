@@ -51,10 +51,14 @@ namespace GallaTix.FuryCash.Gameplay
             TopDownController playerController = other.GetComponent<TopDownController>();
             if (playerController != null)
             {
-                // The knockback vector's direction is fixed in world space and does not depend on
-                // which side the player touches from; its length sets the force, about 14.1 for
+                // The knockback pushes the player away from the foe on each axis, whichever side
+                // it touches from; the knockback vector's length sets the force, about 14.1 for
                 // the default (10, 10, 0).
-                playerController.Impact(knockbackForce.normalized, knockbackForce.magnitude);
+                Vector3 knockback = new Vector3(
+                    Mathf.Sign(dirKnock.x) * Mathf.Abs(knockbackForce.x),
+                    Mathf.Sign(dirKnock.y) * Mathf.Abs(knockbackForce.y),
+                    knockbackForce.z);
+                playerController.Impact(knockback.normalized, knockback.magnitude);
             }
 
             _lastDamageTime = Time.time;

@@ -119,8 +119,13 @@ namespace GallaTix.FuryCash.Gameplay
 
         private void OnDisable()
         {
-            // Only the bookkeeping is cleared here. The subtitle and any running tween are left as
-            // they are.
+            // The subtitle is hidden and the bookkeeping cleared here. Any running tween is left as
+            // it is.
+            if (isShowingDetail)
+            {
+                HideNPCSubtitlePanel();
+            }
+
             ActiveDetails.Remove(this);
             isShowingDetail = false;
         }

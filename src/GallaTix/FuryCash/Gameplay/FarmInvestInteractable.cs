@@ -130,7 +130,7 @@ namespace GallaTix.FuryCash.Gameplay
         private void OnDisable()
         {
             _playerInside = false;
-            _isShowingPrompt = false;
+            HidePrompt();
             _waitingForInteractRelease = false;
             _playerColliders.Clear();
         }

@@ -253,9 +253,10 @@ namespace GallaTix.FuryCash.Gameplay
             }
             float distanceFromEnemy = Vector3.Distance(transform.position, Target.position);
 
-            // Only horizontal alignment triggers an attack; vertical distance is left for the
-            // attack overlap circle to check.
-            if (Mathf.Abs(transform.position.x - Target.position.x) < minimumDistance)
+            // Alignment on both axes triggers an attack; the attack overlap circle then decides
+            // whether the player is hit.
+            if (Mathf.Abs(transform.position.x - Target.position.x) < minimumDistance
+                && Mathf.Abs(transform.position.y - Target.position.y) < minimumDistance)
             {
                 Still();
                 state = EnemyState.Attacking;
@@ -292,9 +293,9 @@ namespace GallaTix.FuryCash.Gameplay
 
             foreach (Collider2D col in cols)
             {
-                // Every collider with a Health component in range is hit, including other enemies
-                // and this enemy's own colliders, and each hit schedules another ResetAttack.
-                if (col.TryGetComponent(out Health targetHealth))
+                // Every collider with a Health component in range is hit, except enemies (this one
+                // included), and each hit schedules another ResetAttack.
+                if (col.TryGetComponent(out Health targetHealth) && col.GetComponentInParent<IA_BasicEnemy>() == null)
                 {
                     _damageOnTouch.Colliding(col.gameObject);
                     impactPlayer = true;

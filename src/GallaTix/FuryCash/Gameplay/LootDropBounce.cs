@@ -356,6 +356,7 @@ namespace GallaTix.FuryCash.Gameplay
                 return false;
             }
 
+            Physics2D.SyncTransforms();
             int overlapCount = _movementCollider.OverlapCollider(_collisionFilter, OverlapResults);
 
             for (int i = 0; i < overlapCount; i++)

@@ -223,7 +223,7 @@ namespace GallaTix.FuryCash.Gameplay
         {
             // Subscribed here and removed in OnDisable so a disabled enemy never receives death
             // callbacks twice after re-enabling.
-            if (health != null) health.OnDeath += HandleDeath;
+            if (health != null && handleDeathInThisComponent) health.OnDeath += HandleDeath;
         }
 
         private void OnDisable()
@@ -328,9 +328,15 @@ namespace GallaTix.FuryCash.Gameplay
 
             TopDownController controller = other.GetComponentInParent<TopDownController>();
             // Knockback is split into direction and magnitude for Impact; the default (12,12,0)
-            // pushes diagonally with strength about 16.97, regardless of where the player is.
+            // pushes diagonally with strength about 16.97, away from the vehicle on each axis.
             if (controller != null && knockbackForce != Vector3.zero)
-                controller.Impact(knockbackForce.normalized, knockbackForce.magnitude);
+            {
+                Vector3 knockback = new Vector3(
+                    Mathf.Sign(direction.x) * Mathf.Abs(knockbackForce.x),
+                    Mathf.Sign(direction.y) * Mathf.Abs(knockbackForce.y),
+                    knockbackForce.z);
+                controller.Impact(knockback.normalized, knockback.magnitude);
+            }
 
             _lastDamageTime = Time.time;
         }

@@ -247,16 +247,19 @@ namespace Game.Tests
             CharacterBattle battle = null;
             PickableItem apple = null;
             Text message = null;
-            LocalStorageHandler BuildLegacyLevel()
+            LocalStorageHandler BuildLegacyLevel(bool armed = true)
             {
                 LocalStorageHandler storage = null;
                 Engine.Build(() =>
                 {
                     var level = WalletLevel.Build();
                     level.Player.gameObject.AddComponent<Health>();
-                    battle = level.Player.gameObject.AddComponent<CharacterBattle>();
-                    Engine.SetField(battle, "damageCollider", new GameObject("Hit").AddComponent<PhysicsEventSensor2D>());
-                    Engine.SetField(battle, "objectInteractableCollider", new GameObject("Reach").AddComponent<PhysicsEventSensor2D>());
+                    if (armed)
+                    {
+                        battle = level.Player.gameObject.AddComponent<CharacterBattle>();
+                        Engine.SetField(battle, "damageCollider", new GameObject("Hit").AddComponent<PhysicsEventSensor2D>());
+                        Engine.SetField(battle, "objectInteractableCollider", new GameObject("Reach").AddComponent<PhysicsEventSensor2D>());
+                    }
                     bag = new GameObject("KoalaMainInventory").AddComponent<Inventory>();
                     bag.PlayerID = "Player1";
                     bag.Content = new InventoryItem[4];
@@ -293,6 +296,11 @@ namespace Game.Tests
             Assert.Equal(1, bag.GetQuantity("Sword"));
             Assert.Equal(5f, battle.DamageLevel);
             Assert.True(apple.IsPicked);
+
+            // A player without CharacterBattle still gets its game saved.
+            Restart();
+            BuildLegacyLevel(armed: false).SaveAllGame();
+            Assert.Equal("Juego Guardado", message.text);
             Assert.Empty(Engine.Exceptions);
         }
 

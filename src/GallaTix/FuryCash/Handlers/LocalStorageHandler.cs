@@ -218,8 +218,14 @@ namespace GallaTix.FuryCash.Handlers
             gameData.timeElapsed = timeOfDayHandler.ElapsedTime;
             // playerHealth and characterBattle are only set by LoadPlayerFeatures, so saving needs
             // it to have resolved the player.
-            gameData.health = playerHealth.CurrentHealth;
-            gameData.attackLevel = characterBattle.DamageLevel;
+            if (playerHealth != null)
+            {
+                gameData.health = playerHealth.CurrentHealth;
+            }
+            if (characterBattle != null)
+            {
+                gameData.attackLevel = characterBattle.DamageLevel;
+            }
         }
 
         private void SaveInventoryItems()

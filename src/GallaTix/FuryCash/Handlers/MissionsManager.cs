@@ -36,7 +36,7 @@ namespace GallaTix.FuryCash.Handlers
             {
                 // Only forwards each NPC's talk event to this manager's own subscribers; calling
                 // this again subscribes the same NPCs twice.
-                npc.OnTalkWithNPC += OnTalkWithNPC;
+                npc.OnTalkWithNPC += talking => OnTalkWithNPC?.Invoke(talking);
             }
         }
 

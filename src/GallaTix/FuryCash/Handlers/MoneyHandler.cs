@@ -83,6 +83,12 @@ namespace GallaTix.FuryCash.Handlers
         {
             _coinsQuantity = money;
             GetMoneyInventory();
+            int delta = money - CoinsQuantity;
+            if (delta != 0 && _coinInventory != null && TryGetPlayerID(out var playerID))
+            {
+                MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, _coinInventory.name, coinReference,
+                    delta, 0, playerID, source);
+            }
         }
 
         public void SetOrcMoney(int orcMoney, ItemSourceType source = ItemSourceType.Currency)

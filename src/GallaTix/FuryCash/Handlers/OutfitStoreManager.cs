@@ -302,7 +302,7 @@ namespace GallaTix.FuryCash.Handlers
                 _currentStorageData != null ? _currentStorageData.moneyScalizerMultiplier : 0f);
 
             // A zero orc multiplier skips the division below to avoid dividing by zero.
-            if (_currentStorageData == null || _currentStorageData.orcItemPrizeMultiplier == 0)
+            if (_storeCurrency != MoneyType.Orc || _currentStorageData == null || _currentStorageData.orcItemPrizeMultiplier == 0)
             {
                 return inflatedPrice;
             }

@@ -49,18 +49,18 @@ namespace GallaTix.FuryCash.Handlers
         private void CompleteStepOfCurrentQuest(QuestItem item)
         {
             item.Clear();
-            // Steps are counted on the current quest only; starting another quest redirects later
-            // steps from the first one's items.
-            currentQuest.StepsCounter++;
+            // Steps are counted on the running quest that owns the item.
+            QuestData quest = quests.Find(q => q.InProgress && !q.Completed && q.questItems.Contains(item)) ?? currentQuest;
+            quest.StepsCounter++;
 
-            if (currentQuest.Completed)
+            if (quest.Completed)
             {               
                 uiQuests.ShowQuestMessage("¡Mision Completada!", 3);
-                OnQuestCompleted?.Invoke(currentQuest);
+                OnQuestCompleted?.Invoke(quest);
                 return;
             }
 
-            uiQuests.ShowQuestMessage($"Completado {currentQuest.StepsCounter}/{currentQuest.questItems.Count}", 3);
+            uiQuests.ShowQuestMessage($"Completado {quest.StepsCounter}/{quest.questItems.Count}", 3);
         }
 
         public void ShowMessage(string message, float duration)

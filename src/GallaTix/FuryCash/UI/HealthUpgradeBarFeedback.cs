@@ -164,9 +164,14 @@ namespace GallaTix.FuryCash.UI
             // Growth by scale only applies when target itself is the width target. With a separate
             // widthTarget, the target settles back to its Awake scale and PlayWidthGrowth widens
             // the other object instead.
-            if (!growWidthOnUpgrade || widthTarget != target || previousMaximumHealth <= 0f || newMaximumHealth <= previousMaximumHealth)
+            if (widthTarget != target)
             {
                 return _initialScale;
+            }
+
+            if (!growWidthOnUpgrade || previousMaximumHealth <= 0f || newMaximumHealth <= previousMaximumHealth)
+            {
+                return new Vector3(target.localScale.x, _initialScale.y, _initialScale.z);
             }
 
             float rawScaleRatio = newMaximumHealth / previousMaximumHealth;

@@ -37,10 +37,8 @@ namespace GallaTix.FuryCash.UI
         {
             this.itemData = itemData;
 
-            // A price of zero or less disables the button, and Show never turns it back on, so a
-            // reused template stays disabled.
-            if (itemData.item.PrizeInStore <= 0)
-                itemButton.interactable = false;
+            // A price of zero or less disables the button; a positive price enables it.
+            itemButton.interactable = itemData.item.PrizeInStore > 0;
             
             itemName.text = itemData.item.ItemName;
             itemPrice.text = itemData.item.PrizeInStore.ToString();

@@ -217,7 +217,7 @@ public class HangingBridgeBuilder : MonoBehaviour
         _generatedRoot = null;
 
         HangingBridgeSway sway = GetComponent<HangingBridgeSway>();
-        if (sway != null) DestroySafe(sway);
+        if (sway != null) DestroyImmediate(sway);
     }
 
     // ---------------------------------------------------------------

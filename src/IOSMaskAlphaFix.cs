@@ -55,12 +55,12 @@ public class IOSMaskAlphaFix : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies only while simulateInEditor is set. Turning it off leaves any alpha already applied
+    /// Applies on iOS, or while simulateInEditor is set. Turning it off leaves any alpha already applied
     /// until the component is disabled.
     /// </summary>
     void ApplyIfNeeded()
     {
-        if (!simulateInEditor)
+        if (Application.platform != RuntimePlatform.IPhonePlayer && !simulateInEditor)
             return;
 
         ApplyIOSAlpha();

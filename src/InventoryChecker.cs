@@ -132,7 +132,10 @@ public class InventoryChecker : MonoBehaviour, MMEventListener<MMInventoryEvent>
         try
         {
             weaponItem.Equip(_character.PlayerID);
-            _weaponInventory.AddItem(weaponItem, 1);
+            if (!_weaponInventory.AddItem(weaponItem, 1))
+            {
+                return;
+            }
             _mainInventory.RemoveItemByID(weaponItem.ItemID, 1);
 
             // One transfer is enough: after it the checker no longer reacts until CheckForItems is

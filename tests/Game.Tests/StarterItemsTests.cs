@@ -67,6 +67,11 @@ namespace Game.Tests
             MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, "KoalaMainInventory", oil, 1, 0, "Player1");
             Assert.Equal(1, main.GetQuantity("Cash_PeinillaCortaRemade"));
             Assert.Equal(4, main.GetQuantity("Oil"));
+
+            // Asked again with the weapon slot taken, the checker keeps the blade in the bag.
+            checker.CheckForItems();
+            MMInventoryEvent.Trigger(MMInventoryEventType.Pick, null, "KoalaMainInventory", oil, 1, 0, "Player1");
+            Assert.Equal((1, 1), (main.GetQuantity("Cash_PeinillaCortaRemade"), weapons.GetQuantity("Cash_PeinillaCortaRemade")));
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -29,11 +29,17 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
     void OnEnable()
     {
         this.MMEventStartListening<MMInventoryEvent>();
+        if (_pendingCurrencyTransactions.Count > 0 && !_currencyFlushScheduled)
+        {
+            _currencyFlushScheduled = true;
+            StartCoroutine(FlushCurrencyTransactionsAfterInventoryUpdate());
+        }
     }
 
     void OnDisable()
     {
         this.MMEventStopListening<MMInventoryEvent>();
+        _currencyFlushScheduled = false;
     }
 
     /// <summary>
@@ -50,9 +56,9 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
 
     public void OnMMEvent(MMInventoryEvent inventoryEvent)
     {
-        // FuryCash EarnCoins(ItemQuantity<=0) uses this path; Quantity 0 is skipped later.
+        // FuryCash EarnCoins(ItemQuantity<=0) uses this path; Quantity 0 is skipped here.
         if (inventoryEvent.InventoryEventType == MMInventoryEventType.ItemQuantityChanged && inventoryEvent.Quantity == 0)
-            inventoryEvent.Quantity = 1;
+            return;
 
         // Only these event types reach the backend; null items and zero quantities are dropped.
         if (inventoryEvent.EventItem == null
@@ -362,9 +368,11 @@ public class InventoryEventListener : MonoBehaviour, MMEventListener<MMInventory
 
     private void ReportItem(MMInventoryEvent item)
     {
-        // Used and quantity-changed items, and any negative quantity, remove articles through
-        // DELETE; everything else is added with POST.
+        // Used, consumed, removed and quantity-changed items, and any negative quantity, remove
+        // articles through DELETE; everything else is added with POST.
         if (item.InventoryEventType == MMInventoryEventType.ItemUsed || item.InventoryEventType == MMInventoryEventType.ItemQuantityChanged
+            || item.InventoryEventType == MMInventoryEventType.ItemConsumed
+            || item.InventoryEventType == MMInventoryEventType.ItemRemovedFromInventory
             || item.Quantity < 0)
         {
             int deleteQuantity = item.Quantity < 0 ? -item.Quantity : item.Quantity;

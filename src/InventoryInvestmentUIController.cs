@@ -43,6 +43,7 @@ public class InventoryInvestmentUIController : MonoBehaviour, MMEventListener<UI
         _currentSelection = eventType.EventSender.GetComponentInParent<InvestmentDisplayTemplate>();
         if (_currentSelection == null)
         {
+            _inventoryItem = null;
             return;
         }
 

@@ -180,7 +180,11 @@ public class InvestmentCardView : MonoBehaviour, IPointerEnterHandler, IPointerE
 
         if (_button == null)
         {
-            _button = GetComponent<Button>() ?? GetComponentInChildren<Button>(true);
+            _button = GetComponent<Button>();
+            if (_button == null)
+            {
+                _button = GetComponentInChildren<Button>(true);
+            }
         }
     }
 

@@ -75,7 +75,7 @@ public class InvestmentDisplayTemplate : MonoBehaviour
     public virtual void DesactivateMortgage()
     {
         SetActiveSelectButton(true);
-        SetActiveMortgageButton(_item.InvestState == InvestStates.Bought);
+        SetActiveMortgageButton(_item.InvestState == InvestStates.Bought && !_item.starterInvestment);
     }
 
     public virtual void DesactiveInvestmentInteraction()
@@ -154,6 +154,6 @@ public class InvestmentDisplayTemplate : MonoBehaviour
 
 	public virtual void SetActiveButton()
 	{
-		SetActiveMortgageButton(_item.InvestState == InvestStates.Bought);
+		SetActiveMortgageButton(_item.InvestState == InvestStates.Bought && !_item.starterInvestment);
 	}
 }

@@ -348,9 +348,10 @@ public class InvestmentsStorage : MonoBehaviour,  MMEventListener<MMGameEvent>
                 {
                     InvestData newData = _investmentsMap[invest.npc];
                     newData.SetInvesState(invest.investState);
-                    // Restored orders are applied as saved, but the order counter is not restored
-                    // here.
+                    // Restored orders are applied as saved, and the order counter is raised to the
+                    // highest restored order.
                     newData.SetInvestmentOrder(invest.investmentOrder);
+                    _currentOrder = Mathf.Max(_currentOrder, invest.investmentOrder);
                     newData.SetInitialDaysInDebt(invest.initialDaysInDebt);
                     newData.SetDaysInDebt(invest.daysInDebt);
                     newData.SetDailyContribute(invest.dailyContribute);

@@ -14,6 +14,7 @@ public class MMPersistanceManagerExtended : MMPersistenceManager
 
     protected string _userFolderName;
     protected bool _sceneDataLoadedFromFile = false;
+    protected string _sceneDataFolderName;
 
     public override void SaveFromMemoryToFile()
     {
@@ -30,12 +31,18 @@ public class MMPersistanceManagerExtended : MMPersistenceManager
         // Memory now matches the file, so a later EnsureSceneDataLoaded will not reload and
         // overwrite it.
         _sceneDataLoadedFromFile = true;
+        _sceneDataFolderName = _userFolderName;
         MMPersistenceEvent.Trigger(MMPersistenceEventType.DataSavedFromMemoryToFile, PersistenceID);
     }
 
     public override void LoadFromFileToMemory()
     {
         SetUserNameFolder();
+        // Another user's scene data is dropped first, so a missing file does not keep it.
+        if (_sceneDataLoadedFromFile && _sceneDataFolderName != _userFolderName)
+        {
+            SceneDatas = new DictionaryStringSceneData();
+        }
 
         MMPersistenceManagerData data = (MMPersistenceManagerData)MMSaveLoadManager.Load(typeof(MMPersistenceManagerData), DetermineSaveName(), _userFolderName);
         
@@ -48,6 +55,7 @@ public class MMPersistanceManagerExtended : MMPersistenceManager
 
         // Set even when nothing was read, so a missing file is not retried on every save.
         _sceneDataLoadedFromFile = true;
+        _sceneDataFolderName = _userFolderName;
         MMPersistenceEvent.Trigger(MMPersistenceEventType.DataLoadedFromFileToMemory, PersistenceID);
     }
 
@@ -139,7 +147,8 @@ public class MMPersistanceManagerExtended : MMPersistenceManager
 
     protected virtual void EnsureSceneDataLoaded()
     {
-        if (_sceneDataLoadedFromFile)
+        SetUserNameFolder();
+        if (_sceneDataLoadedFromFile && _sceneDataFolderName == _userFolderName)
         {
             return;
         }

@@ -156,6 +156,13 @@ namespace Game.Tests
             Assert.True(_apple2.gameObject.activeSelf);
             Assert.False(_gem.activeSelf);
             Assert.Equal(8 * 60f, _clock.ElapsedTime);
+
+            // Another user signs in: saving an object keeps the first user's data out of the new folder.
+            var persistence = UnityEngine.Object.FindObjectOfType<MMPersistanceManagerExtended>();
+            persistence.loginDataSO.userEmail = "bea@example.com";
+            _saves.LoadGame();
+            persistence.SavePersistentObject(_merchant.GetComponent<NPCPositionSaver>());
+            Assert.DoesNotContain("level-gem", File.ReadAllText(SaveFile.Replace(Email, "bea@example.com")));
             Assert.Empty(Engine.Exceptions);
         }
         private sealed class SaveCounter : MMEventListener<MMGameEvent>

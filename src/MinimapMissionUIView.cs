@@ -69,7 +69,8 @@ public class MinimapMissionUIView : MonoBehaviour, MMEventListener<UIEvent>
         if (_quests == null)
             _quests = new List<QuestsData>();
 
-        _quests.Clear();
+        if (_quests != quests)
+            _quests.Clear();
         _quests = quests;
         if (_missionsTemplates == null)
         {
@@ -163,19 +164,16 @@ public class MinimapMissionUIView : MonoBehaviour, MMEventListener<UIEvent>
         for (int i = 0; i < _quests.Count; i++)
         {
             QuestsData quest = _quests[i];
-            // These flags use the state stored on the previous refresh. The fresh state is read a
-            // few lines below.
+            QuestState currentQuestState = PixelCrushers.DialogueSystem.QuestLog.GetQuestState(quest.questName);
+            // Stores the live state so the flags, the description, the template and the icon
+            // below use it.
+            quest.questState = currentQuestState;
             bool showActiveQuest = quest.questState == PixelCrushers.DialogueSystem.QuestState.Active;
             bool showReturnQuest = quest.questState == PixelCrushers.DialogueSystem.QuestState.ReturnToNPC;
             bool showQuest = showActiveQuest || showReturnQuest;
             bool isTrackable = quest.questTrackable;
             string questText = PixelCrushers.DialogueSystem.QuestLog.GetQuestTitle(quest.questName);
-            // The description is resolved with the previously stored state, before questState is
-            // refreshed.
             string questDescriptionText = PixelCrushers.DialogueSystem.QuestLog.GetQuestDescription(quest.questDescription, quest.questState);
-            QuestState currentQuestState = PixelCrushers.DialogueSystem.QuestLog.GetQuestState(quest.questName);
-            // Stores the live state so the template and icon below use it.
-            quest.questState = currentQuestState;
             // Untracked quests still get their state refreshed but never get a template or
             // location shown.
             if (!isTrackable)
@@ -271,11 +269,11 @@ public class MinimapMissionUIView : MonoBehaviour, MMEventListener<UIEvent>
     }
 
     /// <summary>
-    /// Only the template events are detached; the UIEvent listener is managed by
-    /// SetActiveOpenButton.
+    /// Detaches the UIEvent listener and the template events.
     /// </summary>
     private void OnDestroy()
     {
+        this.MMEventStopListening<UIEvent>();
         if (_missionsTemplates == null)
             return;
 

@@ -90,9 +90,9 @@ public class MinimapRaycastController
 
         Vector3 viewportPoint = _minimapCamera.ScreenToViewportPoint(cursorPosition);
         // Maps the viewport to an offset from the camera centre. For example, viewport x 0.75 with
-        // size 5 and aspect 2 gives (0.25)*5*2 = 2.5.
-        Vector3 customPosition = new Vector3((viewportPoint.x - 0.5f) * cameraSize * aspect,
-                                         (viewportPoint.y - 0.5f) * cameraSize,
+        // size 5 and aspect 2 gives (0.25)*2*5*2 = 5.
+        Vector3 customPosition = new Vector3((viewportPoint.x - 0.5f) * 2f * cameraSize * aspect,
+                                         (viewportPoint.y - 0.5f) * 2f * cameraSize,
                                          0);
         customPosition += _minimapCamera.transform.position; //Asegúrate de sumar la posición de la cámara
 

@@ -46,7 +46,7 @@ namespace Game.Tests
                 // Camera centre, and the point a cursor at three quarters of the screen maps to.
                 forge = Location("Forge", new Vector3(100f, 50f, 0f), travel);
                 var aspect = (float)Screen.width / Screen.height;
-                farm = Location("Farm", new Vector3(100f + 0.25f * 4f * aspect, 50f + 0.25f * 4f, 0f), travel);
+                farm = Location("Farm", new Vector3(100f + 0.5f * 4f * aspect, 50f + 0.5f * 4f, 0f), travel);
             });
             Engine.Step();
             Assert.False(panel.activeSelf);

@@ -246,9 +246,9 @@ public class MoneyCounterFeedbackView : MonoBehaviour
 
         Vector3 worldPoint = player.position + (Vector3.up * playerOriginYOffset);
         Vector2 screenPoint = _worldCamera.WorldToScreenPoint(worldPoint);
-        // The flyout canvas is screen space overlay, so a null camera is the correct argument for
-        // converting into it.
-        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(_flyoutCanvasRect, screenPoint, null, out Vector2 localPoint))
+        // A nested flyout canvas takes the parent canvas's render mode, so it converts with the
+        // parent's camera (null for an overlay parent).
+        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(_flyoutCanvasRect, screenPoint, _uiCamera, out Vector2 localPoint))
         {
             return localPoint;
         }
@@ -271,10 +271,10 @@ public class MoneyCounterFeedbackView : MonoBehaviour
     private Vector2 GetLocalPosition(RectTransform target)
     {
         Vector3 worldPoint = target.TransformPoint(target.rect.center);
-        // The counter lives on the parent canvas, which may use a camera, so it goes through
-        // _uiCamera before landing in the overlay's space.
+        // The counter and the nested flyout canvas live on the parent canvas, which may use a
+        // camera, so both conversions go through _uiCamera.
         Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(_uiCamera, worldPoint);
-        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(_flyoutCanvasRect, screenPoint, null, out Vector2 localPoint))
+        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(_flyoutCanvasRect, screenPoint, _uiCamera, out Vector2 localPoint))
         {
             return localPoint;
         }

@@ -18,6 +18,7 @@ public class MoneyExchangeHandler : MonoBehaviour, MMEventListener<UIEvent>, MME
     private void OnEnable()
     {
         this.MMEventStartListening<MMInventoryEvent>();
+        this.MMEventStartListening<UIEvent>();
         // The rate is copied from settings each time the handler is enabled, so edits to the asset
         // apply on the next enable.
         _moneyData.exchangeRate = settings.exchangeRate;
@@ -48,9 +49,8 @@ public class MoneyExchangeHandler : MonoBehaviour, MMEventListener<UIEvent>, MME
         _moneyData.commonMoneyAmount = _moneyHandler.CoinsQuantity;
         _moneyData.orcMoneyAmount = _moneyHandler.OrcCoinsQuantity;
 
-        // Buying costs a tenth of the amount in common coins, using integer division; e.g. 25
-        // costs 2, and amounts under 10 cost nothing.
-        var money = moneyToAdd / 10;
+        // Buying costs exchangeRate common coins per orc coin, matching the selling rate.
+        var money = moneyToAdd * _moneyData.exchangeRate;
         // Balances are read again just before the check so the comparison uses current inventory
         // values.
         if (_moneyData.commonMoneyAmount >= money)
@@ -86,6 +86,11 @@ public class MoneyExchangeHandler : MonoBehaviour, MMEventListener<UIEvent>, MME
 
     private void CloseShop()
     {
+        if (!legacyExchangerEnabled)
+        {
+            return;
+        }
+
         SetFreezeCharacter(false);
         uiController.CloseShop();       
     }
@@ -140,6 +145,7 @@ public class MoneyExchangeHandler : MonoBehaviour, MMEventListener<UIEvent>, MME
     private void OnDisable()
     {
         this.MMEventStopListening<MMInventoryEvent>();
+        this.MMEventStopListening<UIEvent>();
     }
 
     public void OnMMEvent(MMInventoryEvent eventType)

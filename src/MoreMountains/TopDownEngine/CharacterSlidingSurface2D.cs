@@ -154,7 +154,9 @@ namespace MoreMountains.TopDownEngine
 						// Strict four-way movement keeps diagonal input from bending the slide.
 						_characterMovement.Movement = CharacterMovement.Movements.Strict4Directions;
 						_characterMovement.PermitAbility(false);
-						UpdateSlidingState(SpecialSurfaces.MovingOnSurface);
+						// Without a single-axis direction the slide waits, input on, as after a wall.
+						_inputManager.InputDetectionActive = _characterDirection == Vector2.zero;
+						UpdateSlidingState(_characterDirection == Vector2.zero ? SpecialSurfaces.StopMovingOnSurface : SpecialSurfaces.MovingOnSurface);
 					}
 				}
 				
@@ -328,7 +330,7 @@ namespace MoreMountains.TopDownEngine
 	        {
 		        inputDirection = Vector2.down;
 	        }
-	        else if (!isManyPressedHorizontal && !isManyPressedVertical)
+	        else
 	        {
 		        inputDirection = Vector2.zero;
 	        }

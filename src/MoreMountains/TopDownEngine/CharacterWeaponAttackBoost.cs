@@ -15,6 +15,7 @@ namespace MoreMountains.TopDownEngine
 		protected float _initialAttackMax;
 		protected float _attackBoost;
 		protected bool _countingTime;
+		protected bool _updatingTimer;
 		
 		protected override void OnEnable()
 		{
@@ -67,7 +68,9 @@ namespace MoreMountains.TopDownEngine
 		{
 			if (_countingTime)
 			{
+				_updatingTimer = true;
 				_timerCounter.UpdateTimer();
+				_updatingTimer = false;
 			}
 		}
 
@@ -89,9 +92,9 @@ namespace MoreMountains.TopDownEngine
 		
 		public void OnMMEvent(TimeCounterEvent eventType)
 		{
-			// Any TimerEnded event ends this boost; the event is not matched to this component's
-			// own timer.
-			if(eventType.EventType  == TimeCounterTypes.TimerEnded)
+			// Only a TimerEnded event raised while this component's own timer is updating ends
+			// a running boost.
+			if(eventType.EventType  == TimeCounterTypes.TimerEnded && _countingTime && _updatingTimer)
 			{
 				BoostTimeEnded();
 			}

@@ -130,7 +130,7 @@ public class OnBoardingController : MonoBehaviour
 
         independentSteps = new List<ITutorialStep>
         {
-            new PlayerMovementSteps(characterMovement, OnStepComplete, onBoardingView, 0),
+            new PlayerMovementSteps(characterMovement, CloseIndependentStep, onBoardingView, 0),
             new InteractionStep(onBoardingView, 11),
             new TeleportSteps(onBoardingView, teleporter, 8, closeTeleportButton, CloseIndependentStep),
             new PlayerAttackSteps(characterMovement, onBoardingView, 10, CloseIndependentStep),

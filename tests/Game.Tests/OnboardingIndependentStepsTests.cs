@@ -109,9 +109,9 @@ namespace Game.Tests
             Engine.RunFrames(6);
             Assert.Empty(Shown());
 
-            // Movement (0): walking ends it, and its callback moves the ordered tutorial on (to the map hint, 5).
-            ShowsUntil(0, () => _input.SetMovement(Vector2.right), 5);
-            Assert.Equal(1, _controller.CurrentTutorialStep);
+            // Movement (0): walking ends it, and the ordered tutorial stays where it was.
+            ShowsUntil(0, () => _input.SetMovement(Vector2.right));
+            Assert.Equal(0, _controller.CurrentTutorialStep);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -189,6 +189,7 @@ public class OnBoardingView : ViewBase
                 onTransitionComplete?.Invoke();
                 
                 // Fade in new indication
+                indicationBg.gameObject.SetActive(true);
                 canvasGroup.alpha = 0;
                 // Reset here because the fade-out tween may not have landed exactly on these
                 // values.

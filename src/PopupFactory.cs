@@ -94,9 +94,8 @@ public class PopupFactory : MonoBehaviour
         EnsurePopupRootIsActive();
         // Hides every other popup type before showing the new one.
         DisableInactivePopups(popupType);
-        // Takes the first popup of the type; a null array entry would throw here because this
-        // lambda has no null check.
-        PopupBase popup = popups.FirstOrDefault(p => p.PopupType == popupType);
+        // Takes the first popup of the type, skipping null array entries.
+        PopupBase popup = popups.FirstOrDefault(p => p != null && p.PopupType == popupType);
         if (popup != null)
         {
             popup.gameObject.SetActive(true);

@@ -50,12 +50,11 @@ public class QuestManagerWithDialogueSystem : MonoBehaviour, MMEventListener<Que
                     newQuest.questState = QuestLog.GetQuestState(quest);
                     newQuest.questTrackable = QuestLog.IsQuestTrackingEnabled(quest);
                         
-                    // The observer is added before the duplicate check, so a quest returned for
-                    // several states also gets several observers.
-                    QuestLog.AddQuestStateObserver(quest, LuaWatchFrequency.EveryUpdate, OnQuestStateChanged);
+                    // The observer is added with the quest, so each stored quest gets one observer.
                     // A quest listed under more than one state is stored once.
                     if (!_questsMap.ContainsKey(quest))
                     {
+                        QuestLog.AddQuestStateObserver(quest, LuaWatchFrequency.EveryUpdate, OnQuestStateChanged);
                         _questsMap.Add(quest, newQuest);
                     }
                 }
@@ -154,6 +153,15 @@ public class QuestManagerWithDialogueSystem : MonoBehaviour, MMEventListener<Que
     private void OnDisable()
     {
         this.MMEventStopListening();
+    }
+
+    private void OnDestroy()
+    {
+        if (_questsMap == null) return;
+        foreach (string quest in _questsMap.Keys)
+        {
+            QuestLog.RemoveQuestStateObserver(quest, LuaWatchFrequency.EveryUpdate, OnQuestStateChanged);
+        }
     }
 
     private void SendQuestCompletionTime(string quest, float endTime)

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
+using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem
 {
@@ -15,6 +16,15 @@ namespace PixelCrushers.DialogueSystem
     {
         /// <summary>Raised when a quest or entry state changes, or all quests are reset.</summary>
         internal static event Action QuestsChanged;
+
+        /// <summary>The Lua observers behind the quest state observers, so that they can be removed.</summary>
+        private static readonly List<(string questName, LuaWatchFrequency frequency, QuestChangedDelegate handler, LuaChangedDelegate observer)> s_stateObservers =
+            new List<(string, LuaWatchFrequency, QuestChangedDelegate, LuaChangedDelegate)>();
+
+        static QuestLog()
+        {
+            Engine.Restarted += () => s_stateObservers.Clear();
+        }
 
         public static QuestState GetQuestState(string questName)
         {
@@ -158,8 +168,24 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>Calls questChangedHandler whenever Quest[questName].State changes, checked at the given frequency.</summary>
         public static void AddQuestStateObserver(string questName, LuaWatchFrequency frequency, QuestChangedDelegate questChangedHandler)
         {
-            DialogueManager.AddLuaObserver(DialogueLua.QuestTableName + "[\"" + questName + "\"].State", frequency,
-                (watchItem, newValue) => questChangedHandler(questName, StringToState(newValue.AsString)));
+            LuaChangedDelegate observer = (watchItem, newValue) => questChangedHandler(questName, StringToState(newValue.AsString));
+            s_stateObservers.Add((questName, frequency, questChangedHandler, observer));
+            DialogueManager.AddLuaObserver(StateExpression(questName), frequency, observer);
+        }
+
+        /// <summary>Removes the observers added with the same quest, frequency and handler.</summary>
+        public static void RemoveQuestStateObserver(string questName, LuaWatchFrequency frequency, QuestChangedDelegate questChangedHandler)
+        {
+            foreach (var added in s_stateObservers.FindAll(o => o.questName == questName && o.frequency == frequency && Equals(o.handler, questChangedHandler)))
+            {
+                DialogueManager.RemoveLuaObserver(StateExpression(questName), frequency, added.observer);
+                s_stateObservers.Remove(added);
+            }
+        }
+
+        private static string StateExpression(string questName)
+        {
+            return DialogueLua.QuestTableName + "[\"" + questName + "\"].State";
         }
 
         /// <summary>Tells listeners (quest trackers) that quests changed some other way, e.g. a reset.</summary>

@@ -195,10 +195,15 @@ public class QuestionnaireHandler : MonoBehaviour
             return;
         }
 
-        // The pause waits 0.5 seconds. If the questionnaire finishes sooner, this call still runs
-        // afterwards and freezes players who were already unpaused.
+        // The pause waits 0.5 seconds. If the questionnaire has already finished or the handler
+        // was disabled by then, the pause is skipped.
         LeanTween.delayedCall(0.5f, () =>
         {
+            if (!isQuestionnaireOpen)
+            {
+                return;
+            }
+
             foreach (var player in MMSingleton<LevelManager>.Instance.Players)
             {
                 var character = player;

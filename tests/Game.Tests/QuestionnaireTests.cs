@@ -124,6 +124,18 @@ namespace Game.Tests
             point.StartQuestions();
             Engine.RunFrames(2);
             Assert.Equal(0f, intro["title"].GetComponentInParent<CanvasGroup>().alpha);
+
+            // A questionnaire closed within the half second before the pause leaves nobody frozen.
+            var handler = Object.FindObjectOfType<QuestionnaireHandler>();
+            handler.enabled = false;
+            handler.enabled = true;
+            questionnaire.QuestionInformation.Clear();
+            questionnaire.MultipleChoiceQuestions.Clear();
+            point.StartQuestions();
+            Engine.RunFrames(2);
+            Engine.TapKey(KeyCode.Space);
+            Engine.RunSeconds(1f);
+            Assert.All(players, p => Assert.Equal(CharacterStates.CharacterConditions.Normal, p.ConditionState.CurrentState));
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -293,14 +293,22 @@ public class RealEstatePropertyCardView : MonoBehaviour,
 
         if (button == null)
         {
-            // The ?? operator here skips Unity's overloaded null check. In this case it only
-            // matters for destroyed components.
-            button = GetComponent<Button>() ?? GetComponentInChildren<Button>(true);
+            // Unity's overloaded null check is used so that a missing component on this object
+            // falls through to the child lookup.
+            button = GetComponent<Button>();
+            if (button == null)
+            {
+                button = GetComponentInChildren<Button>(true);
+            }
         }
 
         if (interactableButton == null)
         {
-            interactableButton = GetComponent<BaseElementInteractable>() ?? GetComponentInChildren<BaseElementInteractable>(true);
+            interactableButton = GetComponent<BaseElementInteractable>();
+            if (interactableButton == null)
+            {
+                interactableButton = GetComponentInChildren<BaseElementInteractable>(true);
+            }
         }
     }
 

@@ -27,7 +27,10 @@ public class SerializableDictionary<T,U>
     /// </summary>
     public void AddValueMap(Dictionary<T, U> values)
     {
-        dataMap.Clear();
+        if (!ReferenceEquals(dataMap, values))
+        {
+            dataMap.Clear();
+        }
         dataMap = values;
     }
 

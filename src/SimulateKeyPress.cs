@@ -13,6 +13,11 @@ public class SimulateKeyPress : MonoBehaviour, IPointerClickHandler
     
     private bool _buttonPressed;
 
+    private void OnDisable()
+    {
+        _buttonPressed = false;
+    }
+
     public void OnPointerClick(PointerEventData eventData)
     {
         OnButtonPressed();

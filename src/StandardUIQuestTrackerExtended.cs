@@ -146,7 +146,7 @@ public class StandardUIQuestTrackerExtended : StandardUIQuestTracker, MMEventLis
     /// </summary>
     protected virtual IEnumerator SubShowingQuests()
     {
-        foreach (var item in instantiatedItems)
+        foreach (var item in instantiatedItems.ToArray())
         {
             if(item != null)
             {

@@ -171,9 +171,11 @@ public class TeleportManager : MMPersistentBase, MMEventListener<MMGameEvent>, M
 
     void OnTimerEnded()
     {
-        // With no target, _isTeleporting stays true and the timer keeps updating.
+        // With no target, the pending teleport is cancelled and control is returned.
         if (_teleportHandler == null || _targetTeleport == null)
         {
+            _isTeleporting = false;
+            RestartTeleporter();
             return;
         }
 

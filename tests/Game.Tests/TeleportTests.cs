@@ -132,6 +132,15 @@ namespace Game.Tests
             BuildLevel(village, mine);
             _manager.OnLoad(saved);
             Assert.True(_settings.teleportData[0].isActived && _settings.teleportData[1].isActived);
+
+            // A waypoint picked that is not in this level gives the control back.
+            Object.Destroy(GameObject.Find("Mine"));
+            Engine.Send(_village, "OnTriggerEnter2D", _player.GetComponent<BoxCollider2D>());
+            InputManager.Instance.InteractButton.TriggerButtonDown();
+            Engine.Step();
+            Assert.True(Engine.Click(_buttons[mine]));
+            Engine.RunSeconds(1.5f);
+            Assert.NotEqual(CharacterStates.CharacterConditions.Frozen, _player.ConditionState.CurrentState);
         }
     
         [Fact]

@@ -388,6 +388,10 @@ public class TutorialPanelController : MonoBehaviour,
         if (panelCanvasGroup == null)
         {
             panelCanvasGroup = GetComponent<CanvasGroup>();
+            if (panelCanvasGroup == null)
+            {
+                panelCanvasGroup = gameObject.AddComponent<CanvasGroup>();
+            }
         }
 
         if (panelCanvas == null)
@@ -992,8 +996,13 @@ public class TutorialPanelController : MonoBehaviour,
             return int.MaxValue;
         }
 
-        // Every name passed in here starts with explanationPrefix, because discovery filters on
-        // that prefix. A shorter name would make Substring throw.
+        // Discovery filters on explanationPrefix, but inspector-made bindings may hold shorter
+        // names, which sort last.
+        if (explanation.name.Length < explanationPrefix.Length)
+        {
+            return int.MaxValue;
+        }
+
         string indexText = explanation.name.Substring(explanationPrefix.Length);
         return int.TryParse(indexText, out int index) ? index : int.MaxValue;
     }

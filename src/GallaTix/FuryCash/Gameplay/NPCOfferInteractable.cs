@@ -326,7 +326,7 @@ namespace GallaTix.FuryCash.Gameplay
         {
             EventRegister.MMEventStopListening(this);
             _playerInside = false;
-            _isShowingPrompt = false;
+            HidePrompt();
             _waitingForInteractRelease = false;
             ResetInvestmentPromptSequence();
             _playerCollider = null;

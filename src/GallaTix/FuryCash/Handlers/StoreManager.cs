@@ -479,7 +479,7 @@ namespace GallaTix.FuryCash.Handlers
                 InflationRoundingMode.Floor,
                 InflationRoundingMode.Ceil);
 
-            if (_currentStorageData == null || _currentStorageData.orcItemPrizeMultiplier == 0)
+            if (_storeCurrency != MoneyType.Orc || _currentStorageData == null || _currentStorageData.orcItemPrizeMultiplier == 0)
             {
                 return originalPrice;
             }

@@ -698,7 +698,7 @@ namespace GallaTix.FuryCash.Handlers
                 true,
                 _currentStorageData != null ? _currentStorageData.moneyScalizerMultiplier : 0f);
 
-            if (_currentStorageData == null || _currentStorageData.orcItemPrizeMultiplier == 0)
+            if (_storeCurrency != MoneyType.Orc || _currentStorageData == null || _currentStorageData.orcItemPrizeMultiplier == 0)
             {
                 return legacyPrice;
             }

@@ -25,7 +25,11 @@ public class PlayerHitHapticFeedback : MonoBehaviour
     {
         if(health == null)
         {
-            health = GetComponent<Health>() ?? GetComponentInParent<Health>();
+            health = GetComponent<Health>();
+            if (health == null)
+            {
+                health = GetComponentInParent<Health>();
+            }
         }
     }
 

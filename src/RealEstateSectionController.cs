@@ -933,9 +933,11 @@ public class RealEstateSectionController : MonoBehaviour
             if (templateTransform != null)
             {
                 // A card template found by name gets the view component added if it lacks one.
-                propertyCardTemplate =
-                    templateTransform.GetComponent<RealEstatePropertyCardView>() ??
-                    templateTransform.gameObject.AddComponent<RealEstatePropertyCardView>();
+                propertyCardTemplate = templateTransform.GetComponent<RealEstatePropertyCardView>();
+                if (propertyCardTemplate == null)
+                {
+                    propertyCardTemplate = templateTransform.gameObject.AddComponent<RealEstatePropertyCardView>();
+                }
             }
         }
 

@@ -561,7 +561,11 @@ namespace GallaTix.FuryCash.Gameplay
 
             if (panelCanvasGroup == null)
             {
-                panelCanvasGroup = GetComponent<CanvasGroup>() ?? root.GetComponentInParent<CanvasGroup>(true);
+                panelCanvasGroup = GetComponent<CanvasGroup>();
+                if (panelCanvasGroup == null)
+                {
+                    panelCanvasGroup = root.GetComponentInParent<CanvasGroup>(true);
+                }
             }
 
             if (titleText == null)

@@ -220,7 +220,11 @@ namespace GallaTix.FuryCash.UI.Views
                 Transform child = FindChild(scope, "ExchangeRate_OrcMoney_Value");
                 if (child != null)
                 {
-                    orcRateText = child.GetComponent<TMP_Text>() ?? child.GetComponentInChildren<TMP_Text>(true);
+                    orcRateText = child.GetComponent<TMP_Text>();
+                    if (orcRateText == null)
+                    {
+                        orcRateText = child.GetComponentInChildren<TMP_Text>(true);
+                    }
                 }
             }
 

@@ -107,7 +107,7 @@ namespace GallaTix.FuryCash.Handlers
             foreach (ItemObtained item in gameData.obtainedItems)
             {
                 // Saved IDs not in availableItems are skipped.
-                InventoryItem foundInventoryItem = availableItems.Find(i => i.ItemID == item.itemId);
+                InventoryItem foundInventoryItem = availableItems.Find(i => i != null && i.ItemID == item.itemId);
                 if (foundInventoryItem != null)
                 {
                     // Items the equipables handler already provides by default are not added

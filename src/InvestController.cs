@@ -867,6 +867,11 @@ public class InvestController : MMPersistentBase, MMEventListener<BankEvent>, MM
             SymbolExtensions.GetMethodInfo(() => StepInvestmentMarketState(String.Empty, double.MinValue)));
         Lua.RegisterFunction(nameof(GetProgressRate), this,SymbolExtensions.GetMethodInfo(() => GetProgressRate(float.MinValue)));
         Lua.RegisterFunction(nameof(GetCurrentProgress), this,SymbolExtensions.GetMethodInfo(() => GetCurrentProgress(float.MinValue)));
+        if (_pendingBankTransactions.Count > 0 && !_bankFlushScheduled)
+        {
+            _bankFlushScheduled = true;
+            StartCoroutine(FlushBankTransactionsAfterInventoryUpdate());
+        }
     }
 
     /// <summary>
@@ -887,6 +892,7 @@ public class InvestController : MMPersistentBase, MMEventListener<BankEvent>, MM
         Lua.UnregisterFunction("StepInvestmentMarketState");
         Lua.UnregisterFunction("GetProgressRate");
         Lua.UnregisterFunction("GetCurrentProgress");
+        _bankFlushScheduled = false;
     }
 
     /// <summary>

@@ -27,12 +27,15 @@ public class FishingHandler : MonoBehaviour, MMEventListener<TimeCounterEvent>
 
     float _fishingTimer;
     bool _isFishing;
+    bool _updatingTimer;
 
     private void Update()
     {
         if (_isFishing)
         {
+            _updatingTimer = true;
             _timerCounter.UpdateTimer();
+            _updatingTimer = false;
         }
     }
 
@@ -172,14 +175,14 @@ public class FishingHandler : MonoBehaviour, MMEventListener<TimeCounterEvent>
     //Interface Methods
     public void OnMMEvent(TimeCounterEvent eventType)
     {
-        if (eventType.EventType == TimeCounterTypes.TimerUpdated)
+        if (eventType.EventType == TimeCounterTypes.TimerUpdated && _updatingTimer)
         {
             OnCurrentTimeUpdated(eventType.CurrentTime);
         }
 
-        // Any TimerEnded event counts as a failure, so this check only applies while this handler
-        // is listening.
-        if (eventType.EventType == TimeCounterTypes.TimerEnded)
+        // Only a TimerEnded event raised while this handler's own wave timer is updating counts as
+        // a failure.
+        if (eventType.EventType == TimeCounterTypes.TimerEnded && _updatingTimer)
         {
             OnSequenceFailed();
         }

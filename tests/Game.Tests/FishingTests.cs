@@ -132,20 +132,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FailingBetweenTwoWavesEndsTheAttemptAndTheNextOneRuns()
+        public void AnotherTimerEndingDuringAWaveDoesNotFailTheAttempt()
         {
-            BuildLake(3f);
-            _settings.fishingData.Add(new FishingData { sequenceTime = 3f, buttonReferences = _settings.fishingData[0].buttonReferences });
+            BuildLake(10f);
             Interact();
+            Engine.RunSeconds(1f);
+            // Another timer of the game (a lamp, a chest...) ends during the wave: the attempt goes on.
+            TimeCounterEvent.Trigger(TimeCounterTypes.TimerEnded, 0f);
             Engine.TapKey(KeyCode.A);
             Engine.TapKey(KeyCode.S);
-            // Another timer ends in the pause between the waves: the attempt fails there.
-            TimeCounterEvent.Trigger(TimeCounterTypes.TimerEnded, 0f);
-            Engine.RunSeconds(3f);
-            Interact();
-            Assert.True(_panel.activeSelf);
-            Engine.RunSeconds(6f);
-            Assert.True(_player.GetComponent<Character>().ConditionState.CurrentState != CharacterStates.CharacterConditions.Frozen);
+            Engine.RunSeconds(2.5f);
+            Assert.Equal(2, _inventory.GetQuantity("Fish"));
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -14,11 +14,14 @@ public class PiecesPuzzleMovingPiecesState : BaseStateBehaviour<PiecesPuzzleEnti
     private float _puzzleTime;
     private bool _isCounting;
     private bool _countTimeEnds;
+    private bool _updatingTimer;
 
     private void Update()
     {
+        _updatingTimer = true;
         if(_isCounting)
             _timerCounter.UpdateTimer();
+        _updatingTimer = false;
     }
     public override void Initialize(PiecesPuzzleEntity entity)
     {
@@ -104,14 +107,14 @@ public class PiecesPuzzleMovingPiecesState : BaseStateBehaviour<PiecesPuzzleEnti
     {
         switch (eventType.EventType)
         {
-            case TimeCounterTypes.TimerEnded:
+            case TimeCounterTypes.TimerEnded when _updatingTimer:
                 _countTimeEnds = true;
                 // After a timeout the next attempt uses the next settings asset.
                 _machineEntity.AddToSelectionBoard();
                 ReportPuzzleAction("Riddles","Lose");
                 RestartPuzzle();
                 break;
-            case TimeCounterTypes.TimerUpdated:
+            case TimeCounterTypes.TimerUpdated when _updatingTimer:
                 // For example, 30 s left of 60 s gives 0.5. The bar value falls as time runs out.
                 var progress = eventType.CurrentTime / _puzzleTime; // 1 to 0
                 var progressText = eventType.CurrentTime;

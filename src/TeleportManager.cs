@@ -40,6 +40,7 @@ public class TeleportManager : MMPersistentBase, MMEventListener<MMGameEvent>, M
 
     TeleporterOnLevelsExtended[] _teleportPoints;
     bool _isTeleporting;
+    bool _updatingTimer;
     bool _subscribedToUIController;
 
     void Awake()
@@ -76,7 +77,9 @@ public class TeleportManager : MMPersistentBase, MMEventListener<MMGameEvent>, M
         if (_isTeleporting)
         {
             // The timer only advances while a teleport is pending.
+            _updatingTimer = true;
             _timerCounter.UpdateTimer();
+            _updatingTimer = false;
         }
     }
 
@@ -306,7 +309,7 @@ public class TeleportManager : MMPersistentBase, MMEventListener<MMGameEvent>, M
 
     public void OnMMEvent(TimeCounterEvent eventType)
     {
-        if (eventType.EventType == TimeCounterTypes.TimerEnded)
+        if (eventType.EventType == TimeCounterTypes.TimerEnded && _updatingTimer)
         {
             OnTimerEnded();
         }

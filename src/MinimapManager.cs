@@ -34,6 +34,7 @@ public class MinimapManager : MonoBehaviour,
     private Dictionary<MinimapStage, Transform> _minimapStageMap;
     private List<MinimapQuestLocationData> _questLocationData;
     private TimerCounter _timerCounter;
+    private bool _updatingTimer;
     private MinimapStage _currentStage;
     private string _kingdomName;
     private int _genderSelection;
@@ -137,7 +138,9 @@ public class MinimapManager : MonoBehaviour,
         }
         if (!_canOpenMinimap)
         {
+            _updatingTimer = true;
             _timerCounter.UpdateTimer();
+            _updatingTimer = false;
         }
     }
 
@@ -242,8 +245,8 @@ public class MinimapManager : MonoBehaviour,
             return;
         }
         SetCanOpenMinimap(false);
-        // Listening starts here and stops in OnCoolDownEnded, so timer events from other counters
-        // only count during this window.
+        // Listening starts here and stops in OnCoolDownEnded; only this cooldown's own timer end
+        // counts.
         this.MMEventStartListening<TimeCounterEvent>();
         _timerCounter.StartCounting(settings.coolDownToggle);
     }
@@ -426,7 +429,7 @@ public class MinimapManager : MonoBehaviour,
 
     public void OnMMEvent(TimeCounterEvent eventType)
     {
-        if (eventType.EventType == TimeCounterTypes.TimerEnded)
+        if (eventType.EventType == TimeCounterTypes.TimerEnded && _updatingTimer)
         {
             OnCoolDownEnded();
         }

@@ -28,6 +28,7 @@ public class FishingManager : MonoBehaviour, MMEventListener<TimeCounterEvent>
     //timer
     TimerCounter _timerCounter;
     bool _fishingFinished;
+    bool _updatingTimer;
 
     bool _fishingSequenceRightPressed;
 
@@ -80,7 +81,9 @@ public class FishingManager : MonoBehaviour, MMEventListener<TimeCounterEvent>
     {
         if (_fishingFinished)
         {
+            _updatingTimer = true;
             _timerCounter.UpdateTimer();
+            _updatingTimer = false;
         }
     }
 
@@ -196,7 +199,7 @@ public class FishingManager : MonoBehaviour, MMEventListener<TimeCounterEvent>
 
     public void OnMMEvent(TimeCounterEvent eventType)
     {
-        if(eventType.EventType == TimeCounterTypes.TimerEnded)
+        if(eventType.EventType == TimeCounterTypes.TimerEnded && _updatingTimer)
         {
             EndFishing();
         }

@@ -43,6 +43,7 @@ namespace GallaTix.FuryCash.Gameplay
 
         private Inventory _currentInventory;
         private bool _openChest;
+        private bool _updatingTimer;
 
 
 
@@ -66,7 +67,9 @@ namespace GallaTix.FuryCash.Gameplay
         {
             if (_openChest)
             {
+                _updatingTimer = true;
                 _timerCounter.UpdateTimer();
+                _updatingTimer = false;
             }
         }
 
@@ -237,7 +240,7 @@ namespace GallaTix.FuryCash.Gameplay
 
         public virtual void OnMMEvent(TimeCounterEvent eventType)
         {
-            if (eventType.EventType == TimeCounterTypes.TimerEnded)
+            if (eventType.EventType == TimeCounterTypes.TimerEnded && _updatingTimer)
             {
                 HideItemPicked();
             }

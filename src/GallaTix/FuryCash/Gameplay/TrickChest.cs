@@ -76,6 +76,7 @@ namespace GallaTix.FuryCash.Gameplay
         [NonSerialized] private TimerCounter _rewardTimerCounter;
         private Inventory _trickInventory;
         private bool _showingReward;
+        private bool _updatingRewardTimer;
         private Coroutine _enemySpawnSequence;
 
         bool IInteractor.IsUsed => trickIsUsed;
@@ -93,8 +94,10 @@ namespace GallaTix.FuryCash.Gameplay
 
         private void Update()
         {
+            _updatingRewardTimer = true;
             if (_showingReward)
                 _rewardTimerCounter.UpdateTimer();
+            _updatingRewardTimer = false;
         }
 
         public void Interact()
@@ -465,7 +468,7 @@ namespace GallaTix.FuryCash.Gameplay
 
         public override void OnMMEvent(TimeCounterEvent eventType)
         {
-            if (eventType.EventType == TimeCounterTypes.TimerEnded)
+            if (eventType.EventType == TimeCounterTypes.TimerEnded && _updatingRewardTimer)
                 HideReward();
         }
     }

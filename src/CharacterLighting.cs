@@ -33,6 +33,7 @@ public class CharacterLighting : CharacterAbility, MMEventListener<TimeCounterEv
     protected bool _lightEquiped;
     protected bool _isEquiped;
     protected bool _countingTime;
+    protected bool _updatingTimer;
     protected bool playerOnRoom;
 
     [Header("Debug")]
@@ -124,8 +125,10 @@ public class CharacterLighting : CharacterAbility, MMEventListener<TimeCounterEv
 
     protected virtual void CountingTime()
     {
+        _updatingTimer = true;
         if (_countingTime)
             _timerCounter.UpdateTimer();
+        _updatingTimer = false;
     }
 
     protected virtual void SetLightIntensity()
@@ -279,9 +282,9 @@ public class CharacterLighting : CharacterAbility, MMEventListener<TimeCounterEv
 
     public void OnMMEvent(TimeCounterEvent eventType)
     {
-        // Ignores timer ends unless the lamp is still mid-equip, so a timer from an earlier equip
-        // cannot refill the lamp after unequipping.
-        if (eventType.EventType == TimeCounterTypes.TimerEnded && _isEquiped && lightStates == OilLightStates.Equiped)
+        // Ignores timer ends not raised by this lamp's own timer or once it is no longer mid-equip,
+        // so another timer or one from an earlier equip cannot refill the lamp.
+        if (eventType.EventType == TimeCounterTypes.TimerEnded && _updatingTimer && _isEquiped && lightStates == OilLightStates.Equiped)
         {
             _currentFuel = _maxFuelValue;
             _dropVariableHandler.StartDropValue(_currentFuel);

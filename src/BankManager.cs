@@ -114,7 +114,7 @@ public class BankManager : MonoBehaviour, MMEventListener<MMInventoryEvent>, MME
             _currentSelection.DesactivateMortgage();
 
         // Select new investment
-        _currentSelection = (eventType.EventSender as Component).GetComponentInParent<InvestmentDisplayTemplate>();
+        _currentSelection = eventType.EventSender.GetComponentInParent<InvestmentDisplayTemplate>();
 
         // Activate last selected
         _currentSelection.ActivateMortgage();

@@ -231,7 +231,7 @@ public class InvestController : MMPersistentBase, MMEventListener<BankEvent>, MM
 
         // Only the sign of direction is used, so every call moves the market state at most one
         // step.
-        _currentInvestData.investData.StepMarketState((int)Math.Sign(direction));
+        _currentInvestData.investData.StepMarketState(Math.Sign(direction));
     }
     
     /// <summary>

@@ -34,8 +34,7 @@ public class Level3TutorialCoordinator : MonoBehaviour,
 
     private void OnEnable()
     {
-        EventRegister.MMEventStartListening<Level3ExchangeRateChangedEvent>(
-            (MMEventListener<Level3ExchangeRateChangedEvent>)this);
+        EventRegister.MMEventStartListening<Level3ExchangeRateChangedEvent>(this);
         EventRegister.MMEventStartListening<TimeOfDayEvent>(this);
         SceneManager.activeSceneChanged += HandleActiveSceneChanged;
 
@@ -44,8 +43,7 @@ public class Level3TutorialCoordinator : MonoBehaviour,
 
     private void OnDisable()
     {
-        EventRegister.MMEventStopListening<Level3ExchangeRateChangedEvent>(
-            (MMEventListener<Level3ExchangeRateChangedEvent>)this);
+        EventRegister.MMEventStopListening<Level3ExchangeRateChangedEvent>(this);
         EventRegister.MMEventStopListening<TimeOfDayEvent>(this);
         SceneManager.activeSceneChanged -= HandleActiveSceneChanged;
 

@@ -43,7 +43,7 @@ public class PlayerShoeProgressionApplier : MonoBehaviour, MMEventListener<MMInv
         }
 
         // Saved shoes are restored into the inventory first, so the search below can see them.
-        ShoeSaveSync.EnsureSavedShoesInInventory(_character != null ? _character.PlayerID : (string)null);
+        ShoeSaveSync.EnsureSavedShoesInInventory(_character != null ? _character.PlayerID : null);
 
         Inventory inventory = ResolveKeyInventory();
         ShoeInventory bestShoes = FindBestShoes(inventory);

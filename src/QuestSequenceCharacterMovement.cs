@@ -332,7 +332,7 @@ public class QuestSequenceCharacterMovement : MonoBehaviour,MMEventListener<MMFa
             return;
         }
 
-        _character = LevelManager.Instance.Players[0] as Character;
+        _character = LevelManager.Instance.Players[0];
     }
 
 

@@ -2,7 +2,6 @@ using GallaTix.FuryCash.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq.Expressions;
 using MoreMountains.Feedbacks;
 using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
@@ -66,7 +65,7 @@ namespace GallaTix.FuryCash.Handlers
             this.MMEventStartListening();
             // Lets dialogue scripts open the store by calling ShowOutfitStore; it is unregistered
             // on disable so a disabled store cannot be called.
-            Lua.RegisterFunction("ShowOutfitStore", this, SymbolExtensions.GetMethodInfo((Expression<Action>)(() => ShowStore())));
+            Lua.RegisterFunction("ShowOutfitStore", this, SymbolExtensions.GetMethodInfo(() => ShowStore()));
         }
 
         private void OnDisable()

@@ -373,25 +373,24 @@ public class BlacksmithStoreManager : MonoBehaviour, MMEventListener<MMInventory
     {
         foreach (var item in receipt.receiptItems)
         {
-            var item1 = item;
-            int quantityToRemove = item1.itemQuantity;
+            int quantityToRemove = item.itemQuantity;
 
             // Usamos un metodo aparte para comprobar si el item existe en el Inventario
             if (InventoryContainsItem(_mainInventory, item.inventoryItem))
             {
-                _mainInventory.RemoveItemByID(item1.inventoryItem.ItemID, quantityToRemove);
+                _mainInventory.RemoveItemByID(item.inventoryItem.ItemID, quantityToRemove);
             }
             else if (InventoryContainsItem(_weaponInventory, item.inventoryItem))
             {
-                _weaponInventory.RemoveItemByID(item1.inventoryItem.ItemID, quantityToRemove);
+                _weaponInventory.RemoveItemByID(item.inventoryItem.ItemID, quantityToRemove);
             }
             else if (InventoryContainsItem(_armorInventory, item.inventoryItem))
             {
-                _armorInventory.RemoveItemByID(item1.inventoryItem.ItemID, quantityToRemove);
+                _armorInventory.RemoveItemByID(item.inventoryItem.ItemID, quantityToRemove);
             }
             else if (InventoryContainsItem(_keyInventory, item.inventoryItem))
             {
-                _keyInventory.RemoveItemByID(item1.inventoryItem.ItemID, quantityToRemove);
+                _keyInventory.RemoveItemByID(item.inventoryItem.ItemID, quantityToRemove);
             }
         }
     }

@@ -141,9 +141,8 @@ public class CharacterCreateElements : CharacterAbility
     {
         if (elementCreated.TryGetComponent<Health>(out var health))
         {
-            var healthReference = health;
-            healthReference.OnDeath += ElementDestroyed;
-            _elementsCreated.Add(healthReference);
+            health.OnDeath += ElementDestroyed;
+            _elementsCreated.Add(health);
         }
     }
 

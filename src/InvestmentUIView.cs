@@ -164,11 +164,9 @@ public class InvestmentUIView : BankStoreUIController
 
     protected virtual void SetProgressBar()
     {
-        var gc = _globalContributed;
-        var msg = _maxInvestmentContribute;
         // Zero maximum shows an empty bar instead of dividing by zero; e.g. 250 of 1000 fills
         // 0.25.
-        float progress = msg != 0 ? (float)gc / msg : 0f;
+        float progress = _maxInvestmentContribute != 0 ? (float)_globalContributed / _maxInvestmentContribute : 0f;
         investmentProgressBar.fillAmount = progress;
     }
 }

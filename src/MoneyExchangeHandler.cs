@@ -55,9 +55,8 @@ public class MoneyExchangeHandler : MonoBehaviour, MMEventListener<UIEvent>, MME
         // values.
         if (_moneyData.commonMoneyAmount >= money)
         {
-            int temp = moneyToAdd;
             _moneyHandler.LessMoney(money, ItemSourceType.Shop);
-            _moneyHandler.AddOrcMoney(temp, ItemSourceType.Shop);
+            _moneyHandler.AddOrcMoney(moneyToAdd, ItemSourceType.Shop);
             _moneyData.commonMoneyAmount = _moneyHandler.CoinsQuantity;
             _moneyData.orcMoneyAmount = _moneyHandler.OrcCoinsQuantity;
             uiController.UpdateMoneyValues(_moneyData);

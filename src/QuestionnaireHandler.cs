@@ -177,9 +177,8 @@ public class QuestionnaireHandler : MonoBehaviour
     {
         if (unPause)
         {
-            foreach (var player in MMSingleton<LevelManager>.Instance.Players)
+            foreach (var character in MMSingleton<LevelManager>.Instance.Players)
             {
-                var character = player;
                 var characterPause = character.FindAbility<CharacterPause>();
                 if (characterPause != null)
                 {
@@ -204,9 +203,8 @@ public class QuestionnaireHandler : MonoBehaviour
                 return;
             }
 
-            foreach (var player in MMSingleton<LevelManager>.Instance.Players)
+            foreach (var character in MMSingleton<LevelManager>.Instance.Players)
             {
-                var character = player;
                 character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Frozen);
                 character.MovementState.ChangeState(CharacterStates.MovementStates.Idle);
                 var characterPause = character.FindAbility<CharacterPause>();

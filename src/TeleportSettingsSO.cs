@@ -15,9 +15,7 @@ public class TeleportSettingsSO : ScriptableObject
     {
         // Falls back to the first entry when no match is found, so an empty list throws here
         // before any lookup.
-        TeleportData firstTeleport = teleportData[0];
-        TeleportData result = new TeleportData();
-        result = firstTeleport;
+        TeleportData result = teleportData[0];
         // The lookup is built once on first call and never rebuilt, so edits to the list after
         // that are not seen; duplicate names make Add throw.
         if (_teleportDataDictionary == null)
@@ -37,9 +35,7 @@ public class TeleportSettingsSO : ScriptableObject
     public TeleportData GetTeleportData(string teleportName)
     {
         // Same fallback as the other overload: the first entry is returned for an unknown name.
-        TeleportData firstTeleport = teleportData[0];
-        TeleportData result = new TeleportData();
-        result = firstTeleport;
+        TeleportData result = teleportData[0];
         if (_teleportNameDataDictionary == null)
         {
             _teleportNameDataDictionary = new Dictionary<string, TeleportData>();

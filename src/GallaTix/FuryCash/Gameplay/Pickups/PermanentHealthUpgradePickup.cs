@@ -120,8 +120,7 @@ namespace GallaTix.FuryCash.Gameplay.Pickups
 			// is disabled.
 			float disableDelay = Mathf.Max(healthApplyDelay, disableAfterPickupDelay, sfxDuration);
 
-			Coroutine vfxCoroutine = null;
-			vfxCoroutine = StartCoroutine(PlayPickupVFX(character.transform));
+			Coroutine vfxCoroutine = StartCoroutine(PlayPickupVFX(character.transform));
 
 			if (healthApplyDelay > 0f)
 			{

@@ -430,7 +430,7 @@ public class GameDataSaveLoaderController : MonoBehaviour
             return;
         }
 
-        SetGenderGlobal(data, 0, false, false, false);
+        SetGenderGlobal(data, MaleGenderId, false, false, false);
     }
 
     private void SetGenderGlobal(LoadGameData data, int genderId, bool explicitSelection, bool persistSelection, bool writeToSave)
@@ -441,7 +441,7 @@ public class GameDataSaveLoaderController : MonoBehaviour
         }
 
         // Any id other than 0 shows the female reference. Callers therefore pass only 0 or 1.
-        genderUISettings.GetGenderData(genderId == 0 ? maleReference : femaleReference);
+        genderUISettings.GetGenderData(genderId == MaleGenderId ? maleReference : femaleReference);
         genderSettings.genderSelection = genderId;
         // This flag is true only when the gender came from a real source. The fallback default
         // leaves the character as not yet chosen.

@@ -20,8 +20,8 @@ public class TimeOfDayLevelEventsHandler : MonoBehaviour, MMEventListener<TimeOf
         foreach (Transform elem in timeEventElements)
         {
             // Elements without that component are skipped.
-            if (elem.TryGetComponent(out ITimeOfDayEventElement teod))
-                teod.TimeofDaySwitch(eventType.EventType);
+            if (elem.TryGetComponent(out ITimeOfDayEventElement timeOfDayElement))
+                timeOfDayElement.TimeofDaySwitch(eventType.EventType);
         }
     }
 

@@ -644,24 +644,24 @@ namespace GallaTix.FuryCash.Handlers
         void AddDaysPassed() => _daysPassed++;
 
         /// <summary>
-        /// The fade starts after a one-second delay and is skipped while inside a room. When b is
-        /// true it fades day to night, and when false, night to day.
+        /// The fade starts after a one-second delay and is skipped while inside a room. When toNight
+        /// is true it fades day to night, and when false, night to day.
         /// </summary>
-        public void ColourChange(bool b)
+        public void ColourChange(bool toNight)
         {
             if (!onRoom)
-                LeanTween.delayedCall(1f, () => StartCoroutine(ColourLerp(b)));
+                LeanTween.delayedCall(1f, () => StartCoroutine(ColourLerp(toNight)));
         }
 
-        IEnumerator ColourLerp(bool b)
+        IEnumerator ColourLerp(bool toNight)
         {
             // The speed is 1, so t reaches 1 after about one real second. The loop runs while t is
             // at most 1, so the last step can go slightly past it.
             float Speed = math.rcp(1f);
             float t = 0f;
 
-            Color from = b ? _DayColour : _NightColour;
-            Color to = b ? _NightColour : _DayColour;
+            Color from = toNight ? _DayColour : _NightColour;
+            Color to = toNight ? _NightColour : _DayColour;
             while (t <= 1f)
             {
                 t += Time.deltaTime * Speed;

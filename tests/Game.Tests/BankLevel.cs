@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Game.Tests
 {
     /// <summary>
-    /// The bank scene that the bank jobs share: a player, the coin wallet, the backend client on Local, the bank store
+    /// The bank scene that the bank tests share: a player, the coin wallet, the backend client on Local, the bank store
     /// (investment list, entry template with Select and Mortgage buttons, frame, HUD, optionally a close button) and
     /// the investments with one bakery (Baker) worth 500 with a mortgage value of 300. Call Build inside Engine.Build.
     /// </summary>

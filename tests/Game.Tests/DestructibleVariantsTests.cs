@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 20: objects with health, the one-way shortcut barrier, kickable objects and enemy loot.</summary>
+    /// <summary>Objects with health, the one-way shortcut barrier, kickable objects and enemy loot.</summary>
     public class DestructibleVariantsTests : GameTest
     {
         private Character _player;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 19: what pauses enemies, what touching a foe costs, and the timed attack boost of a potion.</summary>
+    /// <summary>What pauses enemies, what touching a foe costs, and the timed attack boost of a potion.</summary>
     public class EnemyControlTests : GameTest
     {
         private static GameObject Enemy(string name, Transform parent)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 19: the enemy kinds other than the basic melee enemy (gunner, patrol vehicle, drone boss).</summary>
+    /// <summary>The enemy kinds other than the basic melee enemy (gunner, patrol vehicle, drone boss).</summary>
     public class EnemyVariantsTests : GameTest
     {
         private Collider2D _playerCollider;

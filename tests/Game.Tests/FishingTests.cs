@@ -92,7 +92,7 @@ namespace Game.Tests
             Assert.True(_panel.activeSelf);
 
             Engine.RunSeconds(3f);
-            // Slip 7: the gauge shows the share of time left (about 7 of 10 s).
+            // The gauge shows the share of time left (about 7 of 10 s).
             Assert.InRange(_gauge.fillAmount, 0.6f, 0.75f);
 
             Engine.TapKey(KeyCode.A);

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The mortgage rate of job 11 falls from the highest rate at no progress to the lowest at the last quest.</summary>
+    /// <summary>The mortgage rate falls from the highest rate at no progress to the lowest at the last quest.</summary>
     public class LoanRateTests : GameTest
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 1 and the cloud save and telemetry parts of jobs 5 and 6, against the backend stand-in on loopback.</summary>
+    /// <summary>Sign-in, cloud save and telemetry against the backend stand-in on loopback.</summary>
     public class LoginTests : GameTest
     {
         private const string Email = "ana@example.com";

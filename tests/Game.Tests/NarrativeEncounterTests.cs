@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 19: the scripted antagonist encounter that beats the player down to a share of its health.</summary>
+    /// <summary>The scripted antagonist encounter that beats the player down to a share of its health.</summary>
     public class NarrativeEncounterTests : GameTest
     {
         private Character _player;

@@ -123,7 +123,7 @@ namespace Game.Tests
             Assert.True(_player.ConditionState.CurrentState == CharacterStates.CharacterConditions.Frozen);
 
             Engine.RunSeconds(10f);
-            // Slip 6: the bar shows the share of time left (50 of 60 s).
+            // The bar shows the share of time left (50 of 60 s).
             Assert.InRange(_timeBar.fillAmount, 0.8f, 0.86f);
 
             Engine.Click(Pieces[0].gameObject);

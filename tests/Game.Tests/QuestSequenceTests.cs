@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The quest parts beside the quest job test: story-point moves, the quest tracker and the step quests.</summary>
+    /// <summary>The quest parts beside QuestTests: story-point moves, the quest tracker and the step quests.</summary>
     public class QuestSequenceTests : GameTest
     {
         private static TeleporterExtended Point(string name, Vector3 position)

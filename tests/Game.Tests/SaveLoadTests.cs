@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 5, the local side: the bed (or the Save event) writes the savers' state per user; Load restores it.</summary>
+    /// <summary>The local side of saving: the bed (or the Save event) writes the savers' state per user; Load restores it.</summary>
     public class SaveLoadTests : GameTest
     {
         private const string Email = "ana@example.com";

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 6: game events (items, coins, deaths, pauses) reach the backend stand-in as telemetry.</summary>
+    /// <summary>Game events (items, coins, deaths, pauses) reach the backend stand-in as telemetry.</summary>
     public class TelemetryTests : GameTest
     {
         private const string Email = "ana@example.com";

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace Game.Tests
 {
     /// <summary>
-    /// The part of a level that the money jobs (investments, farms, offers, loan shark, currencies) share: a player,
+    /// The part of a level that the money tests (investments, farms, offers, loan shark, currencies) share: a player,
     /// the level manager, the common and Orc coin inventories, the wallet, the backend client (pointed at a closed
     /// port) and the per-user saver. Call Build inside Engine.Build.
     /// </summary>

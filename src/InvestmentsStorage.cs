@@ -336,8 +336,7 @@ public class InvestmentsStorage : MonoBehaviour,  MMEventListener<MMGameEvent>
         _totalInvestment = serializedData.TotalInvestment;
         // Reads from the field rather than the parameter; both are the same object when called
         // from LoadInvestments.
-        List<InvestDataSave> getChildrenData = new List<InvestDataSave>();
-        getChildrenData = _investStorage.InvestData;
+        List<InvestDataSave> getChildrenData = _investStorage.InvestData;
         if (getChildrenData.Count > 0)
         {
             foreach (InvestDataSave invest in getChildrenData)

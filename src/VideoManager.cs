@@ -406,10 +406,9 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
         if (serializedData == null)
             return;
 
-        List<VideoWatchedDataSave> videoList = new List<VideoWatchedDataSave>();
         // Reads the member storage rather than the loaded argument; the argument only gates the
         // null check.
-        videoList = _videoStorageSerializable.VideoData;
+        List<VideoWatchedDataSave> videoList = _videoStorageSerializable.VideoData;
 
         if (videoList.Count > 0 )
         {

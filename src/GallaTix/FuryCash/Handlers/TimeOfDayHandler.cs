@@ -718,8 +718,7 @@ namespace GallaTix.FuryCash.Handlers
             string saveFileName = _saveFileAndFolderGetter.DetermineSaveName(_saveFileExtension);
             string saveFolder = _saveFileAndFolderGetter.DetermineUserNameFolder(_saveFolderName);
 
-            TimeOfDayData data = new TimeOfDayData();
-            data = (TimeOfDayData)MMSaveLoadManager.Load(typeof(TimeOfDayData), saveFileName, saveFolder);
+            TimeOfDayData data = (TimeOfDayData)MMSaveLoadManager.Load(typeof(TimeOfDayData), saveFileName, saveFolder);
             ExtractSerializedData(data);
         }
 

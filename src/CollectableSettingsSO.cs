@@ -16,16 +16,12 @@ public class CollectableSettingsSO : ScriptableObject
     {
         // The map is rebuilt on every call, so it always reflects the data of the current
         // scene.
-        _collectableMaps = null;
-        if (_collectableMaps == null)
-        {
-            _collectableMaps = new Dictionary<InventoryItem, Transform>();
+        _collectableMaps = new Dictionary<InventoryItem, Transform>();
 
-            foreach (var data in itemData)
-            {
-                // Add throws on a duplicate item, so each item may appear only once in the list.
-                _collectableMaps.Add(data.collectableItem, data.collectableObject);
-            }
+        foreach (var data in itemData)
+        {
+            // Add throws on a duplicate item, so each item may appear only once in the list.
+            _collectableMaps.Add(data.collectableItem, data.collectableObject);
         }
     }
 

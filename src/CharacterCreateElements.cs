@@ -178,7 +178,8 @@ public class CharacterCreateElements : CharacterAbility
     }
 
     /// <summary>
-    /// When no run is in progress, also true when nothing was counted, either after a restart or when no element had Health.
+    /// When no run is in progress, also true when nothing was counted, either after a restart or
+    /// when no element had Health.
     /// </summary>
     public virtual bool ElementsDestroyed()
     {

@@ -183,11 +183,11 @@ public class ApiManager : MonoBehaviour
         if (isTesting)
             return;
 
-        // Runs before the new tokens are stored so the old user's queue is persisted under its own
-        // key first.
-        SwitchQueueToCurrentUser();
         bearerToken = token;
         this.refreshToken = refreshToken;
+        // Runs after the new tokens are held, so a pump started for the new user's queue sends with
+        // them; the old user's queue is still persisted under its own key, which follows the email.
+        SwitchQueueToCurrentUser();
         // Lets SessionExpired fire again after a new sign-in.
         _sessionExpiredNotified = false;
 

@@ -15,7 +15,8 @@ namespace Game.Tests
     {
         private const string Email = "ana@example.com";
         private const string Password = "secret123";
-        private readonly RunningServer _server = ServerApp.Start(0, Email + ":" + Password);
+        private const string OtherEmail = "bob@example.com";
+        private readonly RunningServer _server = ServerApp.Start(0, Email + ":" + Password, OtherEmail + ":" + Password);
 
         private Character _player;
         private Inventory _bag;
@@ -34,12 +35,12 @@ namespace Game.Tests
         }
 
         /// <summary>The session a sign-in leaves (tokens, email, save id in prefs), then a level with the telemetry listeners.</summary>
-        private void BuildLevel(string serverUrl)
+        private void BuildLevel(string serverUrl, string email = Email)
         {
-            var tokens = _server.State.SignIn(_server.State.FindAccount(Email));
+            var tokens = _server.State.SignIn(_server.State.FindAccount(email));
             PlayerPrefs.SetString("BearerToken", tokens.IdToken);
             PlayerPrefs.SetString("RefreshToken", tokens.RefreshToken);
-            PlayerPrefs.SetString("UserEmail", Email);
+            PlayerPrefs.SetString("UserEmail", email);
             MainMenuController.SetSaveId("save-1");
             var env = Engine.CreateAsset<EnviromentSO>(e => { e.CurrentEnviroment = EnvironmentType.Local; e.LocalServerUrl = serverUrl; e.SetUrls(); });
             var events = Engine.CreateAsset<SaveDataEventsSO>(e => e.eventName = "inventoryOpenning");
@@ -162,6 +163,23 @@ namespace Game.Tests
             Assert.Equal(("Enemy", 40), (Body("transactions")["entity"].GetValue<string>(), Body("transactions")["balance"].GetValue<int>()));
             Assert.Single(_server.State.Received("transactions"));
             Assert.Equal(0, ApiManager.Instance.PendingRequestCount);
+        }
+
+        [Fact]
+        public void AQueueKeptForAUserIsSentWithThatUsersTokenWhenTheySignInAgain()
+        {
+            BuildLevel("http://127.0.0.1:9");
+            _enemy.Kill();
+            Engine.RunSeconds(3f);
+            Restart();
+
+            // Another user's session is on the device when the first one signs in again.
+            BuildLevel(_server.BaseUrl, OtherEmail);
+            var tokens = _server.State.SignIn(_server.State.FindAccount(Email));
+            PlayerPrefs.SetString("UserEmail", Email);
+            ApiManager.Instance.SaveBearerToken(tokens.IdToken, tokens.RefreshToken);
+            Assert.True(RunUntilReceived("actions", 1));
+            Assert.Equal(Email, _server.State.Received("actions")[0]["email"].GetValue<string>());
         }
     }
 }

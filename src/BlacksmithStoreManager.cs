@@ -487,8 +487,9 @@ public class BlacksmithStoreManager : MonoBehaviour, MMEventListener<MMInventory
 
     public void OnMMEvent(UIEvent eventType)
     {
-        // OpenForge before a successful initialization is ignored.
-        if (!_hasInitialized)
+        // Only OpenForge goes on before a successful initialization, since OpenBlacksmithStore
+        // retries it.
+        if (!_hasInitialized && eventType.EventType != UIEventTypes.OpenForge)
         {
             return;
         }

@@ -54,7 +54,7 @@ namespace Game.Tests
         }
 
         /// <summary>A level whose player has no key inventory, a blacksmith recipe (3 ore + 1 wood + 50 coins) for the given class, and the forge screen.</summary>
-        private void BuildForge(ItemClasses forgedClass)
+        private void BuildForge(ItemClasses forgedClass, bool uiControllerLater = false)
         {
             _coin = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Coin"; i.TargetInventoryName = "CoinInventory"; i.MaximumStack = 10000; });
             _ore = Engine.CreateAsset<InventoryItem>(i => { i.ItemID = "Ore"; i.ItemName = "Mineral"; i.MaximumStack = 10; });
@@ -99,7 +99,10 @@ namespace Game.Tests
 
                 var ui = new GameObject("BlacksmithUI");
                 var view = ui.AddComponent<BlacksmithStoreUIView>();
-                ui.AddComponent<BlacksmithStoreUIController>();
+                if (!uiControllerLater)
+                {
+                    ui.AddComponent<BlacksmithStoreUIController>();
+                }
                 var canvas = new GameObject("Canvas");
                 canvas.transform.SetParent(ui.transform);
                 _entries = new GameObject("Entries");
@@ -163,6 +166,19 @@ namespace Game.Tests
             Assert.Equal(150f, _player.CharacterHealth.MaximumHealth);
             Assert.Equal(150f, _player.CharacterHealth.CurrentHealth);
             Assert.Equal("Forjado: Acero", _stateText.text);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheForgeOpensWhenItsScreenWasMissingAsTheInventoriesLoaded()
+        {
+            BuildForge(ItemClasses.Weapon, uiControllerLater: true);
+            GameObject.Find("BlacksmithUI").AddComponent<BlacksmithStoreUIController>();
+            _main.AddItem(_wood, 1);
+            _coins.AddItem(_coin, 50);
+            ChooseTheRecipe();
+            Engine.Click(_forgeButton.gameObject);
+            Assert.Equal(1, _weapons.GetQuantity("Forged"));
             Assert.Empty(Engine.Exceptions);
         }
 

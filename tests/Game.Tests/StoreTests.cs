@@ -76,6 +76,35 @@ namespace Game.Tests
             return Enumerable.Range(0, container.transform.childCount).Select(i => container.transform.GetChild(i).gameObject);
         }
 
+        /// <summary>An inactive store row with the parts StoreItemTemplate shows.</summary>
+        private static StoreItemTemplate Prototype(GameObject parent, string name)
+        {
+            var prototype = Child<StoreItemTemplate>(parent, name);
+            Engine.SetField(prototype, "itemButton", prototype.gameObject.AddComponent<Button>());
+            foreach (var field in new[] { "itemName", "itemPrice", "actionBtn" })
+            {
+                Engine.SetField(prototype, field, Child<Text>(prototype.gameObject, field));
+            }
+            Engine.SetField(prototype, "itemImage", Child<Image>(prototype.gameObject, "Icon"));
+            prototype.notEnoughMoneyPanel = Child(prototype.gameObject, "NotEnough");
+            prototype.notEnoughTypeMoneyCommon = Child(prototype.gameObject, "Common");
+            prototype.notEnoughTypeMoneyORC = Child(prototype.gameObject, "Orc");
+            prototype.leftMoneyText = Child<Text>(prototype.gameObject, "Left");
+            prototype.gameObject.SetActive(false);
+            return prototype;
+        }
+
+        private StoreManager Store()
+        {
+            var store = new GameObject("Store").AddComponent<StoreManager>();
+            Engine.SetField(store, "storageSettings", _stock);
+            Engine.SetField(store, "moneyHandler", _wallet);
+            Engine.SetField(store, "itemPicker", Object.FindObjectOfType<ItemPicker>());
+            Engine.SetField(store, "playerInventory", _bag);
+            Engine.SetField(store, "restrictedInventoryItems", new List<string>());
+            return store;
+        }
+
         [Fact]
         public void StoreOpenedFromDialogueBuysRefusesAndSellsAtTheListedPrice()
         {
@@ -91,27 +120,10 @@ namespace Game.Tests
                 var panel = Child(canvas, "Store Panel");
                 container = Child(panel, "Items");
                 container.AddComponent<RectTransform>();
-                prototype = Child<StoreItemTemplate>(canvas, "Row");
-                Engine.SetField(prototype, "itemButton", prototype.gameObject.AddComponent<Button>());
-                foreach (var field in new[] { "itemName", "itemPrice", "actionBtn" })
-                {
-                    Engine.SetField(prototype, field, Child<Text>(prototype.gameObject, field));
-                }
-                Engine.SetField(prototype, "itemImage", Child<Image>(prototype.gameObject, "Icon"));
-                prototype.notEnoughMoneyPanel = Child(prototype.gameObject, "NotEnough");
-                prototype.notEnoughTypeMoneyCommon = Child(prototype.gameObject, "Common");
-                prototype.notEnoughTypeMoneyORC = Child(prototype.gameObject, "Orc");
-                prototype.leftMoneyText = Child<Text>(prototype.gameObject, "Left");
-                prototype.gameObject.SetActive(false);
-
-                var store = new GameObject("Store").AddComponent<StoreManager>();
-                Engine.SetField(store, "storageSettings", _stock);
+                prototype = Prototype(canvas, "Row");
+                var store = Store();
                 Engine.SetField(store, "itemsContainer", container.GetComponent<RectTransform>());
                 Engine.SetField(store, "itemPrototype", prototype);
-                Engine.SetField(store, "moneyHandler", _wallet);
-                Engine.SetField(store, "itemPicker", Object.FindObjectOfType<ItemPicker>());
-                Engine.SetField(store, "playerInventory", _bag);
-                Engine.SetField(store, "restrictedInventoryItems", new List<string>());
             });
             Engine.RunFrames(2);
             _wallet.AddMoney(250);
@@ -151,6 +163,35 @@ namespace Game.Tests
             Assert.Equal(180, _wallet.CoinsQuantity);
             Assert.Equal(1, _bag.GetQuantity("Sword"));
             Assert.Equal("Item vendido: Espada", _questText.text);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void RowsFoundByNameInTheContainerAreRebuiltForEachMode()
+        {
+            GameObject container = null;
+            Engine.Build(() =>
+            {
+                BuildLevel(0f);
+                var canvas = new GameObject("StoreCanvas");
+                var choose = Child(canvas, "Store Choose Panel");
+                Child<Button>(choose, "Buy Button");
+                Child<Button>(choose, "Sell Button");
+                container = Child(Child(canvas, "Store Panel"), "Items");
+                container.AddComponent<RectTransform>();
+                Prototype(container, "Store Item Template");
+                Store();
+            });
+            Engine.RunFrames(2);
+            _bag.AddItem(_sword, 1);
+
+            foreach (var (mode, rows) in new[] { ("Buy Button", 2), ("Sell Button", 1) })
+            {
+                Lua.Run("ShowStore()");
+                Engine.Click(GameObject.Find(mode));
+                Engine.Step();
+                Assert.Equal(rows, Rows(container).Count(r => r.activeSelf));
+            }
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -174,10 +174,13 @@ namespace GallaTix.FuryCash.Handlers
                 return;
             }
 
-            //destroy all items instantiated
+            //destroy all items instantiated; a prototype found inside the container stays
             foreach(Transform item in itemsContainer.transform)
             {
-                Destroy(item.gameObject);
+                if (item != itemPrototype.transform)
+                {
+                    Destroy(item.gameObject);
+                }
             }
 
             //If we want to show all the items on the store

@@ -277,14 +277,15 @@ public class VideoManager : MonoBehaviour, MMEventListener<MMGameEvent>
             yield return null;
         }
 
-        // On failure the overlay stays opaque and no finalization runs, so the caller is left on
-        // the loading screen.
+        // A failure is finalized like a skip, so the overlay lifts and completion is still reported.
         if (_videoPrepareFailed)
         {
             LogVideoTransition($"Video prepare failed: {Path.GetFileName(videoURL)}.");
             videoPlayer.prepareCompleted -= OnVideoPrepared;
             _prepareVideoCoroutine = null;
             IsStartupVideoBusy = false;
+            _shouldInvokeCompletionAfterSkip = true;
+            StartCoroutine(FinalizeVideoTransitionCoroutine(false));
             yield break;
         }
 

@@ -121,6 +121,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AVideoThatFailsToPrepareLiftsTheOverlayAndReportsCompletion()
+        {
+            int completed = 0;
+            var manager = LevelVideoManager(out var player, () => completed++);
+            _gender.genderSelection = 1;
+            manager.PlayVideoByIndex(0);
+            Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(player.url), 120));
+            Engine.GetField<VideoPlayer.ErrorEventHandler>(player, "errorReceived")(player, "cannot decode");
+            Assert.True(Engine.RunUntil(() => completed == 1, 600));
+            Assert.Equal(0f, Engine.GetField<CanvasGroup>(manager, "loading").alpha);
+            Assert.False(Engine.GetField<CanvasGroup>(manager, "canvasGroup").blocksRaycasts);
+        }
+
+        [Fact]
         public void CutsceneOfTheChosenGenderPlaysOnceAndIsSkippedOnceWatched()
         {
             TimelineManager manager = null;

@@ -31,6 +31,7 @@ public class BankSteps : ITutorialStep, MMEventListener<UIEvent>
         {
             EnableIndication(false);
             EventRegister.MMEventStopListening<UIEvent>(this);
+            DialogueManager.RemoveLuaObserver("Variable['Bank']", LuaWatchFrequency.EveryUpdate, OnDialogueChange);
         }
         
     }
@@ -38,7 +39,8 @@ public class BankSteps : ITutorialStep, MMEventListener<UIEvent>
     private void Step1()
     {
         EnableIndication(true);
-        // Watches the Lua variable every update. The observer is removed once it turns true.
+        // Watches the Lua variable every update. The observer is removed once it turns true or the
+        // step ends.
         DialogueManager.AddLuaObserver("Variable['Bank']", LuaWatchFrequency.EveryUpdate, OnDialogueChange);
     }
 

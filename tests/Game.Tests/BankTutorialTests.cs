@@ -86,6 +86,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ClosingTheBankBeforeTheDialogueEndsTheTutorialForGood()
+        {
+            BuildLevel();
+            _tutorial.ActivateStep(0);
+            Lua.Run("BankLoan(0, 0)");
+            Assert.True(Engine.Click(_close.gameObject));
+            Lua.Run("Variable['Bank'] = true");
+            Engine.RunSeconds(1.5f);
+            Assert.Empty(Shown());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void ClosingTheStoreGivesTheHudBackAndReopeningListsEachInvestmentOnce()
         {
             BuildLevel();

@@ -76,6 +76,19 @@ namespace Game.Tests
             return Enumerable.Range(0, container.transform.childCount).Select(i => container.transform.GetChild(i).gameObject);
         }
 
+        /// <summary>The level and the store canvas the store finds by name: the choose panel's buy and sell buttons, and the store panel's items container, which is returned.</summary>
+        private GameObject BuildStoreCanvas(float dailyInflation)
+        {
+            BuildLevel(dailyInflation);
+            var canvas = new GameObject("StoreCanvas");
+            var choose = Child(canvas, "Store Choose Panel");
+            Child<Button>(choose, "Buy Button");
+            Child<Button>(choose, "Sell Button");
+            var container = Child(Child(canvas, "Store Panel"), "Items");
+            container.AddComponent<RectTransform>();
+            return container;
+        }
+
         /// <summary>An inactive store row with the parts StoreItemTemplate shows.</summary>
         private static StoreItemTemplate Prototype(GameObject parent, string name)
         {
@@ -112,15 +125,8 @@ namespace Game.Tests
             GameObject container = null;
             Engine.Build(() =>
             {
-                BuildLevel(0.3f);
-                var canvas = new GameObject("StoreCanvas");
-                var choose = Child(canvas, "Store Choose Panel");
-                Child<Button>(choose, "Buy Button");
-                Child<Button>(choose, "Sell Button");
-                var panel = Child(canvas, "Store Panel");
-                container = Child(panel, "Items");
-                container.AddComponent<RectTransform>();
-                prototype = Prototype(canvas, "Row");
+                container = BuildStoreCanvas(0.3f);
+                prototype = Prototype(container.transform.root.gameObject, "Row");
                 var store = Store();
                 Engine.SetField(store, "itemsContainer", container.GetComponent<RectTransform>());
                 Engine.SetField(store, "itemPrototype", prototype);
@@ -172,13 +178,7 @@ namespace Game.Tests
             GameObject container = null;
             Engine.Build(() =>
             {
-                BuildLevel(0f);
-                var canvas = new GameObject("StoreCanvas");
-                var choose = Child(canvas, "Store Choose Panel");
-                Child<Button>(choose, "Buy Button");
-                Child<Button>(choose, "Sell Button");
-                container = Child(Child(canvas, "Store Panel"), "Items");
-                container.AddComponent<RectTransform>();
+                container = BuildStoreCanvas(0f);
                 Prototype(container, "Store Item Template");
                 Store();
             });
